@@ -1,0 +1,28 @@
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.SequenceManager;
+
+namespace Pritatro.Common.Communication.CommunicationManager
+{
+    /// <summary>
+    /// Builds a programming-session manager that talks through an RCMP executor wrapped around the
+    /// given pipe.
+    /// </summary>
+    internal class AstoCpsSequenceManagerCreator: ISequenceManagerCreator
+    {
+        /// <summary>
+        /// deviceInfo is not read here; only the pipe and session parameters reach the manager.
+        /// </summary>
+        public ICpsSequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        {            
+            IMessageExecutor messageExecutor = newRcmpMessageExecutor.newRMessageExecutor(iCommPipe);
+            ICpsSequenceManager iCpsSequenceManager = new AstroCpsSequenceManager(messageExecutor, sessionParameter);
+            return iCpsSequenceManager;            
+        }
+
+        public System.Type ExpectedType
+        {
+            get { return typeof(AstroCpsSequenceManager); }
+        }
+    }
+}

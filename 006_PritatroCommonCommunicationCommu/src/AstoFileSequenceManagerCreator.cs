@@ -1,0 +1,36 @@
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.SequenceManager;
+using Pritatro.Common.CustomException;
+
+namespace Pritatro.Common.Communication.CommunicationManager
+{
+    /// <summary>
+    /// Picks an archived or plain file-transfer manager from the session parameters.
+    /// </summary>
+    internal class AstoFileSequenceManagerCreator: ISequenceManagerCreator
+    {
+        public ICpsSequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        {            
+            IMessageExecutor messageExecutor = newRcmpMessageExecutor.newRMessageExecutor(iCommPipe);
+            // Connection settings must exist even though neither manager receives them; missing
+            // ones raise the device-info-not-set error.
+            UtilityMethods.CheckIfParameterIsNull(deviceInfo.ConnectionInfo, CommonErrorCode.CommonAstroDeviceInfoNotSetErr);
+            ICpsSequenceManager iCpsSequenceManager;
+            // A null sessionParameter counts as a non-archived session.
+            if(sessionParameter !=null && sessionParameter.ArchiveSession)
+                iCpsSequenceManager = new AstroManagedFileSeqManager(messageExecutor, sessionParameter);
+            else            
+                iCpsSequenceManager = new AstroFileSeqManager(messageExecutor, sessionParameter);
+            return iCpsSequenceManager;   
+        }
+        
+        /// <summary>
+        /// Reports the plain manager type even when an archived manager is returned.
+        /// </summary>
+        public System.Type ExpectedType
+        {
+            get { return typeof(AstroFileSeqManager); }
+        }
+    }
+}

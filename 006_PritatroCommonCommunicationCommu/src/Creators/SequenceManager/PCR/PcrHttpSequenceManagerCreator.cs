@@ -1,0 +1,28 @@
+namespace Pritatro.Common.Communication.CommunicationManager.Creators.SequenceManager.PCR
+{
+    using Communication.SequenceManager;
+
+    using CommonCommunicationError;
+    using CommonUtil;
+    using Communication.CommunicationPipe;
+
+    using Error;
+    using Parameters;
+
+    using CommunicationPipe;
+
+    using Common.Communication.PCR;
+
+    /// <summary>
+    /// Only the pipe is used. Device info, session parameter and operation are ignored, and each
+    /// call builds a new executor and sequence manager.
+    /// </summary>
+    internal class PcrHttpSequenceManagerCreator : ISequenceManagerCreator
+    {
+        public ISequenceManager Create(ICommunicationPipe communicationPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)
+        {
+            var pcrHttpPipeMessageExecutor = new HttpPcrMessageExecutor(communicationPipe);
+            return new PcrHttpSequenceManager(pcrHttpPipeMessageExecutor);
+        }
+    }
+}

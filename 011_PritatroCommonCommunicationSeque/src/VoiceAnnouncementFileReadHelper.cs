@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.IO;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.IshHandler;
+using Pritatro.Common.Communication.Pba;
+
+namespace Pritatro.Common.Communication.SequenceManager
+{
+    /// <summary>
+    /// To sync Voice Announcement file from radio to CPS.
+    /// </summary>
+    internal class VoiceAnnouncementFileReadHelper : IContentHelper<FileItem>
+    {
+        /// <summary>
+        /// The same read-back logic as the sensor read helper, applied to voice announcement files.
+        /// </summary>
+        private readonly List<FileItem> filesInServer;
+        private readonly List<FileItem> filesInRadio;
+        private readonly ICpsFileSequenceManager fileSequenceManager;
+        private readonly IEqualityComparer<FileItem> comparer;
+        /// <summary>
+        /// The constructor
+        /// </summary>
+        /// <param name="sequenceManager">the cps file sequence manager</param>
+        /// <param name="filesInServer">The file list read from the CPS, must not be null when call</param>
+        /// <param name="filesInRadio">The file list read from the radio, must not be null when call</param>
+        public VoiceAnnouncementFileReadHelper(ICpsFileSequenceManager sequenceManager, List<FileItem> filesInServer, List<FileItem> filesInRadio)
+        {
+            this.filesInServer = filesInServer;
+            this.filesInRadio = filesInRadio;
+            fileSequenceManager = sequenceManager;
+            comparer = new VoiceAnnouncementFileReadComparer();
+        }
+
+        #region IContentHelper<FileItem> Members
+
+        /// <summary>
+        /// To get the Comparer used when deleting the file
+        /// </summary>
+        public IEqualityComparer<FileItem> DeleteComparer
+        {
+            get { return comparer; }
+        }
+
+        /// <summary>
+        /// To get the Comparer used when writing the file
+        /// </summary>
+        public IEqualityComparer<FileItem> WriteComparer
+        {
+            get { return comparer; }
+        }
+
+        /// <summary>
+        /// To get the list of file in the radio, only the names and PID should be filled.
+        /// When call this method, the filesInServer and filesInRadio must has value
+        /// </summary>
+        public IList<FileItem> ListCurrent()
+        {
+            // Returns the PC-side list, while filesInRadio is filled only by Write.
+            return filesInServer;
+        }
+
+        /// <summary>
+        /// To do some pre-sync things
+        /// Do Nothing 
+        /// </summary>
+        public void PreSync()
+        {
+            //Do nothing
+        }
+
+        /// <summary>
+        /// Delete File
+        /// Do nothing 
+        /// </summary>
+        /// <param name="content">The file to delete</param>
+        public void Delete(FileItem content)
+        {
+            //Do nothing
+        }
+
+        /// <summary>
+        /// To write the voice announcement file read from the radio to the server
+        /// </summary>
+        /// <param name="content">file to read from the radio, with FilePath(File name), PID and File size filled</param>
+        /// <param name="progressIndicator">the progress Indicator interface</param>
+        public void Write(FileItem content, IProgressIndicator progressIndicator)
+        {
+            if (progressIndicator != null)
+            {
+                progressIndicator.UpdateProgress(0);
+            }
+            try
+            {
+                // Reads the content from the radio before the local list is touched, so a failed
+                // read leaves filesInRadio unchanged.
+                FileItem file = fileSequenceManager.ReadFile(content);
+                foreach (FileItem f in filesInRadio)
+                {
+                    // Matched on bare file name and partition only, because the directory may
+                    // differ between the PC and the radio.
+                    if (Path.GetFileName(f.FilePath) == Path.GetFileName(file.FilePath) && f.PartionID == file.PartionID)
+                    {
+                        f.FileSize = file.FileSize;
+                        f.FileContent = file.FileContent;
+                        // The existing entry is updated in place, and the return still runs the
+                        // finally block.
+                        return;
+                    }
+                }
+                // New entries are stored without their directory, matching the name-only
+                // comparison.
+                file.FilePath = Path.GetFileName(file.FilePath);
+                filesInRadio.Add(file);
+            }
+            finally
+            {
+                if (progressIndicator != null)
+                {
+                    progressIndicator.UpdateProgress(1.0);
+                }
+            }
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// a helper comparer used when reading the Voice Announcement file from the radio
+    /// will compare the file name(excluding directory), Partition ID and the File Size
+    /// The file size should not be 0 when compare
+    /// </summary>
+    internal class VoiceAnnouncementFileReadComparer : IEqualityComparer<FileItem>
+    {
+        #region IEqualityComparer<FileItem> Members
+
+        /// <summary>
+        /// two files are the same if the Paritiotion ID and the file name are the same
+        /// do not care about the directory name because it may be different in CPS and Radio
+        /// </summary>
+        public bool Equals(FileItem x, FileItem y)
+        {
+            if (ReferenceEquals(x, y))
+            {
+                return true;
+            }
+
+            if ((x == null) || (y == null))
+            {
+                return false;
+            }
+            // A zero-size entry never equals another instance, only itself by reference, so a
+            // listed file without a size is always read.
+            return x.PartionID == y.PartionID && Path.GetFileName(x.FilePath) == Path.GetFileName(y.FilePath) && x.FileSize != 0;
+        }
+
+        public int GetHashCode(FileItem obj)
+        {
+            // The hash leaves out size and directory, so items that Equals treats as equal always
+            // hash alike.
+            return string.Format("{0}_{1}", Path.GetFileName(obj.FilePath), obj.PartionID).GetHashCode();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+
+namespace Pritatro.Common.Communication.Rcmp
+{
+    /// <summary>
+    /// This class builds a transmit configuration command message and parses a transmit configuration response message.
+    /// The message is used to change the transmit configuration parameters
+    /// </summary>
+    public class RcmpTransmitConfiguration : RcmpBaseMessage
+    {
+        /// <summary>
+        /// The code is optional. When it is null, only the source byte is sent.
+        /// </summary>
+        private readonly byte m_Source;
+        private readonly ushort? m_Code;
+
+        public RcmpTransmitConfiguration(byte source, ushort? code)
+        {
+            Opcode = (ushort)RcmpOpcode.OP_TX_CONFIG;
+            m_Source = source;
+            m_Code = code;
+        }
+
+        /// <summary>
+        /// Encodes the given input parameters into a buffer that is ready to be sent over the air to the radio.
+        /// Each RCMP message usually defines its own custom encoding that is defined in the R2000 specifcation. 
+        /// </summary>
+        /// <param name="buffer">A byte buffer, where the RCMP Message Command needs to be built.</param>
+        /// <param name="offset">An offset in the byte buffer from which the RCMP commmand needs to be built.</param>
+        /// <returns></returns>
+        public override int BuildCommandMessage(byte[] buffer, int offset)
+        {
+            // The ushort code is added only when it has a value, which changes the command length
+            // by two bytes.
+            if (m_Code != null)
+                return RcmpCommon.ConstructBytes(buffer, offset, Opcode, m_Source, m_Code.Value);
+
+            return RcmpCommon.ConstructBytes(buffer, offset, Opcode, m_Source);
+        }
+
+        /// <summary>
+        /// Decodes the reply message that is read from the radio into its corresponding components as defined in the 
+        /// R2000 specification. After successfully decoding the reply, you should be able to set the ReplyResult to
+        /// indicate if the RCMP reply from the R2000 Radio is correct or if the radio has rejected the Reply for some 
+        /// reason. Please refer to the RcmpReplyResult enumeration for valid replies
+        /// </summary>
+        /// <param name="replyBuffer">A buffer that contains the reply received from a Radio</param>
+        /// <param name="offset">An offset from which the Reply should be decoded</param>
+        /// <param name="length">The length of the bytes to be decoded in the Reply Buffer./param>
+        public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
+        {
+            // Only the header result is kept.
+            this.ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(RcmpCommon.RcmpReplyOpcodeFlag | Opcode));
+
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Pritatro.Common.Communication.CommonUtil;
+
+namespace SwitchOverManager
+{
+    public interface ISwitchOverManager
+    {
+        /// <summary>
+        /// Blocks until the device confirms the switchover, or throws on rejection, incomplete
+        /// completion or timeout.
+        /// </summary>
+        void SwitchOver( DeviceInfo deviceInfo, ushort sessionID, uint delayTime, SwitchOverOption option );
+    }
+}

@@ -1,0 +1,160 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Pritatro.Common.Communication.Security
+{
+    /// <summary>
+    /// A value type, so copies hold their own fields; changing one copy's fields does not affect
+    /// another, though byte arrays are shared by reference.
+    /// </summary>
+    public struct AuthenticationMaterials
+    {
+        private byte[] KEY;
+        private int KeyLen;
+        private byte[]  KEY_ID;
+        private int KeyidLen;
+        private AuthenType CertType;
+        private StreamType StrType;
+        private byte[] CERTFILE;
+        private byte[] PUBLICKEY;
+        private byte[] CERTPSWD;
+        private SecurityEndpointMode mode;
+        private ValueType self;
+        
+       /// <summary>
+       /// Certificate form: the PSK fields stay null and their lengths zero. The string arguments
+       /// must not be null, as Encoding.GetBytes throws on null.
+       /// </summary>
+       public AuthenticationMaterials(SecurityEndpointMode Mode,int CertType,int StrType,string CertFile, string PublicKey, string Pswd) : this()
+        {
+            this.mode = Mode;
+            this.CertType = (AuthenType)CertType;
+            this.StrType = (StreamType)StrType;
+            this.CERTFILE = System.Text.Encoding.ASCII.GetBytes(CertFile);
+            this.PUBLICKEY = System.Text.Encoding.ASCII.GetBytes(PublicKey);
+            this.CERTPSWD = System.Text.Encoding.ASCII.GetBytes(Pswd); 
+        }
+        /// <summary>
+        /// PSK form: on a client the key string is parsed from hex, so "0A1B" gives two bytes; on a
+        /// server its ASCII bytes are taken as is, so "0A1B" gives four.
+        /// </summary>
+        public AuthenticationMaterials(SecurityEndpointMode Mode, string authMaterials1,string authMaterials2) : this()
+        {
+            this.KEY_ID = System.Text.Encoding.ASCII.GetBytes(authMaterials1);
+            KeyidLen = KEY_ID.Length;
+            if (Mode == SecurityEndpointMode.CLIENT)
+                this.KEY= Pritatro.Common.Communication.CommonUtil.UtilityMethods.HexString2ByteArray(authMaterials2);
+            else this.KEY=System.Text.Encoding.ASCII.GetBytes(authMaterials2);
+            // Lengths are cached at assignment and match the array as set.
+            KeyLen=KEY.Length;
+            this.mode = Mode;
+        }
+        /// <summary>
+        /// The setter throws on null because it reads value.Length.
+        /// </summary>
+        public byte[] PSK_VALUE 
+        {
+            set 
+            {
+                this.KEY = value;
+                this.KeyLen = value.Length;
+            }
+            get { return this.KEY; }
+        }
+        public byte[] PSK_ID 
+        {
+            set 
+            {
+                this.KEY_ID = value ;
+                this.KeyidLen = value.Length;
+            }
+            get { return this.KEY_ID; }
+        }
+        public int KEY_LEN { get { return this.KeyLen; } }
+        public int KEY_ID_LEN { get { return this.KeyidLen; } }
+        /// <summary>
+        /// Shares storage with PSK_VALUE, not with PASSWORD: setting one overwrites the other.
+        /// </summary>
+        public byte[] CERT_PSWD 
+        {
+            set 
+            {
+                this.KEY = value;
+                this.KeyLen = value.Length;
+            }
+            get { return this.KEY; }
+        }
+        /// <summary>
+        /// Shares storage with PSK_ID, not with CERTIFICATE_FILE: setting one overwrites the other.
+        /// </summary>
+        public byte[] CERT_FILE 
+        {
+            set 
+            {
+                this.KEY_ID = value ;
+                this.KeyidLen = value.Length;
+            }
+            get { return this.KEY_ID; }
+        }
+        public int CERT_PSWD_LEN { get { return this.KeyLen; } }
+        public int CERT_FILE_LEN { get { return this.KeyidLen; } }
+        public SecurityEndpointMode Mode 
+        { 
+            get { return this.mode; }
+            set { this.mode = value; }
+        }
+        public AuthenType CERTTYPE
+        {
+            get { return this.CertType; }
+            set { this.CertType = value; }
+        }
+        public StreamType STREAMTYPE 
+        {
+            get { return this.StrType; }
+            set { this.StrType = value; }
+        }
+        public ValueType SELF 
+        {
+            get { return this.self; }
+            set 
+            {
+                this.self = value ;
+                
+            }
+        }
+        /// <summary>
+        /// Set by the certificate constructor; separate from CERT_FILE.
+        /// </summary>
+        public byte[] CERTIFICATE_FILE 
+        {
+            get { return this.CERTFILE; }
+            set 
+            {
+                this.CERTFILE = value;
+                
+            }
+        }
+        public byte[] PUBLIC_KEY 
+        {
+            get { return this.PUBLICKEY; }
+            set 
+            {
+                this.PUBLICKEY = value;
+
+            }
+        }
+        /// <summary>
+        /// Set by the certificate constructor; separate from CERT_PSWD.
+        /// </summary>
+        public byte[] PASSWORD 
+        {
+            get { return this.CERTPSWD; }
+            set 
+            {
+                this.CERTPSWD = value;
+                
+            }
+        }
+    }
+}

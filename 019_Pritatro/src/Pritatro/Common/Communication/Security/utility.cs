@@ -1,0 +1,3 @@
+namespace Pritatro.Common.Communication.Security
+{
+}
