@@ -25,7 +25,7 @@ namespace Pritatro.Common.Communication.CommonFile
         public CodeplugCommFileHeader()
         {
             FullDelta = FullDeltaCodeplug.Full;
-            HeaderVer=CommFileConstants.HeaderVer;
+            HeaderVer=CommFileConstants.CommonFileVersion;
             Level=InfoLevel.TypeLevelChangeDisc;
         }
     }

@@ -379,7 +379,7 @@ namespace Pritatro.Common.Communication.CommonFile
             fileHeader.HeaderVer = fileData[lastPointIndex];
 
             //Validate the version
-            if (CommFileConstants.HeaderVer != fileHeader.HeaderVer)
+            if (CommFileConstants.CommonFileVersion != fileHeader.HeaderVer)
             {
                 throw new GeneralException(GeneralErrorCode.InvalidVersion, CommonFileErrorReasons.CommonFileInvalidCommonFileVersion.ToString());
             }

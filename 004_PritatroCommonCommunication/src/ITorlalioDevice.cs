@@ -1,6 +1,6 @@
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Pba.RadioImage;
+using static Pritatro.Common.Communication.Pba.RadioImage;
 using Pritatro.Common.Parameters;
 using System.Collections.Generic;
 

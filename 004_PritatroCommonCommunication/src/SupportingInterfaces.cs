@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Pritatro.Common.Communication.CommonUtility;
 using System;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.Pba;

@@ -1,7 +1,6 @@
 using System;
 
 using CommonCommunicationError;
-using CommonError;
 using CommonLib;
 
 using Pritatro.Common.Communication.CommonUtil;

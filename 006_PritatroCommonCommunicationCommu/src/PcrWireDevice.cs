@@ -1,6 +1,5 @@
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.CommonError;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {

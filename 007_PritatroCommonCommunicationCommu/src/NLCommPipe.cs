@@ -1,10 +1,9 @@
 using Pritatro.Common.Communication.CommonUtil;
-using CommonError = Pritatro.Common.Communication.CommonError;
 using System;
 using System.Diagnostics;
 using Pritatro.Common.CustomException;
-using CommonCommunicationError = Pritatro.Common.Communication.CommonError.CommonCommunicationError;
-using GeneralError = Pritatro.Common.Communication.CommonError.GeneralError;
+using CommonCommunicationError;
+using GeneralError;
 
 namespace Pritatro.Common.Communication.CommunicationPipe
 {

@@ -8,8 +8,8 @@ using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe.Service;
 using Pritatro.Common.Communication.TLS;
 
-using CommonCommunicationException = Pritatro.Common.Communication.CommonCommunicationError.CommonCommunicationException;
-using CommonCommunicationErrorCode = Pritatro.Common.Communication.CommonCommunicationError.CommonCommunicationErrorCode;
+using CommonCommunicationException = CommonCommunicationError.CommonCommunicationException;
+using CommonCommunicationErrorCode = CommonCommunicationError.CommonCommunicationErrorCode;
 
 namespace Pritatro.Common.Communication.CommunicationPipe
 {

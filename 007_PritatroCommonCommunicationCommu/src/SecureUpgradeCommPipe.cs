@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.TLS;
-using CommonCommunicationException = Pritatro.Common.Communication.CommonCommunicationError.CommonCommunicationException;
-using CommonCommunicationErrorCode = Pritatro.Common.Communication.CommonCommunicationError.CommonCommunicationErrorCode;
+using CommonCommunicationException = CommonCommunicationError.CommonCommunicationException;
+using CommonCommunicationErrorCode = CommonCommunicationError.CommonCommunicationErrorCode;
 
 namespace Pritatro.Common.Communication.CommunicationPipe
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO.Ports;
 using System.Text;
 using Pritatro.Common.VerifyUtility;
-using Pritatro.Common.Communication.CommonError;
 using System.Globalization;
 using System.Text.RegularExpressions;
 

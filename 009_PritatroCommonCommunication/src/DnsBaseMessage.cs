@@ -7,7 +7,7 @@ namespace Pritatro.Common.Communication
     /// <summary>
     /// Holds the four DNS message sections; every list may be null unless a subclass fills it.
     /// </summary>
-    public class DnsBaseMessage : BaseMessage
+    public abstract class DnsBaseMessage : BaseMessage
     {
         /// <summary>
         /// To get or set Dns Header.

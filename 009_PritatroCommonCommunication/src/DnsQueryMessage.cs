@@ -151,5 +151,13 @@ namespace Pritatro.Common.Communication
 
             return length;
         }
+
+        /// <summary>
+        /// A query has no reply of its own: answers arrive as DnsResponseMessage.
+        /// </summary>
+        public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

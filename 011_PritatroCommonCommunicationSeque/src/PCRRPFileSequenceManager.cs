@@ -4,7 +4,6 @@ using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.IshHandler;
 using GeneralError;
-using CommonError = CommonError.CommonError;
 using Pritatro.Common.Communication;
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.Flash;

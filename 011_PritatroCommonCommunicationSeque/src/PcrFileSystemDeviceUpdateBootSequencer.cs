@@ -5,7 +5,6 @@ namespace Pritatro.Common.Communication.SequenceManager
     using System.Security.AccessControl;
     using System.Security.Principal;
     using System.Xml;
-    using CommonError;
     using CommonUtil;
     using Pritatro.Common.Communication.DataUtilities;
     using Communication.IshHandler;

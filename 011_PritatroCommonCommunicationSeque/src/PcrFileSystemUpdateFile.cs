@@ -6,7 +6,6 @@ namespace Pritatro.Common.Communication.SequenceManager
     using System.IO;
     using System.Security.Cryptography;
     using System.Xml;
-    using CommonError;
     using CommonUtil;
     using Communication.Pba;
     using Error;

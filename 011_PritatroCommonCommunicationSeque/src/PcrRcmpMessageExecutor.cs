@@ -1,10 +1,9 @@
 using System;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.CommonUtil;
-using CommonError = CommonError.CommonError;
 using Pritatro.Common.Communication.IshHandler;
 using GeneralError;
-using Pritatro.Common.Communication.CommonCommunicationError;
+using CommonCommunicationError;
 
 namespace Pritatro.Common.Communication.SequenceManager
 {

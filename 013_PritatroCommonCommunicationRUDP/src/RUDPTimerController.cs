@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.RUDP.CommonCommunicationError;
+using CommonCommunicationError;
 
 namespace Pritatro.Common.Communication.RUDP
 {

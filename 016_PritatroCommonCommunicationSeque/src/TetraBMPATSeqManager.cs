@@ -5,7 +5,7 @@ using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.CompressionWrapper;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Pba.RadioImage;
+using static Pritatro.Common.Communication.Pba.RadioImage;
 using Pritatro.Common.Communication.TetraMessage.PritatroProtectedBoot;
 using Pritatro.Common.Communication.TetraUtility;
 using Pritatro.Common.LogUtility;

@@ -3,7 +3,7 @@ using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Pba.RadioImage;
+using static Pritatro.Common.Communication.Pba.RadioImage;
 using Pritatro.Common.Communication.TetraUtility;
 using Pritatro.Common.CustomException;
 using Pritatro.Common.LogUtility;

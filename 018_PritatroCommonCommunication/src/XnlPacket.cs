@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Pritatro.Common.Communication;
 using System.Globalization;
-using CommonError;
 using CommonCommunicationError;
 using XnlAuthentication;
 namespace Pritatro.Common.Communication

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.CommonError;
 namespace Pritatro.Common.Communication.CommunicationManager
 {
     /// <summary>

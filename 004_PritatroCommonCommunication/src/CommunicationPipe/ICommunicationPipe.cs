@@ -1,6 +1,5 @@
 #region Using Directives
 
-using Pritatro.Common.Communication.CommonError;
 using System.IO;
 
 #endregion

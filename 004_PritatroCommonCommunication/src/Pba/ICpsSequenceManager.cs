@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationManager;
-using Pritatro.Common.Communication.Pba.RadioImage;
+using static Pritatro.Common.Communication.Pba.RadioImage;
 
 namespace Pritatro.Common.Communication.Pba
 {

@@ -5,6 +5,7 @@ using System.Threading;
 using Pritatro.Common.Communication.TLS.TlsPskForAstro;
 using Pritatro.Common.Communication.CommonUtil;
 using CommonCommunicationError;
+using CommonError = Pritatro.Common.CustomException;
 using Org.BouncyCastle.Crypto.Tls;
 namespace Pritatro.Common.Communication.CommunicationPipe.Astro
 {

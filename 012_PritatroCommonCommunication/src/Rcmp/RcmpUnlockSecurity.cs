@@ -1,5 +1,5 @@
 using System;
-using Pritatro.Common.Communication.GeneralError;
+using GeneralError;
 
 namespace Pritatro.Common.Communication.Rcmp
 {

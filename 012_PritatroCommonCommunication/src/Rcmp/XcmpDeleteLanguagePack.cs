@@ -1,4 +1,4 @@
-using Pritatro.GeneralError;
+using GeneralError;
 using System;
 
 namespace Pritatro.Common.Communication.Rcmp

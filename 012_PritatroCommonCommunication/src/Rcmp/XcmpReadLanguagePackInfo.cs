@@ -1,4 +1,4 @@
-using Pritatro.GeneralError;
+using GeneralError;
 using System.Collections.Generic;
 
 namespace Pritatro.Common.Communication.Rcmp

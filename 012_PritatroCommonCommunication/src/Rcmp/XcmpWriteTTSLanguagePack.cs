@@ -1,8 +1,8 @@
 namespace Pritatro.Common.Communication.Rcmp
 {
     using System;
-    using Pritatro.Common.Communication.CommonCommunicationError;
-    using Pritatro.Common.GeneralError;
+    using CommonCommunicationError;
+    using GeneralError;
 
     /// <summary>
     /// The language pack control operations 

@@ -1,6 +1,6 @@
 using System;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.RUDP.CommonCommunicationError;
+using CommonCommunicationError;
 
 namespace Pritatro.Common.Communication.RUDP.States
 {

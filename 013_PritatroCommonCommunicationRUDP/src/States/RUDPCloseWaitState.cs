@@ -1,5 +1,5 @@
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.RUDP.CommonCommunicationError;
+using CommonCommunicationError;
 
 namespace Pritatro.Common.Communication.RUDP.States
 {

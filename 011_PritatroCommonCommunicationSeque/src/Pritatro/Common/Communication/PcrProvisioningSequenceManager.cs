@@ -8,7 +8,6 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using System.Xml;
 
-using CommonError;
 using CommonCommunicationError;
 using GeneralError;
 using Pritatro.Common.Communication.CommonUtil;
