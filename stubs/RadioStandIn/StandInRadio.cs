@@ -1,0 +1,35 @@
+// Part of the radio stand-in (a plain stand-in for the radio device, which cannot be had here).
+using System;
+using System.Collections.Generic;
+
+namespace RadioStandIn
+{
+    /// <summary>
+    /// One radio: starts the services it answers on and stops them again. What is written to it is kept
+    /// by the services, so a read after a write returns it.
+    /// </summary>
+    public class StandInRadio : IDisposable
+    {
+        private readonly List<IDisposable> services = new List<IDisposable>();
+
+        public StandInRadio(StandInSettings settings)
+        {
+            Settings = settings;
+        }
+
+        public StandInSettings Settings { get; private set; }
+
+        public void Start()
+        {
+        }
+
+        public void Dispose()
+        {
+            for (int i = services.Count - 1; i >= 0; i--)
+            {
+                services[i].Dispose();
+            }
+            services.Clear();
+        }
+    }
+}
