@@ -18,7 +18,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         public override void Prefetch()
         {
             ChangeRadioState(RadioState.Prefetching);
-            RetrieveIpAddress(ref _radioProfile);
+            RetrieveIPAddress(ref _radioProfile);
             InitDeviceParams();
             ChangeRadioState(RadioState.Prefetched);
         }

@@ -16,8 +16,8 @@ namespace Pritatro.Common.Communication.CommunicationManager;
 /// </summary>
 public class TorlalioDeviceDetector
 {
-    public event DeviceEventHandler? DeviceChanged;
-    public event DeviceEventHandler? OrginalDeviceAttached;
+    public event DeviceDiscovery.DeviceEventHandler? DeviceChanged;
+    public event DeviceDiscovery.DeviceEventHandler? OrginalDeviceAttached;
 
     private readonly IEnumerable<IDeviceDetector> deviceDetectorList;
     private readonly object detectorLocker = new Object();
@@ -108,7 +108,7 @@ public class TorlalioDeviceDetector
                 for (int i = 0; i < radios.Count; i++)
                 {
                     _communicationManager.AddDevice(radios[i]);
-                    var rp = (e.RadioInfoSet[0] as IRadioProfile);
+                    var rp = radioProfileList[0];
                     var rt = rp.RadioType;
                     // The deep copy keeps listeners from changing the DeviceInfo held by the
                     // registered device.
@@ -148,7 +148,7 @@ public class TorlalioDeviceDetector
     {
         OriginalPnPMsg simulatedMsg = new()
         {
-            m_DeviceAction = DevPnPAction.DEVICE_ATTACHED,
+            m_DeviceAction = DevPnPAction.DeviceDetached,
             sDeviceName = string.Empty,
             radioProfile = radioProf
         };

@@ -70,7 +70,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
 
             // Only profiles with a device instance ID are matched against the cache by radio ID;
             // the rest are always created fresh.
-            if (profile.DeviceInstanceID != null && CommunicationManager.ContainWiFiDevice(profile.RadioIdString))
+            if (profile.DeviceInstanceID != null && ((CommunicationManagerClass)CommunicationManager).ContainWiFiDevice(profile.RadioIdString))
             {
                 TraceLogger.Instance.WriteVerbose(
                     $"Incoming radio already found in the device cache collection. Incoming Radio IPAddress:{profile.IPAddress}" +

@@ -1,5 +1,4 @@
 using StructureMap;
-using Pritatro.Common.Communication.SwitchOverManager;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.CommonUtil;
 
@@ -23,10 +22,6 @@ namespace Pritatro.Common.Communication.Service
             // ICommunicationManager both resolve to the same CommunicationManagerClass instance,
             // so observer callbacks reach the manager that callers use.
             Forward<CommunicationManagerClass, ICommunicationManager>();
-            
-            ForConcreteType<DeviceServiceManager>().Configure.Singleton();
-
-            ForSingletonOf<ISwitchOverManager>().Use<SwitchOverManager.SwitchOverManager>();
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Pritatro.Common.Communication.CommunicationManager.Device
                 this.SequenceManager.CloseSession(this.ActiveSession.ID, this.ActiveSession.OperationType, pendingDeploy);
 
                 // if code plug update then needs to remove MTP
-                if ((this.ActiveSession.OperationType & OperationType.CodePlugUpdate) == OperationType.CodePlugUpdate)
+                if ((this.ActiveSession.OperationType & RadioOperation.CodePlugUpdate) == RadioOperation.CodePlugUpdate)
                 {
                     // After a code plug write the radio is dropped; the discovery record is
                     // cleared next, because a stale record makes reconnect fail.

@@ -18,6 +18,7 @@ namespace Pritatro.Common.Communication.CommonUtil
         Write = 1 << 1,
         WriteRadio = Write,
         RadioOperation_WriteCodeplug = Write,
+        CodePlugUpdate = Write,
         Readable = 1 << 2,
         StructureReadOperation = 1 << 3,
         Prefetch = 1 << 4,
