@@ -11,6 +11,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// Like the plain TCP creator, but the port can be overridden by the device's connection
     /// settings.
     /// </summary>
+    [Initializer(ConnectionType.OTAP, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class AstraOtapCommPipeCreator: ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)

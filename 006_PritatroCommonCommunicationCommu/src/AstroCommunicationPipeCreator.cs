@@ -13,6 +13,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// Builds a TCP pipe for OTAP; ConnectionInfo.Location, when it holds an integer, overrides the
     /// default OTAP port, e.g. "5000" gives port 5000.
     /// </summary>
+    [Initializer(ConnectionType.OTAP, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class AstroOtapCommPipeCreator : ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)
@@ -39,6 +40,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// Same port rule as the OTAP creator, with the Wi-Fi port as the default when Location is
     /// empty, missing or not a number.
     /// </summary>
+    [Initializer(ConnectionType.WIFI | ConnectionType.RNDIS_ETHERNET, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class AstroWifiCommPipeCreator : ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)
@@ -59,6 +61,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         }
     }
 
+    [Initializer(ConnectionType.CEREBRUSUSB, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class FlashzapCommPipeCreator : ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)
@@ -68,6 +71,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         }
     }
 
+    [Initializer(ConnectionType.Ip, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.StageOperation)]
     class PcrProvisioningCommPipeCreator : ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)
@@ -85,6 +89,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         }
     }
 
+    [Initializer(ConnectionType.Host, ProductFamily.PMR | ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class TestCommPipeCreator : ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)

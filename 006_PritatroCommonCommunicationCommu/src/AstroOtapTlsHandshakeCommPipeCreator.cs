@@ -4,9 +4,10 @@ using Pritatro.Common.Communication.CommunicationPipe;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    [Initializer(ConnectionType.OTAP, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class AstroOtapTlsHandshakeCommPipeCreator: ICommunicationPipeCreator
     {
-        public ICommunicationPipe Create(DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        public ICommunicationPipe Create(DeviceInfo deviceInfo)
         {
             // Rejects radios without TLS PSK support and any whose OTAP connection is not password
             // based, throwing an ArgumentException for deviceInfo.

@@ -13,6 +13,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// <summary>
     /// sequence manager factory for PCR RPFile
     /// </summary>
+    [Initializer(ConnectionType.Ip, ProductFamily.PMR, RadioStorage.File | RadioStorage.NvmAndFile, RadioOperation.RADIO_OPERATION_ALL & ~(RadioOperation.Prefetch | RadioOperation.StructureReadOperation))]
     internal class PCRRPFileSequenceManagerCreator : ISequenceManagerCreator
     {
         #region ISequenceManagerCreator Members
@@ -52,6 +53,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// <summary>
     /// sequence manager factory for PCR RP
     /// </summary>
+    [Initializer(ConnectionType.Ip, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class PCRRPSequenceManagerCreator : ISequenceManagerCreator
     {
         #region ISequenceManagerCreator Members
@@ -84,6 +86,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// <summary>
     /// sequence manager factory for PCR WiFi
     /// </summary>
+    [Initializer(ConnectionType.WIFI | ConnectionType.RNDIS_ETHERNET, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class PcrWiFiSequenceManagerCreator : ISequenceManagerCreator
     {
         #region ISequenceManagerCreator Members

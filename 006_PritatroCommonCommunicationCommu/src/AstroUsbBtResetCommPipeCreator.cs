@@ -3,9 +3,10 @@ using Pritatro.Common.Communication.CommunicationPipe;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    [Initializer(ConnectionType.RNDIS, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class AstroUsbBtResetCommPipeCreator : ICommunicationPipeCreator
     {
-        public ICommunicationPipe Create(DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        public ICommunicationPipe Create(DeviceInfo deviceInfo)
         {
             // Resets always go to this fixed port; deviceInfo.ConnectionInfo.Location is not read
             // here.

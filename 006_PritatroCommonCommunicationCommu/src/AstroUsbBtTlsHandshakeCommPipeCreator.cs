@@ -4,9 +4,10 @@ using Pritatro.Common.Communication.CommunicationPipe;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    [Initializer(ConnectionType.RNDIS, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class AstroUsbBtTlsHandshakeCommPipeCreator : ICommunicationPipeCreator
     {
-        public ICommunicationPipe Create(DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        public ICommunicationPipe Create(DeviceInfo deviceInfo)
         {
             // A null ConnectionInfo also fails this check, so it throws instead of dereferencing
             // null.

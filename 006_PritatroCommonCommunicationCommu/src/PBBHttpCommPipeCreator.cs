@@ -2,6 +2,7 @@ using Pritatro.Common.Communication.CommonUtil;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    [Initializer(ConnectionType.RNDIS | ConnectionType.RNDIS_ETHERNET, ProductFamily.PBB, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class PBBHttpCommPipeCreator : ICommunicationPipeCreator
     {
         private readonly string https_Prefix = "https://";

@@ -17,6 +17,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// Builds a PBB sequence manager that talks over HTTP on the given pipe; the device info,
     /// session parameter and operation are not used.
     /// </summary>
+    [Initializer(ConnectionType.RNDIS | ConnectionType.RNDIS_ETHERNET, ProductFamily.PBB, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class PBBHttpSequenceManagerCreator : ISequenceManagerCreator
     {
         public ISequenceManager Create(ICommunicationPipe communicationPipe, CommonUtil.DeviceInfo deviceInfo,

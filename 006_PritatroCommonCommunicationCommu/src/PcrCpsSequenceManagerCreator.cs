@@ -7,6 +7,7 @@ using Pritatro.Common.Communication.CommunicationManager.Creators.SequenceManage
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    [Initializer(ConnectionType.RNDIS, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class PcrCpsSequenceManagerCreator : ISequenceManagerCreator
     {
         public ISequenceManager Create(ICommunicationPipe communicationPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)

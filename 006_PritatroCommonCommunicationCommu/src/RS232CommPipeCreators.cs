@@ -5,6 +5,7 @@ using Pritatro.Common.Communication.TetraUtility;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    [Initializer(ConnectionType.RS232, ProductFamily.TETRA | ProductFamily.NGCH | ProductFamily.PCR | ProductFamily.ASTRO, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class RS232CommPipeCreators : ICommunicationPipeCreator
     {
         public CommunicationPipe.ICommunicationPipe Create(DeviceInfo deviceInfo)

@@ -3,6 +3,7 @@ using Pritatro.Common.Communication.CommunicationPipe;
 
 namespace Pritatro.Common.Communication.CommunicationManager;
 
+[Initializer(ConnectionType.WIFI | ConnectionType.RNDIS_ETHERNET, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
 internal class UdpCommPipeCreator : ICommunicationPipeCreator
 {
     /// <summary>

@@ -14,6 +14,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// Builds a 9600-baud Tetra virtual COM pipe from the device's port location and USB hub
     /// position.
     /// </summary>
+    [Initializer(ConnectionType.USB | ConnectionType.VirtualCOM, ProductFamily.TETRA | ProductFamily.NGCH | ProductFamily.XTL5000 | ProductFamily.XTL2500PP25 | ProductFamily.ELITE_STAR | ProductFamily.FRODO | ProductFamily.DM1000 | ProductFamily.DM4000 | ProductFamily.GEMSTONE_BMP_GSM | ProductFamily.MXU1000 | ProductFamily.MXU4000 | ProductFamily.MASS_STORAGE, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class VirutalCommPipeCreators : ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)

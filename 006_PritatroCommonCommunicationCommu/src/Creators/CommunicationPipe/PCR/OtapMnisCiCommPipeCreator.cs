@@ -14,6 +14,7 @@ namespace Pritatro.Common.Communication.CommunicationManager.Creators.Communicat
     /// Builds a reliable UDP pipe to the radio's OTAP port through the gateway, wrapped in a secure
     /// layer.
     /// </summary>
+    [Initializer(ConnectionType.OTAP, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL & ~RadioOperation.CommochipRadioOperationSwitchOver)]
     internal class OtapMnisCiCommPipeCreator : ICommunicationPipeCreator
     {
         private readonly IInternalMnisConfiguration _mnisConfiguration;

@@ -9,6 +9,7 @@ namespace Pritatro.Common.Communication.CommunicationManager.Creators.Communicat
     /// <summary>
     /// Chooses a plain web pipe or a TLS-PSK pipe over TCP from the nullable TlsPsk flag.
     /// </summary>
+    [Initializer(ConnectionType.ZeroConfigUSBRestricted | ConnectionType.ZeroConfigWiFi, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     internal class PcrHttpCommPipeCreator : ICommunicationPipeCreator
     {
         public ICommunicationPipe Create(DeviceInfo deviceInfo)

@@ -5,6 +5,7 @@ using Pritatro.Common.Communication.Mnis.Interfaces;
 
 namespace Pritatro.Common.Communication.CommunicationManager.Creators.CommunicationPipe.PCR
 {
+    [Initializer(ConnectionType.OTAP, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.CommochipRadioOperationSwitchOver)]
     internal class SwitchOverMnisPipeCreator : ICommunicationPipeCreator
     {
         private readonly IInternalMnisConfiguration _mnisConfiguration;

@@ -43,10 +43,10 @@ namespace Pritatro.Common.Communication
     {
         protected override void Load(ContainerBuilder builder)
         {
-            // IfNotRegistered keeps a single RNDISDetector when this module and
-            // AstroDeviceDetectorsModule are both loaded; only the first registration of
-            // IDeviceDetector wins, so load order decides whether this line adds anything.
-            builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().IfNotRegistered(typeof(IDeviceDetector)).SingleInstance();
+            // IfNotRegistered keeps a single RNDISDetector and a single DNS-SD detector when this
+            // module and AstroDeviceDetectorsModule are both loaded, whichever loads first.
+            builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(RNDISDetector)).SingleInstance();
+            builder.RegisterInstance(DNSSDDetector.Instance()).As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(DNSSDDetector)).SingleInstance();
 
             // The detector comes from its own Instance() accessor rather than from Autofac, so the
             // container hands out that existing object and does not construct it.
@@ -120,9 +120,9 @@ namespace Pritatro.Common.Communication
     {
         protected override void Load(ContainerBuilder builder)
         {
-            // Same conditional registration as in PcrDeviceDetectorModule; if any IDeviceDetector
-            // is already registered, including the PCR remote detector, this adds nothing.
-            builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().IfNotRegistered(typeof(IDeviceDetector)).SingleInstance();
+            // Same conditional registrations as in PcrDeviceDetectorModule.
+            builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(RNDISDetector)).SingleInstance();
+            builder.RegisterInstance(DNSSDDetector.Instance()).As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(DNSSDDetector)).SingleInstance();
         }
     }        
 

@@ -1,5 +1,6 @@
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.SequenceManager;
 using Pritatro.Common.CustomException;
 
@@ -8,9 +9,10 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// <summary>
     /// Picks an archived or plain file-transfer manager from the session parameters.
     /// </summary>
-    internal class AstoFileSequenceManagerCreator: ISequenceManagerCreator
+    [Initializer(ConnectionType.RNDIS | ConnectionType.USB, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.File | RadioStorage.NvmAndFile, RadioOperation.RADIO_OPERATION_ALL & ~(RadioOperation.UpdateDevice | RadioOperation.Prefetch | RadioOperation.StructureReadOperation))]
+    internal class AstroFileSequenceManagerCreator: ISequenceManagerCreator
     {
-        public ICpsSequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        public ISequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)
         {            
             IMessageExecutor messageExecutor = newRcmpMessageExecutor.newRMessageExecutor(iCommPipe);
             // Connection settings must exist even though neither manager receives them; missing

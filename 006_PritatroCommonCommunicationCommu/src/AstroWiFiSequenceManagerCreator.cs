@@ -1,5 +1,6 @@
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.SequenceManager;
 using Pritatro.Common.CustomException;
 
@@ -9,9 +10,10 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// Builds a wireless file-transfer manager whose executor and manager share one inactivity
     /// timeout.
     /// </summary>
-    internal class AstoWiFiSequenceManagerCreator: ISequenceManagerCreator
+    [Initializer(ConnectionType.WIFI | ConnectionType.RNDIS_ETHERNET, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL & ~RadioOperation.UpdateDevice)]
+    internal class AstroWiFiSequenceManagerCreator: ISequenceManagerCreator
     {
-        public ICpsSequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        public ISequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)
         {
             // Checked before the timeout is read, so missing settings fail with a defined error
             // code.

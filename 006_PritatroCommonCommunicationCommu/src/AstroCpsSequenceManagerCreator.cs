@@ -1,5 +1,6 @@
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.SequenceManager;
 
 namespace Pritatro.Common.Communication.CommunicationManager
@@ -8,12 +9,13 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// Builds a programming-session manager that talks through an RCMP executor wrapped around the
     /// given pipe.
     /// </summary>
-    internal class AstoCpsSequenceManagerCreator: ISequenceManagerCreator
+    [Initializer(ConnectionType.RNDIS | ConnectionType.USB, ProductFamily.ASTRO | ProductFamily.ASTRO_T7_SERIES, RadioStorage.Single_Instance | RadioStorage.NvmOnly, RadioOperation.RADIO_OPERATION_ALL & ~RadioOperation.UpdateDevice)]
+    internal class AstroCpsSequenceManagerCreator: ISequenceManagerCreator
     {
         /// <summary>
         /// deviceInfo is not read here; only the pipe and session parameters reach the manager.
         /// </summary>
-        public ICpsSequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter)
+        public ISequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)
         {            
             IMessageExecutor messageExecutor = newRcmpMessageExecutor.newRMessageExecutor(iCommPipe);
             ICpsSequenceManager iCpsSequenceManager = new AstroCpsSequenceManager(messageExecutor, sessionParameter);
