@@ -15,7 +15,11 @@ namespace Pritatro.Common.Communication
         /// </summary>
         DeviceInitStatus,
         DeviceInitComplete,
-        DeviceStatusUpdate
+        DeviceStatusUpdate,
+        /// <summary>
+        /// The radio is still initializing and asks each device for its own init status.
+        /// </summary>
+        DeviceNotInit = DeviceInitStatus
     }
     internal enum DeviceType
     {
@@ -57,6 +61,7 @@ namespace Pritatro.Common.Communication
         DeviceAuthKeyReply = 0x0005,
         DeviceConnectRequest = 0x0006,
         DeviceConnectReply = 0x0007,
+        DeviceConnReply = DeviceConnectReply,
         DeviceSysMapRequest = 0x0008,
         DeviceSysMapBroadcast = 0x0009,
         DeviceResetMessage = 0x000A,
@@ -94,7 +99,11 @@ namespace Pritatro.Common.Communication
         /// <summary>
         /// connect to receiver(main-board)
         /// </summary>
-        XnlTargetRX = 0x01
+        XnlTargetRX = 0x01,
+        /// <summary>
+        /// the master board, the one that is not the repeater's receiver
+        /// </summary>
+        Master = XnlTargetTX
     }
 
     /// <summary>
@@ -107,7 +116,8 @@ namespace Pritatro.Common.Communication
         /// broadcast.
         /// </summary>
         XnlControl = 0x00,
-        Xcmp = 0x01
+        Xcmp = 0x01,
+        Xnl = XnlControl
     }
 
     internal enum XnlAuthenticationLevel

@@ -21,6 +21,9 @@ namespace RadioStandIn
 
         public void Start()
         {
+            var xnl = new XnlRadioPeer(Settings);
+            xnl.Start();
+            services.Add(xnl);
         }
 
         public void Dispose()

@@ -1,0 +1,50 @@
+using CommonCommunicationError;
+using RadioStandIn;
+using Xunit;
+
+namespace Pritatro.Common.Communication.Tests.P018_NetworkLayer
+{
+    public class XnlTests
+    {
+        [Fact]
+        public void XnlConnectsAuthenticatesAndGetsTheReplyToADataMessage()
+        {
+            using (var radio = new StandInRadio(StandInSettings.Parse(new string[0])))
+            {
+                radio.Start();
+                var xnl = new Xnl();
+                xnl.Connect(new LoopbackTcpPipe(radio.Settings.GetInt("xnlPort", 0)));
+
+                byte[] request = { 0x00, 0x0E, 0x01, 0x02 };
+                ushort id = xnl.SendDataMessage(request, request.Length);
+                byte[] reply = xnl.ReceiveDataMessage(2000, id);
+                xnl.Disconnect();
+
+                Assert.Equal(new byte[] { 0x80, 0x0E, 0x01, 0x02 }, reply);
+                Assert.False(xnl.IsDualBoard());
+            }
+        }
+
+        [Fact]
+        public void UnansweredMessageTimesOutAndADisconnectedXnlRefusesToSend()
+        {
+            var settings = StandInSettings.Parse(new string[0]);
+            using (var peer = new XnlRadioPeer(settings))
+            {
+                peer.DataMessageHandler = request => null;
+                peer.Start();
+                var xnl = new Xnl();
+                xnl.Connect(new LoopbackTcpPipe(peer.Port));
+
+                // The radio acks the message, so the send succeeds, but no reply comes.
+                ushort id = xnl.SendDataMessage(new byte[] { 0x00, 0x0E }, 2);
+                var timeout = Assert.Throws<CommonCommunicationException>(() => xnl.ReceiveDataMessage(100, id));
+                Assert.Equal((int)CommonCommunicationErrorCode.CommunicationXnlReceiveMessageTimeout, timeout.ErrorCode);
+
+                xnl.Disconnect();
+                var refused = Assert.Throws<CommonCommunicationException>(() => xnl.SendDataMessage(new byte[] { 0x00, 0x0E }, 2));
+                Assert.Equal((int)CommonCommunicationErrorCode.XnlNotConnected, refused.ErrorCode);
+            }
+        }
+    }
+}
