@@ -417,13 +417,13 @@ namespace Pritatro.Common.Communication.RUDP
         {
             AsynchronousResult<object[], RUDPReplyResult> cur = (AsynchronousResult<object[], RUDPReplyResult>)result;
 
-            // Waits up to OpenTimeout; if the connect has not finished by then, it is reported as
-            // failed even if it succeeds later.
-            RUDPReplyResult rtnValue = cur.FetchResultsFromAsyncOperation(_rudpConfigParams.ConnectivityParameters.OpenTimeout);
+            // Waits up to OpenTimeout (from the settings, or SetOpenTimeout); if the connect has not
+            // finished by then, it is reported as failed even if it succeeds later.
+            RUDPReplyResult rtnValue = cur.FetchResultsFromAsyncOperation(_openTimeout);
 
             if (!cur.IsCompleted)
             {
-                LogError("RUDP: Connection timeouted! OpenTimeout={0}", _rudpConfigParams.ConnectivityParameters.OpenTimeout);
+                LogError("RUDP: Connection timeouted! OpenTimeout={0}", _openTimeout);
 
                 return RUDPReplyResult.RUDPReply_ConnectFail;
             }
@@ -1022,7 +1022,7 @@ namespace Pritatro.Common.Communication.RUDP
         {
             if (_logger != null)
             {
-                _logger.Error("ERROR", string.Format(CultureInfo.InvariantCulture, format, message));
+                _logger.Error(string.Format(CultureInfo.InvariantCulture, format, message));
             }
             else
             {

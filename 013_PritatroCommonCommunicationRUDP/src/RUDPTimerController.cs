@@ -138,13 +138,11 @@ namespace Pritatro.Common.Communication.RUDP
         {
             while (running)
             {
-                // The loop mixes units. passed is measured in microseconds but compared with a
-                // value in milliseconds. For example, a 50 µs pass gives passed=50 and a sleep of
-                // 50 ms.
+                // Sleeps what is left of the 100 ms tick after this pass, in milliseconds.
                 var startTime = RUDPHighAccurateTimer.CurrentMicroSeconds;
 
                 TimerProc(this);
-                var passed = RUDPHighAccurateTimer.CurrentMicroSeconds - startTime;
+                var passed = (RUDPHighAccurateTimer.CurrentMicroSeconds - startTime) / RUDPConstants.RUDP_TIMER_UNIT;
                 if (RUDP_TIMER_BASE_UNIT_IN_MS > passed)
                 {
                     Thread.Sleep((int)(RUDP_TIMER_BASE_UNIT_IN_MS - passed));

@@ -1,6 +1,5 @@
 using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.CommonUtil.Interfaces;
 using Pritatro.Common.Communication.RUDP.Helper;
 using System;
 using System.Collections.Generic;

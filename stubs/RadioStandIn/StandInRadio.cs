@@ -19,8 +19,15 @@ namespace RadioStandIn
 
         public StandInSettings Settings { get; private set; }
 
+        /// <summary>
+        /// The radio's reliable-UDP side, once started.
+        /// </summary>
+        public RudpService Rudp { get; private set; }
+
         public void Start()
         {
+            Rudp = new RudpService(Settings);
+            services.Add(Rudp);
         }
 
         public void Dispose()

@@ -1,0 +1,66 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Pritatro.Common.Communication.RUDP;
+using RadioStandIn;
+using Xunit;
+
+namespace Pritatro.Common.Communication.Tests.P013_RUDP
+{
+    /// <summary>
+    /// The RUDP socket driven the way the RUDP pipe drives it, against the radio stand-in's RUDP side.
+    /// </summary>
+    public class RUDPSocketTests
+    {
+        [Fact]
+        public void ConnectSendReceiveAndCloseWithTheRadio()
+        {
+            using (var radio = new StandInRadio(StandInSettings.Parse(new string[0])))
+            {
+                radio.Start();
+                var socket = new RUDPSocket();
+                Assert.Equal(RUDPReplyResult.RUDP_REPLY_OK, socket.SetSocketOpt(new RUDPConfigParams()));
+                socket.SetOpenTimeout(5000);
+
+                Assert.Equal(RUDPReplyResult.RUDP_REPLY_OK, socket.Connect(IPAddress.Loopback, radio.Rudp.Port));
+                Assert.Equal(RUDPSockState.SOCKSTATE_CONNECTED, socket.State);
+
+                // Longer than one segment of the default 256-byte fragment size: sent in two.
+                byte[] message = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+                RUDPReplyResult result;
+                Assert.Equal(message.Length, socket.Send(message, 0, message.Length, out result));
+                Assert.Equal(RUDPReplyResult.RUDP_REPLY_OK, result);
+
+                socket.SetReceiveTimeout(5000);
+                Assert.Equal(message, socket.Receive(out result));
+                Assert.Equal(RUDPReplyResult.RUDP_REPLY_OK, result);
+
+                // Nothing more comes: the receive times out.
+                socket.SetReceiveTimeout(300);
+                Assert.Null(socket.Receive(out result));
+                Assert.Equal(RUDPReplyResult.RUDPReply_ReceiveTimeout, result);
+
+                Assert.Equal(RUDPReplyResult.RUDP_REPLY_OK, socket.Close());
+                Assert.Equal(RUDPSockState.CLOSE, socket.State);
+            }
+        }
+
+        [Fact]
+        public void ConnectToAPeerThatNeverAnswersFailsAtTheOpenTimeout()
+        {
+            using (var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var config = new RUDPConfigParams { TimeBetweenRetries = 1000, MaxNumberofRetries = 1 };
+                var socket = new RUDPSocket();
+                socket.SetSocketOpt(config);
+                socket.SetOpenTimeout(300);
+
+                var watch = Stopwatch.StartNew();
+                Assert.Equal(RUDPReplyResult.RUDPReply_ConnectFail,
+                    socket.Connect(IPAddress.Loopback, ((IPEndPoint)silent.Client.LocalEndPoint).Port));
+                Assert.True(watch.ElapsedMilliseconds < 1000, "waited " + watch.ElapsedMilliseconds + " ms");
+            }
+        }
+    }
+}
