@@ -35,6 +35,11 @@ namespace Pritatro.Common.Communication
         ASTRO,
         PCR,
         TETRA,
-        PBB
+        PBB,
+        WIFI,
+        BLUETOOTH,
+        IP,
+        TetraPaired,
+        Tetra = TETRA
     };
 }

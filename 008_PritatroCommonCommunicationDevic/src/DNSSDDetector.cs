@@ -3,7 +3,6 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using DeviceDetectors;
 using DeviceDiscovery.DNSSDDecoder;
 using System.Linq;
 using Pritatro.Common.Communication;
@@ -118,6 +117,14 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
             int templen = (new DnsQueryMessage(_config.OTAPTCP, (ushort)DnsQueryType.PTR).BuildCommandMessage(outPutBuffer));
             queryMessage = new byte[templen];
             Array.Copy(outPutBuffer, queryMessage, templen);
+        }
+
+        /// <summary>
+        /// The one detector of the process, which the devices reach to detach or clear themselves.
+        /// </summary>
+        public static DNSSDDetector Instance()
+        {
+            return SingletonBase<DNSSDDetector>.Instance();
         }
 
         public override bool Start()

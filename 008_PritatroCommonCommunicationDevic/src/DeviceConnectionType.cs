@@ -6,10 +6,7 @@ using System.Net.Sockets;
 
 using Microsoft.Win32;
 
-using Pritatro.Common.Framework;
-using Pritatro.Common.Device;
 using Pritatro.Common.Communication;
-using Pritatro.Common.Communication.DnsWrapper;
 
 using Pritatro.Common.Communication.DeviceDiscovery;
 

@@ -4,8 +4,6 @@ using System.Timers;
 using System.Net.NetworkInformation;
 using System.Windows;
 
-using Pritatro.Common.Framework;
-using Pritatro.Common.Device;
 using Pritatro.Common.Communication;
 
 namespace Pritatro.Common.Communication.DeviceDiscovery
@@ -18,7 +16,9 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
     public enum LDTConnectMode
     {
         USB = 0,
-        WIFI = 1
+        WIFI = 1,
+        USBRestricted = USB,
+        WiFi = WIFI
     }
 
     /// <summary>
@@ -29,7 +29,8 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
     {
         DeviceStatusUnknow = 0,
         DeviceAttached = 1,
-        DeviceDetached = 2
+        DeviceDetached = 2,
+        DEVICE_ATTACHED = DeviceAttached
     }
 
     public enum UDPDeviceConnectionMode

@@ -1,10 +1,7 @@
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
-using Pritatro.Common.Framework;
-using Pritatro.Common.Device;
 using Pritatro.Common.Communication;
-using Pritatro.Common.Communication.DnsWrapper;
 
 
 namespace Pritatro.Common.Communication.DeviceDiscovery

@@ -102,10 +102,10 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
             }
         }
 
-        // this interface is used in windows event, so it's not meaningful
+        // this interface is used in windows event, so no message is handled here
         public bool DeviceChanged(OriginalPnPMsg pnpMsg)
         {
-            throw new NotImplementedException();
+            return false;
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
         readonly Int32 WM_PAINT = 0x000F;
 
         // Override the WndProc method to process the Windows Messages of interest
-        protected override void WndProc(ref Message m)
+        protected override void WndProc(ref System.Windows.Forms.Message m)
         {
             // Once loaded, only WM_PAINT gets default processing; every other message is marked
             // handled with result 1. The detector still sees all messages.

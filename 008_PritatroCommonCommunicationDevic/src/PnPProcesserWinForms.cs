@@ -5,8 +5,6 @@ using System.Windows;
 
 using Microsoft.Win32;
 
-using Pritatro.Common.Framework;
-using Pritatro.Common.Device;
 using Pritatro.Common.Communication;
 
 using Pritatro.Common.Communication.DeviceDiscovery;

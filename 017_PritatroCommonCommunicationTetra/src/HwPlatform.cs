@@ -8,5 +8,6 @@ namespace Pritatro.Common.Communication.TetraUtility
         UNKNOWN = 0,
         LEGACY = 1,     //PATRIOT & OMAP etc
         GEMSTONE = 2,   //G1.1
+        Unknown = UNKNOWN,
     }
 }

@@ -17,6 +17,7 @@ namespace Pritatro.Common.Communication.TetraUtility
         BigEndian = 3,
         UnInitialized = 4,
         UnknowType = 5,
+        Unknown = UnknowType,
     }
 
     #region FDI Version
@@ -87,7 +88,8 @@ namespace Pritatro.Common.Communication.TetraUtility
     {
         ControlHead = 0, 
         Transceiver, 
-        UnKnown
+        UnKnown,
+        unknown = UnKnown
     };
 
     #region Public Structs

@@ -21,6 +21,7 @@ namespace RadioStandIn
 
         public void Start()
         {
+            services.Add(new UdpAnnouncement(Settings));
         }
 
         public void Dispose()
