@@ -326,7 +326,7 @@ namespace Pritatro.Common.Communication.IshHandler
             {
                 // Partitions are reorganised one at a time in list order, and the loop stops at
                 // the first failure.
-                RcmpIshReorgControl message = new RcmpIshReorgControl(partitionList[i], (byte)RcmpIshReorgControl.Command.Reorg);
+                RcmpIshReorgControl message = new RcmpIshReorgControl(partitionList[i], (byte)RcmpIshReorgControl.Actions.Normal);
                 m_RcmpWrapper.SendAndReceiveMessage(message);
                 if (message.ReplyResult != RcmpReplyResult.Ok)
                 {

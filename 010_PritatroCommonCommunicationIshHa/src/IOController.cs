@@ -65,7 +65,7 @@ namespace Pritatro.Common.Communication.IshHandler
             // uint.MaxValue is sent as the size because the size is not yet known. The real size
             // is taken from the reply and used to drive the read.
             uint fileSize = uint.MaxValue;
-            XcmpFileAccess rcmpFileRead = new XcmpFileAccess(filePartition, (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_READ_FILE, 0, 0, fileSize,
+            XcmpFileAccess rcmpFileRead = new XcmpFileAccess(filePartition, (byte)XcmpFileAccess.TransferType.Read, 0, 0, fileSize,
                 (ushort)(filePath.Length), filePath);
             m_RcmpWrapper.SendAndReceiveMessage(rcmpFileRead);
 
@@ -106,7 +106,7 @@ namespace Pritatro.Common.Communication.IshHandler
             }
 
             ushort filePartition = FilePartition;
-            byte typeCmd = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_CREATE_WRITE;
+            byte typeCmd = (byte)XcmpFileAccess.TransferType.Write;
             uint commandOptionFlag = (uint)XcmpFileAccess.CreateWriteOptionFlag.FILE_ACCESS_CREATE_WRITE;
             string filePathName = FileName;
             ushort filePathSize = (ushort)filePathName.Length;
@@ -116,7 +116,7 @@ namespace Pritatro.Common.Communication.IshHandler
             // maybe a folder.
             if (0 == fileSize)
             {
-                typeCmd = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_CREATE;
+                typeCmd = (byte)XcmpFileAccess.TransferType.CreateFile;
             }
 
             XcmpFileAccess rcmpFileWrite = new XcmpFileAccess(filePartition, typeCmd, commandOptionFlag, fileOffset,
@@ -159,7 +159,7 @@ namespace Pritatro.Common.Communication.IshHandler
             }
 
             ushort filePartition = FilePartition;
-            byte typeCmd = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_CREATE;
+            byte typeCmd = (byte)XcmpFileAccess.TransferType.CreateFile;
             uint commandOptionFlag = 0;
             string filePathName = FileName;
             ushort filePathSize = (ushort)filePathName.Length;
@@ -189,7 +189,7 @@ namespace Pritatro.Common.Communication.IshHandler
             }
 
             ushort filePartition = FilePartition;
-            byte fileDeleteCmd = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_DELETE_FILE; //Delete File CMD
+            byte fileDeleteCmd = (byte)XcmpFileAccess.TransferType.Erase; //Delete File CMD
             uint fileOffset = 0;
             string filePathName = FileName;
             ushort filePathSize = (ushort)filePathName.Length;
@@ -198,7 +198,7 @@ namespace Pritatro.Common.Communication.IshHandler
             // The path is checked with GET_FILE_SYSTEM_INFO first. If that query fails, for
             // example because the file is absent, the method returns without error and sends no
             // delete.
-            XcmpFileAccess rcmpFileDeleteUsingGetFileSystemInfo = new XcmpFileAccess(filePartition, (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_GET_FILE_SYSTEM_INFO,
+            XcmpFileAccess rcmpFileDeleteUsingGetFileSystemInfo = new XcmpFileAccess(filePartition, (byte)XcmpFileAccess.TransferType.ReadFileLength,
              fileOffset, 0, 0, filePathSize, filePathName);
             m_RcmpWrapper.SendAndReceiveMessage(rcmpFileDeleteUsingGetFileSystemInfo);
             if (rcmpFileDeleteUsingGetFileSystemInfo.ReplyResult == RcmpReplyResult.Success)
@@ -229,7 +229,7 @@ namespace Pritatro.Common.Communication.IshHandler
 
             // The FTL write is opened first, and the data follows in packets of type Ftl once the
             // radio accepts it. The Start_ID and End_ID range is passed through as given.
-            XcmpFtlAccess ftlOp = new XcmpFtlAccess((byte)XcmpFtlAccess.FtlAccessTypeCmd.FTL_WRITE, Partition_ID, OptionFlag,
+            XcmpFtlAccess ftlOp = new XcmpFtlAccess((byte)XcmpFtlAccess.TransferType.Write, Partition_ID, OptionFlag,
                 Start_ID, End_ID);
             m_RcmpWrapper.SendAndReceiveMessage(ftlOp);
             double subProgressRate = 1D;
@@ -262,7 +262,7 @@ namespace Pritatro.Common.Communication.IshHandler
             }
 
             // Same sequence as FtlWrite, but for a NAND partition with data type Nand.
-            XcmpNandAccess nandOp = new XcmpNandAccess((byte)XcmpNandAccess.NandAccessTypeCmd.NAND_WRITE, Partition_ID, OptionFlag,
+            XcmpNandAccess nandOp = new XcmpNandAccess((byte)XcmpNandAccess.TransferType.Write, Partition_ID, OptionFlag,
                 Start_ID, End_ID);
             m_RcmpWrapper.SendAndReceiveMessage(nandOp);
             double subProgressRate = 1D;
@@ -286,7 +286,7 @@ namespace Pritatro.Common.Communication.IshHandler
         /// </summary>
         public void NandDelete(ushort Partition_ID, uint OptionFlag, uint Start_ID, uint End_ID, IProgressIndicator progressIndicator = null)
         {
-            XcmpNandAccess nandOp = new XcmpNandAccess((byte)XcmpNandAccess.NandAccessTypeCmd.NAND_DELETE, Partition_ID, OptionFlag,
+            XcmpNandAccess nandOp = new XcmpNandAccess((byte)XcmpNandAccess.TransferType.Erase, Partition_ID, OptionFlag,
                 Start_ID, End_ID);
             m_RcmpWrapper.SendAndReceiveMessage(nandOp);
 
@@ -413,7 +413,7 @@ namespace Pritatro.Common.Communication.IshHandler
             }
 
             ushort partitionID = PartitionID;
-            byte cmdType = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_GET_FILE_SYSTEM_INFO;
+            byte cmdType = (byte)XcmpFileAccess.TransferType.ReadFileLength;
             uint commandOptionFlag = 0;
             uint fileOffset = 0;
             uint fileSize = uint.MaxValue;
@@ -446,7 +446,7 @@ namespace Pritatro.Common.Communication.IshHandler
             {
                 throw new GeneralError.GeneralException(GeneralError.GeneralErrorCode.NullParameter);
             }
-            byte cmdType = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_READ_DIR;
+            byte cmdType = (byte)XcmpFileAccess.TransferType.ReadFileList;
             uint commandOptionFlag = 0;
             uint fileOffset = 0;
             const uint fileSize = uint.MaxValue;
@@ -490,7 +490,7 @@ namespace Pritatro.Common.Communication.IshHandler
             }
 
             ushort partitionID = PartitionID;
-            byte cmdType = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_DELETE_FILE;
+            byte cmdType = (byte)XcmpFileAccess.TransferType.Erase;
             uint commandOptionFlag = 0;
             uint fileOffset = 0;
             // uint.MaxValue is sent as the size because the size of each target is unknown.
@@ -523,7 +523,7 @@ namespace Pritatro.Common.Communication.IshHandler
             }
 
             ushort partitionID = PartitionID;
-            byte cmdType = (byte)XcmpFileAccess.FileAccessTypeCmd.FILE_ACCESS_GET_REMAINING_SPACE;
+            byte cmdType = (byte)XcmpFileAccess.TransferType.GetFreeSpace;
             uint commandOptionFlag = 0;
             uint fileOffset = 0;
             uint fileSize = uint.MaxValue;
@@ -722,7 +722,7 @@ namespace Pritatro.Common.Communication.IshHandler
             try
             {
                 // The status is cast to ushort and then widened to uint for the request field.
-                XcmpComponentSession rcmpComponentSession = new XcmpComponentSession((ushort)XcmpComponentSession.ComponentUpdateActions.REPORT_PROGRAMMING_STATUS, sessionID, (uint)(ushort)status);
+                XcmpComponentSession rcmpComponentSession = new XcmpComponentSession((ushort)XcmpComponentSession.Actions.ProgrammingIndicator, sessionID, (uint)(ushort)status);
 
                 m_RcmpWrapper.SendAndReceiveMessage(rcmpComponentSession);
 
@@ -929,7 +929,7 @@ namespace Pritatro.Common.Communication.IshHandler
         /// <returns>the radio model number.</returns>
         public string QueryRadioModelNumber()
         {
-            RcmpReadWriteModelNumber rcmpReadModelNumber = new RcmpReadWriteModelNumber((byte)XcmpModelNumber.XcmpModelRead.ReadModelName, (string)null);
+            RcmpReadWriteModelNumber rcmpReadModelNumber = new RcmpReadWriteModelNumber((byte)ReadWriteOperationType.READ, (string)null);
             m_RcmpWrapper.SendAndReceiveMessage(rcmpReadModelNumber);
 
             if (rcmpReadModelNumber.ReplyResult != RcmpReplyResult.Success)
@@ -2409,7 +2409,7 @@ namespace Pritatro.Common.Communication.IshHandler
         /// <param name="datecode"></param>
         public void UpdateDateCode(byte[] datecode, ushort source)
         {
-            RcmpDatecode datecodeRadio = new RcmpDatecode((byte)XcmpDatecode.RadioDatecodeWriteType.RK, datecode, source);
+            RcmpDatecode datecodeRadio = new RcmpDatecode((byte)RCMP_DATECODE_OPERATION.RCMP_DATECODE_OPERATION_WRITE, datecode, source);
             m_RcmpWrapper.SendAndReceiveMessage(datecodeRadio);
             if (datecodeRadio.ReplyResult != RcmpReplyResult.Success)
             {
@@ -3046,7 +3046,7 @@ namespace Pritatro.Common.Communication.IshHandler
         /// </summary>
         public void CommitOtapSession(ushort currentSessionID)
         {
-            XcmpComponentSession rcmpComponentSession = new XcmpComponentSession((ushort)XcmpComponentSession.ComponentUpdateActions.CommitProgrammingSession,
+            XcmpComponentSession rcmpComponentSession = new XcmpComponentSession((ushort)XcmpComponentSession.Actions.Deploy,
                 currentSessionID);
             m_RcmpWrapper.SendAndReceiveMessage(rcmpComponentSession);
             if (rcmpComponentSession.ReplyResult != RcmpReplyResult.Success)
@@ -3065,7 +3065,7 @@ namespace Pritatro.Common.Communication.IshHandler
         /// </summary>
         public void CommitWiFiSession(ushort currentSessionID)
         {
-            XcmpComponentSession rcmpComponentSession = new XcmpComponentSession((ushort)XcmpComponentSession.ComponentUpdateActions.CommitProgrammingSession,
+            XcmpComponentSession rcmpComponentSession = new XcmpComponentSession((ushort)XcmpComponentSession.Actions.Deploy,
                 currentSessionID);
             // A commit over Wi-Fi may take long, so the reply is awaited for up to 120 seconds.
             // CommitOtapSession keeps the default timeout.

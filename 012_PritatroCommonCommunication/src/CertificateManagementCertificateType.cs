@@ -18,6 +18,9 @@ namespace Pritatro.Common.Communication
         BackupPtt = 0x06,
         PayloadProtector = 0x07,
         BasebandProcessorAuthKey = 0x81,
-        AllCertificate = 0xFF
+        AllCertificate = 0xFF,
+
+        // Other spellings used by the callers
+        DeviceCertificate = BaseCertificate,
     }
 }

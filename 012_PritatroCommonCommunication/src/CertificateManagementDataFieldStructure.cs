@@ -13,6 +13,11 @@ namespace Pritatro.Common.Communication
         PlatformPublicKeyInfo = 0x02,
         Index = 0x03,
         PlatformKeyRegistrationStatus = 0x04,
-        RadioCMFESN = 0x05
+        RadioCMFESN = 0x05,
+        CertificateName = 0x06,
+
+        // Other spellings used by the callers
+        Empty = NoFunction,
+        NumericSerialNumber = RadioCMFESN,
     }
 }

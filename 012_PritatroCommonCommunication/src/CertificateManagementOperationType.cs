@@ -17,6 +17,11 @@ namespace Pritatro.Common.Communication
         EraseCertificateCN = 0x08,
         GetCertificateStatus = 0x80,
         GetPlatformPublicKeyInfo = 0x81,
-        ReadCMFESN = 0x82
+        ReadCMFESN = 0x82,
+
+        // Other spellings used by the callers
+        Enroll = Enrollment,
+        Read = ReadCMFESN,
+        Erase = EraseCertificateCN,
     }
 }

@@ -6,7 +6,7 @@ namespace Pritatro.Common.Communication
     public enum ConnectFunction : byte
     {
         /// <summary>
-        /// 0x0B and 0x0D–0x14 are not named. The values are wire bytes, so they must not be
+        /// 0x0D–0x14 are not named. The values are wire bytes, so they must not be
         /// renumbered.
         /// </summary>
         CANConnectivityTest = 0x01,
@@ -20,6 +20,7 @@ namespace Pritatro.Common.Communication
         FactoryControlHeadConnectivityTest = 0x09,
         GPSBISTPatchDownload = 0x0A,
         MarvellICTestMode = 0x0C,
-        WiFiConnectivityTest = 0x15
+        WiFiConnectivityTest = 0x15,
+        SetUpDFAS = 0x0B,
     }
 }

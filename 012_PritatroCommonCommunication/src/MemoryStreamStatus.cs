@@ -12,6 +12,13 @@ namespace Pritatro.Common.Communication
         Transfer_failed = 0x01,
         Flash_failed = 0x02,
         Transfer_in_progress = 0x03,
-        Flash_in_progress = 0x04
+        Flash_in_progress = 0x04,
+        STATUS_OUT_OF_RANGE = 0x05,
+        STATUS_MALLOC_ERR = 0x06,
+
+        // Other spellings used by the callers
+        STATUS_SUCCESS = Success,
+        STATUS_WRITE = Transfer_in_progress,
+        STATUS_FLASH_WRITE = Flash_in_progress,
     }
 }

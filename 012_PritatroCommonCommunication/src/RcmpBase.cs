@@ -22,6 +22,12 @@ namespace Pritatro.Common.Communication
         public static ushort RcmpReplyOpcodeFlag { get { return 0x8000; } }
 
         /// <summary>
+        /// The opcode flag of the replies to the security commands (radio key, unlock): the
+        /// response flag with the fatal bit 0x4000 set.
+        /// </summary>
+        public static ushort RcmpFatalReplyOpcodeFlag { get { return 0xC000; } }
+
+        /// <summary>
         /// CheckReplyHeader first checks the reply buffer the expectation of validity
         /// It then get the response header and compare with the expected
         /// header. If it is the same, it returns the reply result code.

@@ -25,11 +25,18 @@ namespace Pritatro.Common.Communication
         OBBootAppUpdate = 0x0E,
         COBootAppUpdate = 0x0F,
         CommitUpdate = 0x10,
-        /// <summary>
-        /// 0x11 and 0x13 are not named.
-        /// </summary>
+        StartImageTransferOperation = 0x11,
         OverwriteActivePartition = 0x12,
+        ImageWriteComplete = 0x13,
         GetDownloadProgress = 0x14,
-        SetDownloadTGVersion = 0x15
+        SetDownloadTGVersion = 0x15,
+        AckRemoteUpdate = 0x16,
+        GoingForground = 0x17,
+        ResetDspPassword = 0x18,
+
+        // Other spellings used by the callers
+        WriteDowmloadingFWVersion = SetDownloadTGVersion,
+        RP_COMPRESSION_FLAG = SetDecomp,
+        RP_SYMMETRY_STAGE_SWITCH = CommitUpdate,
     }
 }

@@ -59,7 +59,11 @@ namespace Pritatro.Common.Communication
             /// <summary>
             /// Broadcast request that the Modern Installer download continue
             /// </summary>
-            Transfer_in_progress = 0x02
+            Transfer_in_progress = 0x02,
+
+            // Other spellings used by the callers
+            SUCCESS = Success,
+            IN_PROGRESS = Transfer_in_progress,
         };
     }
 }

@@ -42,7 +42,11 @@ namespace Pritatro.Common.Communication
             /// <summary>
             /// File compressed in gzip format
             /// </summary> 
-            CompressFile = 0x5
+            CompressFile = 0x5,
+
+            // Other spellings used by the callers
+            Ftl = FTL,
+            CompressedFile = CompressFile,
         };
 
         private byte m_dataType;

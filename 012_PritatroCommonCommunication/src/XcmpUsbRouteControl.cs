@@ -17,7 +17,10 @@ namespace Pritatro.Common.Communication
 
         SetApplicationProcessorRoutePlusEdlMode = 0x11,
 
-        SetApplicationProcessorRoutePlusFastbootMode = 0x12
+        SetApplicationProcessorRoutePlusFastbootMode = 0x12,
+
+        // Other spellings used by the callers
+        SetRouteToAp = SetApplicationProcessorRoute,
     }
 
     /// <summary>

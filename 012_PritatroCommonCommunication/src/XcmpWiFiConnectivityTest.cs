@@ -11,7 +11,7 @@ namespace Pritatro.Common.Communication
         /// </summary>
         /// <param name="data"></param>
         public XcmpWiFiConnectivityTest(byte[] data)
-            : base(ConnectFunction.WIFI, (ushort)data.Length, data)
+            : base(global::Pritatro.Common.Communication.ConnectFunction.WiFiConnectivityTest, (ushort)data.Length, data)
         {
         }
     }

@@ -12,6 +12,9 @@ namespace Pritatro.Common.Communication.Rcmp
         QueryStatus = 0x01,
         CommitToFlash = 0x02,
         CommitToControllerFPGA = 0x03,
-        CommitToWirelineFPGA = 0x04
+        CommitToWirelineFPGA = 0x04,
+
+        // Other spellings used by the callers
+        Commit = CommitToFlash,
     }
 }

@@ -10,6 +10,11 @@ namespace Pritatro.Common.Communication.Rcmp
         /// </summary>
         None = 0x00,
         Read = 0x01,
-        Write = 0x02
+        Write = 0x02,
+
+        // Other spellings used by the callers
+        ReadOperation = Read,
+        WriteOperation = Write,
+        QueryCodeplugAttribute = Read,
     }
 }

@@ -14,6 +14,11 @@ namespace Pritatro.Common.Communication.Rcmp
         RegionalInformation = 0x03,
         OEMManufacturerID = 0x04,
         RadioSecurityInfomation = 0x07,
-        CertificateSupportedID = 0x09
+        CertificateSupportedID = 0x09,
+
+        // Other spellings used by the callers
+        AvailableMemory = TotalAllowableMemory,
+        Regional = RegionalInformation,
+        SecurityCapability = CertificateSupportedID,
     }
 }

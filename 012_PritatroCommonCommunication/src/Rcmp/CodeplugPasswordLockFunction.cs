@@ -12,6 +12,10 @@ namespace Pritatro.Common.Communication.Rcmp
         VerifyPassword = 0x01,
         PairDevice = 0x02,
         UnpairDevice = 0x03,
-        VerifyPair = 0x04
+        VerifyPair = 0x04,
+
+        // Other spellings used by the callers
+        RequestPasswordStatus = RequestStatus,
+        SendLocalPasswordValidation = VerifyPassword,
     }
 }

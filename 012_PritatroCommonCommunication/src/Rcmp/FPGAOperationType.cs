@@ -13,6 +13,11 @@ namespace Pritatro.Common.Communication.Rcmp
         /// </summary>
         Reconfigure = 0x00,
         Erase = 0x20,
-        EraseStatus = 0x40
+        EraseStatus = 0x40,
+        ReleaseReset = 0x10,
+        ResetFPGA = 0x80,
+
+        // Other spellings used by the callers
+        OperationSuccessfulRequest = EraseStatus,
     }
 }

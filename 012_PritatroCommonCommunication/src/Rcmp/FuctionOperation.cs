@@ -10,6 +10,11 @@ namespace Pritatro.Common.Communication.Rcmp
         /// </summary>
         ReadCertID = 0x00,
         setIpandPort = 0x01,
-        ReadIpandPort = 0x02
+        ReadIpandPort = 0x02,
+
+        // Other spellings used by the callers
+        ReadTlsSecureConnectCertificate = ReadCertID,
+        PerformSecureConnectFunctions = ReadCertID,
+        RequestRadioIpAndPort = ReadIpandPort,
     }
 }

@@ -9,6 +9,10 @@ namespace Pritatro.Common.Communication.Rcmp
         /// Unlike the byte enums here, this is an int and counts from 0.
         /// </summary>
         PORT1 = 0,
-        PORT2 = 1
+        PORT2 = 1,
+
+        // Other spellings used by the callers
+        Port1 = PORT1,
+        Port2 = PORT2,
     }
 }

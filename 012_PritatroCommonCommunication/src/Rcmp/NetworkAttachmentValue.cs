@@ -14,6 +14,10 @@ namespace Pritatro.Common.Communication.Rcmp
         ThreeG = 0x03,
         FourG = 0x04,
         WiFi = 0x05,
-        LMR = 0xFF
+        LMR = 0xFF,
+        Wired = 0x06,
+
+        // Other spellings used by the callers
+        Wifi = WiFi,
     }
 }

@@ -41,6 +41,18 @@ namespace Pritatro.Common.Communication.Rcmp
         DefaultGatewayNetworkAttachment = 0x4E,
         SMADate = 0x50,
         WarrantyDate = 0x51,
-        NTPSyncStatus = 0x54
+        NTPSyncStatus = 0x54,
+
+        // Other spellings used by the callers
+        BatteryLow = LowBattery,
+        RadioLowBattery = LowBattery,
+        FPGAControllerStatus = AlternativeImageStatusOfBanditControllerFPGA,
+        FPGAWirelineStatus = AlternativeImageStatusOfBanditWirelineFPGA,
+        WirelineAvailable = BanditWirelineBoardAvailable,
+        NTPConfigurationStatus = NTPSyncStatus,
+        RadioStatusPatchType = DefaultGatewayNetworkAttachment,
+        RadioStatusPhysicalSerialNumber = PhysicalSerialNumber,
+        RadioStatusSMADate = SMADate,
+        RadioStatusWarrantyDate = WarrantyDate,
     }
 }

@@ -20,6 +20,15 @@ namespace Pritatro.Common.Communication.Rcmp
         public const ushort CommandOpcode = (ushort)0x010f;
         public const ushort ReplyOpcode = (ushort)(CommandOpcode | 0x8000);
 
+        /// <summary>
+        /// Action sets of the generic sessions: open one that builds from the original codeplug
+        /// or one that also creates an archive, and load (deploy) the pending one at the close.
+        /// </summary>
+        public const ushort GENERIC_SCOPE_BUILDING_FROM_ORIGINAL = (ushort)Actions.StartSession;
+        public const ushort GENERIC_SCOPE_ARCHIVE_SESSION = (ushort)(Actions.StartSession | Actions.CreateArchive);
+        public const ushort LOAD_PENDING_SESSION = (ushort)(Actions.Reset | Actions.Deploy);
+        public const ushort LOAD_PENDING_ARCHIVE_SESSION = (ushort)(Actions.Reset | Actions.Deploy | Actions.CreateArchive);
+
         [Flags]
         public enum Actions : ushort
         {
@@ -236,7 +245,10 @@ namespace Pritatro.Common.Communication.Rcmp
             EncryptionKey = 0x0010,
             CurrentConfig = 0x0011,
             PossibleConfig = 0x0012,
-            Pictures = 0x0013
+            Pictures = 0x0013,
+
+            // Other spellings used by the callers
+            Codeplug = IshCodeplug,
         };
 
         /// <summary>
@@ -273,6 +285,13 @@ namespace Pritatro.Common.Communication.Rcmp
             /// Read out component difference configuration data since last read
             /// </summary>
             ReadDifferentialData = 0x05,
+
+            // Other spellings used by the callers
+            Item = ReadComponentData,
+            TypeDiscovery = GetTypeChanges,
+            IdDiscovery = GetItemChanges,
+            DifferentialItem = ReadDifferentialData,
+            ComponentLevelVersion = GetVersion,
         }
         /// <summary>
         /// Listing mode indicator
@@ -314,7 +333,12 @@ namespace Pritatro.Common.Communication.Rcmp
             /// <summary>
             /// List of ISH partition
             /// </summary>
-            ListofIshPartitions = 0x04
+            ListofIshPartitions = 0x04,
+
+            // Other spellings used by the callers
+            Partition = ListofIshPartitions,
+            TypeType = ListofIshTypes,
+            TypeIdPair = ListofIshTypeIds,
         }
 
         /// <summary>

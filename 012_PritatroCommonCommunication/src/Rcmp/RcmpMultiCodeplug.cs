@@ -1,10 +1,8 @@
-using Pritatro.Common.CommunicationUtility;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using static Pritatro.Common.Communication.RcmpCommon;
-using static Pritatro.Common.CommunicationUtility.CommonUtility;
 
 namespace Pritatro.Common.Communication.Rcmp
 {
@@ -67,7 +65,17 @@ namespace Pritatro.Common.Communication.Rcmp
         /// <summary>
         /// Gets all the codeplug alias tags from the active codeplug’s list in binary form (searchable by tag to size value). The aliases are assigned by the vendor or dealer. 
         /// </summary>
-        GetCodeplugAliases = 0x19
+        GetCodeplugAliases = 0x19,
+
+        // Other spellings used by the callers
+        GetActiveCodeplugSelection = GetActiveCodeplugNumber,
+        SetActiveCodeplugSelection = SwitchCodeplug,
+        SetCodeplug = CreateCodeplug,
+        GetCodeplugNameList = GetCodeplugName,
+        GetFirmwareCompatibleCodeplugList = GetFirmwareCompatibleCodeplugNames,
+        GetCodeplugAliasList = GetCodeplugAliases,
+        GetCodeplugLanguagePack = GetLanguage,
+        GetCodeplugFeatureDescriptorBlock = GetFeatureDescriptorBlock,
     }
     /// <summary>
     /// Provides the ability to perform codeplug management from the current codeplugs stored on the radio. This allows the user to create, delete, and switch codeplugs 
@@ -418,7 +426,7 @@ namespace Pritatro.Common.Communication.Rcmp
 
             // On an error reply _rawReply stays null, so every getter returns its empty or default
             // value.
-            if (ReplyResult != ErrorCode.NoError)
+            if (ReplyResult != RcmpReplyResult.NoError)
             {
                 return;
             }

@@ -66,7 +66,7 @@ namespace Pritatro.Common.Communication.Rcmp
         {
             ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpCommon.RcmpReplyOpcodeFlag));
             
-            if (ReplyResult == Pritatro.GeneralError.GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 object[] result = new object[] { RcmpCommon.byteObj, RcmpCommon.byteObj, RcmpCommon.byteObj, RcmpCommon.byteArrayObj };
                 RcmpCommon.DecodeBytes(replyBuffer, offset + RcmpCommon.RcmpBasicReplyHeaderSize, length - RcmpCommon.RcmpBasicReplyHeaderSize, result);

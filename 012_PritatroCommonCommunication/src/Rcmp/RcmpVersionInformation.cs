@@ -110,7 +110,7 @@ namespace Pritatro.Common.Communication.Rcmp
                     return true;
                 return false;
             }
-            throw new Pritatro.GeneralError.GeneralException(Pritatro.GeneralError.GeneralErrorCode.InvalidParameters);            
+            throw new GeneralError.GeneralException(GeneralError.GeneralErrorCode.InvalidParameters);            
         }
 
         #region RcmpBaseMessage Member
@@ -133,7 +133,7 @@ namespace Pritatro.Common.Communication.Rcmp
             // The reply opcode is the request opcode with the reply flag set; on any other result
             // the earlier reply fields are kept.
             ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpCommon.RcmpReplyOpcodeFlag));
-            if (ReplyResult == Pritatro.GeneralError.GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 // Everything after the basic header is payload, so length must include the header;
                 // a length below the header size fails here.
@@ -181,7 +181,7 @@ namespace Pritatro.Common.Communication.Rcmp
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
             ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpCommon.RcmpReplyOpcodeFlag));
-            if (ReplyResult == Pritatro.GeneralError.GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 //decode m_rawReply
                 m_rawReply = replyBuffer.Skip(offset + RcmpCommon.RcmpBasicReplyHeaderSize)
@@ -189,7 +189,7 @@ namespace Pritatro.Common.Communication.Rcmp
                    .ToArray();
                                 
                 // Byte 0 is the low byte on any host: 0x34 0x12 gives 0x1234.
-                this.m_VersionInformation = BitConverter.ToUInt16(BitConverter.IsLittleEndian ? m_rawReply : m_rawReply.Reverse().ToArray(), 0);
+                this.m_VersionInformation = BitConverter.ToUInt16(BitConverter.IsLittleEndian ? m_rawReply : Enumerable.Reverse(m_rawReply).ToArray(), 0);
             }
         }
     }
@@ -226,7 +226,7 @@ namespace Pritatro.Common.Communication.Rcmp
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
             ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpCommon.RcmpReplyOpcodeFlag));
-            if (ReplyResult == Pritatro.GeneralError.GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 //decode m_rawReply
                 m_rawReply = replyBuffer.Skip(offset + RcmpCommon.RcmpBasicReplyHeaderSize)
@@ -236,7 +236,7 @@ namespace Pritatro.Common.Communication.Rcmp
                 // Reversing the whole payload on little-endian hosts only gives the first two
                 // bytes when the payload is exactly two bytes long; with more, the last two are
                 // read. For 0x12 0x34 the result is 0x1234.
-                this.m_VersionInformation = BitConverter.ToUInt16(BitConverter.IsLittleEndian ? m_rawReply.Reverse().ToArray() : m_rawReply, 0);
+                this.m_VersionInformation = BitConverter.ToUInt16(BitConverter.IsLittleEndian ? Enumerable.Reverse(m_rawReply).ToArray() : m_rawReply, 0);
             }
         }
     }

@@ -11,6 +11,11 @@ namespace Pritatro.Common.Communication.Rcmp
         SingleLanguagePack = 0x00,
         AllLanguagePack = 0x01,
         DefaultLanguagePack = 0x02,
-        AllTTSLanguagePack = 0x03
+        AllTTSLanguagePack = 0x03,
+
+        // Other spellings used by the callers
+        SpecificLanguagePack = SingleLanguagePack,
+        LTO = AllLanguagePack,
+        TTSLTO = AllTTSLanguagePack,
     }
 }

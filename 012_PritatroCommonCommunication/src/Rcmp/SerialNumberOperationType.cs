@@ -20,6 +20,18 @@ namespace Pritatro.Common.Communication.Rcmp
         ReadOptionBoardSerialNumber = 0x08,
         WriteOptionBoardSerialNumber = 0x09,
         ReadWiFiMACAddress = 0x0A,
-        WriteWiFiMACAddress = 0x0B
+        WriteWiFiMACAddress = 0x0B,
+
+        // Other spellings used by the callers
+        ReadDeviceSerialNumber = ReadRadioSerialNumber,
+        WriteDeviceSerialNumber = WriteRadioSerialNumber,
+        QueryCpsSerialNumber = ReadRadioSerialNumber,
+        SerialQuickId = ReadRadioSerialNumber,
+        QueryCustomerSerialNumber = ReadESN,
+        SerialESNText = ReadESN,
+        ReadProductionSerialNumber = ReadProductSerialNumber,
+        WriteProductionSerialNumber = WriteProductSerialNumber,
+        ReadRepeaterMacAddress = ReadMACAddress,
+        WriteMacAddress = WriteMACAddress,
     }
 }

@@ -36,7 +36,7 @@ namespace Pritatro.Common.Communication.Rcmp
                 {
                     return RcmpCommon.DecodeBytesToUInt32(attributeData, 0);
                 }
-                throw new Pritatro.GeneralError.GeneralException(Pritatro.GeneralError.GeneralErrorCode.InvalidParameters);
+                throw new GeneralError.GeneralException(GeneralError.GeneralErrorCode.InvalidParameters);
              }
         }
 
@@ -48,7 +48,7 @@ namespace Pritatro.Common.Communication.Rcmp
                 {
                     return RcmpCommon.DecodeBytesToUInt16(attributeData, 0);
                 }
-                throw new Pritatro.GeneralError.GeneralException(Pritatro.GeneralError.GeneralErrorCode.InvalidParameters);
+                throw new GeneralError.GeneralException(GeneralError.GeneralErrorCode.InvalidParameters);
             }
         }
 
@@ -115,7 +115,7 @@ namespace Pritatro.Common.Communication.Rcmp
             int end = Math.Min(offset + length, replyBuffer.Length);
             offset += RcmpCommon.RcmpBasicReplyHeaderSize;
 
-            if (ReplyResult == GeneralError.GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 operation = (CodeplugAttributeOperation)replyBuffer[offset];
                 offset += 1;

@@ -20,6 +20,15 @@ namespace Pritatro.Common.Communication.Rcmp
             GetFreeSpace
         }
 
+        /// <summary>
+        /// Option flags of a write: FILE_ACCESS_CREATE_WRITE creates the file when it does not
+        /// exist yet.
+        /// </summary>
+        public enum CreateWriteOptionFlag : uint
+        {
+            FILE_ACCESS_CREATE_WRITE = 0x00000001
+        }
+
         private byte m_xferType;
         private ushort m_partID;
         private uint m_optflg;
@@ -69,7 +78,7 @@ namespace Pritatro.Common.Communication.Rcmp
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
             ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpCommon.RcmpReplyOpcodeFlag));
-            if (ReplyResult == GeneralError.GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 // The fixed reply fields run to offset + 19 and are read big-endian; the path is
                 // only taken when it fits in both the length and the buffer.

@@ -48,7 +48,11 @@ namespace Pritatro.Common.Communication.Rcmp
             /// <summary>
             /// Represents the expansion board module (WIFI, Bluetooth)
             /// </summary>
-            ExpansionBoard = 0x06
+            ExpansionBoard = 0x06,
+
+            // Other spellings used by the callers
+            Ethernet = Modem,
+            Bluetooth = ExpansionBoard,
         }
 
         /// <summary>
@@ -76,7 +80,10 @@ namespace Pritatro.Common.Communication.Rcmp
             /// <summary>
             /// Unlock module information
             /// </summary>
-            UnLock = 0x03
+            UnLock = 0x03,
+
+            // Other spellings used by the callers
+            ExecuteOperationTypeWrite = Read,
         }
 
         /// <summary>
@@ -144,7 +151,10 @@ namespace Pritatro.Common.Communication.Rcmp
             /// <summary>
             /// Vendor build location
             /// </summary>
-            VendorBuildLocation = 0x0B
+            VendorBuildLocation = 0x0B,
+
+            // Other spellings used by the callers
+            MacAddressForEth = MACAddress,
         }
 
         private readonly byte m_function;

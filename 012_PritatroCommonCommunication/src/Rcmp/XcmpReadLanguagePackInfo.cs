@@ -52,7 +52,7 @@ namespace Pritatro.Common.Communication.Rcmp
             ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, replyOpcode);
             offset += RcmpCommon.RcmpBasicReplyHeaderSize;
 
-            if (ReplyResult == GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 decodeLanguagePackInfo(replyBuffer, offset, length);
             }

@@ -79,7 +79,7 @@ namespace Pritatro.Common.Communication.Rcmp
             int end = Math.Min(offset + length, replyBuffer.Length);
             offset += RcmpCommon.RcmpBasicReplyHeaderSize;
 
-            if (ReplyResult == GeneralError.GeneralErrorCode.Successful)
+            if (ReplyResult == RcmpReplyResult.Success)
             {
                 operation = (FuctionOperation)replyBuffer[offset];
                 offset += 1;

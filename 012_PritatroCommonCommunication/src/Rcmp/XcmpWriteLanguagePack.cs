@@ -34,7 +34,12 @@ namespace Pritatro.Common.Communication.Rcmp
         /// <summary>
         /// Delete Language Pack
         /// </summary>
-        DeleteLanguagePack = 0x10  /* b00010000 , Delete Language Pack */
+        DeleteLanguagePack = 0x10,  /* b00010000 , Delete Language Pack */
+
+        // Other spellings used by the callers
+        START_ADD_LANGUAGE_PACK = AddLanguagePackStart,
+        ADD_LANGUAGE_PACK_PAYLOAD_UNIT = AddLanguagePackUnit,
+        END_OF_LANGUAGE_PACK = AddLanguagePackEnd,
     }
     
     /// <summary>

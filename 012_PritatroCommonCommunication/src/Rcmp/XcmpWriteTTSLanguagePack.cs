@@ -34,7 +34,12 @@ namespace Pritatro.Common.Communication.Rcmp
         /// <summary>
         /// Delete TTS Language Pack
         /// </summary>
-        DeleteTTSLanguagePack = 0x30 /* b00110000, Delete Language Pack */
+        DeleteTTSLanguagePack = 0x30, /* b00110000, Delete Language Pack */
+
+        // Other spellings used by the callers
+        StartAddTTSLPRequest = AddTTSLanguagePackStart,
+        AddTTSLPPayloadUnitRequest = AddTTSLanguagePackUnit,
+        EndOfAddTTSLPRequest = AddTTSLanguagePackEnd,
     }
 
     /// <summary>
