@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Pritatro.Common.Communication.CommonUtil;
 
 namespace Pritatro.Common.Communication.Security
 {
@@ -34,6 +36,30 @@ namespace Pritatro.Common.Communication.Security
             this.CERTFILE = System.Text.Encoding.ASCII.GetBytes(CertFile);
             this.PUBLICKEY = System.Text.Encoding.ASCII.GetBytes(PublicKey);
             this.CERTPSWD = System.Text.Encoding.ASCII.GetBytes(Pswd); 
+        }
+        /// <summary>
+        /// Certificate form as the pipes call it, with the type from the pipe's AuthenticationType
+        /// (same numbers as AuthenType); a null string is taken as empty.
+        /// </summary>
+        public AuthenticationMaterials(SecurityEndpointMode Mode, AuthenticationType CertType, StreamType StrType, string CertFile, string PublicKey, string Pswd)
+            : this(Mode, (int)CertType, (int)StrType, CertFile ?? string.Empty, PublicKey ?? string.Empty, Pswd ?? string.Empty)
+        {
+        }
+        /// <summary>
+        /// Certificate form with no public key.
+        /// </summary>
+        public AuthenticationMaterials(SecurityEndpointMode Mode, AuthenticationType CertType, string CertFile, string Pswd)
+            : this(Mode, CertType, default(StreamType), CertFile, null, Pswd)
+        {
+        }
+        /// <summary>
+        /// A PSK the TLS layer can use: an identity, and a key of whole hex bytes (as a client
+        /// reads it).
+        /// </summary>
+        public static bool IsPskValid(string identity, string key)
+        {
+            return !string.IsNullOrEmpty(identity) && !string.IsNullOrEmpty(key) && key.Length % 2 == 0
+                && key.All(c => Uri.IsHexDigit(c));
         }
         /// <summary>
         /// PSK form: on a client the key string is parsed from hex, so "0A1B" gives two bytes; on a
@@ -74,31 +100,29 @@ namespace Pritatro.Common.Communication.Security
         public int KEY_LEN { get { return this.KeyLen; } }
         public int KEY_ID_LEN { get { return this.KeyidLen; } }
         /// <summary>
-        /// Shares storage with PSK_VALUE, not with PASSWORD: setting one overwrites the other.
+        /// The certificate's password: the same storage as PASSWORD.
         /// </summary>
         public byte[] CERT_PSWD 
         {
             set 
             {
-                this.KEY = value;
-                this.KeyLen = value.Length;
+                this.CERTPSWD = value;
             }
-            get { return this.KEY; }
+            get { return this.CERTPSWD; }
         }
         /// <summary>
-        /// Shares storage with PSK_ID, not with CERTIFICATE_FILE: setting one overwrites the other.
+        /// The certificate file: the same storage as CERTIFICATE_FILE.
         /// </summary>
         public byte[] CERT_FILE 
         {
             set 
             {
-                this.KEY_ID = value ;
-                this.KeyidLen = value.Length;
+                this.CERTFILE = value ;
             }
-            get { return this.KEY_ID; }
+            get { return this.CERTFILE; }
         }
-        public int CERT_PSWD_LEN { get { return this.KeyLen; } }
-        public int CERT_FILE_LEN { get { return this.KeyidLen; } }
+        public int CERT_PSWD_LEN { get { return this.CERTPSWD == null ? 0 : this.CERTPSWD.Length; } }
+        public int CERT_FILE_LEN { get { return this.CERTFILE == null ? 0 : this.CERTFILE.Length; } }
         public SecurityEndpointMode Mode 
         { 
             get { return this.mode; }
@@ -124,7 +148,7 @@ namespace Pritatro.Common.Communication.Security
             }
         }
         /// <summary>
-        /// Set by the certificate constructor; separate from CERT_FILE.
+        /// Set by the certificate constructor; CERT_FILE reads the same.
         /// </summary>
         public byte[] CERTIFICATE_FILE 
         {
@@ -145,7 +169,7 @@ namespace Pritatro.Common.Communication.Security
             }
         }
         /// <summary>
-        /// Set by the certificate constructor; separate from CERT_PSWD.
+        /// Set by the certificate constructor; CERT_PSWD reads the same.
         /// </summary>
         public byte[] PASSWORD 
         {

@@ -2,8 +2,11 @@ namespace Pritatro.Common.Communication.Security
 {
     /// <summary>
     /// Chooses how the constructor reads the PSK value: hex for CLIENT, raw ASCII for SERVER.
+    /// eClient and endpoint_server are the pipes' spellings.
     /// </summary>
     public enum SecurityEndpointMode
     { CLIENT,
-        SERVER }
+        SERVER,
+        eClient = CLIENT,
+        endpoint_server = SERVER }
 }
