@@ -20,6 +20,16 @@ namespace Pritatro.Common.Communication.Tests.P019_Security
         }
 
         [Fact]
+        public void AValidPskHasAnIdentityAndAKeyOfWholeHexBytes()
+        {
+            Assert.True(AuthenticationMaterials.IsPskValid("APX_ID", "0a1B"));
+            Assert.False(AuthenticationMaterials.IsPskValid("", "0A1B"));
+            Assert.False(AuthenticationMaterials.IsPskValid("APX_ID", null));
+            Assert.False(AuthenticationMaterials.IsPskValid("APX_ID", "0A1"));
+            Assert.False(AuthenticationMaterials.IsPskValid("APX_ID", "0G"));
+        }
+
+        [Fact]
         public void CertificateFormKeepsFileKeyAndPassword()
         {
             var materials = new AuthenticationMaterials(SecurityEndpointMode.CLIENT, (int)AuthenType.Certificate, (int)StreamType.TcpStream, "radio.pfx", "pub", "secret");
