@@ -19,8 +19,19 @@ namespace RadioStandIn
 
         public StandInSettings Settings { get; private set; }
 
+        /// <summary>
+        /// The radio's reliable-UDP side, once started.
+        /// </summary>
+        public RudpService Rudp { get; private set; }
+
         public void Start()
         {
+            var xnl = new XnlRadioPeer(Settings);
+            xnl.Start();
+            services.Add(xnl);
+            Rudp = new RudpService(Settings);
+            services.Add(Rudp);
+            services.Add(new UdpAnnouncement(Settings));
         }
 
         public void Dispose()
