@@ -46,8 +46,9 @@ namespace Pritatro.Common.Communication.CommunicationManager
                     }
                 } while (retry < MaxRetry);
 
-                // Using up the retry budget reports the same error code as an invalid min.
-                if (retry >= MaxRetry)
+                // Using up the retry budget without a free id reports the same error code as an
+                // invalid min.
+                if (sessionIDs.Contains(sessionId) || sessionId == differentSessionID)
                 {
                     throw new CommonCommunicationException(CommonCommunicationErrorCode.InvalidSessionIdRange);
                 }
