@@ -1919,7 +1919,7 @@ namespace Pritatro.Common.Communication.IshHandler
                         AddLanguagePack(LanguagePackControlOperation.ADD_LANGUAGE_PACK_PAYLOAD_UNIT, null, payload, bigEndianForPackID);
                         if (progressIndicator != null)
                         {
-                            progressIndicator.IncreaseProcess(fileProgress * (packetLength / (double)totalLength));
+                            progressIndicator.IncreaseProcess(fileProgress * (packetLength / (double)languagePackBytes.Length));
                         }
 
                         payloadStartIndex += packetLength;
@@ -2123,7 +2123,7 @@ namespace Pritatro.Common.Communication.IshHandler
                         AddTTSLanguagePack(TTSLanguagePackControlOperation.AddTTSLPPayloadUnitRequest, null, payload, bigEndianForPackID);
                         if (progressIndicator != null)
                         {
-                            progressIndicator.IncreaseProcess(fileProgress * (packetLength / (double)totalLength));
+                            progressIndicator.IncreaseProcess(fileProgress * (packetLength / (double)languagePackBytes.Length));
                         }
 
                         payloadStartIndex += packetLength;

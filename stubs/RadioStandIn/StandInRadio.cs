@@ -20,13 +20,20 @@ namespace RadioStandIn
         public StandInSettings Settings { get; private set; }
 
         /// <summary>
+        /// The radio's XCMP side (identity, ISH items, files, packs), answering over XNL once started.
+        /// </summary>
+        public XcmpRadio Xcmp { get; private set; }
+
+        /// <summary>
         /// The radio's reliable-UDP side, once started.
         /// </summary>
         public RudpService Rudp { get; private set; }
 
         public void Start()
         {
+            Xcmp = new XcmpRadio(Settings);
             var xnl = new XnlRadioPeer(Settings);
+            xnl.DataMessageHandler = Xcmp.Answer;
             xnl.Start();
             services.Add(xnl);
             Rudp = new RudpService(Settings);

@@ -109,6 +109,8 @@ namespace RadioStandIn
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
+                    // Each answer goes out at once, not held back for the device's ack of the one before.
+                    client.NoDelay = true;
                     lock (clients)
                     {
                         clients.Add(client);

@@ -32,7 +32,7 @@ namespace Pritatro.Common.Communication.Tests.P018_NetworkLayer
 
         public void OpenPort(int timeout)
         {
-            client = new TcpClient();
+            client = new TcpClient { NoDelay = true };
             client.Connect("127.0.0.1", port);
             stream = client.GetStream();
             IsOpen = true;

@@ -1,3 +1,4 @@
+using System.Linq;
 using CommonCommunicationError;
 using RadioStandIn;
 using Xunit;
@@ -15,12 +16,13 @@ namespace Pritatro.Common.Communication.Tests.P018_NetworkLayer
                 var xnl = new Xnl();
                 xnl.Connect(new LoopbackTcpPipe(radio.Settings.GetInt("xnlPort", 0)));
 
-                byte[] request = { 0x00, 0x0E, 0x01, 0x02 };
+                // A version request (software version); the radio's XCMP side answers it.
+                byte[] request = { 0x00, 0x0F, 0x0B };
                 ushort id = xnl.SendDataMessage(request, request.Length);
                 byte[] reply = xnl.ReceiveDataMessage(2000, id);
                 xnl.Disconnect();
 
-                Assert.Equal(new byte[] { 0x80, 0x0E, 0x01, 0x02 }, reply);
+                Assert.Equal(new byte[] { 0x80, 0x0F, 0x00 }, reply.Take(3));
                 Assert.False(xnl.IsDualBoard());
             }
         }
