@@ -131,7 +131,7 @@ namespace Pritatro.Common.Communication.CommonFile
                 if (alo == (byte)CompressAlogorithem.FastLZ)
                 {
                     uint outputLength = 0;
-                    CompressionWrapper.DataDecompressFastLZ(cmpFg.compressData, output, ref outputLength);
+                    global::Compression.CompressionWrapper.DataDecompressFastLZ(cmpFg.compressData, output, ref outputLength);
                     if (outputLength != cmpFg.uncompressSize)
                     {
                         throw new GeneralException(GeneralErrorCode.DecompressionFailed, CommonFileErrorReasons.Communication_Compression_FASTLZ_Decompress_Failed.ToString());

@@ -1,6 +1,5 @@
 using System;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Utility.Log;
 
 namespace Pritatro.Common.Communication.TetraUtility
 {

@@ -1,7 +1,6 @@
 using System;
 using Pritatro.Common.Communication.CommonUtil;
 using System.Collections.Generic;
-using Pritatro.Common.Utility.Log;
 using System.Text;
 
 namespace Pritatro.Common.Communication.TetraUtility

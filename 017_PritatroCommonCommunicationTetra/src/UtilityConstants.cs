@@ -9,26 +9,39 @@ namespace Pritatro.Common.Communication.TetraUtility
 
     /// <summary>
     /// BigEndian is 3, not 1, and RadioByteOrder must keep the same numbers for the two shared
-    /// names.
+    /// names. The other spellings callers use share the value of the member they name.
     /// </summary>
     public enum ByteOrder
     {
         LittleEndian = 0,
         BigEndian = 3,
+        BIG_ENDIAN = BigEndian,
         UnInitialized = 4,
+        BYTE_ORDER_UNDEFINED = UnInitialized,
+        Undefined = UnInitialized,
         UnknowType = 5,
         Unknown = UnknowType,
+        UNKNOWN = UnknowType,
+        BYTE_ORDER_UNKNOWN = UnknowType,
     }
 
     #region FDI Version
     /// <summary>
-    /// FDI Version enum type.
+    /// FDI Version enum type. The FDI packers know two layouts: TETRAFDIV3 (FDIV3V4, 12-byte unit
+    /// headers) and every other version, which packs as FDIV5 (8-byte unit headers).
+    /// VERSION_1_1 and FDI1_3_9 are the values the sequence managers start from before the
+    /// memory map gives the radio's version.
     /// </summary>
     public enum FDIVersion
     {
         Unknown = 0,
         V2x = 2,
+        TETRAFDIV3 = 3,
+        FDIV3V4 = TETRAFDIV3,
         V5x = 5,
+        FDIV5 = V5x,
+        VERSION_1_1 = 11,
+        FDI1_3_9 = 139,
     }
     #endregion
 
@@ -41,7 +54,10 @@ namespace Pritatro.Common.Communication.TetraUtility
         OMAP,
         RED_CAP,
         FREON,
-        UNKNOWN
+        GEMSTONE,
+        TTWP,
+        UNKNOWN,
+        CPU_TYPE_UNKNOWN = UNKNOWN
     };
 
     public enum S19Type
@@ -63,7 +79,10 @@ namespace Pritatro.Common.Communication.TetraUtility
         DeviceHubNestedTooDeeply = 7,
         DeviceInLegacyHub = 8,
         DeviceEnumerating = 9,
-        DeviceReset = 10
+        DeviceReset = 10,
+        DeviceNoStatus = NoDeviceConnected,
+        UsbDeviceNotConnected = NoDeviceConnected,
+        DeviceDisconnected = NoDeviceConnected
     };
 
     public enum USB_USER_ERROR_CODE
@@ -89,7 +108,8 @@ namespace Pritatro.Common.Communication.TetraUtility
         ControlHead = 0, 
         Transceiver, 
         UnKnown,
-        unknown = UnKnown
+        unknown = UnKnown,
+        NGCH_PORTABLE_DEVICE
     };
 
     #region Public Structs
@@ -178,9 +198,14 @@ namespace Pritatro.Common.Communication.TetraUtility
         /// existing ones.
         /// </summary>
         ReleaseIDNone = 0x00,
+        None = ReleaseIDNone,
         ReleaseIDWithoutFP = 0x01,
         ReleaseIDWithFP = 0x02,
-        ReleaseIDExtension = 0x03
+        ReleaseIDExtension = 0x03,
+        ReleaseIDInvalid = 0x04,
+        TypeFoodfight = 0x05,
+        TypeAdhoc = 0x06,
+        TypeUB = 0x07
     }
     #endregion
                     

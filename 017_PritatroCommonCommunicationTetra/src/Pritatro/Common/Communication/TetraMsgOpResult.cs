@@ -246,6 +246,12 @@ namespace Pritatro.Common.Communication
         /// <summary>
         /// Undefined error
         /// </summary>
-        Undefined
+        Undefined,
+        /// <summary>
+        /// The spellings of success and failure the callers of SBEP messages use
+        /// </summary>
+        Success = SBEP_SUCCESS,
+        OpSuccess = SBEP_SUCCESS,
+        Fail = SBEP_ERROR
     }
 }

@@ -13,6 +13,7 @@ namespace Pritatro.Common.Communication.CommonUtil
     [KnownType(typeof(AstroDeviceInfo))]
     [KnownType(typeof(AmpDeviceInfo))]
     [KnownType(typeof(PBBDeviceInfo))]
+    [KnownType(typeof(TetraDeviceInfo))]
     public class DeviceInfo
     {
         /// <summary>

@@ -1,0 +1,55 @@
+namespace Pritatro.Common.Communication.CommonUtil
+{
+    /// <summary>
+    /// The pack type byte of a flash pack header. Each radio line names the nine types its own
+    /// way (the FP_PCKT_TYPE_, TYPE_, PACK_ and FP_PACK_TYPE_ families); one type has one value in
+    /// all of them, since the same pack classes read the packs of every line. Language, font and
+    /// local language are the optional packs; the other six are mandatory.
+    /// </summary>
+    public enum fp_pack_type_t : byte
+    {
+        FP_PCKT_TYPE_LANGUAGE = 1,
+        TYPE_LPRI = FP_PCKT_TYPE_LANGUAGE,
+        PACK_LANG = FP_PCKT_TYPE_LANGUAGE,
+        FP_PACK_TYPE_LANGUAGE_PACK = FP_PCKT_TYPE_LANGUAGE,
+
+        FP_PCKT_TYPE_FONT = 2,
+        PACK_FONT = FP_PCKT_TYPE_FONT,
+        FP_PACK_TYPE_FONT = FP_PCKT_TYPE_FONT,
+
+        FP_PCKT_TYPE_LOCAL_LANG_PACK = 3,
+        TYPE_LLP = FP_PCKT_TYPE_LOCAL_LANG_PACK,
+        PACK_LOCAL_LANG = FP_PCKT_TYPE_LOCAL_LANG_PACK,
+        FP_PACK_TYPE_LOCAL_LANGUAGE = FP_PCKT_TYPE_LOCAL_LANG_PACK,
+
+        FP_PCKT_TYPE_ADMIN = 4,
+        TYPE_TINI = FP_PCKT_TYPE_ADMIN,
+        PACK_RES_READ_VERIFY = FP_PCKT_TYPE_ADMIN,
+        FP_PACK_TYPE_BOOT_MOBILE = FP_PCKT_TYPE_ADMIN,
+
+        FP_PCKT_TYPE_DEVICE_KEY_CONTENT_UPDATE = 5,
+        TYPE_TPAL = FP_PCKT_TYPE_DEVICE_KEY_CONTENT_UPDATE,
+        PACK_RES_READ = FP_PCKT_TYPE_DEVICE_KEY_CONTENT_UPDATE,
+        FP_PACK_TYPE_BMP_PERIPHERAL_TABLE = FP_PCKT_TYPE_DEVICE_KEY_CONTENT_UPDATE,
+
+        FP_PCKT_TYPE_FIRMWARE = 6,
+        TYPE_TPIC = FP_PCKT_TYPE_FIRMWARE,
+        PACK_RES_WRITE = FP_PCKT_TYPE_FIRMWARE,
+        FP_PACK_TYPE_DATAPIC = FP_PCKT_TYPE_FIRMWARE,
+
+        FP_PCKT_TYPE_BOOTLOADER = 7,
+        TYPE_TSTA = FP_PCKT_TYPE_BOOTLOADER,
+        PACK_RES_STATE = FP_PCKT_TYPE_BOOTLOADER,
+        FP_PACK_TYPE_HAZEL_MOBILE = FP_PCKT_TYPE_BOOTLOADER,
+
+        FP_PCKT_TYPE_CODEPLUG = 8,
+        TYPE_TTHE = FP_PCKT_TYPE_CODEPLUG,
+        PACK_RES_ERROR_INFO = FP_PCKT_TYPE_CODEPLUG,
+        FP_PACK_TYPE_HAZEL_PERIPHERAL_TABLE = FP_PCKT_TYPE_CODEPLUG,
+
+        FP_PCKT_TYPE_USER_KEY_CONTENT_UPDATE = 9,
+        TYPE_TICO = FP_PCKT_TYPE_USER_KEY_CONTENT_UPDATE,
+        PACK_RES_ID = FP_PCKT_TYPE_USER_KEY_CONTENT_UPDATE,
+        FP_PACK_TYPE_BOOT2 = FP_PCKT_TYPE_USER_KEY_CONTENT_UPDATE
+    }
+}
