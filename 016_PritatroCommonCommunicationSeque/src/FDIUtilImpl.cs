@@ -30,16 +30,16 @@ namespace Pritatro.Common.Communication.SequenceManager
                                             Pritatro.Common.Communication.TetraUtility.ByteOrder byteOrder)
         {
             MemoryImage packedImage = null;
-            FDISystem.ByteOrder srcByteOrder = FDISystem.ByteOrder.BigEndian;
-            FDISystem.FDIVersion srcFdiVer = FDISystem.FDIVersion.FDIV5;
+            Pritatro.Common.Communication.TetraUtility.ByteOrder srcByteOrder = Pritatro.Common.Communication.TetraUtility.ByteOrder.BigEndian;
+            Pritatro.Common.Communication.TetraUtility.FDIVersion srcFdiVer = Pritatro.Common.Communication.TetraUtility.FDIVersion.FDIV5;
 
             if (byteOrder == Pritatro.Common.Communication.TetraUtility.ByteOrder.LittleEndian)
             {
-                srcByteOrder = FDISystem.ByteOrder.LittleEndian;
+                srcByteOrder = Pritatro.Common.Communication.TetraUtility.ByteOrder.LittleEndian;
             }
             if (fdiVersion == Pritatro.Common.Communication.TetraUtility.FDIVersion.TETRAFDIV3)
             {
-                srcFdiVer = FDISystem.FDIVersion.FDIV3V4;
+                srcFdiVer = Pritatro.Common.Communication.TetraUtility.FDIVersion.FDIV3V4;
             }
 
             // check if normal
@@ -82,13 +82,13 @@ namespace Pritatro.Common.Communication.SequenceManager
                                         Pritatro.Common.Communication.TetraUtility.ByteOrder byteOrder)
         {
             List<KeyValuePair<ushort, byte[]>> cpBlockList = null;
-            FDISystem.ByteOrder srcByteOrder = FDISystem.ByteOrder.BigEndian;
-            FDISystem.FDIVersion srcFdiVer = FDISystem.FDIVersion.FDIV5;
+            Pritatro.Common.Communication.TetraUtility.ByteOrder srcByteOrder = Pritatro.Common.Communication.TetraUtility.ByteOrder.BigEndian;
+            Pritatro.Common.Communication.TetraUtility.FDIVersion srcFdiVer = Pritatro.Common.Communication.TetraUtility.FDIVersion.FDIV5;
 
             if (byteOrder == Pritatro.Common.Communication.TetraUtility.ByteOrder.LittleEndian)
-                srcByteOrder = FDISystem.ByteOrder.LittleEndian;
+                srcByteOrder = Pritatro.Common.Communication.TetraUtility.ByteOrder.LittleEndian;
             if (fdiVersion == Pritatro.Common.Communication.TetraUtility.FDIVersion.TETRAFDIV3)
-                srcFdiVer = FDISystem.FDIVersion.FDIV3V4;
+                srcFdiVer = Pritatro.Common.Communication.TetraUtility.FDIVersion.FDIV3V4;
             byte[] fdiRawData = image[0].Data;
             using (IFDI fdiInstance = FDIEntity.CreateFDI(fdiRawData, srcFdiVer, srcByteOrder))
             {

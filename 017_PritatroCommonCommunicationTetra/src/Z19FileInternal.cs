@@ -50,8 +50,9 @@ namespace Pritatro.Common.Communication.TetraUtility
         }
 
         /// <summary>
-        /// Builds an archive that holds two entries: the firmware file, stored under its own file
-        /// name, and the cpVer text, stored as ASCII in the short info entry.
+        /// Builds an archive that holds two entries: the firmware file, stored under the archive's
+        /// name with "z19" replaced by "s19" (where FirmwareRecord looks for it), and a short info
+        /// entry whose CODEPLUG line gives cpVer.
         /// </summary>
         public static void MakeZ19File(string fwS19File, string cpVer, string targetZ19File)
         {
@@ -74,16 +75,16 @@ namespace Pritatro.Common.Communication.TetraUtility
                 zipFile.Password = PASSWORD;
                 zipFile.BeginUpdate();
 
-                // Add FW record under the name of the source file
+                // Add FW record under the name FirmwareRecord reads
                 fs = File.OpenRead(fwS19File);
                 byte[] inputByteArray = new byte[fs.Length];
                 // A single Read call is relied on to fill the whole buffer with the file.
                 fs.Read(inputByteArray, 0, inputByteArray.Length);
                 memFwS19 = new MemoryDataSource(inputByteArray);
-                zipFile.Add(memFwS19, Path.GetFileName(fwS19File));
+                zipFile.Add(memFwS19, Path.GetFileName(targetZ19File).ToLowerInvariant().Replace("z19", "s19"));
 
-                // Add cpVer as the short info entry
-                memShortInfo = new MemoryDataSource(System.Text.Encoding.ASCII.GetBytes(cpVer));
+                // Add cpVer as the short info entry's CODEPLUG line
+                memShortInfo = new MemoryDataSource(System.Text.Encoding.ASCII.GetBytes("CODEPLUG=" + cpVer));
                 zipFile.Add(memShortInfo, SHORT_INFO_FILE);
 
                 // Nothing is written into the archive until CommitUpdate; an exception before this

@@ -50,9 +50,10 @@ namespace FDISystem
             }
 
             int lastBlock = (int)block - 1;
-            while (uniteIndex < codeplugUnites.Count - 1)
+            while (uniteIndex < codeplugUnites.Count)
             {
                 unitesPerBlock[lastBlock]++;
+                uniteIndex++;
             }
 
             // Working back from MaxBlocks - 2, each empty block takes one piece from the nearest
