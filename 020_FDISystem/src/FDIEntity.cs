@@ -37,10 +37,14 @@ namespace FDISystem
 
         /// <summary>
         /// An erased area of maxBlocks blocks of blockSize bytes, each with a header of
-        /// blockHeaderSize bytes.
+        /// blockHeaderSize bytes (32 or more; the header fields take 32).
         /// </summary>
         public static IFDI CreateFDI(uint maxBlocks, uint blockSize, uint blockHeaderSize, ByteOrder byteOrder, FDIVersion version)
         {
+            if (blockHeaderSize < CodeplugFDILayout.MinBlockHeaderSize || blockSize <= blockHeaderSize)
+            {
+                throw new FDIException(FDIErrorCodes.FDIError, "A block must be larger than its header of at least 32 bytes.");
+            }
             byte[] raw = new byte[(long)maxBlocks * blockSize];
             for (int i = 0; i < raw.Length; i++)
             {
