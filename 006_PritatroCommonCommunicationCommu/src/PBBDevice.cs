@@ -7,7 +7,6 @@ using Pritatro.Common;
 using Pritatro.Common.CustomException;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.DeviceDiscovery;
-using Pritatro.Common.Communication.TetraMessage;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {

@@ -1,14 +1,9 @@
 using Pritatro.Common;
-using Pritatro.Common.Communication.CommonInterface;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.CommonUtil;
 using System.Net.Sockets;
 using System.Xml.XPath;
 using Pritatro.Common.Communication.SequenceManager;
-using Pritatro.Common.Communication.AstroSequenceManager;
-using Pritatro.Common.Communication.TetraSequenceManager;
-using Pritatro.Common.Communication.LTESequenceManager;
-using Pritatro.Common.Communication.SequenceManager.Astro;
 using Pritatro.Common.CustomException;
 
 namespace Pritatro.Common.Communication.CommunicationManager

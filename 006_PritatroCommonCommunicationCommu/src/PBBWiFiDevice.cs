@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Pritatro.Common.Communication.CommonInterface;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.DeviceDiscovery;
-using Pritatro.Common.Communication.Logging;
 using Timer = System.Timers.Timer;
 
 namespace Pritatro.Common.Communication.CommunicationManager

@@ -1,4 +1,5 @@
 using StructureMap;
+using Pritatro.Common.Communication.SwitchOverManager;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.CommonUtil;
 
@@ -22,6 +23,10 @@ namespace Pritatro.Common.Communication.Service
             // ICommunicationManager both resolve to the same CommunicationManagerClass instance,
             // so observer callbacks reach the manager that callers use.
             Forward<CommunicationManagerClass, ICommunicationManager>();
+            
+            ForConcreteType<DeviceServiceManager>().Configure.Singleton();
+
+            ForSingletonOf<ISwitchOverManager>().Use<SwitchOverManager.SwitchOverManager>();
         }
     }
 }

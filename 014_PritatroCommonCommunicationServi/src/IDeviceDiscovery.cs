@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.CustomException;
-using SSLMangrComp;
 
 namespace Pritatro.Common.Communication.Service
 {

@@ -1,6 +1,6 @@
 using Pritatro.Common.Communication.CommonUtil;
 
-namespace SwitchOverManager
+namespace Pritatro.Common.Communication.SwitchOverManager
 {
     public interface ISwitchOverManager
     {

@@ -1,4 +1,4 @@
-namespace SwitchOverManager
+namespace Pritatro.Common.Communication.SwitchOverManager
 {
     class SwitchOverConstants
     {

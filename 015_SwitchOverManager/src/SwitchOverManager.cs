@@ -11,7 +11,7 @@ using Pritatro.Common.Communication;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.CommochipConstants;
 
-namespace SwitchOverManager
+namespace Pritatro.Common.Communication.SwitchOverManager
 {
     public class SwitchOverManager : ISwitchOverManager
     {
