@@ -25,9 +25,13 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
         /// </summary>
         public string UniqueIndendifier { get; set; }
 
+        /// <summary>
+        /// The serial number once it was read, as the device then takes it for its radio id;
+        /// until then the PID and the address.
+        /// </summary>
         public override string RadioIdString
         {
-            get { return PID + "_" + IPAddress; }
+            get { return string.IsNullOrEmpty(UniqueIndendifier) ? PID + "_" + IPAddress : UniqueIndendifier; }
         }
     }
 }

@@ -91,18 +91,26 @@ namespace Common.Communication.Simulator
         }
 
         /// <summary>
-        /// The info of the virtual radios attached now, each known by its profile's radio id.
+        /// The info of the virtual radios attached now, as their devices carry it.
         /// </summary>
         public List<DeviceInfo> ScanVirtualDevices()
         {
             lock (_devices)
             {
-                return _devices.Select(profile => new DeviceInfo
-                {
-                    RadioID = profile.RadioIdString,
-                    ConnectionInfo = new ConnectionInfo { Location = profile.PhysicalLocation, DeviceInstance = profile.UniqueLocation }
-                }).ToList();
+                return _devices.Select(CreateDeviceInfo).ToList();
             }
+        }
+
+        /// <summary>
+        /// The info of a virtual radio: known by its profile's radio id, at the profile's location.
+        /// </summary>
+        public static DeviceInfo CreateDeviceInfo(IRadioProfile profile)
+        {
+            return new DeviceInfo
+            {
+                RadioID = profile.RadioIdString,
+                ConnectionInfo = new ConnectionInfo { Location = profile.PhysicalLocation, DeviceInstance = profile.UniqueLocation }
+            };
         }
     }
 }
