@@ -10,7 +10,13 @@ namespace RadioStandIn
         /// </summary>
         public static void Main(string[] args)
         {
-            using (var radio = new StandInRadio(StandInSettings.Parse(args)))
+            StandInSettings settings = StandInSettings.Parse(args);
+            if (settings.Get("pbbPort", null) == null)
+            {
+                // A PBB unit's remote-management port.
+                settings.Set("pbbPort", 8443);
+            }
+            using (var radio = new StandInRadio(settings))
             {
                 radio.Start();
                 Console.WriteLine("radio stand-in running on " + radio.Settings.Address + "; press Enter to stop");

@@ -29,6 +29,21 @@ namespace RadioStandIn
         /// </summary>
         public RudpService Rudp { get; private set; }
 
+        /// <summary>
+        /// The MNIS gateway to the radio over the air, once started.
+        /// </summary>
+        public MnisGateway Mnis { get; private set; }
+
+        /// <summary>
+        /// The radio's switch-over side behind the MNIS gateway, once started.
+        /// </summary>
+        public SwitchOverService SwitchOver { get; private set; }
+
+        /// <summary>
+        /// The PBB unit's HTTPS side, once started when the settings name its port (`pbbPort`).
+        /// </summary>
+        public PbbService Pbb { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -38,6 +53,15 @@ namespace RadioStandIn
             services.Add(xnl);
             Rudp = new RudpService(Settings);
             services.Add(Rudp);
+            Mnis = new MnisGateway(Settings);
+            SwitchOver = new SwitchOverService(Settings);
+            Mnis.Serve(SwitchOver.Port, SwitchOver.Answer);
+            services.Add(Mnis);
+            if (Settings.Get("pbbPort", null) != null)
+            {
+                Pbb = new PbbService(Settings);
+                services.Add(Pbb);
+            }
             services.Add(new UdpAnnouncement(Settings));
         }
 
