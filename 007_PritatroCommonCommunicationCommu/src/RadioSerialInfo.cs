@@ -1,7 +1,4 @@
 using System;
-using Pritatro.Common.Communication.CommunicationDictionary;
-using Pritatro.Common.Communication.CommunicationMessage;
-using Pritatro.Common.Communication.CommunicationUtil;
 
 namespace Pritatro.Common.Communication.CommunicationPipe
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Text;
-using Pritatro.Common.VerifyUtility;
+using VerifyUtility;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
