@@ -31,6 +31,7 @@ namespace RadioStandIn
             services.Add(xnl);
             Rudp = new RudpService(Settings);
             services.Add(Rudp);
+            services.Add(new UdpAnnouncement(Settings));
         }
 
         public void Dispose()
