@@ -40,6 +40,9 @@ namespace Pritatro.Common.Communication
         BLUETOOTH,
         IP,
         TetraPaired,
-        Tetra = TETRA
+        XTS,
+        HPD,
+        Tetra = TETRA,
+        ASTRO_MOTOTRBO = ASTRO
     };
 }

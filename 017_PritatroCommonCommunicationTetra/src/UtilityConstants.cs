@@ -63,7 +63,10 @@ namespace Pritatro.Common.Communication.TetraUtility
         DeviceHubNestedTooDeeply = 7,
         DeviceInLegacyHub = 8,
         DeviceEnumerating = 9,
-        DeviceReset = 10
+        DeviceReset = 10,
+        DeviceDisconnected = NoDeviceConnected,
+        DeviceNoStatus = NoDeviceConnected,
+        UsbDeviceNotConnected = NoDeviceConnected
     };
 
     public enum USB_USER_ERROR_CODE

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 
-using Acme.Common.Communication.CommonUtil;
-using Acme.Common.Communication.TetraUtility;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.TetraUtility;
 
 using System.IO.Ports;
-namespace Acme.Common.Communication.CommunicationPipe
+namespace Pritatro.Common.Communication.CommunicationPipe
 {
     /// <summary>
     /// A class that implements the <see cref="ICommunicationPipe"/> interface which is tailored
