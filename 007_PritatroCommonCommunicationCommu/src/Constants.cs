@@ -69,6 +69,10 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             None=0,
             XNL_TRANSPORT,          // Next Layer = XNL
             RNL_TRANSPORT,          // Next Layer = RNL
+            RPProxyBroadcastTunnel,     // remote programming, normal operations through the proxy
+            RemoteProgrammingSubTunnel, // remote programming, update operations
+            NLOpt_RemoteProgrammingOpen = RPProxyBroadcastTunnel,
+            NLOpt_ClientWriteMessage = RemoteProgrammingSubTunnel,
         }
     }
 }
