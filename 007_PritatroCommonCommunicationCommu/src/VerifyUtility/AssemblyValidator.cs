@@ -36,7 +36,9 @@ namespace VerifyUtility
             foreach (StackFrame frame in frames.Skip(1))
             {
                 MethodBase method = frame.GetMethod();
-                if (method == null || method.DeclaringType == null)
+                // Runtime stubs (Mono shows its class-initialisation wrappers as methods of Object)
+                // are no caller.
+                if (method == null || method.DeclaringType == null || method.DeclaringType == typeof(object))
                 {
                     continue;
                 }
