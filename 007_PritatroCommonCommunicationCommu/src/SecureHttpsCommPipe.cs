@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Threading;
 
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.CommunicationPipe.Service;
+using System.IO;
 using Pritatro.Common.Communication.TLS;
 
 using CommonCommunicationException = CommonCommunicationError.CommonCommunicationException;
