@@ -7,6 +7,7 @@ using System.Threading;
 using Pritatro.Common.Communication.CommonUtil;
 using System.IO;
 using Pritatro.Common.Communication.TLS;
+using Pritatro.Common.Communication.Security;
 
 using CommonCommunicationException = CommonCommunicationError.CommonCommunicationException;
 using CommonCommunicationErrorCode = CommonCommunicationError.CommonCommunicationErrorCode;
