@@ -7,7 +7,7 @@ namespace Pritatro.Common.Communication.TetraUtility
     /// Win32 serial-port, overlapped I/O, device I/O control and socket declarations used by the
     /// Tetra serial link and the USB diagnosis (Windows only).
     /// </summary>
-    internal static class NativeMethods
+    internal static partial class NativeMethods
     {
         public const uint DESIRED_ACCESS_GENERIC_READ = 0x80000000;
         public const uint DESIRED_ACCESS_GENERIC_WRITE = 0x40000000;
