@@ -1,6 +1,5 @@
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
-using Pritatro.Common.Communication.Logging;
 using Pritatro.Common.Communication.TetraUtility;
 
 namespace Pritatro.Common.Communication.CommunicationManager

@@ -1,4 +1,5 @@
 using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationPipe;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {

@@ -58,6 +58,22 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         /// </summary>
         internal const int BRDCAST_POLL_TIMER = 50; // ms to wait between sequential receives during a broadcast scan
 
+        /// <summary>
+        /// The radios' ports the creators connect to (a device's ConnectionInfo.Location overrides
+        /// the Astro ones): TCP (XNL), FxP over UDP, reliable UDP for OTAP and for switch-over.
+        /// </summary>
+        public const int RadioTCPPort = 8002;
+
+        public const int AstroRadioOtapPort = 8002;
+
+        public const int AstroRadioWifiPort = 8002;
+
+        public const int RadioFxpPort = 4005;
+
+        public const int RadioOtapPort = 4001;
+
+        public const int RadioOtapSwitchOverPort = 4003;
+
         #endregion
 
 

@@ -1,5 +1,8 @@
 using System.Linq;
 using CommonCommunicationError;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.Tests.P007_Pipes;
 using RadioStandIn;
 using Xunit;
 
@@ -10,11 +13,11 @@ namespace Pritatro.Common.Communication.Tests.P018_NetworkLayer
         [Fact]
         public void XnlConnectsAuthenticatesAndGetsTheReplyToADataMessage()
         {
-            using (var radio = new StandInRadio(StandInSettings.Parse(new string[0])))
+            using (var radio = new StandInRadio(StandInSettings.Parse(new[] { "xnlPort=" + Constants.RadioTCPPort })))
             {
                 radio.Start();
                 var xnl = new Xnl();
-                xnl.Connect(new LoopbackTcpPipe(radio.Settings.GetInt("xnlPort", 0)));
+                xnl.Connect(LibraryPipes.Create(ConnectionType.Ip));
 
                 // A version request (software version); the radio's XCMP side answers it.
                 byte[] request = { 0x00, 0x0F, 0x0B };
@@ -30,13 +33,13 @@ namespace Pritatro.Common.Communication.Tests.P018_NetworkLayer
         [Fact]
         public void UnansweredMessageTimesOutAndADisconnectedXnlRefusesToSend()
         {
-            var settings = StandInSettings.Parse(new string[0]);
+            var settings = StandInSettings.Parse(new[] { "xnlPort=" + Constants.RadioTCPPort });
             using (var peer = new XnlRadioPeer(settings))
             {
                 peer.DataMessageHandler = request => null;
                 peer.Start();
                 var xnl = new Xnl();
-                xnl.Connect(new LoopbackTcpPipe(peer.Port));
+                xnl.Connect(LibraryPipes.Create(ConnectionType.Ip));
 
                 // The radio acks the message, so the send succeeds, but no reply comes.
                 ushort id = xnl.SendDataMessage(new byte[] { 0x00, 0x0E }, 2);

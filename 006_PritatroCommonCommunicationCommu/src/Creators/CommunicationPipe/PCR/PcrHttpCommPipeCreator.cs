@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.Security;
 
 namespace Pritatro.Common.Communication.CommunicationManager.Creators.CommunicationPipe.PCR
 {
