@@ -1,0 +1,151 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading;
+using Autofac;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationManager;
+using Pritatro.Common.Communication.DeviceDiscovery;
+using Pritatro.Common.Communication.Service;
+using Pritatro.Common.CustomException;
+using RadioStandIn;
+using Xunit;
+
+namespace Pritatro.Common.Communication.Tests.P006_Manager
+{
+    /// <summary>
+    /// The stand-in announces itself as a wired PBB unit on UDP 9998 every 1.5 s (the detector reads
+    /// at most one datagram a second) and answers the unit's HTTPS remote management on 8443.
+    /// </summary>
+    [Collection("UDP announcement port")]
+    public class PbbUnitTests
+    {
+        /// <summary>
+        /// What PBBCommunicationModule registers; that module's file also holds the Tetra modules and
+        /// comes into the build with them.
+        /// </summary>
+        private class PbbModule : Module
+        {
+            protected override void Load(ContainerBuilder builder)
+            {
+                builder.RegisterType<PBBHttpCommPipeCreator>().As<ICommunicationPipeCreator>().SingleInstance();
+                builder.RegisterType<PBBHttpSequenceManagerCreator>().As<ISequenceManagerCreator>().SingleInstance();
+                builder.RegisterType<PBBRadioFactory>().As<IDeviceFactory>().SingleInstance();
+                builder.RegisterType<PBBWiFiRadioFactory>().As<IDeviceFactory>().SingleInstance();
+                builder.RegisterInstance(SingletonBase<PBBDetector>.Instance()).As<IDeviceDetector>().SingleInstance();
+            }
+        }
+
+        private static readonly AuthenticationInfo StandInKey = new AuthenticationInfo
+        {
+            AuthType = AuthenticationType.PreSharedKey,
+            PreSharedKey_ID = "STANDIN-01",
+            PreSharedKey_Material = "placeholder"
+        };
+
+        /// <summary>
+        /// Starts the stand-in; a unit another test's stand-in left in the UDP device manager at the
+        /// same address is forgotten first, so the announcement attaches anew.
+        /// </summary>
+        private static StandInRadio StartStandIn()
+        {
+            UDPDeviceManager.Instance.Remove(new UDPRadioProfile { IPAddress = "127.0.0.1" });
+            var radio = new StandInRadio(StandInSettings.Parse(new[] { "pbbPort=8443", "announceInterval=1500" }));
+            radio.Start();
+            return radio;
+        }
+
+        [Fact]
+        public void StandInAnnouncementConnectsTheUnitAndASessionFailedAfterItsEndLosesIt()
+        {
+            using (var start = CommunicationStart.Build(new PbbModule()))
+            {
+                var manager = start.GetInstance<ICommunicationManager>();
+                start.GetInstance<DeviceServiceManager>().UpdatePassword(new List<AuthenticationInfo> { StandInKey });
+                var connected = new BlockingCollection<DeviceInfo>();
+                var lost = new BlockingCollection<DeviceInfo>();
+                manager.DeviceConnectedEventHandler += (sender, e) => connected.Add(e.DeviceInfo);
+                manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo);
+                manager.Start(ProductFamily.PBB, WorkMode.Dynamic);
+
+                ITorlalioDevice unit;
+                using (StartStandIn())
+                {
+                    Assert.True(connected.TryTake(out DeviceInfo info, 15000));
+                    Assert.Equal(ProductFamily.PBB, info.Family);
+                    Assert.Equal("_PBB_Device_127.0.0.1", info.RadioID);
+                    Assert.Equal("127.0.0.1", info.ConnectionInfo.UniqueAddress);
+                    unit = manager.GetDevice(info.RadioID);
+                }
+                Thread.Sleep(1600);
+
+                // Nothing times a silent unit out (its idle timer runs only after a session). A
+                // session on it fails now, and closing that session, as the unit's own preparation
+                // does, detaches it from the UDP device manager: the unit is lost.
+                Assert.Empty(lost);
+                Assert.Throws<HttpRequestException>(() => unit.OpenSession(RadioOperation.StageOperation, null));
+                unit.CloseSession(false);
+                Assert.True(lost.TryTake(out DeviceInfo gone, 5000));
+                Assert.Equal("_PBB_Device_127.0.0.1", gone.RadioID);
+                Assert.Empty(manager.DeviceInfoList);
+                manager.Stop();
+            }
+        }
+
+        [Fact]
+        public void UnitInfoIsReadInASessionAndItsSessionsAreTerminatedOverHttps()
+        {
+            using (var start = CommunicationStart.Build(new PbbModule()))
+            {
+                var manager = start.GetInstance<ICommunicationManager>();
+                var service = start.GetInstance<DeviceServiceManager>();
+                service.UpdatePassword(new List<AuthenticationInfo> { StandInKey });
+                var connected = new BlockingCollection<DeviceInfo>();
+                var lost = new BlockingCollection<DeviceInfo>();
+                manager.DeviceConnectedEventHandler += (sender, e) => connected.Add(e.DeviceInfo);
+                manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo);
+                manager.Start(ProductFamily.PBB, WorkMode.Dynamic);
+
+                using (StandInRadio radio = StartStandIn())
+                {
+                    Assert.True(connected.TryTake(out DeviceInfo info, 15000));
+                    ITorlalioDevice unit = manager.GetDevice(info.RadioID);
+
+                    // A stage session signs in with the key of the announced identifier and reads
+                    // the unit's info; the unit is known by its serial number from then on.
+                    unit.OpenSession(RadioOperation.StageOperation, null);
+                    unit.InitDeviceParams();
+                    var read = Assert.IsType<PBBDeviceInfo>(unit.DeviceInfo);
+                    Assert.Equal("867TSA0001", read.SerialNumber);
+                    Assert.Equal("867TSA0001", read.RadioID);
+                    Assert.Equal("356938035643809", read.IMEI);
+                    Assert.Equal("PBB-LTE", read.ProductIdentifier);
+                    Assert.Equal("R01.02.03", read.FirmwareVersion);
+                    unit.CloseSession(true);
+                    Assert.Equal(11, radio.Pbb.ResultCode);
+
+                    // An upgrade session of the same unit ends "Job Complete".
+                    unit.OpenSession(RadioOperation.UpgradeOperation, null);
+                    unit.CloseSession(false);
+                    Assert.Equal(10, radio.Pbb.ResultCode);
+
+                    // Another unit answering at the address is refused for an upgrade and detached.
+                    radio.Settings.Set("serial", "867TSA0002");
+                    var refused = Assert.Throws<CommonException>(() => unit.OpenSession(RadioOperation.UpgradeOperation, null));
+                    Assert.Equal(CommonErrorCode.FilelSameIpDiffSerial, refused.ErrorCode);
+                    Assert.Equal("867TSA0001", Assert.Single(lost).RadioID);
+                }
+                Thread.Sleep(1600);
+
+                // The next announcement attached it anew; removing it also lets the UDP device
+                // manager forget it.
+                foreach (DeviceInfo held in manager.DeviceInfoList)
+                {
+                    service.RemoveDevice(held.RadioID);
+                }
+                Assert.False(UDPDeviceManager.Instance.Remove(new UDPRadioProfile { IPAddress = "127.0.0.1" }));
+                manager.Stop();
+            }
+        }
+    }
+}
