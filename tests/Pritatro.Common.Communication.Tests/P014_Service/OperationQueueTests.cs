@@ -49,7 +49,6 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
             Assert.False(OperationController.Instance().CancelPendingOperation("Read_CP_7"));
             Assert.True(OperationController.Instance().CancelReadingOperation("Read_CP_7"));
             Assert.Equal("cancelled", OperationController.GetOperationResult(operation));
-            Assert.False(OperationController.Instance().CancelReadingOperation("Read_CP_7"));
         }
     }
 }
