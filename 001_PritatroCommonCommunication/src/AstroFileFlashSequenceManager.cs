@@ -3,7 +3,6 @@ using System.Linq;
 using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
-using Pritatro.Common.Class;
 using Pritatro.Common.Communication.CommonFile;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.Pba;
@@ -11,7 +10,6 @@ using Pritatro.Common.Communication.Rcmp;
 using Pritatro.Common.CustomException;
 using Pritatro.Common.Parameters;
 using CommonCommunicationError;
-using CommonCommunicationUtility;
 using GeneralError;
 
 namespace Pritatro.Common.Communication

@@ -5,7 +5,6 @@ using System.Security;
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 using System.IO;
-using CommonLib;
 
 namespace Pritatro.Common.Communication
 {

@@ -1,11 +1,10 @@
 using Pritatro.Common.Communication.AmpRequest;
-using Pritatro.Common.Communication.CommunicationCommon;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.Rcmp;
 using Pritatro.Common.Communication.Utils;
-using Pritatro.Common.QamUtil;
 using System;
+using System.Collections.Generic;
 using System.Text;
 
 namespace Pritatro.Common.Communication
@@ -62,7 +61,7 @@ namespace Pritatro.Common.Communication
         {
         }
 
-        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionId)
+        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionId, List<ushort> skippedIshTypes = null)
         {
             throw new NotSupportedException();
         }
@@ -109,7 +108,12 @@ namespace Pritatro.Common.Communication
             throw new NotSupportedException();
         }
 
-        public PbaObject WriteDevice(PbaObject pbaObject, ushort sessionId, int? userDefersAllowed = new int?())
+        public PbaObject WriteDevice(PbaObject pbaObject, ushort sessionId, string pcrNewPassword, bool hostedDepotOperation)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateDigitalSignature(ExtendedDeviceInfo extendedDeviceInfo)
         {
             throw new NotSupportedException();
         }
@@ -144,13 +148,13 @@ namespace Pritatro.Common.Communication
         /// </summary>
         private RadioParams ReadBpRadioIdentity()
         {
-            RcmpReadWriteSerialNumber snMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.QueryCpsSerialNumber, null);
+            RcmpReadWriteSerialNumber snMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.QueryCpsSerialNumber, (string)null);
             _rcmpWrapper.SendAndReceiveMessage(snMsg);
 
             RcmpReadWriteModelNumber modelMsg = new RcmpReadWriteModelNumber(0, null);
             _rcmpWrapper.SendAndReceiveMessage(modelMsg);
 
-            RcmpReadWriteSerialNumber eSnMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.QueryCustomerSerialNumber, null);
+            RcmpReadWriteSerialNumber eSnMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.QueryCustomerSerialNumber, (string)null);
             _rcmpWrapper.SendAndReceiveMessage(eSnMsg);
 
             RcmpVersionInformation codeplugMsg = new RcmpVersionInformation(VersionInfoType.CodeplugVersion);

@@ -10,8 +10,6 @@ using Pritatro.Common.Communication.CommonFile;
 using GeneralError;
 using CommonCommunicationError;
 using Pritatro.Common.Communication.IshHandler;
-using Pritatro.Common.Communication.Rcmp.XcmpComponentRead;
-using Pritatro.Common.Communication.Rcmp.XcmpComponentWrite;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.Rcmp;
 using Pritatro.Common.Communication.CommonUtil;

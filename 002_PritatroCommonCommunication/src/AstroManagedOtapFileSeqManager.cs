@@ -23,7 +23,7 @@ namespace Pritatro.Common.Communication
         /// Codeplug reads go through managed reading instead of the base read path. Writes, session
         /// handling and program mode are inherited unchanged.
         /// </summary>
-        public override PbaObject ReadDevice(PbaObject referencePba, ushort sessionID)
+        public override PbaObject ReadDevice(PbaObject referencePba, ushort sessionID, System.Collections.Generic.List<ushort> skippedIshTypes = null)
         {
             return ManagedReadDevice(referencePba, sessionID);
         }

@@ -2,10 +2,8 @@ using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.Rcmp;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.CustomException;
-using Pritatro.Common.QamUtil;
 using System.Diagnostics.CodeAnalysis;
 using Pritatro.Common.Communication.CommonUtil;
-using CommonUtility;
 
 namespace Pritatro.Common.Communication
 {
@@ -29,12 +27,17 @@ namespace Pritatro.Common.Communication
             get { throw new System.NotSupportedException(); }
             set { throw new System.NotSupportedException(); }
         }
-        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionId)
+        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionId, System.Collections.Generic.List<ushort> skippedIshTypes = null)
         {
             throw new System.NotSupportedException();
         }
 
-        public PbaObject WriteDevice(PbaObject pbaObject, ushort sessionId, int? userDefersAllowed = null)
+        public PbaObject WriteDevice(PbaObject pbaObject, ushort sessionId, string pcrNewPassword, bool hostedDepotOperation)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public void UpdateDigitalSignature(ExtendedDeviceInfo extendedDeviceInfo)
         {
             throw new System.NotSupportedException();
         }

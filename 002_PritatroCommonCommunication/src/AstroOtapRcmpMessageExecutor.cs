@@ -2,8 +2,6 @@ using CommonCommunicationError;
 
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.Rcmp;
-using Pritatro.Common.Communication.Rcmp.XcmpComponentRead;
-using Pritatro.Common.Communication.Rcmp.XcmpComponentWrite;
 using Pritatro.Common.Communication.IshHandler;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
-using Pritatro.Common.Receive;
 using Pritatro.Common.Parameters;
-using Pritatro.Common.Utilities;
 using Pritatro.Common.Communication.Pba;
 using authAES;
 using CommonCommunicationError;

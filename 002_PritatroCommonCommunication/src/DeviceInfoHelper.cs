@@ -81,7 +81,7 @@ namespace Pritatro.Common.Communication
             XcmpSuperBundle rcmpXsbInfoMsg = new XcmpSuperBundle(true);
             RcmpReadWriteModelNumber rcmpModelMsg = new RcmpReadWriteModelNumber(0, null);
             rcmpXsbInfoMsg.AddRcmpMessage(rcmpModelMsg);
-            RcmpReadWriteSerialNumber rcmpSerialMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.SerialQuickId, null);
+            RcmpReadWriteSerialNumber rcmpSerialMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.SerialQuickId, (string)null);
             rcmpXsbInfoMsg.AddRcmpMessage(rcmpSerialMsg);
             RcmpReadUUID rcmpUUIDMsg = new RcmpReadUUID();
             rcmpXsbInfoMsg.AddRcmpMessage(rcmpUUIDMsg);
@@ -140,7 +140,7 @@ namespace Pritatro.Common.Communication
             rcmpXsbInfoMsg.AddRcmpMessage(conBoardHostVersionRequest);
 
             // Get RCMP Supports or Additional Hardware Information from Radio, Optional
-            RcmpReadWriteSerialNumber esnAPMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.SerialESNText, null);
+            RcmpReadWriteSerialNumber esnAPMsg = new RcmpReadWriteSerialNumber(SerialNumberOperationType.SerialESNText, (string)null);
             rcmpXsbInfoMsg.AddRcmpMessage(esnAPMsg);
             RcmpVersionInformation maceRadioHardwareType = new RcmpVersionInformation(VersionInfoType.MaceHardwareType);
             rcmpXsbInfoMsg.AddRcmpMessage(maceRadioHardwareType);
@@ -203,12 +203,12 @@ namespace Pritatro.Common.Communication
                 extendedParams.OptBrdHwHostVersion = optBoardHostVersionRequest.VersionInformation.TrimEnd(trimChars);
             }
 
-            // The flash host version is gated on the flash image type reply, not on its own reply.
-            // It overwrites any OptBrdHwHostVersion set from the host version request above.
+            // The flash host version is gated on the flash image type reply, not on its own reply;
+            // it is the version of the flash image.
             if (optBoardFlashImageTypeRequest.ReplyResult == RcmpReplyResult.OK)
             {
                 extendedParams.OptBrdFlashImageType = optBoardFlashImageTypeRequest.VersionInformation.TrimEnd(trimChars);
-                extendedParams.OptBrdHwHostVersion = optBoardFlashHostVersionRequest.VersionInformation.TrimEnd(trimChars);
+                extendedParams.OptBrdFlashImageVersion = optBoardFlashHostVersionRequest.VersionInformation.TrimEnd(trimChars);
             }
 
             if (conBoardHardwareTypeRequest.ReplyResult == RcmpReplyResult.OK)

@@ -91,6 +91,10 @@ namespace Pritatro.Common.Communication.CommonFile
         /// Highest level defined here, carrying the codeplug data itself.
         /// </summary>
         CodeplugData = 0x04,
+
+        // Other spellings used by the callers: the level that carries the data of all partitions
+        ALL = CodeplugData,
+        Partitions = CodeplugData,
     }
 
     /// <summary>
@@ -103,6 +107,10 @@ namespace Pritatro.Common.Communication.CommonFile
         /// </summary>
         Full   = 0x00,
         Delta = 0x01,
+
+        // Other spellings used by the callers
+        FULL_CODEPLUG = Full,
+        DELTA_CODEPLUG = Delta,
     }
 
     #endregion Enums

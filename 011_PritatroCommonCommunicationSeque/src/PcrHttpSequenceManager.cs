@@ -63,7 +63,7 @@ namespace Pritatro.Common.Communication.SequenceManager
 
                 if (message.ResponseData != null)
                 {
-                    DeviceInfoHelper.MapFromDeviceInventoryResponse(deviceInfo, message.ResponseData.DeviceInventory);
+                    Helpers.DeviceInfoHelper.MapFromDeviceInventoryResponse(deviceInfo, message.ResponseData.DeviceInventory);
                 }
             }
             catch (CommonCommunicationException)

@@ -11,7 +11,6 @@ namespace Pritatro.Common.Communication
         ParameterError = 0x03,
         RequestedModeInvalid = 0x04,
         UnrecognizedValue = 0x05,
-        Operation_Not_Allowed = 0x06,
         Pending = 0x07,
         LockSequenceFailure = 0x08,
         SessionMismatch = 0x09,
@@ -35,7 +34,10 @@ namespace Pritatro.Common.Communication
         NoError = Success,
         RPLY_SUCCESS = Success,
         ReplyMessageSuccess = Success,
-        NotSupported = OpcodeNotSupported,
-        REFUSED = Operation_Not_Allowed,
+        // The Astro session fallbacks test these after IOController.ComponentSession, which
+        // keeps a refused reply only when it is UnrecognizedValue.
+        NotSupported = UnrecognizedValue,
+        REFUSED = UnrecognizedValue,
+        Operation_Not_Allowed = UnrecognizedValue,
     }
 }

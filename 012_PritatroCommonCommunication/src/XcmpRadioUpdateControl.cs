@@ -17,6 +17,8 @@ namespace Pritatro.Common.Communication
 
         private readonly string m_firmwareVersion = "";
 
+        private readonly byte[] m_Data;
+
         /// <summary>
         /// Ctor (Used only for QUERY operation)
         /// </summary>
@@ -71,6 +73,21 @@ namespace Pritatro.Common.Communication
         }
 
         /// <summary>
+        /// CTor. for an action that carries data, such as the reset bytes of ResetDspPassword
+        /// </summary>
+        /// <param name="action"></param>
+        /// <param name="data"></param>
+        public XcmpRadioUpdateControl(UpdateControlAction action, byte[] data)
+        {
+            Opcode = 0x010C;
+            m_Action = action;
+            m_Data = data;
+
+            m_Type = byte.MaxValue;
+            m_Value = byte.MaxValue;
+        }
+
+        /// <summary>
         /// Gets control value
         /// </summary>
         public byte Value
@@ -91,6 +108,10 @@ namespace Pritatro.Common.Communication
             if (m_Action == UpdateControlAction.SetDownloadTGVersion)
             {
                 return ConstructBytes(buffer, offset, Opcode, (byte)m_Action, m_talkGroup, m_firmwareVersion);
+            }
+            else if (m_Data != null)
+            {
+                return ConstructBytes(buffer, offset, Opcode, (byte)m_Action, m_Data);
             }
             else if (m_Type != byte.MaxValue)
             {

@@ -23,11 +23,13 @@ namespace Pritatro.Common.Communication.Rcmp
         /// <summary>
         /// Action sets of the generic sessions: open one that builds from the original codeplug
         /// or one that also creates an archive, and load (deploy) the pending one at the close.
+        /// The archive forms are actions IOController.ComponentSession lets a radio refuse with
+        /// UnrecognizedValue (no differential write), so the caller can fall back to the others.
         /// </summary>
         public const ushort GENERIC_SCOPE_BUILDING_FROM_ORIGINAL = (ushort)Actions.StartSession;
-        public const ushort GENERIC_SCOPE_ARCHIVE_SESSION = (ushort)(Actions.StartSession | Actions.CreateArchive);
+        public const ushort GENERIC_SCOPE_ARCHIVE_SESSION = (ushort)(Actions.Reset | Actions.StartSession | Actions.Snapshot);
         public const ushort LOAD_PENDING_SESSION = (ushort)(Actions.Reset | Actions.Deploy);
-        public const ushort LOAD_PENDING_ARCHIVE_SESSION = (ushort)(Actions.Reset | Actions.Deploy | Actions.CreateArchive);
+        public const ushort LOAD_PENDING_ARCHIVE_SESSION = (ushort)(Actions.Deploy | Actions.CreateArchive);
 
         [Flags]
         public enum Actions : ushort
@@ -229,6 +231,10 @@ namespace Pritatro.Common.Communication.Rcmp
             /// Intelligent Storage and Handling
             /// </summary>
             IshCodeplug = 0x0001,
+            /// <summary>
+            /// The Astro codeplug file read from the hyperflash (its file name starts "1_").
+            /// </summary>
+            XCCP_COMPTYPE_HYPERFLASH = IshCodeplug,
             NonIshCodeplug = 0x0002,
             Arm = 0x0003,
             Dsp = 0x0004,

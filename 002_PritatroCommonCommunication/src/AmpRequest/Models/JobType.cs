@@ -1,0 +1,9 @@
+namespace Pritatro.Common.Communication.AmpRequest.Models
+{
+    public enum JobType
+    {
+        WriteCodeplug,
+        ReadCodeplug,
+        DeviceCommand,
+    }
+}
