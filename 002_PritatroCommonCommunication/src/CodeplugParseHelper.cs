@@ -221,7 +221,7 @@ namespace Pritatro.Common.Communication
         /// new encryption key passed as parameter
         /// </summary>
         /// <param name="pba">PbaObject</param>
-        public static void UpdateWiFiEncryptPassword(PbaObject pba, byte[] decryptKey, byte[] encryptKey)
+        public static void UpdateWiFiEncryptPassword(PbaObject pba, byte[] decryptKey, byte[] encryptKey, bool generateLedaLF2FBased = false)
         {
             int checksumOffset = 0;
             int dataSegmentsCount = 0;
@@ -461,7 +461,7 @@ namespace Pritatro.Common.Communication
         /// new encryption key passed as parameter
         /// </summary>
         /// <param name="pba">PbaObject</param>
-        public static void UpdateExternalDataModemEncryptPassword(PbaObject pba, byte[] decryptKey, byte[] encryptKey)
+        public static void UpdateExternalDataModemEncryptPassword(PbaObject pba, byte[] decryptKey, byte[] encryptKey, bool generateLedaLF2FBased = false)
         {
             string clearPwd = string.Empty;
             IshItemCollection ishItems = pba.GetCodeplugInIshItemCollection();
@@ -818,7 +818,7 @@ namespace Pritatro.Common.Communication
         /// <param name="Data">SRB Byte array</param>
         /// <param name="start">Start index</param>
         /// <param name="length">length</param>
-        private static void UpdateIshItemCRC(ref byte[] data, int start, int length)
+        internal static void UpdateIshItemCRC(ref byte[] data, int start, int length)
         {
             int len = data.Length;
             ushort checksum = CalcuateCRC16(data, start, length);

@@ -12,6 +12,7 @@ namespace CommonCommunicationError
         CLP_FAILED = 1000,
         CLP_FILE_SPOOLING_FAILED,
         CLP_MANIFEST_INFORMATION_FAILED,
+        CODEPLUG_VERSION_MISMATCH,
         EMPTY_MEMORY_IMAGE_LIST,
         LanguageFilePackNotFound,
         RADIO_UPDATE_CLOSE_SESSION_FAILED,
