@@ -5,11 +5,7 @@ using Autofac;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
-using Pritatro.Common.CommonLib;
-using PritatroCommonParameter;
 
-using Common.Communication.AstroSequenceManager;
-using Pritatro.Common.Communication.AstroDeviceUpdate;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {

@@ -1,12 +1,10 @@
 using System;
 
 using CommonCommunicationError;
-using CommonLib;
 
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.Utility;
-using Pritatro.Common.Configuration;
 using Pritatro.Common.Parameters;
 using Pritatro.Common.Utility;
 

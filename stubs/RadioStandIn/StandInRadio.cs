@@ -29,6 +29,11 @@ namespace RadioStandIn
         /// </summary>
         public RudpService Rudp { get; private set; }
 
+        /// <summary>
+        /// The HTTP side of an AMP radio, once started.
+        /// </summary>
+        public AmpHttpService Amp { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -38,6 +43,8 @@ namespace RadioStandIn
             services.Add(xnl);
             Rudp = new RudpService(Settings);
             services.Add(Rudp);
+            Amp = new AmpHttpService(Settings);
+            services.Add(Amp);
             services.Add(new UdpAnnouncement(Settings));
         }
 

@@ -14,7 +14,7 @@ namespace RadioStandIn
     /// Every frame is a two-byte big-endian opcode and big-endian fields; a reply carries the
     /// opcode with 0x8000 set, a result byte (0 = success) and its fields.
     /// </summary>
-    public class XcmpRadio
+    public partial class XcmpRadio
     {
         private const ushort ReplyFlag = 0x8000;
         private const ushort Version = 0x000F;
@@ -79,6 +79,7 @@ namespace RadioStandIn
             model = settings.Get("model", "H98QDH9PW7AN");
             fileSpace = (uint)settings.GetInt("fileSpace", 4 << 20);
             packSpace = (uint)settings.GetInt("packSpace", 1 << 20);
+            InitAstro(settings);
         }
 
         /// <summary>
@@ -136,7 +137,7 @@ namespace RadioStandIn
                 case LanguagePackControl:
                     return ControlPack(request);
                 default:
-                    return Reply(request.Opcode, OpcodeNotSupported);
+                    return AnswerAstro(request) ?? Reply(request.Opcode, OpcodeNotSupported);
             }
         }
 
@@ -299,7 +300,8 @@ namespace RadioStandIn
             uint option = request.Long(), size = request.Long(), offset = request.Long();
             byte[] pathBytes = request.Bytes(request.Word());
             string path = Encoding.UTF8.GetString(pathBytes).TrimEnd('\0');
-            string key = partition + ":" + path;
+            // A path without its leading slash names the same file from the root.
+            string key = partition + ":" + (path.StartsWith("/", StringComparison.Ordinal) ? path : "/" + path);
             string directory = key.EndsWith("/", StringComparison.Ordinal) ? key : key + "/";
             var inDirectory = files.Where(f => f.Key.StartsWith(directory, StringComparison.Ordinal)).ToList();
             byte[] content;

@@ -19,7 +19,8 @@ namespace SevenZip.Compression.LZMA
         }
 
         /// <summary>
-        /// Takes the rest of the stream as history the decoded data may refer back to.
+        /// Takes the rest of the stream as history the decoded data may refer back to. The
+        /// encoder here trains on nothing, so no stream it makes refers back into this history.
         /// </summary>
         public bool Train(Stream stream)
         {
@@ -29,9 +30,15 @@ namespace SevenZip.Compression.LZMA
             return true;
         }
 
+        /// <summary>
+        /// Decodes without the trained history: the SDK decodes the first byte in a fresh literal
+        /// context whatever the history, while SharpCompress would take the history's last byte
+        /// as its context and misread the stream.
+        /// </summary>
+
         public void Code(Stream inStream, Stream outStream, long inSize, long outSize, object progress)
         {
-            using (var lzma = new LzmaStream(decoderProperties, inStream, inSize, outSize, presetDictionary, false))
+            using (var lzma = new LzmaStream(decoderProperties, inStream, inSize, outSize, null, false))
             {
                 lzma.CopyTo(outStream);
             }

@@ -1,0 +1,84 @@
+using System.Linq;
+using CommonCommunicationError;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.Pba;
+using Pritatro.Common.Communication.Tests.P010_IshHandler;
+using Pritatro.Common.Parameters;
+using Xunit;
+
+namespace Pritatro.Common.Communication.Tests.P002_Astro
+{
+    public class AstroCodeplugTests
+    {
+        internal static PbaObject Codeplug(string version, byte first)
+        {
+            var items = new IshItemCollection();
+            items.AddItem(0xD0, 0x0120, 1, 4, new byte[] { first, 2, 3, 4 });
+            items.AddItem(0xD2, 0x0121, 7, 3, new byte[] { 9, 8, 7 });
+            var pba = new PbaObject();
+            pba.SetCodeplug(items);
+            pba.CodeplugData.CPVersion = version;
+            return pba;
+        }
+
+        private static PbaObject Write(AstroFileSeqManager manager, PbaObject pba)
+        {
+            manager.OpenSession(5, RadioOperation.Write);
+            PbaObject archive = manager.WriteDevice(pba, 5, null, false);
+            manager.CloseSession(5, RadioOperation.Write, false);
+            return archive;
+        }
+
+        private static PbaObject Read(AstroFileSeqManager manager)
+        {
+            manager.OpenSession(6, RadioOperation.Read);
+            PbaObject read = manager.ReadDevice(null, 6);
+            manager.CloseSession(6, RadioOperation.Read, false);
+            return read;
+        }
+
+        private static byte[] FirstItem(PbaObject pba)
+        {
+            return pba.GetCodeplugInIshItemCollection().First().Value.Data;
+        }
+
+        [Fact]
+        public void ACodeplugIsWrittenReadBackAndChanged()
+        {
+            using (var link = new RadioLink(1400, "codeplugVersion=R02.00.00"))
+            {
+                var manager = new AstroFileSeqManager(link.Executor, new SessionParameter(0, false));
+
+                Assert.Equal(5, Write(manager, Codeplug("R02.00.00", 1)).CodeplugData.ArchiveSessionID);
+                PbaObject read = Read(manager);
+                Assert.Equal("R02.00.00", read.CodeplugData.CPVersion);
+                Assert.Equal(6, read.CodeplugData.ArchiveSessionID);
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, FirstItem(read));
+                Assert.Equal(2, read.GetCodeplugInIshItemCollection().Count);
+
+                Write(manager, Codeplug("R01.05.00", 0x41));
+                Assert.Equal(new byte[] { 0x41, 2, 3, 4 }, FirstItem(Read(manager)));
+                // The identity read for the password keys came from the radio.
+                Assert.Equal("0123456789ABCDEF", string.Concat(((AstroDeviceInfo)manager.ExtendedDeviceInfo).ESN.Select(b => b.ToString("X2"))));
+            }
+        }
+
+        [Fact]
+        public void ACodeplugNewerThanTheRadioIsRefusedAndAnArchiveSessionFallsBackOnARadioWithoutOne()
+        {
+            using (var link = new RadioLink(1400, "codeplugVersion=R02.00.00", "archiveSessions=false"))
+            {
+                var manager = new AstroFileSeqManager(link.Executor, new SessionParameter(0, true));
+
+                var newer = Assert.Throws<CommonCommunicationException>(() => manager.WriteDevice(Codeplug("R02.10.00", 1), 5, null, false));
+                Assert.Equal((int)CommonCommunicationErrorCode.CODEPLUG_VERSION_MISMATCH, newer.ErrorCode);
+
+                Write(manager, Codeplug("R02.00.00", 7));
+                // The radio refused the archive open and commit; the plain ones took their place.
+                Assert.Equal(new ushort[] { (ushort)XcmpSessionOperationType.XccpFuncSessionOpenDownload, (ushort)XcmpSessionOperationType.XccpFuncSessionCloseDownload },
+                    link.Radio.Xcmp.SessionActions);
+                Assert.Equal(7, FirstItem(Read(manager))[0]);
+            }
+        }
+    }
+}
