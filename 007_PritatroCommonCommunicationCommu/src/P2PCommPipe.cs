@@ -7,6 +7,7 @@ using Pritatro.Common.Communication;
 using Pritatro.Common.Communication.PCRRemoteProgramming;
 using CommonCommunicationError;
 using Pritatro.Common.Communication.TLS;
+using Pritatro.Common.Communication.Security;
 using Pritatro.Common.Communication.CommonUtil;
 using GeneralError;
 using System.Reflection;
@@ -156,7 +157,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             PrepareAuthenticationMaterials(ref authMaterialList);
 
             // we want to use the TLS service and use the PSK for this device
-            int operationMode = authMaterialList.Any(authm => authm.CERTTYPE == AuthenticationType.Psk) ? 16 : 4;
+            int operationMode = authMaterialList.Any(authm => (AuthenticationType)authm.CERTTYPE == AuthenticationType.Psk) ? 16 : 4;
             securityLayer.Initialize(authMaterialList);
 
             try

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Sockets;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.TLS;
+using Pritatro.Common.Communication.Security;
 
 namespace Pritatro.Common.Communication.CommunicationPipe
 {
