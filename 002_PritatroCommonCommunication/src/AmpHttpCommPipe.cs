@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using CommonCommunicationError;
@@ -11,9 +12,10 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 {
     /// <summary>
     /// The IHttpPipe the AMP executor talks through: HTTP/1.1 over another pipe (the TLS-PSK pipe to
-    /// the radio, or a plain TCP pipe). A request is its head and then its content; a reply with a
+    /// the radio, or a raw TCP pipe to its address and port). A request is its head and then its content; a reply with a
     /// Content-Length comes back whole, a chunked reply as its head and then, from ReceiveData,
-    /// its body up to the last chunk. The other pipe calls go to the pipe underneath.
+    /// its body up to the last chunk. When the radio closes the connection after a reply, the next
+    /// request opens it again. The other pipe calls go to the pipe underneath.
     /// </summary>
     public class AmpHttpCommPipe : IHttpPipe, ICommunicationPipe
     {
@@ -25,10 +27,22 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         // Bytes read from the pipe and not yet handed out.
         private readonly List<byte> pending = new List<byte>();
         private int replyTimeout;
+        private int openTimeout;
+
+        // The radio said it closes the connection after its last reply.
+        private bool connectionClosed;
 
         public AmpHttpCommPipe(ICommunicationPipe pipe)
         {
             this.pipe = pipe;
+        }
+
+        /// <summary>
+        /// HTTP straight over TCP to the radio's address and port.
+        /// </summary>
+        public AmpHttpCommPipe(IPAddress address, int port)
+            : this(new TcpClientCommPipe(address, port, true) { needExtractHeader = false })
+        {
         }
 
         public int ReceiveTimeout
@@ -51,6 +65,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         public void OpenPort(int timeout)
         {
             pending.Clear();
+            openTimeout = timeout;
+            connectionClosed = false;
             pipe.OpenPort(timeout);
         }
 
@@ -76,6 +92,11 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
         public byte[] RequestData(byte[] buffer, HttpContent content, int start, int length, int timeout)
         {
+            if (connectionClosed)
+            {
+                pipe.ClosePort();
+                OpenPort(openTimeout);
+            }
             pending.Clear();
             replyTimeout = timeout;
             pipe.SendData(buffer, start, length);
@@ -92,6 +113,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             }
             int bodyStart = headerEnd + HeaderEnd.Length;
             string head = Encoding.ASCII.GetString(pending.Take(headerEnd).ToArray());
+            connectionClosed = HeaderValue(head, "Connection").Equals("close", StringComparison.OrdinalIgnoreCase);
             if (HeaderValue(head, "Transfer-Encoding").IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return Take(bodyStart);

@@ -47,6 +47,25 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         {
         }
 
+        /// <summary>
+        /// Drops what the radio sent that has not been read, and waits up to readTimeout (ms) for
+        /// each read from now on.
+        /// </summary>
+        public void ResetDataBuffer(int readTimeout)
+        {
+            ReceiveTimeout = readTimeout;
+            if (Stream == null)
+            {
+                return;
+            }
+            Stream.ReadTimeout = readTimeout;
+            byte[] discarded = new byte[1024];
+            while (Client.Available > 0)
+            {
+                Stream.Read(discarded, 0, Math.Min(discarded.Length, Client.Available));
+            }
+        }
+
         public override void OpenPort(int timeout)
         {
             TraceLogger.Instance.WriteVerbose("TCP OpenPort: " + m_IPAddress?.ToString() + ":" + m_PortNumber);
