@@ -221,6 +221,7 @@ namespace Pritatro.Common.Communication
         /// new encryption key passed as parameter
         /// </summary>
         /// <param name="pba">PbaObject</param>
+        /// <param name="generateLedaLF2FBased">Layout the AMP password helper asks for; false, the layout written here.</param>
         public static void UpdateWiFiEncryptPassword(PbaObject pba, byte[] decryptKey, byte[] encryptKey, bool generateLedaLF2FBased = false)
         {
             int checksumOffset = 0;
@@ -461,6 +462,7 @@ namespace Pritatro.Common.Communication
         /// new encryption key passed as parameter
         /// </summary>
         /// <param name="pba">PbaObject</param>
+        /// <param name="generateLedaLF2FBased">Layout the AMP password helper asks for; false, the layout written here.</param>
         public static void UpdateExternalDataModemEncryptPassword(PbaObject pba, byte[] decryptKey, byte[] encryptKey, bool generateLedaLF2FBased = false)
         {
             string clearPwd = string.Empty;

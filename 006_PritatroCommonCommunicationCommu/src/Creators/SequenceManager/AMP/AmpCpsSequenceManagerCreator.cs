@@ -1,0 +1,33 @@
+using CommonCommunicationError;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationPipe;
+
+namespace Pritatro.Common.Communication.CommunicationManager.Creators.SequenceManager.AMP
+{
+    /// <summary>
+    /// Builds the managers of an AMP radio's baseband processor wired over USB: its identity (with
+    /// the DSP password reset and the USB route to the application processor) for the prefetch and
+    /// other reads of the radio's state, and its multiple codeplugs for the codeplug operations.
+    /// The application processor's HTTP jobs have no manager here.
+    /// </summary>
+    [Initializer(ConnectionType.RNDIS | ConnectionType.USB, ProductFamily.Amp, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL & ~RadioOperation.UpdateDevice)]
+    internal class AmpCpsSequenceManagerCreator : ISequenceManagerCreator
+    {
+        private const RadioOperation IdentityOperations = RadioOperation.Prefetch | RadioOperation.Readable | RadioOperation.StructureReadOperation;
+
+        public ISequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)
+        {
+            AmpDeviceInfo ampInfo = deviceInfo as AmpDeviceInfo;
+            if (ampInfo != null && ampInfo.ProcessorType != global::ProcessorType.Bp)
+            {
+                throw new CommonCommunicationException(CommonCommunicationErrorCode.SequenceManagerNotFound);
+            }
+            IMessageExecutor messageExecutor = newRcmpMessageExecutor.newRMessageExecutor(iCommPipe);
+            if (operation != RadioOperation.Unknown && (IdentityOperations & operation) == operation)
+            {
+                return new AmpBpSequenceManager(messageExecutor);
+            }
+            return new AstroMultiCodeplugSequenceManager(messageExecutor);
+        }
+    }
+}
