@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using authAES;
 using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.Pba;
@@ -60,6 +62,33 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
                 Assert.Equal(new byte[] { 0x41, 2, 3, 4 }, FirstItem(Read(manager)));
                 // The identity read for the password keys came from the radio.
                 Assert.Equal("0123456789ABCDEF", string.Concat(((AstroDeviceInfo)manager.ExtendedDeviceInfo).ESN.Select(b => b.ToString("X2"))));
+            }
+        }
+
+        private static string Pin(PbaObject pba)
+        {
+            byte[] item = pba.GetCodeplugInIshItemCollection().Single(i => i.Key.IshType == 1150).Value.Data;
+            return AESCryptography.HEXString(item.Skip(1).Take(48).ToArray());
+        }
+
+        [Fact]
+        public void ThePinGoesToTheRadioUnderItsEsnKeyAndComesBackUnderTheDefaultKey()
+        {
+            using (var link = new RadioLink(1400, "codeplugVersion=R02.00.00", "esn=1122334455667788"))
+            {
+                var manager = new AstroFileSeqManager(link.Executor, new SessionParameter(0, false));
+                PbaObject pba = Codeplug("R02.00.00", 1);
+                var items = pba.GetCodeplugInIshItemCollection();
+                items.AddItem(0xD0, 903, 0, 4, new byte[] { 0, 1, 0, 0 });
+                byte[] pin = new byte[51];
+                Array.Copy(AESCryptography.HexString2Bytes(AESCryptography.AESEncryptWithDefKey("1234")), 0, pin, 1, 48);
+                items.AddItem(0xD0, 1150, 0, pin.Length, pin);
+                pba.SetCodeplug(items);
+
+                Write(manager, pba);
+                PbaObject onRadio = new Pritatro.Common.Communication.CommonFile.PartitionCommonFile(true).Deserialize(link.IO.FileRead(0, "/1_2_1.cmp").ToArray());
+                Assert.Equal("1234", AESCryptography.AESDecrypt(Pin(onRadio), AESCryptography.HexString2Bytes("1122334455667788")));
+                Assert.Equal("1234", AESCryptography.AESDecryptWithDefKey(Pin(Read(manager))));
             }
         }
 
