@@ -68,6 +68,15 @@ namespace Pritatro.Common.Communication {
         /// <summary>
         /// Termination record with two-byte address.
         /// </summary>
-        S9
+        S9,
+
+        /// <summary>
+        /// The names the PCR S-record code uses: a data record (written with the address width
+        /// its address needs) and the start-address (termination) records.
+        /// </summary>
+        DataRecord16 = S1,
+        StartAddress32 = S7,
+        StartAddress24 = S8,
+        StartAddress16 = S9
     }
 }

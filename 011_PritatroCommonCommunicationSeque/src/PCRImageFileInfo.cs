@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Pba.Models.Custom.ActuatorFile;
 using static Pritatro.Common.Communication.Pba.RadioImage;
 
 namespace Pritatro.Common.Communication.SequenceManager

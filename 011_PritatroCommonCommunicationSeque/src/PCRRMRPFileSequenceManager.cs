@@ -3,8 +3,6 @@ using Pritatro.Common.Communication.IshHandler;
 using GeneralError;
 using Pritatro.Common.Communication;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Flash;
-using Pritatro.Common.Communication.PcrDeviceFamily;
 
 namespace Pritatro.Common.Communication.SequenceManager
 {

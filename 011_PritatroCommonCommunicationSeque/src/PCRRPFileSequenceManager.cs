@@ -6,8 +6,6 @@ using Pritatro.Common.Communication.IshHandler;
 using GeneralError;
 using Pritatro.Common.Communication;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Flash;
-using Pritatro.Common.Communication.PcrDeviceFamily;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.PCRRemoteProgramming;
 

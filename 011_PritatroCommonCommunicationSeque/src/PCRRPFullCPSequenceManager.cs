@@ -4,7 +4,6 @@ using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.IshHandler;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.PcrDeviceFamily;
 using Pritatro.Common.Communication.PCRRemoteProgramming;
 using System.IO;
 

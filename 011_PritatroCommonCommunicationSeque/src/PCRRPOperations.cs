@@ -1,7 +1,6 @@
 namespace Pritatro.Common.Communication.SequenceManager
 {
     using Pritatro.Common.Communication.CommonUtil;
-    using Pritatro.Common.Communication.PcrDevice;
     using Pritatro.Common.Communication.Rcmp;
     using System;
     using System.Collections;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.Rcmp;
-using Pritatro.Common.Communication.RcmpWrapper;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.SequenceManager;

@@ -19,7 +19,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         private readonly string PSMARKER_SUPPORT_VER = "1005";
 
 
-        public PCRWiFiSequenceManager(IMessageExecutor messageExecutor, int maxPacketSize, Pritatro.Common.fxpcommunication.FxpCommunication featureEnable, Pritatro.Common.Communication.IshHandler.IRadioCommand ioController, Pritatro.Common.Communication.IshHandler.IIshHandler ishHandler)
+        public PCRWiFiSequenceManager(IMessageExecutor messageExecutor, int maxPacketSize, fxpcommunication.FxpCommunication featureEnable, Pritatro.Common.Communication.IshHandler.IRadioCommand ioController, Pritatro.Common.Communication.IshHandler.IIshHandler ishHandler)
             : base(messageExecutor, maxPacketSize, ioController, ishHandler)
         {
             this.featureEnable = featureEnable;
@@ -42,7 +42,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             IshItemCollection readItemCollection = pbaObject.GetCodeplugInIshItemCollection();
             List<byte> partitionNumberList = new List<byte>() { (byte)IshPartition.PhysicalPart };
             // This read is given 70% of the progress range.
-            this.IshHandler.ReadIshPartions(readItemCollection, partitionNumberList.ToArray(), new Pritatro.Common.Communication.IshHandler.IteratedProgressIndicator(this.ProgressIndicator, 0.7));
+            this.IshHandler.ReadIshPartions(readItemCollection, partitionNumberList.ToArray(), new IteratedProgressIndicator(this.ProgressIndicator, 0.7));
             pbaObject.SetCodeplug(readItemCollection);
 
             var readLanguageData = this.ReadLanguagePacksInfo();
@@ -722,13 +722,13 @@ namespace Pritatro.Common.Communication.SequenceManager
 
             // Sync Language Files
             var firstStepPrg = this.ProgressIndicator.CurrentProgress;
-            this.SyncLanguangePack(ret, new Pritatro.Common.Communication.IshHandler.IteratedProgressIndicator(this.ProgressIndicator, 0.12));
+            this.SyncLanguangePack(ret, new IteratedProgressIndicator(this.ProgressIndicator, 0.12));
             // secondStepPrg and thirdStepPrg are computed but not used. Each sync gets its own
             // fraction of the progress.
             var secondStepPrg = firstStepPrg - 0.12;
-            this.SyncVoiceAnnouncementFiles(ret, new Pritatro.Common.Communication.IshHandler.IteratedProgressIndicator(this.ProgressIndicator, 0.08));
+            this.SyncVoiceAnnouncementFiles(ret, new IteratedProgressIndicator(this.ProgressIndicator, 0.08));
             var thirdStepPrg = secondStepPrg - 0.08;
-            this.SyncTTSLanguangePack(ret, new Pritatro.Common.Communication.IshHandler.IteratedProgressIndicator(this.ProgressIndicator, 0.05));
+            this.SyncTTSLanguangePack(ret, new IteratedProgressIndicator(this.ProgressIndicator, 0.05));
             return ret;
         }
 
@@ -777,7 +777,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             return packedRadioData;
         }
 
-        private void SyncLanguangePack(PbaObject writePBA, Pritatro.Common.Communication.IshHandler.IProgressIndicator subProgress)
+        private void SyncLanguangePack(PbaObject writePBA, IProgressIndicator subProgress)
         {
             if (!this.DeviceInfoFetcher.IsInfoSupported(DeviceInfoField.LanguagePackInfo))
             {
@@ -808,7 +808,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             writePBA.LanguagePackData.AvailableSpace = languageHelper.AvailabeSpace;
         }
 
-        private void SyncVoiceAnnouncementFiles(PbaObject writePBA, Pritatro.Common.Communication.IshHandler.IProgressIndicator subProgress)
+        private void SyncVoiceAnnouncementFiles(PbaObject writePBA, IProgressIndicator subProgress)
         {
             if (!IsParadiseOrLightFamilies(ProductFamily.Family))
             {
@@ -837,7 +837,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             }
         }
 
-        private void SyncTTSLanguangePack(PbaObject writePBA, Pritatro.Common.Communication.IshHandler.IProgressIndicator subProgress)
+        private void SyncTTSLanguangePack(PbaObject writePBA, IProgressIndicator subProgress)
         {
             if (!this.DeviceInfoFetcher.IsInfoSupported(DeviceInfoField.TTSLanguagePackInfo))
             {

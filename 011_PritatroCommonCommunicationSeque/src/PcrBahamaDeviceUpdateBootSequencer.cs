@@ -1,12 +1,7 @@
 using CommonCommunicationError;
-using Pritatro.Common.Communication.CommonInterface;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.IshHandler;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Pba.Models.Custom.ProductFile;
-using Pritatro.Common.Communication.Profiles.Services;
-using Pritatro.XnlPcrProtocolLib.Constants;
-using static Pritatro.Common.Communication.CommonUtil.Defaults;
 using static Pritatro.Common.Communication.Pba.RadioImage;
 
 namespace Pritatro.Common.Communication.SequenceManager

@@ -6,13 +6,8 @@ namespace Pritatro.Common.Communication.SequenceManager
     using System.Security.Principal;
     using System.Xml;
     using CommonUtil;
-    using Pritatro.Common.Communication.DataUtilities;
     using Communication.IshHandler;
     using Communication.Pba;
-    using Error;
-    using HostDataUtilities;
-    using Lib.CommunicationError;
-    using Log.LogUtility;
     using Pritatro.Common.EncryptDecryptStreamHelper;
 
     /// <summary>

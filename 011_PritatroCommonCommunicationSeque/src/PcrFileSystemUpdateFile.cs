@@ -8,7 +8,6 @@ namespace Pritatro.Common.Communication.SequenceManager
     using System.Xml;
     using CommonUtil;
     using Communication.Pba;
-    using Error;
 
     /// <summary>
     /// PCR filesystem updatefile.xml file creation class

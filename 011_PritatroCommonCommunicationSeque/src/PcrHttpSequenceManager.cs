@@ -6,16 +6,12 @@ using System.Text;
 using System.Threading;
 using CommonCommunicationError;
 using CommonCommunicationUtility;
-using Pritatro.Common.Communication.CommonInterface;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.IshHandler;
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.PCR.Models;
 using Pritatro.Common.Communication.PCR.Requests;
 using Pritatro.Common.Communication.SequenceManager.Helpers;
-using Common.Communication.XNL;
-using Pritatro.Common.Communication.CommonWrapper;
-using static Pritatro.Common.Communication.CommonUtil.Defaults;
 
 namespace Pritatro.Common.Communication.SequenceManager
 {
@@ -63,7 +59,7 @@ namespace Pritatro.Common.Communication.SequenceManager
 
                 if (message.ResponseData != null)
                 {
-                    DeviceInfoHelper.MapFromDeviceInventoryResponse(deviceInfo, message.ResponseData.DeviceInventory);
+                    Helpers.DeviceInfoHelper.MapFromDeviceInventoryResponse(deviceInfo, message.ResponseData.DeviceInventory);
                 }
             }
             catch (CommonCommunicationException)

@@ -1,5 +1,4 @@
 using CommonCommunicationError;
-using CommonUtility;
 using GeneralError;
 using IshUpgradeUtility;
 using Pritatro.Common.Communication.Pba;
@@ -13,17 +12,11 @@ using System.IO;
 using System.Threading;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.Utilities;
-using PcrRemoteProgramming;
 
 namespace Pritatro.Common.Communication.SequenceManager
 {
-    using Pritatro.Common.Communication.CommunicationPipe.ControlledBaud;
     using Pritatro.Common.Communication.CommunicationPipe.Fudally;
-    using Pritatro.Common.Communication.CommunicationPipe.PromptedBaud;
-    using Pritatro.Common.Communication.CommunicationPipe.Sahara;
     using Pritatro.Common.Communication.IshHandler;
-    using Pritatro.Common.Communication.Utilities.Fudally;
     using Pritatro.Common.CustomException;
 
     /// <summary>

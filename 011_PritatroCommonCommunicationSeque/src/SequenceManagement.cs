@@ -2,21 +2,12 @@ using System;
 using System.Xml.Serialization;
 using System.Timers;
 
-using IshUpgradeUtility;
-using IshUpgradeUtility.IshDataModels;
 
 using Pritatro.Common.Communication;
-using Pritatro.Common.Communication.CommonInterface;
 using Pritatro.Common.Communication.CommunicationPipe;
-using Pritatro.Common.Communication.CommunicationPipe.UTAS;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.PbaMemoryMap;
-using Pritatro.Common.Communication.XNL.XCMP;
 
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.PcRadioCommon.FP;
-using Pritatro.Common.Communication.PcRadioCommon.MDP;
-using UploadDevice = Pritatro.Common.Communication.CommunicationPipe.UploadDevice;
 
 namespace Pritatro.Common.Communication.SequenceManager
 {

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using System.Security.Cryptography;
-using PBA.Security;
 using Pritatro.Common.Communication;
 using Pritatro.Common.Communication.Utility;
 

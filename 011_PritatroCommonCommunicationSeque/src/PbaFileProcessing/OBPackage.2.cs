@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.IO.Compression;
-using PBA.Security;
 
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.Utility;

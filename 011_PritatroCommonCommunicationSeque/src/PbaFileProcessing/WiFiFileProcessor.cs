@@ -10,7 +10,6 @@ using Pritatro.Common.Communication.CompressionWrapper;
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.LogUtility;
 using System.Security.Cryptography;
-using ZipStorer = Pritatro.Common.Communication.CompressionWrapper.ZipStorer;
 
 namespace Pritatro.Common.Communication.SequenceManager.PbaFileProcessing
 {

@@ -93,5 +93,11 @@ namespace Pritatro.Common.Communication.CommonUtil
 
         [DataMember]
         public Guid LastSetJobUuid { get; set; }
+
+        /// <summary>
+        /// The radio's password status, where its family reports one.
+        /// </summary>
+        [DataMember]
+        public PasswordStatus PasswordStatus { get; set; }
     }
 }
