@@ -316,7 +316,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                         catch (CommonException ex)
                         {
                             // Only a missing file yields null. Any other device error propagates.
-                            if (ex.ErrorCode != (int)ErrorCode.RESOURCENOTFOUND)
+                            if (ex.ErrorCode != (int)CommonCommunicationError.CommonCommunicationErrorCode.RadioRespondError)
                             {
                                 throw;
                             }

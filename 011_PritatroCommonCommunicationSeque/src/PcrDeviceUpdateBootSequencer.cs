@@ -129,13 +129,12 @@ namespace Pritatro.Common.Communication.SequenceManager
             }
 
             List<RadioImage> memoryImages = images.MemoryImages;
-            foreach (RadioImage image in memoryImages)
+            foreach (PcrMemoryImage image in memoryImages)
             {
                 IProgressIndicator share = new IteratedProgressIndicator(ProgressIndicator, 1.0 / memoryImages.Count);
-                PcrMemoryImage memoryImage = image as PcrMemoryImage;
-                if (memoryImage != null && (image.FileType == RadioImage.UpdateFileType.PSDT || image.FileType == RadioImage.UpdateFileType.PSDTFile))
+                if (image.FileType == RadioImage.UpdateFileType.PSDT || image.FileType == RadioImage.UpdateFileType.PSDTFile)
                 {
-                    ReadPSDT(memoryImage, share);
+                    ReadPSDT(image, share);
                 }
                 else
                 {

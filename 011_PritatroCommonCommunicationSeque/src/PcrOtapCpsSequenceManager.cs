@@ -260,7 +260,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         private static void FillBasicInfoQuery(Dictionary<string, RcmpBaseMessage> infoSet)
         {
             infoSet.Add("ModelNumber", new RcmpReadWriteModelNumber(0, null)); // ModelNumber
-            infoSet.Add("SerialNumber", new RcmpReadWriteSerialNumber((SerialNumberOperationType)0x00, null)); // Serial Number
+            infoSet.Add("SerialNumber", new RcmpReadWriteSerialNumber((SerialNumberOperationType)0x00, (string)null)); // Serial Number
             infoSet.Add("CodeplugVersion", new RcmpVersionInformation((VersionInfoType)0x42)); // Codeplug info
             infoSet.Add("SoftwareVersion", new RcmpVersionInformation((VersionInfoType)0x00)); // Software info
             infoSet.Add("UUID", new RcmpReadUUID()); // UUID

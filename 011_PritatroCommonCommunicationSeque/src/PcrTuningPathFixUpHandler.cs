@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.IshHandler;
 using Pritatro.Common.Communication.Pba;
@@ -91,14 +92,14 @@ namespace Pritatro.Common.Communication.SequenceManager
         {
              List<FileItem> retvalue = new List<FileItem>();
 
-             Pba.FileListItemStruct[] folderfile = ioController.ListDirectoryContents(0, folder);
+             Pba.FileListItemStruct[] folderfile = ioController.ListDirectoryContents(0, folder).ToArray();
 
              foreach (Pba.FileListItemStruct fls in folderfile)
              {
                  // Only entries with the low FileType bit set and a .cpg extension, in any case,
                  // are taken. DeleteTuningFiles uses the same filter, so it removes exactly the
                  // kind of files copied here.
-                 if ((fls.FileType & 1) == 1 && fls.FileName.EndsWith(PcrTuningPathFixUpHandler.CODEPLUGFILEEXT, StringComparison.OrdinalIgnoreCase))
+                 if (((int)fls.FileType & 1) == 1 && fls.FileName.EndsWith(PcrTuningPathFixUpHandler.CODEPLUGFILEEXT, StringComparison.OrdinalIgnoreCase))
                  {
                      using (System.IO.MemoryStream stream = ioController.FileRead(0, folder + fls.FileName, null))
                      {
@@ -120,11 +121,11 @@ namespace Pritatro.Common.Communication.SequenceManager
         private static void DeleteTuningFiles(IRadioCommand ioController,string folder)
         {
             List<string> DeleteList = new List<string>();
-            Pba.FileListItemStruct[] cfolder = ioController.ListDirectoryContents(0, folder);
+            Pba.FileListItemStruct[] cfolder = ioController.ListDirectoryContents(0, folder).ToArray();
 
             foreach (Pba.FileListItemStruct fls in cfolder)
             {
-                if ((fls.FileType & 1) == 1 && fls.FileName.EndsWith(PcrTuningPathFixUpHandler.CODEPLUGFILEEXT, StringComparison.OrdinalIgnoreCase))
+                if (((int)fls.FileType & 1) == 1 && fls.FileName.EndsWith(PcrTuningPathFixUpHandler.CODEPLUGFILEEXT, StringComparison.OrdinalIgnoreCase))
                 {
                     DeleteList.Add(folder + fls.FileName);
                 }
