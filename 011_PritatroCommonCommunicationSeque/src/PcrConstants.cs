@@ -138,6 +138,17 @@ namespace Pritatro.Common.Communication.SequenceManager
         public const int PcrWireTimeout = 20000;
         public const int PcrConfigureNtpTimeout = 5000;
 
+        /// <summary>
+        /// Shares of the progress bar while a Matrix repeater is switched to boot mode and found
+        /// again: waiting for the radio, then, per candidate device, opening it, loading the
+        /// programming sample (RAM downloader), reading its serial number and resetting it.
+        /// </summary>
+        public const double ProgressBarRadioReady = 0.1;
+        public const double ProgressBarCommunication = 0.1;
+        public const double ProgressBarProgrammingSample = 0.3;
+        public const double ProgressBarReadSerialNumber = 0.4;
+        public const double ProgressBarResetProcess = 0.2;
+
         public const int CfsIshType = 0x1130;
 
         private static readonly string Ramdownloader = "cmVzb3VyY2VzXGVuY3JfcmFtZG93bmxvYWRlcg==";

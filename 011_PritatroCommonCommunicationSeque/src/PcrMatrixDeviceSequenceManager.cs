@@ -874,10 +874,10 @@ namespace Pritatro.Common.Communication.SequenceManager
                 bool isDeviceMatch = false;
                 PcrMemoryImage psdtImage = null;
                 var tempCommPipe = new FudallyUSBCommPipe(devicePath);
-                tempCommPipe.OpenPort();
+                tempCommPipe.OpenPort(PcrConstants.PcrWireTimeout);
                 try
                 {
-                    var messageExecutor = new PcrRcmpMessageExecutor(tempCommPipe);
+                    var messageExecutor = new PcrRcmpMessageExecutor(tempCommPipe, PcrConstants.PcrWireTimeout);
                     int packetSize = _sequenceManager._maxWirePacketSize;
                     IIshHandler ishHandler = new CommonIshHandler(messageExecutor, packetSize);
                     IRadioCommand ioController = new IOController(messageExecutor, packetSize, true);

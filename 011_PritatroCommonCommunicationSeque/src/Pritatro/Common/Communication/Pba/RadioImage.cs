@@ -87,6 +87,13 @@ namespace Pritatro.Common.Communication.Pba
         public UpdateFileType FileType { get; set; }
 
         /// <summary>
+        /// First and last radio address the image covers.
+        /// </summary>
+        public int StartAddress { get; set; }
+
+        public int EndAddress { get; set; }
+
+        /// <summary>
         /// Returns the first image of the given type in the list, or null when there is none.
         /// </summary>
         public static RadioImage GetImageFromList(List<RadioImage> images, UpdateFileType fileType)
