@@ -1,7 +1,6 @@
 using fxpcommunication;
 
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.CommunicationManager.Creators.SequenceManager.Astro;
 using Pritatro.Common.Communication.CommunicationManager.Creators.SequenceManager.PCR;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.IshHandler;
@@ -97,7 +96,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
             ISequenceManager sequenceManager = null;
             // PCRR1 radios take the HTTP path and none of the FXP or XCMP objects below are built
             // for them.
-            if (deviceInfo.Family == RadioProductFamily.PCRR1)
+            if (deviceInfo.Family == ProductFamily.PCR500)
             {
                 sequenceManager = new PcrHttpSequenceManagerCreator().Create(communicationPipe, deviceInfo, sessionParameter, operation);
             }

@@ -6,7 +6,6 @@ namespace Pritatro.Common.Communication.CommunicationManager.Creators.SequenceMa
     using CommonUtil;
     using Communication.CommunicationPipe;
 
-    using Error;
     using Parameters;
 
     using CommunicationPipe;

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Globalization;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.DeviceDiscovery;
 
 namespace Pritatro.Common.Communication.PCRRemoteProgramming
 {
@@ -84,6 +87,36 @@ namespace Pritatro.Common.Communication.PCRRemoteProgramming
                     return (int)PCRRPConstants.ProxyResponse.RSP_Failed;
                 }
             }
+        }
+
+        /// <summary>
+        /// The device info of a repeater reached for remote programming through its LE peer: the
+        /// peer's address and ID (as Location), its image storage and the pre-shared key the
+        /// detected devices' passwords hold for it, if any.
+        /// </summary>
+        public static DeviceInfo ConstructRPDeviceInfo(PCRRemoteDeviceProfile profile)
+        {
+            AuthenticationInfo authInfo = new AuthenticationInfo
+            {
+                AuthType = AuthenticationType.PreSharedKey,
+                PreSharedKey_ID = profile.PasswordId,
+                PreSharedKey_Material = profile.Password
+            };
+            return new PCRDeviceInfo
+            {
+                Family = ProductFamily.PCR,
+                Master = profile.Master,
+                SerialNumber = profile.RadioSerialNumber,
+                RadioStorage = profile.Storage,
+                ConnectionInfo = new ConnectionInfo
+                {
+                    ConnectionType = ConnectionType.Ip,
+                    UniqueAddress = profile.IPAddress,
+                    Location = profile.PeerId.ToString(CultureInfo.InvariantCulture),
+                    AuthInfo = authInfo,
+                    AuthInfoList = new List<AuthenticationInfo> { authInfo }
+                }
+            };
         }
 
         private static void WritePeerId(byte[] buffer, uint peerId)
