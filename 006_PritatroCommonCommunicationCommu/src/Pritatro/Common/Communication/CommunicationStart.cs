@@ -25,7 +25,7 @@ namespace Pritatro.Common.Communication
         /// </summary>
         public static StructureMap.IContainer Build()
         {
-            return Build(new PcrCommunicationPipeModule(), new PcrSequenceManagerModule());
+            return Build(new IModule[0]);
         }
 
         /// <summary>
