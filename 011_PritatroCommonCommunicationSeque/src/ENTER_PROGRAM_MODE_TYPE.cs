@@ -1,13 +1,13 @@
 namespace Pritatro.Common.Communication.SequenceManager
 {
     /// <summary>
-    /// Entry values of the enter-program-mode request beside enter (0) and exit (1).
+    /// Entry values of the program-mode request (RcmpIshProgramMode.Actions) by the names the RP code uses.
     /// </summary>
     public enum ENTER_PROGRAM_MODE_TYPE : byte
     {
         /// <summary>
         /// Remote programming: the radio restarts its link for the remote programming session.
         /// </summary>
-        RP_MODE = 0x02
+        RP_MODE = 0x07
     }
 }

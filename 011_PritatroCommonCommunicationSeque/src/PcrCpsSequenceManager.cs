@@ -199,11 +199,21 @@ namespace Pritatro.Common.Communication.SequenceManager
         }
 
         /// <summary>
-        /// The password status, where the family supports it.
+        /// The password status, where the family supports it; none for a radio without a password.
         /// </summary>
         protected void ReadPasswordStatus(PCRDeviceInfo deviceInfo)
         {
-            deviceInfo.PasswordStatus = DeviceInfoFetcher.GetDeviceInfo<PasswordStatus>(DeviceInfoField.PasswordStatus);
+            try
+            {
+                deviceInfo.PasswordStatus = DeviceInfoFetcher.GetDeviceInfo<PasswordStatus>(DeviceInfoField.PasswordStatus);
+            }
+            catch (CommonCommunicationException ex)
+            {
+                if (ex.ErrorCode != (int)CommonCommunicationErrorCode.PasswordNotConfigured)
+                {
+                    throw;
+                }
+            }
         }
 
         public byte QueryRadioUpdateStatus()

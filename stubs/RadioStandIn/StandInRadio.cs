@@ -29,6 +29,11 @@ namespace RadioStandIn
         /// </summary>
         public RudpService Rudp { get; private set; }
 
+        /// <summary>
+        /// The HTTP side of a PCR unit (job-based programming and provisioning), when `httpPort` is set.
+        /// </summary>
+        public HttpService Http { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -39,6 +44,15 @@ namespace RadioStandIn
             Rudp = new RudpService(Settings);
             services.Add(Rudp);
             services.Add(new UdpAnnouncement(Settings));
+            if (Settings.Get("xcmpPort", null) != null)
+            {
+                services.Add(new XcmpTcpService(Settings, Xcmp.Answer));
+            }
+            if (Settings.Get("httpPort", null) != null)
+            {
+                Http = new HttpService(Settings);
+                services.Add(Http);
+            }
         }
 
         public void Dispose()

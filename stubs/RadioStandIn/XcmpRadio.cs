@@ -14,7 +14,7 @@ namespace RadioStandIn
     /// Every frame is a two-byte big-endian opcode and big-endian fields; a reply carries the
     /// opcode with 0x8000 set, a result byte (0 = success) and its fields.
     /// </summary>
-    public class XcmpRadio
+    public partial class XcmpRadio
     {
         private const ushort ReplyFlag = 0x8000;
         private const ushort Version = 0x000F;
@@ -79,6 +79,7 @@ namespace RadioStandIn
             model = settings.Get("model", "H98QDH9PW7AN");
             fileSpace = (uint)settings.GetInt("fileSpace", 4 << 20);
             packSpace = (uint)settings.GetInt("packSpace", 1 << 20);
+            InitPcr(settings);
         }
 
         /// <summary>
@@ -105,6 +106,11 @@ namespace RadioStandIn
 
         private byte[] Dispatch(Frame request)
         {
+            byte[] pcrReply = DispatchPcr(request);
+            if (pcrReply != null)
+            {
+                return pcrReply;
+            }
             switch (request.Opcode)
             {
                 case Version:
