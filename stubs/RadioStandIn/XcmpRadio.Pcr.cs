@@ -62,7 +62,7 @@ namespace RadioStandIn
 
         /// <summary>
         /// Settings: `uuid` (hex), `securityVersion` (the codeplug version), `psdtVersion`,
-        /// `l3BootloaderVersion`, `configurationVersion`, `kernelVersion`, `availableMemory`,
+        /// `l3BootloaderVersion`, `configurationVersion`, `kernelVersion` (none unless set), `availableMemory`,
         /// `region`, `securityCapability`, `lowBattery` (1 = low), `physicalSerial`, `smaDate`,
         /// `warrantyDate`, `password` (hex of its hash; none = no password) and `busy` (1 = busy).
         /// </summary>
@@ -73,7 +73,10 @@ namespace RadioStandIn
             versions[0x50] = settings.Get("psdtVersion", "R01.00.00");
             versions[0x35] = settings.Get("l3BootloaderVersion", "R01.00.00");
             versions[0x51] = settings.Get("configurationVersion", "R01.00.00");
-            versions[0x52] = settings.Get("kernelVersion", "R01.00.00");
+            if (settings.Get("kernelVersion", null) != null)
+            {
+                versions[0x52] = settings.Get("kernelVersion", null);
+            }
             attributes[0x01] = Fields((uint)settings.GetInt("availableMemory", 8 << 20));
             attributes[0x03] = new[] { (byte)settings.GetInt("region", 1) };
             attributes[0x09] = new[] { (byte)settings.GetInt("securityCapability", 0) };
