@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.IshHandler;
 using Pritatro.Common.Communication.Pba;
@@ -45,7 +46,9 @@ namespace Pritatro.Common.Communication.SequenceManager
 
         public IList<TTSLanguagePackInfo> ListCurrent()
         {
-            return ioController.ReadTTSLanguagePackInfo();
+            LanguagePackData packs = ioController.ReadTTSLanguagePackData();
+            AvailabeSpace = packs.AvailableSpace;
+            return packs.LanguagePacks.OfType<TTSLanguagePackInfo>().ToList();
         }
 
         public void PreSync( )
@@ -77,7 +80,7 @@ namespace Pritatro.Common.Communication.SequenceManager
 
 
         /// <summary>
-        /// Starts at zero, and only Delete and Write change it here.
+        /// Read from the radio by ListCurrent, then kept up by Delete and Write.
         /// </summary>
         public uint AvailabeSpace
         {

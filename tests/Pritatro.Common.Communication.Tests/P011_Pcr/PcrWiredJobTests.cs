@@ -116,6 +116,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
 
                     PbaObject written = InSession(device, RadioOperation.Write, Archive, () => device.WriteDevice(pba, null));
                     Assert.Equal(10000u - 1500, written.LanguagePackData.AvailableSpace);
+                    Assert.Equal(10000u - 700, written.TTSLanguagePackData.AvailableSpace);
 
                     PbaObject read = InSession(device, RadioOperation.Read, Archive, () => device.ReadDevice(new PbaObject()));
                     var language = Assert.IsType<PcrLanguagePackInfo>(Assert.Single(read.LanguagePackData.LanguagePacks));
