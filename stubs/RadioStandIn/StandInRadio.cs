@@ -34,6 +34,11 @@ namespace RadioStandIn
         /// </summary>
         public AmpHttpService Amp { get; private set; }
 
+        /// <summary>
+        /// The HTTP side of a PCR unit (job-based programming and provisioning), when `httpPort` is set.
+        /// </summary>
+        public HttpService Http { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -46,6 +51,15 @@ namespace RadioStandIn
             Amp = new AmpHttpService(Settings);
             services.Add(Amp);
             services.Add(new UdpAnnouncement(Settings));
+            if (Settings.Get("xcmpPort", null) != null)
+            {
+                services.Add(new XcmpTcpService(Settings, Xcmp.Answer));
+            }
+            if (Settings.Get("httpPort", null) != null)
+            {
+                Http = new HttpService(Settings);
+                services.Add(Http);
+            }
         }
 
         public void Dispose()

@@ -80,6 +80,7 @@ namespace RadioStandIn
             fileSpace = (uint)settings.GetInt("fileSpace", 4 << 20);
             packSpace = (uint)settings.GetInt("packSpace", 1 << 20);
             InitAstro(settings);
+            InitPcr(settings);
         }
 
         /// <summary>
@@ -106,6 +107,11 @@ namespace RadioStandIn
 
         private byte[] Dispatch(Frame request)
         {
+            byte[] pcrReply = DispatchPcr(request);
+            if (pcrReply != null)
+            {
+                return pcrReply;
+            }
             switch (request.Opcode)
             {
                 case Version:
