@@ -9,10 +9,10 @@ using System.Text;
 namespace RadioStandIn
 {
     /// <summary>
-    /// The Astro and AMP side of the radio's XCMP: program mode, partition unlock, component
-    /// sessions and reads, the radio's UUID and status, the radio update control and memory writes
-    /// of a firmware flash into its two firmware partitions, PSDT copies, multiple codeplugs, the
-    /// USB route and the radio reset.
+    /// The Astro and AMP side of the radio's XCMP: partition unlock, component sessions and reads,
+    /// the radio's UUID, the radio update control and memory writes of a firmware flash into its
+    /// two firmware partitions, PSDT copies, multiple codeplugs and the USB route. Program mode,
+    /// reset and radio status are answered by the PCR side.
     /// </summary>
     public partial class XcmpRadio
     {
@@ -42,7 +42,6 @@ namespace RadioStandIn
         private const ushort ArchiveFlag = 0x0400;
 
         private byte[] uuid;
-        private byte networkAttachment;
         private bool archiveSessions;
         private byte activePartition;
         private bool imageStarted;
@@ -75,7 +74,8 @@ namespace RadioStandIn
 
         /// <summary>
         /// Astro identity and state from settings: `hostVersion`, `dspVersion`, `tuneVersion`,
-        /// `bootBuild`, `maceFlashVersion`, `psdtVersion`, `esn` (hex), `uuid`, `networkAttachment`,
+        /// `bootBuild`, `maceFlashVersion`, `psdtVersion`, `esn` (hex), `uuid` (a GUID; hex for a PCR
+        /// radio, whose default is a Tahiti's), `networkAttachment`,
         /// `archiveSessions` (false: a radio without differential write, which refuses the archive
         /// session actions), `activePartition` (0 for PDTA), `codeplugs` (names, comma separated;
         /// aliases are the names in capitals), `language` and `featureBlock` (hex).
@@ -90,8 +90,9 @@ namespace RadioStandIn
             versions[0x31] = settings.Get("bootBuild", "B01.00.00");
             versions[0x42] = versions[0x43];
             serials[0x02] = Hex(settings.Get("esn", "0123456789ABCDEF"));
-            uuid = new Guid(settings.Get("uuid", "6f9619ff-8b86-d011-b42d-00c04fc964ff")).ToByteArray();
-            networkAttachment = (byte)settings.GetInt("networkAttachment", 6);
+            uuid = pcr ? Hex(settings.Get("uuid", "C4FC39D8DEF24B779D1CB719AF26A269"))
+                : new Guid(settings.Get("uuid", "6f9619ff-8b86-d011-b42d-00c04fc964ff")).ToByteArray();
+            statuses[DefaultGatewayAttachment] = new[] { (byte)settings.GetInt("networkAttachment", 6) };
             archiveSessions = bool.Parse(settings.Get("archiveSessions", "true"));
             activePartition = (byte)settings.GetInt("activePartition", 0);
             foreach (string name in settings.Get("codeplugs", "Primary").Split(','))
@@ -136,17 +137,10 @@ namespace RadioStandIn
         {
             switch (request.Opcode)
             {
-                case ProgramMode:
                 case UnlockPartition:
-                case RadioReset:
                     return Reply(request.Opcode, Success);
                 case ReadUuid:
                     return Reply(request.Opcode, Success, uuid);
-                case RadioStatus:
-                    byte condition = request.Byte();
-                    return condition == DefaultGatewayAttachment
-                        ? Reply(request.Opcode, Success, new[] { condition, networkAttachment })
-                        : Reply(request.Opcode, UnrecognizedValue);
                 case ComponentSession:
                     return Session(request);
                 case ComponentRead:
@@ -201,7 +195,9 @@ namespace RadioStandIn
         /// <summary>
         /// Answers an update control action with the action and its value: the active partition,
         /// the background eraser (done), an image transfer's start and end, the validation of what
-        /// was flashed, and a DSP password reset.
+        /// was flashed, and a DSP password reset; other actions are taken with the value 0. A PCR
+        /// radio, which writes its images by NAND, FTL and file access, takes an image's end
+        /// without its start.
         /// </summary>
         private byte[] ControlUpdate(Frame request)
         {
@@ -216,11 +212,11 @@ namespace RadioStandIn
                     value = 100;
                     break;
                 case StartImageTransfer:
-                    ImageAffectsEeprom = request.Byte() != 0;
+                    ImageAffectsEeprom = request.Rest().Any(b => b != 0);
                     imageStarted = true;
                     break;
                 case ImageWriteComplete:
-                    if (!imageStarted)
+                    if (!imageStarted && !pcr)
                     {
                         return Reply(request.Opcode, ParameterError);
                     }
@@ -236,8 +232,6 @@ namespace RadioStandIn
                 case ResetDspPassword:
                     DspPasswordReset = request.Rest();
                     break;
-                default:
-                    return Reply(request.Opcode, UnrecognizedValue);
             }
             return Reply(request.Opcode, Success, new[] { action, value });
         }

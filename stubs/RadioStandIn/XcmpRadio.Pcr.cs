@@ -9,21 +9,15 @@ using System.Text;
 namespace RadioStandIn
 {
     /// <summary>
-    /// The PCR side of the radio's XCMP answers: its UUID, more version types, codeplug attributes
-    /// (memory, region, security capability), radio status (battery, physical serial, dates),
-    /// program mode (refused while the radio is busy), reset, boot mode, component sessions,
-    /// update control, the codeplug password and NAND/FTL image writes, which it keeps by
-    /// partition and ID range. It starts with the codeplug a radio is shipped with.
+    /// The PCR side of the radio's XCMP answers: more version types, codeplug attributes
+    /// (memory, region, security capability), radio status (battery, physical serial, dates, and
+    /// the Astro side's network attachment), program mode (refused while the radio is busy), reset,
+    /// boot mode, the codeplug password and NAND/FTL image writes, which it keeps by partition and
+    /// ID range. It starts with the codeplug a radio is shipped with.
     /// </summary>
     public partial class XcmpRadio
     {
-        private const ushort ReadUuid = 0x0013;
-        private const ushort RadioReset = 0x000D;
-        private const ushort RadioStatus = 0x000E;
         private const ushort CodeplugAttribute = 0x0026;
-        private const ushort ProgramMode = 0x0106;
-        private const ushort UpdateControl = 0x010C;
-        private const ushort ComponentSession = 0x010F;
         private const ushort EnterBootMode = 0x0200;
         private const ushort NandAccess = 0x0443;
         private const ushort FtlAccess = 0x0444;
@@ -39,7 +33,6 @@ namespace RadioStandIn
         private readonly Dictionary<byte, byte[]> attributes = new Dictionary<byte, byte[]>();
         private readonly Dictionary<byte, byte[]> statuses = new Dictionary<byte, byte[]>();
         private readonly SortedDictionary<string, byte[]> images = new SortedDictionary<string, byte[]>(StringComparer.Ordinal);
-        private byte[] uuid;
         private byte[] passwordHash;
         private byte remainingAttempts = 5;
         private string imageKey;
@@ -61,16 +54,14 @@ namespace RadioStandIn
         }
 
         /// <summary>
-        /// Settings: `uuid` (hex), `securityVersion` (the codeplug version), `psdtVersion`,
+        /// Settings: `securityVersion` (the codeplug version),
         /// `l3BootloaderVersion`, `configurationVersion`, `kernelVersion` (none unless set), `availableMemory`,
         /// `region`, `securityCapability`, `lowBattery` (1 = low), `physicalSerial`, `smaDate`,
         /// `warrantyDate`, `password` (hex of its hash; none = no password) and `busy` (1 = busy).
         /// </summary>
         private void InitPcr(StandInSettings settings)
         {
-            uuid = Hex(settings.Get("uuid", "C4FC39D8DEF24B779D1CB719AF26A269"));
             versions[0x0A] = settings.Get("securityVersion", "170000");
-            versions[0x50] = settings.Get("psdtVersion", "R01.00.00");
             versions[0x35] = settings.Get("l3BootloaderVersion", "R01.00.00");
             versions[0x51] = settings.Get("configurationVersion", "R01.00.00");
             if (settings.Get("kernelVersion", null) != null)
@@ -103,8 +94,6 @@ namespace RadioStandIn
         {
             switch (request.Opcode)
             {
-                case ReadUuid:
-                    return Reply(request.Opcode, Success, uuid);
                 case RadioReset:
                     InProgramMode = false;
                     return Reply(request.Opcode, Success);
@@ -126,11 +115,6 @@ namespace RadioStandIn
                     }
                     InProgramMode = action == 0;
                     return Reply(request.Opcode, Success, new[] { action });
-                case UpdateControl:
-                    return Reply(request.Opcode, Success, new[] { request.Byte(), (byte)0 });
-                case ComponentSession:
-                    ushort actions = request.Word(), session = request.Word();
-                    return Reply(request.Opcode, Success, Fields(actions, session));
                 case PasswordLock:
                     return Password(request);
                 case NandAccess:
@@ -225,13 +209,6 @@ namespace RadioStandIn
             imageData.Write(data, 0, data.Length);
             images[imageKey] = imageData.ToArray();
             return Reply(request.Opcode, Success, new[] { type }, Fields(sequence, length));
-        }
-
-        private static byte[] Hex(string hex)
-        {
-            return Enumerable.Range(0, hex.Length / 2)
-                .Select(i => byte.Parse(hex.Substring(i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture))
-                .ToArray();
         }
     }
 }

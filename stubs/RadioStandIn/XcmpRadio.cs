@@ -52,6 +52,7 @@ namespace RadioStandIn
         private readonly List<KeyValuePair<byte[], byte[]>>[] packs = { new List<KeyValuePair<byte[], byte[]>>(), new List<KeyValuePair<byte[], byte[]>>() };
         private readonly uint fileSpace;
         private readonly uint packSpace;
+        private readonly bool pcr;
         private string model;
 
         // The transfer a file access opened: its file key, the data and, for a write, the size
@@ -66,11 +67,12 @@ namespace RadioStandIn
         private MemoryStream packData;
 
         /// <summary>
-        /// Identity and room from settings: `serial`, `productSerial`, `model`, `softwareVersion`,
-        /// `fileSpace` and `packSpace` (bytes).
+        /// Identity and room from settings: `family` (PCR, or any other for an Astro or AMP radio),
+        /// `serial`, `productSerial`, `model`, `softwareVersion`, `fileSpace` and `packSpace` (bytes).
         /// </summary>
         public XcmpRadio(StandInSettings settings)
         {
+            pcr = string.Equals(settings.Get("family", "ASTRO"), "PCR", StringComparison.OrdinalIgnoreCase);
             versions[0x0B] = settings.Get("softwareVersion", "R01.02.03");
             versions[0x30] = settings.Get("bootloaderVersion", "R01.00.01");
             versions[0x43] = settings.Get("codeplugVersion", "R02.00.00");

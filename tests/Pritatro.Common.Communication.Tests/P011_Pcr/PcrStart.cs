@@ -14,7 +14,7 @@ using RadioStandIn;
 namespace Pritatro.Common.Communication.Tests.P011_Pcr
 {
     /// <summary>
-    /// The radio stand-in (HTTP on a free port, XCMP over TCP on the radio port for wired radios) and the start as the
+    /// The radio stand-in as a PCR radio (HTTP on a free port, XCMP over TCP on the radio port for wired radios) and the start as the
     /// application builds it for PCR radios: the PCR pipe and sequence-manager modules, the USB network
     /// detector and PCR radio factories, and the application's MNIS configuration the PCR pipe creators take. A radio is
     /// attached by the profile discovery would report for it.
@@ -45,7 +45,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
 
         public PcrStart(WorkMode workMode, params string[] settings)
         {
-            Radio = new StandInRadio(StandInSettings.Parse(new[] { "httpPort=0" }.Concat(settings).ToArray()));
+            Radio = new StandInRadio(StandInSettings.Parse(new[] { "httpPort=0", "family=PCR" }.Concat(settings).ToArray()));
             Radio.Start();
             start = CommunicationStart.Build(new PcrCommunicationPipeModule(), new PcrSequenceManagerModule(), new ApplicationModule());
             Manager = start.GetInstance<ICommunicationManager>();
