@@ -199,6 +199,14 @@ namespace Pritatro.Common.Communication.SequenceManager
         }
 
         /// <summary>
+        /// The Tetra communication logger (COMM_LOGGER_NAME) for a caller.
+        /// </summary>
+        public static CommLogger GetLogger(object caller)
+        {
+            return new CommLogger(caller, Pritatro.Common.Communication.TetraUtility.TetraCommConstants.COMM_LOGGER_NAME);
+        }
+
+        /// <summary>
         /// Passes string.Empty rather than null, so messages carry an empty location instead of
         /// "[Location:Unknown]".
         /// </summary>

@@ -3,7 +3,6 @@ namespace Pritatro.Common.Communication.SequenceManager
     using System.Collections.Generic;
 
     using Pritatro.Common.Communication.TetraUtility;
-    using Pritatro.Common.Communication.SequenceManager.Sequence;
     using Pritatro.Common.Communication.CommonUtil;
 
     public struct GemstoneFlashRegion

@@ -175,7 +175,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             return false;
         }
 
-        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID)
+        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID, List<ushort> skippedIshTypes = null)
         {
             throw new NotSupportedException();
         }
@@ -351,6 +351,21 @@ namespace Pritatro.Common.Communication.SequenceManager
         }
 
         public void WriteTTSLanguagePacks(LanguagePackData langPackData)
+        {
+            throw new NotSupportedException();
+        }
+        /// <summary>
+        /// Tetra radios take no capability files.
+        /// </summary>
+        public void EnableFeatures(FileItem capabilityFile)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Tetra radios carry no digital signature.
+        /// </summary>
+        public void UpdateDigitalSignature(ExtendedDeviceInfo extendedDeviceInfo)
         {
             throw new NotSupportedException();
         }

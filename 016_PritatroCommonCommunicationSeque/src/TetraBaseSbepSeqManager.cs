@@ -17,6 +17,7 @@ using System.Text;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.CustomException;
 using Pritatro.Common.LogUtility;
+using Pritatro.Common.Communication.TetraMessage;
 
 namespace Pritatro.Common.Communication.SequenceManager
 {
@@ -210,7 +211,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         /// <summary>
         /// ReadDevice reads all necessary information from device. This includes Codeplug data, Root Block data and Image, etc.
         /// </summary>
-        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID)
+        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID, List<ushort> skippedIshTypes = null)
         {
             PbaObject outputObj = new PbaObject();
             byte[] flashPacksData = null;
@@ -690,6 +691,171 @@ namespace Pritatro.Common.Communication.SequenceManager
         }
         #endregion
         
+        #region Members the Tetra radios do not offer
+        /// <summary>
+        /// Tetra radios have no local password; the codeplug is authenticated with AR instead.
+        /// </summary>
+        public PasswordStatus ValidateLocalPassword(string password)
+        {
+            throw new NotSupportedException();
+        }
+
+        public byte QueryRadioUpdateStatus()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ReadRadioParameters(RadioParameterPairs paramPairs)
+        {
+            throw new NotSupportedException();
+        }
+
+        public PbaObject ReadBlocks<T>(ICollection<T> blockList)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateMACAddress(byte[] macAddress)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void EnableFeatures(FileItem capabilityFile)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void EnableFeature(string fwVersion, string serialNumber, string xmlHashInput, List<byte[]> featureCodeIDs)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string ReadHashInputAndValidate(PbaObject validatePba, List<DataBlockItem> blockList)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void SendFPGAErase(RadioImage.UpdateFileType fileType)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void SendFPGAReset(RadioImage.UpdateFileType fileType)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateDigitalSignature(ExtendedDeviceInfo extendedDeviceInfo)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Language packs are replaced as a set by WriteLanguagePacks; none is deleted alone.
+        /// </summary>
+        public void DeleteLanguagePacks(LanguagePackData langPackData)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// A Tetra update needs no preparation: UpdateDevice erases and writes everything itself.
+        /// </summary>
+        public void PreUpdateDevice(PbaObject pbaObject, ushort sessionID, bool hostedDepotOperation)
+        {
+        }
+
+        public UpdateDeviceData ReadImage(UpdateDeviceData images)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool WriteRamdownloader(string filepath)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ValidateUpdate()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ForceWriteDevice(PbaObject writePBA, ushort sessionID)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void DepotForceWriteDevice(PbaObject writePBA, ushort sessionID)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateSerialNumber(string serialNumber)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void FactoryReset()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UnkillRadio(byte[] authenticationValue)
+        {
+            throw new NotSupportedException();
+        }
+
+        public byte[] ReadUnkillChallengeValue()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateIMEType(byte ime)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateDateCode(byte[] datecode, ushort source)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void CBIProgramme()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void EnrollBaseCertificate(int timeout)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void EnrollAllCertificate(string ssid, string password, byte securityType, string firstNTPServer, string secondNTPServer, int timeout)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void EnrollWiFiCertificate(string ssid, string password, byte securityType, string firstNTPServer, string secondNTPServer, int timeout)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ConnectToWiFiAccessPoint(string ssid, string password, byte securityType)
+        {
+            throw new NotSupportedException();
+        }
+
+        public byte[] ReadCMFESN()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void EraseCertificateCN()
+        {
+            throw new NotSupportedException();
+        }
+        #endregion
+
         #region abstract ICpsSequenceManager Implementation
         public abstract void UpdateDevice(PbaObject pbaObject, ushort sessionId, bool hostedDepotOperation);
         public abstract void GeneralOperation(TetraGeneralCommandCode commandCode, byte[] inputBuffer, out byte[] outputBuffer);
@@ -1259,7 +1425,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                 // value even when the check fails. Null data skips authentication entirely.
                 _devInfo.DUP = data.Clone() as byte[];
 
-                if (!CPAUtil.Vr(_devInfo.ARP, _devInfo.DUP))
+                if (!CPAUtil.IsRpMatchUsp(_devInfo.ARP, _devInfo.DUP))
                 {
                     throw new CCustomException(CommRC.CP_AUTH_FAIL.ToString(), "Codeplug Authenticate failed!");
                 }

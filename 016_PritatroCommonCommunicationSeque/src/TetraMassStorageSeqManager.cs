@@ -289,7 +289,7 @@ namespace Pritatro.Common.Communication.SequenceManager
     /// <param name="referencePba">PBA with the lists of blocks to read</param>
     /// <param name="sessionID">Session ID</param>
     /// <returns>PBA</returns>
-    public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID)
+    public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID, List<ushort> skippedIshTypes = null)
     {
       throw new NotSupportedException();
     }
@@ -504,6 +504,21 @@ namespace Pritatro.Common.Communication.SequenceManager
     public void WriteTTSLanguagePacks(LanguagePackData langPackData)
     {
       throw new NotSupportedException();
+    }
+    /// <summary>
+    /// Tetra radios take no capability files.
+    /// </summary>
+    public void EnableFeatures(FileItem capabilityFile)
+    {
+        throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// Tetra radios carry no digital signature.
+    /// </summary>
+    public void UpdateDigitalSignature(ExtendedDeviceInfo extendedDeviceInfo)
+    {
+        throw new NotSupportedException();
     }
 
     /// <summary>

@@ -16,7 +16,8 @@ namespace Pritatro.Common.Communication.SequenceManager
     using Pritatro.Common.LogUtility;
     using Pritatro.Common.Communication.DeviceDiscovery;
     using System.Xml.Serialization;
-    using Pritatro.Common.Communication.Compression;
+    using Pritatro.Common.Communication.TetraMessage;
+    using FDISystem;
 
     using FDIBlockList = System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<uint, byte[]>>;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
-using Pritatro.Common.Communication.CommonUtil; using Pritatro.Common.Communication.Pba; using Pritatro.Common.Communication.CommunicationPipe; using Pritatro.Common.Communication.DeviceDiscovery; using Pritatro.Common.Communication.Fdt; using Pritatro.Common.Communication.CommonInterface; using Pritatro.Common.Communication.TetraMessage; using Pritatro.Common.Communication.TetraUtility; using System.Text; using Pritatro.Common.LogUtility; using Pritatro.Common.Communication.CompressionWrapper; using Pritatro.Common.Communication.Optimization;
+using Pritatro.Common.Communication.CommonUtil; using Pritatro.Common.Communication.Pba; using Pritatro.Common.Communication.CommunicationPipe; using Pritatro.Common.Communication.DeviceDiscovery; using Pritatro.Common.Communication.FDT; using Pritatro.Common.Communication.TetraMessage; using Pritatro.Common.Communication.TetraUtility; using System.Text; using Pritatro.Common.LogUtility; using Pritatro.Common.Communication.CompressionWrapper;
 using Pritatro.Common.CustomException;
 
 using System.IO; using System.Threading;
@@ -160,7 +160,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             return false;
         }
 
-        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID)
+        public PbaObject ReadDevice(PbaObject referencePba, ushort sessionID, List<ushort> skippedIshTypes = null)
         {
             throw new NotSupportedException();
         }
@@ -329,6 +329,21 @@ namespace Pritatro.Common.Communication.SequenceManager
         }
 
         public void WriteTTSLanguagePacks(LanguagePackData langPackData)
+        {
+            throw new NotSupportedException();
+        }
+        /// <summary>
+        /// Tetra radios take no capability files.
+        /// </summary>
+        public void EnableFeatures(FileItem capabilityFile)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Tetra radios carry no digital signature.
+        /// </summary>
+        public void UpdateDigitalSignature(ExtendedDeviceInfo extendedDeviceInfo)
         {
             throw new NotSupportedException();
         }

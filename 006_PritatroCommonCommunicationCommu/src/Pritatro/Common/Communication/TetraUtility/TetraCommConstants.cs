@@ -36,8 +36,8 @@ namespace Pritatro.Common.Communication.TetraUtility
         public const string PATRIOT_RF_KERNEL_NAME = "patriot_rf_kernel.s19";
         public const string OMAP_KERNEL_NAME = "omap_kernel.s19";
 
-        // Codeplug root block (FDI block 0) and the fields it holds.
-        public const ushort FDI_ROOT_BLOCK_ID = 0;
+        // Codeplug root block (its two-letter block ID) and the fields it holds.
+        public const string FDI_ROOT_BLOCK_ID = "RT";
         public const int FDI_CP_STRUCT_VER_OFFSET = 0;
         public const int FDI_CP_DEFAULT_VER_OFFSET = 2;
         public const int FDI_CP_WORD_SIZE_PTR = 4;
@@ -51,7 +51,7 @@ namespace Pritatro.Common.Communication.TetraUtility
         public const int FDI_CP_RADIO_VER_OFFSET = 52;
         public const int FDI_CP_RPP_OFFSET = 80;
         public const int FDI_CP_RPP_OFFSET_MILAN2 = 96;
-        public const int CP_RPP_SIZE = 16;
+        public const int CP_RPP_SIZE = 40;
 
         // Gemstone codeplug image: one block under its own ID, behind a 32-byte head.
         public const ushort GEMSTONE_BLOCK_ID = 0xFFFF;
