@@ -29,6 +29,11 @@ namespace RadioStandIn
         /// </summary>
         public RudpService Rudp { get; private set; }
 
+        /// <summary>
+        /// The Tetra radio on a serial line, once started (setting tetra=on or a tetraPort).
+        /// </summary>
+        public TetraSerialService TetraSerial { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -39,6 +44,11 @@ namespace RadioStandIn
             Rudp = new RudpService(Settings);
             services.Add(Rudp);
             services.Add(new UdpAnnouncement(Settings));
+            if (Settings.Get("tetra", "off") == "on" || Settings.Get("tetraPort", null) != null)
+            {
+                TetraSerial = new TetraSerialService(Settings);
+                services.Add(TetraSerial);
+            }
         }
 
         public void Dispose()
