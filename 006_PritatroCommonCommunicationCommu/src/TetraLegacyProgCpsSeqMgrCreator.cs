@@ -8,7 +8,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// The legacy CPS creator always builds a physical-address sequence manager; the session
     /// parameter and operation are ignored.
     /// </summary>
-    [Initializer(ConnectionType.USB | ConnectionType.VirtualCOM, ProductFamily.TETRA | ProductFamily.NGCH | ProductFamily.XTL5000 | ProductFamily.XTL2500PP25 | ProductFamily.ELITE_STAR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
+    [Initializer(ConnectionType.USB | ConnectionType.VirtualCOM, ProductFamily.NGCH | ProductFamily.XTL5000 | ProductFamily.XTL2500PP25 | ProductFamily.ELITE_STAR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class TetraLegacyProgCpsSeqMgrCreator : ISequenceManagerCreator
     {
         /// <summary>

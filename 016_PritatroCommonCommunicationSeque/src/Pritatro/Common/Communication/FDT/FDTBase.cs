@@ -99,9 +99,7 @@ namespace Pritatro.Common.Communication.FDT
                 return false;
             }
 
-            // Substring(4) drops the "FDT_" prefix of the enum name. For example, FDT_FDT becomes
-            // the map key "FDT".
-            string section = FDTType.FDT_FDT.ToString().Substring(4);
+            string section = MapKey(FDTType.FDT_FDT);
 
             foreach (MemMapRecord memMapRecord in CommConfigManager.Instance.MemMapConfigTable.RecordsList)
             {
@@ -114,6 +112,24 @@ namespace Pritatro.Common.Communication.FDT
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// The memory map key of a unit: its FDT_ name without the prefix, so FDT_FDT and Radio_FDT
+        /// both key "FDT". The Radio_ spellings share the FDT_ values and ToString may give either,
+        /// so the key comes from the FDT_ name of the value; a unit with no FDT_ name (App) keys by
+        /// its own name.
+        /// </summary>
+        private static string MapKey(FDTType type)
+        {
+            foreach (string name in Enum.GetNames(typeof(FDTType)))
+            {
+                if (name.StartsWith("FDT_", StringComparison.Ordinal) && (FDTType)Enum.Parse(typeof(FDTType), name) == type)
+                {
+                    return name.Substring(4);
+                }
+            }
+            return type.ToString();
         }
 
         public FDTType SectionIDtoUnitType(uint sectionId)
@@ -235,7 +251,7 @@ namespace Pritatro.Common.Communication.FDT
                 return 0;
             }
 
-            string section = type.ToString().Substring(4);
+            string section = MapKey(type);
 
             foreach (MemMapRecord memMapRecord in CommConfigManager.Instance.MemMapConfigTable.RecordsList)
             {
@@ -272,7 +288,7 @@ namespace Pritatro.Common.Communication.FDT
                 return 0;
             }
             
-            string section = type.ToString().Substring(4);
+            string section = MapKey(type);
 
             foreach (MemMapRecord memMapRecord in CommConfigManager.Instance.MemMapConfigTable.RecordsList)
             {
