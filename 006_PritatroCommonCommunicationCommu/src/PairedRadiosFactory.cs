@@ -43,7 +43,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
             radioList = null;
             if (profileList == null)
             {
-                ICommLogger logger = CommLoggerManager.GetLogger(TetraCommConstants.COMM_LOGGER_NAME);
+                CommLogger logger = CommLoggerManager.GetLogger(TetraCommConstants.COMM_LOGGER_NAME);
                 logger.Error("PairedRadiosFactory.CreateRadio: The profileList is empty");
                 return false;
             }

@@ -8,6 +8,8 @@ using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.SequenceManager;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.TetraMessage;
+using NativeMethods = Pritatro.Common.Communication.DeviceDiscovery.NativeMethods;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {

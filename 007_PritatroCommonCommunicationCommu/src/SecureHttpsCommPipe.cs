@@ -5,8 +5,9 @@ using System.Net.Http;
 using System.Threading;
 
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.CommunicationPipe.Service;
+using System.IO;
 using Pritatro.Common.Communication.TLS;
+using Pritatro.Common.Communication.Security;
 
 using CommonCommunicationException = CommonCommunicationError.CommonCommunicationException;
 using CommonCommunicationErrorCode = CommonCommunicationError.CommonCommunicationErrorCode;

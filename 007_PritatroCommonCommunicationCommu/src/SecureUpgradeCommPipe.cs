@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.TLS;
+using Pritatro.Common.Communication.Security;
 using CommonCommunicationException = CommonCommunicationError.CommonCommunicationException;
 using CommonCommunicationErrorCode = CommonCommunicationError.CommonCommunicationErrorCode;
 
@@ -79,7 +80,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             securityLayer.Initialize(authMaterials);
 
             int negotiatedCipher =
-                authMaterials.Any(authm => authm.CERTTYPE == AuthenticationType.ePresharedKey)
+                authMaterials.Any(authm => (AuthenticationType)authm.CERTTYPE == AuthenticationType.ePresharedKey)
                     ? (int) SecurityCipherMode.TLS_PSK_WITH_AES128_CBC_SHA
                     : (int) SecurityCipherMode.TLS_RSA_WITH_AES128_CBC_SHA;
 
