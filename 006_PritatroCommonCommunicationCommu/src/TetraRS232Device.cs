@@ -55,6 +55,9 @@ namespace Pritatro.Common.Communication.CommunicationManager
 
                 // This does not clear the flag; only CloseSession sets it to false.
                 _createState = true;
+
+                // The requested session is opened on the radio as it is now known.
+                sessionID = base.OpenSession(operationType, sessionParameter);
             }
             else
             {

@@ -52,7 +52,7 @@ namespace RadioStandIn
             SoftwareVersion = settings.Get("softwareVersion", "T14.001.0106");
             Mode = settings.Get("mode", "cps");
 
-            byte[] root = new byte[256];
+            byte[] root = new byte[1024];
             BitConverter.GetBytes((ushort)0x0001).CopyTo(root, 0);
             BitConverter.GetBytes((ushort)0x0006).CopyTo(root, 2);
             Encoding.ASCII.GetBytes(settings.Get("model", "M25")).CopyTo(root, 8);
@@ -67,6 +67,64 @@ namespace RadioStandIn
                 new KeyValuePair<ushort, byte[]>(BlockKey("CH"), Encoding.ASCII.GetBytes("channel 1: 380.0125 MHz"))
             };
             Write(CpAddress, FdiArea.Pack(codeplug, CpSize, CpBlockSize));
+
+            // The firmware's release ID, found through the pointer at ReleaseIdPointer, names the
+            // flash pack area and the packs it takes; the area holds an English language pack (L1)
+            // and its font (F17).
+            Write(ReleaseIdPointer, BitConverter.GetBytes(ReleaseIdAddress));
+            Write(ReleaseIdAddress, ReleaseId(SoftwareVersion));
+            byte[] english = FlashPack(1, 1, 7);
+            Write(FlashPackStart, english);
+            Write(FlashPackStart + (uint)english.Length, FlashPack(2, 17, 7));
+        }
+
+        public const uint ReleaseIdPointer = 1024;
+        public const uint ReleaseIdAddress = 0x1000;
+        public const uint FlashPackStart = 0x01000000;
+        public const uint FlashPackEnd = 0x01100000;
+
+        /// <summary>
+        /// A release ID with flash pack info (little-endian, 336 bytes): copyright, software
+        /// version, build date, the pack area and the packs it takes (a language and a font pack of
+        /// platform 0x22, release 1, revision 2).
+        /// </summary>
+        public static byte[] ReleaseId(string softwareVersion)
+        {
+            byte[] data = new byte[336];
+            Encoding.ASCII.GetBytes("Copyright (C) 1996,97,98,99,2002 Pritatro Inc. All rights reserved.").CopyTo(data, 0);
+            Encoding.ASCII.GetBytes(softwareVersion).CopyTo(data, 69);
+            Encoding.ASCII.GetBytes("Sun Jul 13 18:00:44 EST 2003").CopyTo(data, 91);
+            BitConverter.GetBytes(FlashPackStart).CopyTo(data, 128);
+            BitConverter.GetBytes(FlashPackEnd).CopyTo(data, 132);
+            data[136] = 2;
+            new byte[] { 1, 0x22, 1, 2, 0, 2, 0x22, 1, 2, 0 }.CopyTo(data, 137);
+            return data;
+        }
+
+        /// <summary>
+        /// A 64-byte flash pack of platform 0x22, release 1, revision 2: checksum (the byte sum of
+        /// the rest), size, type, version, the pack's ID and the ID of the font it goes with.
+        /// </summary>
+        public static byte[] FlashPack(byte type, byte id, uint fontId)
+        {
+            byte[] data = new byte[64];
+            BitConverter.GetBytes((uint)data.Length).CopyTo(data, 4);
+            data[8] = type;
+            data[9] = 0x22;
+            data[10] = 1;
+            data[11] = 2;
+            if (type == 1)
+            {
+                data[16] = id;
+                BitConverter.GetBytes(fontId).CopyTo(data, 36);
+            }
+            else
+            {
+                BitConverter.GetBytes((uint)id).CopyTo(data, 16);
+                BitConverter.GetBytes(fontId).CopyTo(data, 32);
+            }
+            BitConverter.GetBytes((uint)data.Sum(b => b)).CopyTo(data, 0);
+            return data;
         }
 
         public ushort HwId { get; private set; }

@@ -22,7 +22,8 @@ namespace RadioStandIn
         private const byte Ack = 0x06, Nak = 0x15;
 
         private readonly Process socat;
-        private readonly FileStream line;
+        private readonly FileStream input;
+        private readonly FileStream output;
         private readonly Thread reader;
         private readonly string folder;
         private volatile bool stopping;
@@ -52,7 +53,10 @@ namespace RadioStandIn
                 }
                 Thread.Sleep(50);
             }
-            line = new FileStream(radioEnd, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            // Reading and writing go through streams of their own: a stream that does both on a
+            // terminal writes back what it has read.
+            input = new FileStream(radioEnd, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+            output = new FileStream(radioEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
             reader = new Thread(Serve) { IsBackground = true, Name = "Tetra radio stand-in" };
             reader.Start();
         }
@@ -150,7 +154,7 @@ namespace RadioStandIn
             byte[] data = new byte[count];
             for (int read = 0; read < count;)
             {
-                int n = line.Read(data, read, count - read);
+                int n = input.Read(data, read, count - read);
                 if (n <= 0)
                 {
                     if (stopping)
@@ -167,8 +171,8 @@ namespace RadioStandIn
 
         private void Send(byte[] data)
         {
-            line.Write(data, 0, data.Length);
-            line.Flush();
+            output.Write(data, 0, data.Length);
+            output.Flush();
         }
 
         public void Dispose()
@@ -180,7 +184,8 @@ namespace RadioStandIn
             }
             socat.WaitForExit(2000);
             reader.Join(2000);
-            line.Dispose();
+            input.Dispose();
+            output.Dispose();
             socat.Dispose();
             if (folder != null)
             {

@@ -39,10 +39,11 @@ namespace Pritatro.Common.Communication.CommonUtil
         PowerOff,
         WUP,
 
-        // SBEP radio modes.
-        CPS,
+        // SBEP radio modes. A radio that answers SBEP is in CPS mode, which the device creators
+        // call APP.
+        CPS = APP,
         DEVICE_MODE_CPS = CPS,
-        DEVICE_MODE_CPSRO,
+        DEVICE_MODE_CPSRO = WUP + 2,
         DEVICE_MODE_CPSWD,
         SBL,
         FTM,
