@@ -123,5 +123,112 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
                 Assert.Equal(before, line.Radio.Radio.CodeplugBlocks()[Channels]);
             }
         }
+
+        [Fact]
+        public void SoftwareIsUpgradedFromAZ19PackageAndACorruptPackageIsRefused()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "tetra-sw-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // The new firmware: the release ID pointer, a release ID naming the new software,
+                // and code.
+                var image = new MemoryImage();
+                foreach (var unit in new[]
+                {
+                    Tuple.Create(TetraRadio.ReleaseIdPointer, BitConverter.GetBytes(0x2000u)),
+                    Tuple.Create(0x2000u, TetraRadio.ReleaseId("T14.002.0107")),
+                    Tuple.Create(0x8000u, Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray())
+                })
+                {
+                    var flash = new FlashMemoryUnit();
+                    flash.ChargeUnit(unit.Item1.ToString(), unit.Item2);
+                    image.AddItem(flash);
+                }
+                var firmware = new SRecord();
+                firmware.LoadFromImage(image, "^s=Firmware^o=0^m=25", 0);
+                string s19 = Path.Combine(folder, "firmware.s19");
+                firmware.WriteToS19(s19);
+                string package = Path.Combine(folder, "r01.002.0107.z19");
+                Z19File.MakeZ19File(s19, "0106", package);
+                string corrupt = Path.Combine(folder, "r01.003.0108.z19");
+                File.WriteAllBytes(corrupt, new byte[512]);
+
+                using (var line = new TetraRadioOnSerialLine())
+                {
+                    var device = (ITetraDevSpecialOperation)line.Device;
+                    line.Device.OpenSession(RadioOperation.UpdateDevice, null);
+                    try
+                    {
+                        device.WriteSoftware(package);
+                        Assert.Equal("T14.002.0107", Encoding.ASCII.GetString(line.Device.ReadImageByAddress(0x2000 + 69, 12)[0].Data));
+                        MemoryImage code = line.Device.ReadImageByAddress(0x8000, 3000);
+                        code.CompactUnits();
+                        Assert.Equal(image[2].Data, code[0].Data);
+
+                        Assert.Throws<CCustomException>(() => device.WriteSoftware(corrupt));
+                        Assert.Equal(BitConverter.GetBytes(0x2000u), line.Radio.Radio.Read(TetraRadio.ReleaseIdPointer, 4));
+                    }
+                    finally
+                    {
+                        line.Device.CloseSession(false);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void LanguagePacksAreListedAndTheSelectionWritten()
+        {
+            using (var line = new TetraRadioOnSerialLine())
+            {
+                line.Device.OpenSession(RadioOperation.Write, null);
+                try
+                {
+                    List<TetraLanguagePackInfo> packs = line.Device.ReadLanguagePacksInfo().LanguagePacks.Cast<TetraLanguagePackInfo>().ToList();
+                    Assert.Equal(new[] { "1", "17" }, packs.Select(p => p.PackID));
+                    Assert.Equal(new[] { fp_pack_type_t.FP_PCKT_TYPE_LANGUAGE, fp_pack_type_t.FP_PCKT_TYPE_FONT }, packs.Select(p => p.PackType).ToArray());
+
+                    // Only the English pack is kept; the font pack goes.
+                    var selection = new LanguagePackData();
+                    selection.LanguagePacks.Add(packs[0]);
+                    line.Device.WriteLanguagePacks(selection);
+
+                    TetraLanguagePackInfo kept = line.Device.ReadLanguagePacksInfo().LanguagePacks.Cast<TetraLanguagePackInfo>().Single();
+                    Assert.Equal(packs[0].PackFilePath, kept.PackFilePath);
+                    Assert.Equal(TetraRadio.FlashPack(1, 1, 7), line.Radio.Radio.Read(TetraRadio.FlashPackStart, 64));
+                    Assert.All(line.Radio.Radio.Read(TetraRadio.FlashPackStart + 64, 64), b => Assert.Equal(0xFF, b));
+                }
+                finally
+                {
+                    line.Device.CloseSession(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void RadioIsSwitchedToNormalMode()
+        {
+            using (var line = new TetraRadioOnSerialLine())
+            using (var mode = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(mode, DeviceMode.DEVICE_MODE_1007);
+                var switchMode = new PbaObject { GeneralCommandCode = TetraGeneralCommandCode.SWITCH_MODE, GeneralInputBuffer = mode.ToArray() };
+                line.Device.OpenSession(RadioOperation.Write, null);
+                try
+                {
+                    ((ITetraDevSpecialOperation)line.Device).GeneralOperation(switchMode);
+                }
+                finally
+                {
+                    line.Device.CloseSession(false);
+                }
+                Assert.Equal("normal", line.Radio.Radio.Mode);
+            }
+        }
     }
 }
