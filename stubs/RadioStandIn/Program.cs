@@ -14,6 +14,10 @@ namespace RadioStandIn
             {
                 radio.Start();
                 Console.WriteLine("radio stand-in running on " + radio.Settings.Address + "; press Enter to stop");
+                if (radio.TetraSerial != null)
+                {
+                    Console.WriteLine("Tetra radio on serial port " + radio.TetraSerial.PortName);
+                }
                 Console.ReadLine();
             }
         }
