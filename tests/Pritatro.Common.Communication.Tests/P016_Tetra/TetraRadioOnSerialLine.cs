@@ -30,10 +30,22 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
         }
 
         public TetraRadioOnSerialLine(params string[] settings)
+            : this(true, settings)
+        {
+        }
+
+        /// <summary>
+        /// The radio and the start; the device is built only when asked for.
+        /// </summary>
+        public TetraRadioOnSerialLine(bool buildDevice, params string[] settings)
         {
             Radio = new TetraSerialService(StandInSettings.Parse(settings));
             start = CommunicationStart.Build(new TetraPlugIns());
             Manager = start.GetInstance<ICommunicationManager>();
+            if (!buildDevice)
+            {
+                return;
+            }
             var factory = new RS232ConnectionDeviceFactory(Manager, start.GetInstance<ICommunicationPipeFactory>(), start.GetInstance<ISequenceManagerFactory>());
             var info = new TetraDeviceInfo
             {
@@ -50,6 +62,25 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
         }
 
         public TetraSerialService Radio { get; private set; }
+
+        /// <summary>
+        /// A session's sequence manager for a radio of the given family on the stand-in's port, as
+        /// the start's factories pick the pipe and the manager; its session is open.
+        /// </summary>
+        public ITetraSeqMgrSpecialOperation OpenSequenceManager(ProductFamily family)
+        {
+            var info = new TetraDeviceInfo
+            {
+                Family = family,
+                ConnectionInfo = new ConnectionInfo { ConnectionType = ConnectionType.RS232, Location = Radio.PortName }
+            };
+            ICommunicationPipe pipe = start.GetInstance<ICommunicationPipeFactory>().CreateCommunicationPipe(info, RadioOperation.Read);
+            ISequenceManager manager = start.GetInstance<ISequenceManagerFactory>().CreateSequenceManager(info, RadioOperation.Read, pipe, null);
+            var special = (ITetraSeqMgrSpecialOperation)manager;
+            special.Profile = new DeviceDiscovery.TetraRadioProfile { Path = Radio.PortName, PhysicalLocation = Radio.PortName, TetraRadioType = TetraRadioType.PortableStation };
+            manager.OpenSession(0, RadioOperation.Read);
+            return special;
+        }
 
         public ICommunicationManager Manager { get; private set; }
 
