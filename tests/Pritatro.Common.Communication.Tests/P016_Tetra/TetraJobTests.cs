@@ -35,7 +35,13 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
 
         private static void WriteCodeplug(TetraRadioOnSerialLine line, List<KeyValuePair<ushort, byte[]>> blocks)
         {
+            // The caller names the radio the codeplug is for; its serial number goes into the FDT.
             var pba = new PbaObject { UpdateData = new UpdateDeviceData() };
+            pba.UpdateData.MemoryImages.Add(new TetraMemoryImage
+            {
+                FileType = RadioImage.UpdateFileType.UPDATE_FILE_TYPE_CPS_FILE,
+                TargetSerialNumber = "SN00000001"
+            });
             pba.SetCodeplug(blocks);
             line.Device.OpenSession(RadioOperation.Write, null);
             try
@@ -101,6 +107,16 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
 
                 Assert.Equal(channels, ReadCodeplug(line).Single(b => b.Key == Channels).Value);
                 Assert.Equal(channels, line.Radio.Radio.CodeplugBlocks()[Channels]);
+
+                // The write set up the radio's empty flash descriptor table, and its codeplug unit
+                // ends ready, with the codeplug's version and model.
+                line.Device.OpenSession(RadioOperation.Read, null);
+                FDTInfo codeplugUnit = ((CommunicationManager.TorlalioDevice)line.Device).GetFdtInfo(FDTType.Radio_CP);
+                line.Device.CloseSession(false);
+                Assert.True(codeplugUnit.HealthState);
+                Assert.Equal("0106", codeplugUnit.Version);
+                Assert.Equal(25, codeplugUnit.ModelType);
+                Assert.Equal("SN00000001", codeplugUnit.Info);
             }
         }
 

@@ -408,7 +408,9 @@ namespace Pritatro.Common.Communication.FDT
                 _FDTRecordList.Clear();
                 int index = 0;
 
-                while (index < dataResponse.Length)
+                // An empty table comes back as no data: no records, which GetState takes as a
+                // missing table.
+                while (dataResponse != null && index < dataResponse.Length)
                 {
                     // A trailing fragment shorter than one 64-byte record is dropped rather than
                     // parsed.
