@@ -5,7 +5,8 @@ namespace Pritatro.Common.Communication.CommunicationManager
 {
     /// <summary>
     /// The Gemstone BMP creator: it builds the AT sequence manager of BMP modems, which
-    /// GemstoneBMPRadioFactory names MXU1000 or MXU4000 (virtual COM). The session parameter and operation are ignored.
+    /// GemstoneBMPRadioFactory names MXU1000 or MXU4000 (virtual COM). The session parameter and
+    /// operation are ignored.
     /// </summary>
     [Initializer(ConnectionType.VirtualCOM, ProductFamily.MXU1000 | ProductFamily.MXU4000, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
     class TetraATBMPCpsSeqMgrCreator : ISequenceManagerCreator

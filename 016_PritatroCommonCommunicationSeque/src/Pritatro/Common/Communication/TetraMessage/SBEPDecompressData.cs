@@ -3,7 +3,8 @@ using Pritatro.Common.Communication.CommunicationPipe;
 namespace Pritatro.Common.Communication.TetraMessage
 {
     /// <summary>
-    /// Tells the radio whether the data written next is FastLZ compressed (one byte, 1 yes). Opcode 0x12.
+    /// Tells the radio whether the data written next is FastLZ compressed (one byte, 1 yes). Opcode
+    /// 0x12.
     /// </summary>
     public class SBEPDecompressData : SbepMessage
     {

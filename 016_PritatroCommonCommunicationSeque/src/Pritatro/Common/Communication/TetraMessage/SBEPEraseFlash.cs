@@ -3,7 +3,8 @@ using Pritatro.Common.Communication.CommunicationPipe;
 namespace Pritatro.Common.Communication.TetraMessage
 {
     /// <summary>
-    /// Erases the range set before; the radio may take up to three times the default timeout. Opcode 0x17.
+    /// Erases the range set before; the radio may take up to three times the default timeout.
+    /// Opcode 0x17.
     /// </summary>
     public class SBEPEraseFlash : SbepMessage
     {

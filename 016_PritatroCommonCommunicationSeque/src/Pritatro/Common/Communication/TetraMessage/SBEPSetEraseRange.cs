@@ -3,8 +3,8 @@ using Pritatro.Common.Communication.CommunicationPipe;
 namespace Pritatro.Common.Communication.TetraMessage
 {
     /// <summary>
-    /// Sets the flash range the next erase clears: start and end address (end exclusive, four
-    /// bytes each). Opcode 0x16.
+    /// Sets the flash range the next erase clears: start and end address (end exclusive, four bytes
+    /// each). Opcode 0x16.
     /// </summary>
     public class SBEPSetEraseRange : SbepMessage
     {

@@ -3,8 +3,9 @@ using Pritatro.Common.Communication.CommunicationPipe;
 namespace Pritatro.Common.Communication.TetraMessage
 {
     /// <summary>
-    /// Asks the radio for its status byte (the mode and readiness flags the device factories decode). A quick check
-    /// waits one second for the answer instead of the default timeout. The request carries OperationFlag. Opcode 0x01.
+    /// Asks the radio for its status byte (the mode and readiness flags the device factories
+    /// decode). A quick check waits one second for the answer instead of the default timeout. The
+    /// request carries OperationFlag. Opcode 0x01.
     /// </summary>
     public class SBEPStatus : SbepMessage
     {
