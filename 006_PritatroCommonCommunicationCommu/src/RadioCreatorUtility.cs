@@ -9,10 +9,11 @@ using Pritatro.Common.Communication.SequenceManager;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.TetraMessage;
-using NativeMethods = Pritatro.Common.Communication.DeviceDiscovery.NativeMethods;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    using NativeMethods = Pritatro.Common.Communication.DeviceDiscovery.NativeMethods;
+
     #region RadioCreatorUtility
     /// <summary>
     /// It is RadioCreatorUtility

@@ -34,6 +34,11 @@ namespace RadioStandIn
         /// </summary>
         public TetraSerialService TetraSerial { get; private set; }
 
+        /// <summary>
+        /// The HTTP side of an AMP radio, once started.
+        /// </summary>
+        public AmpHttpService Amp { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -43,6 +48,8 @@ namespace RadioStandIn
             services.Add(xnl);
             Rudp = new RudpService(Settings);
             services.Add(Rudp);
+            Amp = new AmpHttpService(Settings);
+            services.Add(Amp);
             services.Add(new UdpAnnouncement(Settings));
             if (Settings.Get("tetra", "off") == "on" || Settings.Get("tetraPort", null) != null)
             {

@@ -56,6 +56,7 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
             Device = factory.CreateRadio(info);
             if (Device == null)
             {
+                Dispose();
                 throw new InvalidOperationException("the RS232 factory built no device for " + Radio.PortName);
             }
             Manager.AddDevice(Device);
