@@ -7,7 +7,7 @@ using Pritatro.Common.Communication.TetraUtility;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.SequenceManager;
 using Pritatro.Common.Communication.DeviceDiscovery;
-using Pritatro.Common.Communication.CommonInterface;
+using Pritatro.Common.Communication.TetraMessage.PritatroProtectedBoot.DeviceInformation;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {

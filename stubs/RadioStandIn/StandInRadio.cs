@@ -30,6 +30,11 @@ namespace RadioStandIn
         public RudpService Rudp { get; private set; }
 
         /// <summary>
+        /// The Tetra radio on a serial line, once started (setting tetra=on or a tetraPort).
+        /// </summary>
+        public TetraSerialService TetraSerial { get; private set; }
+
+        /// <summary>
         /// The HTTP side of an AMP radio, once started.
         /// </summary>
         public AmpHttpService Amp { get; private set; }
@@ -59,6 +64,11 @@ namespace RadioStandIn
             {
                 Http = new HttpService(Settings);
                 services.Add(Http);
+            }
+            if (Settings.Get("tetra", "off") == "on" || Settings.Get("tetraPort", null) != null)
+            {
+                TetraSerial = new TetraSerialService(Settings);
+                services.Add(TetraSerial);
             }
         }
 

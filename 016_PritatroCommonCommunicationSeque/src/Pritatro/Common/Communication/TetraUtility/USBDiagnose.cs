@@ -76,6 +76,64 @@ namespace Pritatro.Common.Communication.TetraUtility
             }
         }
 
+        /// <summary>
+        /// Offset of the device descriptor's bcdDevice in USB_NODE_CONNECTION_INFORMATION: the
+        /// ConnectionIndex (4), then the descriptor, whose bcdDevice is at its byte 12.
+        /// </summary>
+        private const int DeviceReleaseOffset = 16;
+
+        /// <summary>
+        /// Asks the hub about the radio on port portNumber: false when the hub cannot be asked or
+        /// no device is connected there. A radio whose boot ROM (MTI loader) enumerated reports
+        /// device release 0 (mtiDetected); a radio that runs its flashstrap kernel reports its
+        /// kernel's release. devicePath names the radio in the caller's logs.
+        /// </summary>
+        public static bool IsFlashstrapRadio(string hubInstance, uint portNumber, string devicePath, out bool mtiDetected)
+        {
+            mtiDetected = false;
+            string hubPath = @"\\?\" + hubInstance.Replace('\\', '#') + "#" + UsbHubInterface;
+            IntPtr hub;
+            try
+            {
+                hub = CreateFile(hubPath, DESIRED_ACCESS_GENERIC_WRITE, FILE_SHARE_WRITE, IntPtr.Zero, CREATION_DISPOSITION_OPEN_EXISTING, 0, IntPtr.Zero);
+            }
+            catch (DllNotFoundException)
+            {
+                return false;
+            }
+            if (hub == INVALIDHANDLEVALUE)
+            {
+                return false;
+            }
+
+            IntPtr info = Marshal.AllocHGlobal(ConnectionInformationSize);
+            try
+            {
+                for (int i = 0; i < ConnectionInformationSize; i++)
+                {
+                    Marshal.WriteByte(info, i, 0);
+                }
+
+                Marshal.WriteInt32(info, 0, (int)portNumber);
+                uint returned;
+                if (!DeviceIoControl(hub, IOCTL_USB_GET_NODE_CONNECTION_INFORMATION, info, ConnectionInformationSize,
+                        info, ConnectionInformationSize, out returned, IntPtr.Zero)
+                    || returned < ConnectionStatusOffset + 4
+                    || (USB_CONNECTION_STATUS)Marshal.ReadInt32(info, ConnectionStatusOffset) != USB_CONNECTION_STATUS.DeviceConnected)
+                {
+                    return false;
+                }
+
+                mtiDetected = Marshal.ReadInt16(info, DeviceReleaseOffset) == 0;
+                return true;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(info);
+                CloseHandle(hub);
+            }
+        }
+
         public static string ConnectionStatusCodeToStr(USB_CONNECTION_STATUS status)
         {
             switch (status)
