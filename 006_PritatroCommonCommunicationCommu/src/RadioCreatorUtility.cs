@@ -8,9 +8,12 @@ using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.SequenceManager;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.TetraMessage;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
+    using NativeMethods = Pritatro.Common.Communication.DeviceDiscovery.NativeMethods;
+
     #region RadioCreatorUtility
     /// <summary>
     /// It is RadioCreatorUtility

@@ -153,7 +153,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         /// <summary>
         /// Sets the state and tells every observer that the device changed.
         /// </summary>
-        protected void ChangeRadioState(RadioState state)
+        protected internal void ChangeRadioState(RadioState state)
         {
             radioState = state;
             IObserver[] observers;

@@ -44,6 +44,21 @@ namespace RadioStandIn
         /// </summary>
         public PbbService Pbb { get; private set; }
 
+        /// <summary>
+        /// The Tetra radio on a serial line, once started (setting tetra=on or a tetraPort).
+        /// </summary>
+        public TetraSerialService TetraSerial { get; private set; }
+
+        /// <summary>
+        /// The HTTP side of an AMP radio, once started.
+        /// </summary>
+        public AmpHttpService Amp { get; private set; }
+
+        /// <summary>
+        /// The HTTP side of a PCR unit (job-based programming and provisioning), when `httpPort` is set.
+        /// </summary>
+        public HttpService Http { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -62,7 +77,23 @@ namespace RadioStandIn
                 Pbb = new PbbService(Settings);
                 services.Add(Pbb);
             }
+            Amp = new AmpHttpService(Settings);
+            services.Add(Amp);
             services.Add(new UdpAnnouncement(Settings));
+            if (Settings.Get("xcmpPort", null) != null)
+            {
+                services.Add(new XcmpTcpService(Settings, Xcmp.Answer));
+            }
+            if (Settings.Get("httpPort", null) != null)
+            {
+                Http = new HttpService(Settings);
+                services.Add(Http);
+            }
+            if (Settings.Get("tetra", "off") == "on" || Settings.Get("tetraPort", null) != null)
+            {
+                TetraSerial = new TetraSerialService(Settings);
+                services.Add(TetraSerial);
+            }
         }
 
         public void Dispose()

@@ -14,7 +14,7 @@ namespace RadioStandIn
     /// Every frame is a two-byte big-endian opcode and big-endian fields; a reply carries the
     /// opcode with 0x8000 set, a result byte (0 = success) and its fields.
     /// </summary>
-    public class XcmpRadio
+    public partial class XcmpRadio
     {
         private const ushort ReplyFlag = 0x8000;
         private const ushort Version = 0x000F;
@@ -52,6 +52,7 @@ namespace RadioStandIn
         private readonly List<KeyValuePair<byte[], byte[]>>[] packs = { new List<KeyValuePair<byte[], byte[]>>(), new List<KeyValuePair<byte[], byte[]>>() };
         private readonly uint fileSpace;
         private readonly uint packSpace;
+        private readonly bool pcr;
         private string model;
 
         // The transfer a file access opened: its file key, the data and, for a write, the size
@@ -66,11 +67,12 @@ namespace RadioStandIn
         private MemoryStream packData;
 
         /// <summary>
-        /// Identity and room from settings: `serial`, `productSerial`, `model`, `softwareVersion`,
-        /// `fileSpace` and `packSpace` (bytes).
+        /// Identity and room from settings: `family` (PCR, or any other for an Astro or AMP radio),
+        /// `serial`, `productSerial`, `model`, `softwareVersion`, `fileSpace` and `packSpace` (bytes).
         /// </summary>
         public XcmpRadio(StandInSettings settings)
         {
+            pcr = string.Equals(settings.Get("family", "ASTRO"), "PCR", StringComparison.OrdinalIgnoreCase);
             versions[0x0B] = settings.Get("softwareVersion", "R01.02.03");
             versions[0x30] = settings.Get("bootloaderVersion", "R01.00.01");
             versions[0x43] = settings.Get("codeplugVersion", "R02.00.00");
@@ -79,6 +81,8 @@ namespace RadioStandIn
             model = settings.Get("model", "H98QDH9PW7AN");
             fileSpace = (uint)settings.GetInt("fileSpace", 4 << 20);
             packSpace = (uint)settings.GetInt("packSpace", 1 << 20);
+            InitAstro(settings);
+            InitPcr(settings);
         }
 
         /// <summary>
@@ -105,6 +109,11 @@ namespace RadioStandIn
 
         private byte[] Dispatch(Frame request)
         {
+            byte[] pcrReply = DispatchPcr(request);
+            if (pcrReply != null)
+            {
+                return pcrReply;
+            }
             switch (request.Opcode)
             {
                 case Version:
@@ -136,7 +145,7 @@ namespace RadioStandIn
                 case LanguagePackControl:
                     return ControlPack(request);
                 default:
-                    return Reply(request.Opcode, OpcodeNotSupported);
+                    return AnswerAstro(request) ?? Reply(request.Opcode, OpcodeNotSupported);
             }
         }
 
@@ -299,7 +308,8 @@ namespace RadioStandIn
             uint option = request.Long(), size = request.Long(), offset = request.Long();
             byte[] pathBytes = request.Bytes(request.Word());
             string path = Encoding.UTF8.GetString(pathBytes).TrimEnd('\0');
-            string key = partition + ":" + path;
+            // A path without its leading slash names the same file from the root.
+            string key = partition + ":" + (path.StartsWith("/", StringComparison.Ordinal) ? path : "/" + path);
             string directory = key.EndsWith("/", StringComparison.Ordinal) ? key : key + "/";
             var inDirectory = files.Where(f => f.Key.StartsWith(directory, StringComparison.Ordinal)).ToList();
             byte[] content;

@@ -16,7 +16,12 @@ namespace Pritatro.Common.Communication.CommonUtil {
         LLPIsAvailable = 2,
         SwitchModeToNormal = 4,
         SwitchModeToKernel = 8,
-        RemoveRadio = 16
+        RemoveRadio = 16,
+        DEVICE_RESET = 32,
+
+        // The spellings the Tetra devices use.
+        TURN_OFF_RADIO = TurnOffRadio,
+        EXIT_RESET = LLPIsAvailable
     }
 
 
@@ -28,6 +33,8 @@ namespace Pritatro.Common.Communication.CommonUtil {
         /// Backed by byte, so the value fits one byte.
         /// </summary>
         Success = 0,
-        Failure = 1
+        Failure = 1,
+        SUCCESS = Success,
+        FAIL = Failure
     }
 }

@@ -55,9 +55,7 @@ namespace Pritatro.Common.Communication
     {
         protected override void Load(ContainerBuilder builder)
         {
-            // The VCOM detector is exposed as IDeviceFactory, not IDeviceDetector, so it is
-            // resolved together with the device factories.
-            builder.RegisterType<DeviceDiscovery.VCOMDetector>().As<IDeviceFactory>().SingleInstance();
+            builder.RegisterType<DeviceDiscovery.VCOMDetector>().As<DeviceDiscovery.IDeviceDetector>().SingleInstance();
         }
     }
 

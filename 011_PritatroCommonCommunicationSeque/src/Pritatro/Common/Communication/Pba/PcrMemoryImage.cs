@@ -9,10 +9,6 @@ namespace Pritatro.Common.Communication.Pba
     [Serializable]
     public class PcrMemoryImage : RadioImage
     {
-        public int StartAddress { get; set; }
-
-        public int EndAddress { get; set; }
-
         /// <summary>
         /// True for an image of the remote (receiver) board of a dual device.
         /// </summary>
