@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
-using Autofac;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.DeviceDiscovery;
@@ -20,22 +19,6 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
     [Collection("UDP announcement port")]
     public class PbbUnitTests
     {
-        /// <summary>
-        /// What PBBCommunicationModule registers; that module's file also holds the Tetra modules and
-        /// comes into the build with them.
-        /// </summary>
-        private class PbbModule : Module
-        {
-            protected override void Load(ContainerBuilder builder)
-            {
-                builder.RegisterType<PBBHttpCommPipeCreator>().As<ICommunicationPipeCreator>().SingleInstance();
-                builder.RegisterType<PBBHttpSequenceManagerCreator>().As<ISequenceManagerCreator>().SingleInstance();
-                builder.RegisterType<PBBRadioFactory>().As<IDeviceFactory>().SingleInstance();
-                builder.RegisterType<PBBWiFiRadioFactory>().As<IDeviceFactory>().SingleInstance();
-                builder.RegisterInstance(SingletonBase<PBBDetector>.Instance()).As<IDeviceDetector>().SingleInstance();
-            }
-        }
-
         private static readonly AuthenticationInfo StandInKey = new AuthenticationInfo
         {
             AuthType = AuthenticationType.PreSharedKey,
@@ -58,7 +41,7 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         [Fact]
         public void StandInAnnouncementConnectsTheUnitAndASessionFailedAfterItsEndLosesIt()
         {
-            using (var start = CommunicationStart.Build(new PbbModule()))
+            using (var start = CommunicationStart.Build())
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 start.GetInstance<DeviceServiceManager>().UpdatePassword(new List<AuthenticationInfo> { StandInKey });
@@ -95,7 +78,7 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         [Fact]
         public void UnitInfoIsReadInASessionAndItsSessionsAreTerminatedOverHttps()
         {
-            using (var start = CommunicationStart.Build(new PbbModule()))
+            using (var start = CommunicationStart.Build())
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();

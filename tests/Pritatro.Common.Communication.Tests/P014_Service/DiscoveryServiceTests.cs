@@ -15,15 +15,13 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
     public class DiscoveryServiceTests
     {
         /// <summary>
-        /// The library's virtual-device detector and factory, and its USB network detector and
-        /// zero-config radio factory.
+        /// The library's USB network detector and zero-config radio factory, beside the virtual
+        /// devices' module.
         /// </summary>
         private class ServiceModule : Module
         {
             protected override void Load(ContainerBuilder builder)
             {
-                builder.RegisterInstance(VirtualDeviceDetector.Instance()).As<IDeviceDetector>();
-                builder.RegisterType<VirtualDeviceFactory>().As<IDeviceFactory>().SingleInstance();
                 builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().SingleInstance();
                 builder.RegisterType<PcrZeroConfigDeviceFactory>().As<IDeviceFactory>().SingleInstance();
             }
@@ -48,7 +46,7 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
         [Fact]
         public void ServiceListsChecksDetachesAndRemovesDevices()
         {
-            using (var start = CommunicationStart.Build(new ServiceModule()))
+            using (var start = CommunicationStart.Build(new VirtualCommunicationModule(), new ServiceModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();
@@ -76,7 +74,7 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
         [Fact]
         public void PresenceOfTheRegisteredDevicesIsReportedPerConnection()
         {
-            using (var start = CommunicationStart.Build(new ServiceModule()))
+            using (var start = CommunicationStart.Build(new VirtualCommunicationModule(), new ServiceModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();
@@ -105,7 +103,7 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
         [Fact]
         public void VirtualDevicesAreListedAndTheirOperationsRunOnTheQueue()
         {
-            using (var start = CommunicationStart.Build(new ServiceModule()))
+            using (var start = CommunicationStart.Build(new VirtualCommunicationModule(), new ServiceModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();

@@ -20,12 +20,13 @@ namespace Pritatro.Common.Communication
     public static class CommunicationStart
     {
         /// <summary>
-        /// The start with the modules of the parts in the build. Each part's issue adds its module
-        /// here as the part comes into the build.
+        /// The start with the modules of the parts in the build: the PBB units and the virtual
+        /// (simulator) devices. Each part's issue adds its module here as the part comes into the
+        /// build.
         /// </summary>
         public static StructureMap.IContainer Build()
         {
-            return Build(new IModule[0]);
+            return Build(new PBBCommunicationModule(), new VirtualCommunicationModule());
         }
 
         /// <summary>

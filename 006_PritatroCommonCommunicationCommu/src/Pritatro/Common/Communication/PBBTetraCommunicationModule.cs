@@ -1,6 +1,5 @@
 using Autofac;
 using Pritatro.Common.Communication.CommunicationManager;
-using Pritatro.Common.Communication.SequenceManager.PCR.Pandoras;
 namespace Pritatro.Common.Communication
 {
     /// <summary>
