@@ -3,6 +3,7 @@ using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.Pba;
+using Pritatro.Common.Communication.Tests.P006_Manager;
 using Pritatro.Common.Communication.Tests.P010_IshHandler;
 using Pritatro.Common.Parameters;
 using Xunit;
@@ -12,19 +13,15 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
     public class AstroCreatorTests
     {
         /// <summary>
-        /// The Astro and AMP sequence manager creators the modules register, as the start's
-        /// factory holds them.
+        /// The start's sequence manager factory, which holds the Astro and AMP creators with every
+        /// other family's.
         /// </summary>
-        private static SequenceManagerFactory Factory()
+        private static ISequenceManagerFactory Factory()
         {
-            string[] names = { "AstroCpsSequenceManagerCreator", "AstroFileSequenceManagerCreator", "AstroOtapIshSequenceManagerCreator",
-                "AstroOtapFileSequenceManagerCreator", "AstroFlashSequenceManagerCreator", "AstroFileFlashSequenceManagerCreator",
-                "AstroWiFiSequenceManagerCreator", "AstroWiFiFileFlashSequenceManagerCreator", "AmpCpsSequenceManagerCreator", "AmpFileFlashSequenceManagerCreator" };
-            var creators = typeof(ISequenceManagerCreator).Assembly.GetTypes()
-                .Where(t => names.Contains(t.Name))
-                .Select(t => (ISequenceManagerCreator)Activator.CreateInstance(t, true)).ToList();
-            Assert.Equal(names.Length, creators.Count);
-            return new SequenceManagerFactory(creators);
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
+            {
+                return start.GetInstance<ISequenceManagerFactory>();
+            }
         }
 
         private static DeviceInfo Device(ProductFamily family, ConnectionType connection, RadioStorage storage)
@@ -41,7 +38,7 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         {
             using (var link = new RadioLink(1400, "codeplugVersion=R02.00.00"))
             {
-                SequenceManagerFactory factory = Factory();
+                ISequenceManagerFactory factory = Factory();
                 Func<ProductFamily, ConnectionType, RadioStorage, RadioOperation, Type> managerFor = (family, connection, storage, operation) =>
                     factory.CreateSequenceManager(Device(family, connection, storage), operation, link.Pipe, new SessionParameter(0, false)).GetType();
 

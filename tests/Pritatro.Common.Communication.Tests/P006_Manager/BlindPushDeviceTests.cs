@@ -10,7 +10,7 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         [Fact]
         public void AnUndetectedPmrRadioIsBuiltFromItsInfoAndHeldApartFromDiscoveredOnes()
         {
-            using (var start = CommunicationStart.Build())
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var lost = 0;

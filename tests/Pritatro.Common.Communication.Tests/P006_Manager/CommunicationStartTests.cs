@@ -33,7 +33,7 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         [Fact]
         public void DeviceAttachedByProfileIsPreparedListedAndDetached()
         {
-            using (var start = CommunicationStart.Build(new ZeroConfigModule()))
+            using (var start = CommunicationStart.BuildWith(new ZeroConfigModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 Assert.IsType<CommunicationManagerClass>(manager);

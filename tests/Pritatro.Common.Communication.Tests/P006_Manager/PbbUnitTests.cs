@@ -41,7 +41,7 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         [Fact]
         public void StandInAnnouncementConnectsTheUnitAndASessionFailedAfterItsEndLosesIt()
         {
-            using (var start = CommunicationStart.Build())
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 start.GetInstance<DeviceServiceManager>().UpdatePassword(new List<AuthenticationInfo> { StandInKey });
@@ -78,7 +78,7 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         [Fact]
         public void UnitInfoIsReadInASessionAndItsSessionsAreTerminatedOverHttps()
         {
-            using (var start = CommunicationStart.Build())
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();

@@ -1,53 +1,29 @@
 using System;
 using System.Linq;
-using System.Net;
-using Autofac;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.CommunicationManager.DeviceFactory.PCRRadioFactory;
 using Pritatro.Common.Communication.DeviceDiscovery;
-using Pritatro.Common.Communication.Mnis.Factory;
-using Pritatro.Common.Communication.Mnis.Interfaces;
+using Pritatro.Common.Communication.Tests.P006_Manager;
 using RadioStandIn;
 
 namespace Pritatro.Common.Communication.Tests.P011_Pcr
 {
     /// <summary>
     /// The radio stand-in as a PCR radio (HTTP on a free port, XCMP over TCP on the radio port for wired radios) and the start as the
-    /// application builds it for PCR radios: the PCR pipe and sequence-manager modules, the USB network
-    /// detector and PCR radio factories, and the application's MNIS configuration the PCR pipe creators take. A radio is
+    /// application builds it, with the application's MNIS configuration the PCR pipe creators take. A radio is
     /// attached by the profile discovery would report for it.
     /// </summary>
     internal sealed class PcrStart : IDisposable
     {
-        private class MnisConfiguration : IInternalMnisConfiguration
-        {
-            public IPAddress MnisIPAddress { get { return IPAddress.Loopback; } }
-
-            public int MnisPort { get; set; }
-        }
-
-        private class ApplicationModule : Module
-        {
-            protected override void Load(ContainerBuilder builder)
-            {
-                var configuration = new MnisConfiguration();
-                builder.RegisterInstance(configuration).As<IInternalMnisConfiguration>();
-                builder.RegisterInstance(new MnisServiceFactory<int>(configuration)).As<IMnisServiceFactory>();
-                builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().SingleInstance();
-                builder.RegisterType<PCRRadioFactory>().As<IDeviceFactory>().SingleInstance();
-                builder.RegisterType<PcrZeroConfigDeviceFactory>().As<IDeviceFactory>().SingleInstance();
-            }
-        }
-
         private readonly StructureMap.IContainer start;
 
         public PcrStart(WorkMode workMode, params string[] settings)
         {
             Radio = new StandInRadio(StandInSettings.Parse(new[] { "httpPort=0", "family=PCR" }.Concat(settings).ToArray()));
             Radio.Start();
-            start = CommunicationStart.Build(new PcrCommunicationPipeModule(), new PcrSequenceManagerModule(), new ApplicationModule());
+            start = CommunicationStart.Build(new ApplicationModule());
             Manager = start.GetInstance<ICommunicationManager>();
             Manager.Start(ProductFamily.PCR, workMode);
         }

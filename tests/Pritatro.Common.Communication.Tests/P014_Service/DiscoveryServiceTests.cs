@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Autofac;
 using CommonCommunicationError;
 using Common.Communication.Simulator;
 using Pritatro.Common.Communication.CommonUtil;
@@ -7,6 +6,7 @@ using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.CommunicationManager.DeviceFactory.PCRRadioFactory;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.Service;
+using Pritatro.Common.Communication.Tests.P006_Manager;
 using Pritatro.Common.CustomException;
 using Xunit;
 
@@ -14,19 +14,6 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
 {
     public class DiscoveryServiceTests
     {
-        /// <summary>
-        /// The library's USB network detector and zero-config radio factory, beside the virtual
-        /// devices' module.
-        /// </summary>
-        private class ServiceModule : Module
-        {
-            protected override void Load(ContainerBuilder builder)
-            {
-                builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().SingleInstance();
-                builder.RegisterType<PcrZeroConfigDeviceFactory>().As<IDeviceFactory>().SingleInstance();
-            }
-        }
-
         /// <summary>
         /// A zero-config radio; one device is held per address, so each has its own.
         /// </summary>
@@ -46,7 +33,7 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
         [Fact]
         public void ServiceListsChecksDetachesAndRemovesDevices()
         {
-            using (var start = CommunicationStart.Build(new VirtualCommunicationModule(), new ServiceModule()))
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();
@@ -74,7 +61,7 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
         [Fact]
         public void PresenceOfTheRegisteredDevicesIsReportedPerConnection()
         {
-            using (var start = CommunicationStart.Build(new VirtualCommunicationModule(), new ServiceModule()))
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();
@@ -103,7 +90,7 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
         [Fact]
         public void VirtualDevicesAreListedAndTheirOperationsRunOnTheQueue()
         {
-            using (var start = CommunicationStart.Build(new VirtualCommunicationModule(), new ServiceModule()))
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
                 var manager = start.GetInstance<ICommunicationManager>();
                 var service = start.GetInstance<DeviceServiceManager>();
@@ -118,10 +105,11 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
                 Assert.Equal("Simulator 1", listed.ConnectionInfo.Location);
                 Assert.Equal(listed.RadioID, Assert.Single(connected).RadioID);
 
-                // The operation opens a session on the device from the queue; no pipe creator
-                // serves a virtual radio here, and that error comes back to the caller.
+                // The operation opens a session on the device from the queue; a virtual radio names
+                // no family or connection, so every pipe creator fits it, and that error comes back
+                // to the caller.
                 var error = Assert.Throws<CommonCommunicationException>(() => service.ValidateCodeplugIndex(listed, 0));
-                Assert.Equal((int)CommonCommunicationErrorCode.ERR_COMMON_COMMUNICATION_FACTORY_NO_PIPE_FOUND_DUE_TO_TUPLE_ERROR, error.ErrorCode);
+                Assert.Equal((int)CommonCommunicationErrorCode.ERR_COMMON_COMMUNICATION_FACTORY_NO_PIPE_FOUND_DUE_TO_MULTI_PIPES, error.ErrorCode);
 
                 Assert.True(manager.DetachDevice(simulated));
                 Assert.Empty(service.ListVirtualDevices());

@@ -1,11 +1,8 @@
-using System.Net;
-using Autofac;
 using CommonCommunicationError;
 using GeneralError;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.Mnis.Factory;
-using Pritatro.Common.Communication.Mnis.Interfaces;
 using Pritatro.Common.Communication.SwitchOverManager;
+using Pritatro.Common.Communication.Tests.P006_Manager;
 using RadioStandIn;
 using Xunit;
 
@@ -17,35 +14,13 @@ namespace Pritatro.Common.Communication.Tests.P015_SwitchOver
     [Collection("UDP announcement port")]
     public class SwitchOverTests
     {
-        private class MnisConfiguration : IInternalMnisConfiguration
-        {
-            public IPAddress MnisIPAddress { get { return IPAddress.Loopback; } }
-
-            public int MnisPort { get; set; }
-        }
-
-        /// <summary>
-        /// The application's part: the MNIS gateway's address and the MNIS service factory.
-        /// </summary>
-        private class MnisModule : Module
-        {
-            public int Port { get; set; }
-
-            protected override void Load(ContainerBuilder builder)
-            {
-                var configuration = new MnisConfiguration { MnisPort = Port };
-                builder.RegisterInstance(configuration).As<IInternalMnisConfiguration>();
-                builder.RegisterInstance(new MnisServiceFactory<int>(configuration)).As<IMnisServiceFactory>();
-            }
-        }
-
         [Fact]
         public void SwitchOverToAPendingSessionIsConfirmedAndAnyOtherRejected()
         {
             using (var radio = new StandInRadio(StandInSettings.Parse(new[] { "pendingSessions=7" })))
             {
                 radio.Start();
-                using (var start = CommunicationStart.Build(new PcrCommunicationPipeModule(), new MnisModule { Port = radio.Mnis.Port }))
+                using (var start = CommunicationStart.Build(new ApplicationModule { MnisPort = radio.Mnis.Port }))
                 {
                     var switchOver = start.GetInstance<ISwitchOverManager>();
                     var device = new DeviceInfo

@@ -1,33 +1,21 @@
 using System;
 using System.Linq;
-using Autofac;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.Tests.P006_Manager;
 using RadioStandIn;
 
 namespace Pritatro.Common.Communication.Tests.P016_Tetra
 {
     /// <summary>
-    /// A Tetra radio on a serial line as an application reaches it: the start with the library's
-    /// Tetra pipe and sequence-manager creators (the plug-ins the Tetra module registers; the
-    /// module file itself waits for the PCR and PBB parts), the RS232 device factory building the
-    /// device for the stand-in's serial port, and the device added to the communication manager.
+    /// A Tetra radio on a serial line as an application reaches it: the start, the RS232 device
+    /// factory building the device for the stand-in's serial port, and the device added to the
+    /// communication manager.
     /// </summary>
     internal sealed class TetraRadioOnSerialLine : IDisposable
     {
         private readonly StructureMap.IContainer start;
-
-        private class TetraPlugIns : Module
-        {
-            protected override void Load(ContainerBuilder builder)
-            {
-                Type[] library = typeof(CommunicationStart).Assembly.GetTypes();
-                builder.RegisterTypes(library.Where(t => t.Name == "RS232CommPipeCreators").ToArray()).As<ICommunicationPipeCreator>().SingleInstance();
-                builder.RegisterTypes(library.Where(t => t.Name.StartsWith("Tetra") && t.Name.EndsWith("SeqMgrCreator")).ToArray())
-                    .As<ISequenceManagerCreator>().SingleInstance();
-            }
-        }
 
         public TetraRadioOnSerialLine(params string[] settings)
             : this(true, settings)
@@ -40,7 +28,7 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
         public TetraRadioOnSerialLine(bool buildDevice, params string[] settings)
         {
             Radio = new TetraSerialService(StandInSettings.Parse(settings));
-            start = CommunicationStart.Build(new TetraPlugIns());
+            start = CommunicationStart.Build(new ApplicationModule());
             Manager = start.GetInstance<ICommunicationManager>();
             if (!buildDevice)
             {

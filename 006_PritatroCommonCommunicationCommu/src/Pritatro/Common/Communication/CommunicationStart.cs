@@ -20,20 +20,23 @@ namespace Pritatro.Common.Communication
     public static class CommunicationStart
     {
         /// <summary>
-        /// The start with the modules of the parts in the build: the PBB units and the virtual
-        /// (simulator) devices. Each part's issue adds its module here as the part comes into the
-        /// build.
+        /// The start with every module of the library (the virtual-device, Astro, Tetra, PBB and PCR
+        /// plug-ins) and the application's own registrations: the MNIS configuration and service
+        /// factory (IInternalMnisConfiguration, IMnisServiceFactory) that the PCR MNIS pipe creators
+        /// take. An attached profile goes to the first detector that takes it, and the USB detectors
+        /// take every one, so the virtual-device detector, which takes only its own, comes first.
         /// </summary>
-        public static StructureMap.IContainer Build()
+        public static StructureMap.IContainer Build(IModule application)
         {
-            return Build(new PBBCommunicationModule(), new VirtualCommunicationModule());
+            return BuildWith(new VirtualCommunicationModule(), new AstroCommunicationModule(), new TetraCommunicationModule(),
+                new PBBCommunicationModule(), new PcrCommunicationModule(), application);
         }
 
         /// <summary>
-        /// The start with the plug-ins the given modules register. Disposing the container returned
+        /// The start with only the plug-ins the given modules register. Disposing the container returned
         /// disposes the plug-ins' container too.
         /// </summary>
-        public static StructureMap.IContainer Build(params IModule[] modules)
+        public static StructureMap.IContainer BuildWith(params IModule[] modules)
         {
             StructureMap.Container core = null;
 

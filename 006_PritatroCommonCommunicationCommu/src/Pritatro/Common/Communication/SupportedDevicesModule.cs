@@ -44,9 +44,11 @@ namespace Pritatro.Common.Communication
         protected override void Load(ContainerBuilder builder)
         {
             // IfNotRegistered keeps a single RNDISDetector and a single DNS-SD detector when this
-            // module and AstroDeviceDetectorsModule are both loaded, whichever loads first.
+            // module and AstroDeviceDetectorsModule are both loaded, whichever loads first. The DNS-SD
+            // detector is the process's one instance, which the devices reach by Instance(): the
+            // container does not dispose it.
             builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(RNDISDetector)).SingleInstance();
-            builder.RegisterInstance(DNSSDDetector.Instance()).As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(DNSSDDetector)).SingleInstance();
+            builder.RegisterInstance(DNSSDDetector.Instance()).As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(DNSSDDetector)).SingleInstance().ExternallyOwned();
 
             // The detector comes from its own Instance() accessor rather than from Autofac, so the
             // container hands out that existing object and does not construct it.
@@ -122,7 +124,7 @@ namespace Pritatro.Common.Communication
         {
             // Same conditional registrations as in PcrDeviceDetectorModule.
             builder.RegisterType<RNDISDetector>().As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(RNDISDetector)).SingleInstance();
-            builder.RegisterInstance(DNSSDDetector.Instance()).As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(DNSSDDetector)).SingleInstance();
+            builder.RegisterInstance(DNSSDDetector.Instance()).As<IDeviceDetector>().AsSelf().IfNotRegistered(typeof(DNSSDDetector)).SingleInstance().ExternallyOwned();
         }
     }        
 
