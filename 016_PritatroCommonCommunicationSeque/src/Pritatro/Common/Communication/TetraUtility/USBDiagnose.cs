@@ -42,38 +42,14 @@ namespace Pritatro.Common.Communication.TetraUtility
         public static bool GetUSBPortStatus(string hubInstance, uint portNumber, string devicePath, out USB_CONNECTION_STATUS status)
         {
             status = USB_CONNECTION_STATUS.NoDeviceConnected;
-            string hubPath = @"\\?\" + hubInstance.Replace('\\', '#') + "#" + UsbHubInterface;
-            IntPtr hub = CreateFile(hubPath, DESIRED_ACCESS_GENERIC_WRITE, FILE_SHARE_WRITE, IntPtr.Zero, CREATION_DISPOSITION_OPEN_EXISTING, 0, IntPtr.Zero);
-            if (hub == INVALIDHANDLEVALUE)
+            byte[] info;
+            if (!ReadConnectionInformation(hubInstance, portNumber, out info))
             {
                 return false;
             }
 
-            IntPtr info = Marshal.AllocHGlobal(ConnectionInformationSize);
-            try
-            {
-                for (int i = 0; i < ConnectionInformationSize; i++)
-                {
-                    Marshal.WriteByte(info, i, 0);
-                }
-
-                Marshal.WriteInt32(info, 0, (int)portNumber);
-                uint returned;
-                if (!DeviceIoControl(hub, IOCTL_USB_GET_NODE_CONNECTION_INFORMATION, info, ConnectionInformationSize,
-                        info, ConnectionInformationSize, out returned, IntPtr.Zero)
-                    || returned < ConnectionStatusOffset + 4)
-                {
-                    return false;
-                }
-
-                status = (USB_CONNECTION_STATUS)Marshal.ReadInt32(info, ConnectionStatusOffset);
-                return true;
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(info);
-                CloseHandle(hub);
-            }
+            status = (USB_CONNECTION_STATUS)BitConverter.ToInt32(info, ConnectionStatusOffset);
+            return true;
         }
 
         /// <summary>
@@ -91,45 +67,62 @@ namespace Pritatro.Common.Communication.TetraUtility
         public static bool IsFlashstrapRadio(string hubInstance, uint portNumber, string devicePath, out bool mtiDetected)
         {
             mtiDetected = false;
-            string hubPath = @"\\?\" + hubInstance.Replace('\\', '#') + "#" + UsbHubInterface;
-            IntPtr hub;
+            byte[] info;
             try
             {
-                hub = CreateFile(hubPath, DESIRED_ACCESS_GENERIC_WRITE, FILE_SHARE_WRITE, IntPtr.Zero, CREATION_DISPOSITION_OPEN_EXISTING, 0, IntPtr.Zero);
+                if (!ReadConnectionInformation(hubInstance, portNumber, out info)
+                    || (USB_CONNECTION_STATUS)BitConverter.ToInt32(info, ConnectionStatusOffset) != USB_CONNECTION_STATUS.DeviceConnected)
+                {
+                    return false;
+                }
             }
             catch (DllNotFoundException)
             {
                 return false;
             }
+
+            mtiDetected = BitConverter.ToInt16(info, DeviceReleaseOffset) == 0;
+            return true;
+        }
+
+        /// <summary>
+        /// The hub's USB_NODE_CONNECTION_INFORMATION for port portNumber; false when the hub cannot
+        /// be opened or does not answer with the status.
+        /// </summary>
+        private static bool ReadConnectionInformation(string hubInstance, uint portNumber, out byte[] info)
+        {
+            info = null;
+            string hubPath = @"\\?\" + hubInstance.Replace('\\', '#') + "#" + UsbHubInterface;
+            IntPtr hub = CreateFile(hubPath, DESIRED_ACCESS_GENERIC_WRITE, FILE_SHARE_WRITE, IntPtr.Zero, CREATION_DISPOSITION_OPEN_EXISTING, 0, IntPtr.Zero);
             if (hub == INVALIDHANDLEVALUE)
             {
                 return false;
             }
 
-            IntPtr info = Marshal.AllocHGlobal(ConnectionInformationSize);
+            IntPtr buffer = Marshal.AllocHGlobal(ConnectionInformationSize);
             try
             {
                 for (int i = 0; i < ConnectionInformationSize; i++)
                 {
-                    Marshal.WriteByte(info, i, 0);
+                    Marshal.WriteByte(buffer, i, 0);
                 }
 
-                Marshal.WriteInt32(info, 0, (int)portNumber);
+                Marshal.WriteInt32(buffer, 0, (int)portNumber);
                 uint returned;
-                if (!DeviceIoControl(hub, IOCTL_USB_GET_NODE_CONNECTION_INFORMATION, info, ConnectionInformationSize,
-                        info, ConnectionInformationSize, out returned, IntPtr.Zero)
-                    || returned < ConnectionStatusOffset + 4
-                    || (USB_CONNECTION_STATUS)Marshal.ReadInt32(info, ConnectionStatusOffset) != USB_CONNECTION_STATUS.DeviceConnected)
+                if (!DeviceIoControl(hub, IOCTL_USB_GET_NODE_CONNECTION_INFORMATION, buffer, ConnectionInformationSize,
+                        buffer, ConnectionInformationSize, out returned, IntPtr.Zero)
+                    || returned < ConnectionStatusOffset + 4)
                 {
                     return false;
                 }
 
-                mtiDetected = Marshal.ReadInt16(info, DeviceReleaseOffset) == 0;
+                info = new byte[ConnectionInformationSize];
+                Marshal.Copy(buffer, info, 0, ConnectionInformationSize);
                 return true;
             }
             finally
             {
-                Marshal.FreeHGlobal(info);
+                Marshal.FreeHGlobal(buffer);
                 CloseHandle(hub);
             }
         }
