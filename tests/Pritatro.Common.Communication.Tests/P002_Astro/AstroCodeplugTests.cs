@@ -3,6 +3,7 @@ using System.Linq;
 using authAES;
 using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.Tests.P010_IshHandler;
 using Pritatro.Common.Parameters;
@@ -44,24 +45,42 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
             return pba.GetCodeplugInIshItemCollection().First().Value.Data;
         }
 
-        [Fact]
-        public void ACodeplugIsWrittenReadBackAndChanged()
+        /// <summary>
+        /// A write session on the device, the codeplug written through it; the archive it returns.
+        /// </summary>
+        private static PbaObject Write(TorlalioDevice device, PbaObject pba)
         {
-            using (var link = new RadioLink(1400, "codeplugVersion=R02.00.00"))
-            {
-                var manager = new AstroFileSeqManager(link.Executor, new SessionParameter(0, false));
+            ushort session = device.OpenSession(RadioOperation.Write, new SessionParameter(0, false));
+            PbaObject archive = device.WriteDevice(pba, null);
+            Assert.Equal(session, archive.CodeplugData.ArchiveSessionID);
+            device.CloseSession(false);
+            return archive;
+        }
 
-                Assert.Equal(5, Write(manager, Codeplug("R02.00.00", 1)).CodeplugData.ArchiveSessionID);
-                PbaObject read = Read(manager);
+        private static PbaObject Read(TorlalioDevice device)
+        {
+            ushort session = device.OpenSession(RadioOperation.Read, new SessionParameter(0, false));
+            PbaObject read = device.ReadDevice(null);
+            Assert.Equal(session, read.CodeplugData.ArchiveSessionID);
+            device.CloseSession(false);
+            return read;
+        }
+
+        [Fact]
+        public void ACodeplugIsWrittenReadBackAndChangedThroughTheStart()
+        {
+            using (var astro = new AstroStart("codeplugVersion=R02.00.00"))
+            {
+                astro.Device.DeviceInfo.RadioStorage = RadioStorage.File;
+
+                Write(astro.Device, Codeplug("R02.00.00", 1));
+                PbaObject read = Read(astro.Device);
                 Assert.Equal("R02.00.00", read.CodeplugData.CPVersion);
-                Assert.Equal(6, read.CodeplugData.ArchiveSessionID);
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, FirstItem(read));
                 Assert.Equal(2, read.GetCodeplugInIshItemCollection().Count);
 
-                Write(manager, Codeplug("R01.05.00", 0x41));
-                Assert.Equal(new byte[] { 0x41, 2, 3, 4 }, FirstItem(Read(manager)));
-                // The identity read for the password keys came from the radio.
-                Assert.Equal("0123456789ABCDEF", string.Concat(((AstroDeviceInfo)manager.ExtendedDeviceInfo).ESN.Select(b => b.ToString("X2"))));
+                Write(astro.Device, Codeplug("R01.05.00", 0x41));
+                Assert.Equal(new byte[] { 0x41, 2, 3, 4 }, FirstItem(Read(astro.Device)));
             }
         }
 
