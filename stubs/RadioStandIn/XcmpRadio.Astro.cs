@@ -133,6 +133,18 @@ namespace RadioStandIn
             get { return activeCodeplug; }
         }
 
+        /// <summary>
+        /// The content of a file the radio holds in its first partition, or null.
+        /// </summary>
+        public byte[] File(string path)
+        {
+            lock (sync)
+            {
+                byte[] content;
+                return files.TryGetValue("0:" + path, out content) ? content : null;
+            }
+        }
+
         private byte[] AnswerAstro(Frame request)
         {
             switch (request.Opcode)

@@ -1,5 +1,4 @@
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.Tests.P010_IshHandler;
 using Xunit;
 
 namespace Pritatro.Common.Communication.Tests.P002_Astro
@@ -9,9 +8,9 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         [Fact]
         public void TheBasebandIdentityIsReadItsDspPasswordResetAndUsbRoutedToTheApplicationProcessor()
         {
-            using (var link = new RadioLink(1400, "serial=867TSA0001", "model=H98QDH9PW7AN", "hostVersion=R21.00.00", "psdtVersion=R06.69.00"))
+            using (var astro = new AstroStart(ProductFamily.Amp, "serial=867TSA0001", "model=H98QDH9PW7AN", "hostVersion=R21.00.00", "psdtVersion=R06.69.00"))
             {
-                var manager = new AmpBpSequenceManager(link.Executor);
+                var manager = astro.Open<AmpBpSequenceManager>(RadioStorage.NvmOnly, RadioOperation.Prefetch);
 
                 var identity = (AmpDeviceInfo)manager.ReadDeviceInfo();
                 Assert.Equal("867TSA0001", identity.SerialNumber);
@@ -27,9 +26,10 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
                 Assert.Equal(OTAPConnectionType.Wired, extended.ConnectionInfo.OtapConnectionType);
 
                 Assert.True(manager.ResetPassword(new byte[] { 1, 2, 3 }));
-                Assert.Equal(new byte[] { 1, 2, 3 }, link.Radio.Xcmp.DspPasswordReset);
+                Assert.Equal(new byte[] { 1, 2, 3 }, astro.Radio.Xcmp.DspPasswordReset);
                 manager.SwitchDeviceToAp();
-                Assert.Equal((byte)UsbRouteControlFunction.SetRouteToAp, link.Radio.Xcmp.UsbRouteFunction);
+                Assert.Equal((byte)UsbRouteControlFunction.SetRouteToAp, astro.Radio.Xcmp.UsbRouteFunction);
+                astro.Device.CloseSession(false);
             }
         }
     }

@@ -5,8 +5,7 @@ using System.Text;
 using System.Xml.Linq;
 using AcpCryptoLib;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Tests.P010_IshHandler;
-using Pritatro.Common.Parameters;
+using Pritatro.Common.Communication.CommonUtil;
 using Xunit;
 
 namespace Pritatro.Common.Communication.Tests.P002_Astro
@@ -41,22 +40,23 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         {
             string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);
-            using (var link = new RadioLink(1400, "packSpace=100000"))
+            using (var astro = new AstroStart("packSpace=100000"))
             {
-                var manager = new AstroFileSeqManager(link.Executor, new SessionParameter(0, false));
+                var manager = astro.Open<AstroFileSeqManager>(RadioStorage.File, RadioOperation.Write);
 
                 manager.WriteLanguagePacks(Pack(directory, "english.lp", "spanish.lp"));
                 LanguagePackData listed = manager.ReadLanguagePacksInfo();
                 Assert.Equal(new[] { "english.lp:15", "pack.mnf:21", "spanish.lp:15" }, Listed(listed));
-                Assert.Equal(Encoding.ASCII.GetBytes("pack english.lp"), link.IO.FileRead(0, "/LANGUAGE/english.lp").ToArray());
+                Assert.Equal(Encoding.ASCII.GetBytes("pack english.lp"), astro.Radio.Xcmp.File("/LANGUAGE/english.lp"));
 
                 // An upgrade writes its packs and manifest, then deletes the packs it no longer has.
                 manager.WriteLanguagePacks(Pack(directory, "english.lp", "french.lp"));
                 Assert.Equal(new[] { "english.lp:15", "french.lp:14", "pack.mnf:20" }, Listed(manager.ReadLanguagePacksInfo()));
-                Assert.Equal("english.lp;french.lp", Encoding.ASCII.GetString(link.IO.FileRead(0, "/LANGUAGE/pack.mnf").ToArray()));
+                Assert.Equal("english.lp;french.lp", Encoding.ASCII.GetString(astro.Radio.Xcmp.File("/LANGUAGE/pack.mnf")));
 
                 manager.DeleteLanguagePacks(manager.ReadLanguagePacksInfo());
                 Assert.Empty(manager.ReadLanguagePacksInfo().LanguagePacks);
+                astro.Device.CloseSession(false);
             }
             Directory.Delete(directory, true);
         }

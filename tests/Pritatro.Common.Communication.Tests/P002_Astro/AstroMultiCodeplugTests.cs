@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Pritatro.Common.Communication.CommonUtil;
-using Pritatro.Common.Communication.Tests.P010_IshHandler;
 using Xunit;
 
 namespace Pritatro.Common.Communication.Tests.P002_Astro
@@ -10,9 +9,9 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         [Fact]
         public void CodeplugsAreListedSwitchedSentAndTheirDeletionRefusedForThePrimary()
         {
-            using (var link = new RadioLink(1400, "codeplugs=Primary,Fire", "language=2", "featureBlock=0A0B"))
+            using (var astro = new AstroStart(ProductFamily.Amp, "codeplugs=Primary,Fire", "language=2", "featureBlock=0A0B"))
             {
-                var manager = new AstroMultiCodeplugSequenceManager(link.Executor);
+                var manager = astro.Open<AstroMultiCodeplugSequenceManager>(RadioStorage.NvmOnly, RadioOperation.Write);
 
                 MultiCodeplugInfo info = manager.ReadCodeplugList();
                 Assert.Equal(0, info.ActiveCodeplugIndex);
@@ -27,10 +26,11 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
                 Assert.False(manager.SwitchCodeplug(5));
 
                 Assert.True(manager.SendCreatedCmpCodeplug(new byte[] { 1, 2, 3 }));
-                Assert.Equal(new byte[] { 1, 2, 3 }, link.Radio.Xcmp.Codeplugs[2].Value);
+                Assert.Equal(new byte[] { 1, 2, 3 }, astro.Radio.Xcmp.Codeplugs[2].Value);
                 Assert.False(manager.DeleteCodeplug(0));
                 Assert.True(manager.DeleteCodeplug(2));
                 Assert.Equal(2, manager.ReadCodeplugList().Codeplugs.Count);
+                astro.Device.CloseSession(false);
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.CommunicationPipe;
+using Pritatro.Common.Communication.CommunicationManager.DeviceFactory.AmpRadioFactory;
 using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.Tests.P006_Manager;
 using Pritatro.Common.Parameters;
@@ -20,15 +21,24 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         private readonly StructureMap.IContainer start;
 
         public AstroStart(params string[] settings)
+            : this(ProductFamily.ASTRO, settings)
+        {
+        }
+
+        /// <summary>
+        /// The stand-in as a radio of the family (an Astro radio, or an AMP radio's baseband
+        /// processor), attached by its USB product ID.
+        /// </summary>
+        public AstroStart(ProductFamily family, params string[] settings)
         {
             Radio = new StandInRadio(StandInSettings.Parse(settings.Concat(new[] { "xcmpPort=" + Constants.RadioTCPPort }).ToArray()));
             Radio.Start();
             start = CommunicationStart.Build(new ApplicationModule());
             Manager = start.GetInstance<ICommunicationManager>();
-            Manager.Start(ProductFamily.ASTRO, WorkMode.PermanentMode);
+            Manager.Start(family, WorkMode.PermanentMode);
             var profile = new RNDISRadioProfile
             {
-                PID = AstroRadioFactory.AstroUsbPID,
+                PID = family == ProductFamily.Amp ? AmpBpRadioFactory.BpPID : AstroRadioFactory.AstroUsbPID,
                 IPAddress = "127.0.0.1",
                 PortName = Constants.RadioTCPPort.ToString(),
                 DeviceInstanceID = "USB_ASTRO_1"
@@ -47,10 +57,10 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         /// Opens a session on the device for a radio keeping its data in the given storage and
         /// hands the session's sequence manager.
         /// </summary>
-        public T Open<T>(RadioStorage storage, RadioOperation operation, SessionParameter parameter = null) where T : class
+        public T Open<T>(RadioStorage storage, RadioOperation operation) where T : class
         {
             Device.DeviceInfo.RadioStorage = storage;
-            Device.OpenSession(operation, parameter ?? new SessionParameter(0, false));
+            Device.OpenSession(operation, new SessionParameter(0, false));
             return (T)Device.SequenceManager;
         }
 
