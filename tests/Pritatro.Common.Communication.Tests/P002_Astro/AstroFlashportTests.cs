@@ -7,9 +7,7 @@ using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonFile;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Tests.P010_IshHandler;
 using Pritatro.Common.Communication.TetraUtility;
-using Pritatro.Common.Parameters;
 using Xunit;
 
 namespace Pritatro.Common.Communication.Tests.P002_Astro
@@ -62,22 +60,22 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         {
             byte[] application = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
             string good = UpgradeFile(application, false), damaged = UpgradeFile(application, true);
-            using (var link = new RadioLink(1400))
+            using (var astro = new AstroStart())
             {
-                var manager = new AstroFileFlashSequenceManager(link.Executor, new SessionParameter(0, false));
-
-                manager.OpenSession(9, RadioOperation.UpdateDevice);
-                manager.UpdateDevice(Update(good), 9, false);
-                manager.CloseSession(9, RadioOperation.UpdateDevice, false);
+                astro.Open<AstroFileFlashSequenceManager>(RadioStorage.File, RadioOperation.UpdateDevice);
+                astro.Device.UpdateDevice(Update(good), false);
+                astro.Device.CloseSession(false);
 
                 // Written into the active partition (A) in packets, then copied to B.
-                byte[] flashed = link.Radio.Xcmp.Partition("PDTB").Where(p => p.Key >= 0x20000).SelectMany(p => p.Value).ToArray();
+                byte[] flashed = astro.Radio.Xcmp.Partition("PDTB").Where(p => p.Key >= 0x20000).SelectMany(p => p.Value).ToArray();
                 Assert.Equal(application, flashed);
-                Assert.Equal(new byte[] { 0xA5, 0x5A }, link.Radio.Xcmp.Partition("PDTA")[0x1000]);
-                Assert.Equal(3, new PartitionCommonFile(true).Deserialize(link.IO.FileRead(0, "/1_2_1.cmp").ToArray()).GetCodeplugInIshItemCollection().First().Value.Data[0]);
+                Assert.Equal(new byte[] { 0xA5, 0x5A }, astro.Radio.Xcmp.Partition("PDTA")[0x1000]);
+                Assert.Equal(3, new PartitionCommonFile(true).Deserialize(astro.Radio.Xcmp.File("/1_2_1.cmp")).GetCodeplugInIshItemCollection().First().Value.Data[0]);
 
-                var refused = Assert.Throws<CommonCommunicationException>(() => manager.UpdateDevice(Update(damaged), 9, false));
+                astro.Open<AstroFileFlashSequenceManager>(RadioStorage.File, RadioOperation.UpdateDevice);
+                var refused = Assert.Throws<CommonCommunicationException>(() => astro.Device.UpdateDevice(Update(damaged), false));
                 Assert.Equal((int)CommonCommunicationErrorCode.EMPTY_MEMORY_IMAGE_LIST, refused.ErrorCode);
+                astro.Device.CloseSession(false);
             }
             File.Delete(good);
             File.Delete(damaged);
