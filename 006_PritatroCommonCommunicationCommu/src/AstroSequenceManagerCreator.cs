@@ -12,7 +12,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// <summary>
     /// sequence manager factory for PCR RPFile
     /// </summary>
-    [Initializer(ConnectionType.Ip, ProductFamily.PMR, RadioStorage.File | RadioStorage.NvmAndFile, RadioOperation.RADIO_OPERATION_ALL & ~(RadioOperation.Prefetch | RadioOperation.StructureReadOperation))]
+    [Initializer(ConnectionType.Ip, ProductFamily.PMR, RadioStorage.File | RadioStorage.NvmAndFile, RadioOperation.RADIO_OPERATION_ALL & ~(RadioOperation.Prefetch | RadioOperation.StructureReadOperation | RadioOperation.StageOperation))]
     internal class PCRRPFileSequenceManagerCreator : ISequenceManagerCreator
     {
         #region ISequenceManagerCreator Members
@@ -52,7 +52,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
     /// <summary>
     /// sequence manager factory for PCR RP
     /// </summary>
-    [Initializer(ConnectionType.Ip, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL)]
+    [Initializer(ConnectionType.Ip, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL & ~RadioOperation.StageOperation)]
     internal class PCRRPSequenceManagerCreator : ISequenceManagerCreator
     {
         #region ISequenceManagerCreator Members

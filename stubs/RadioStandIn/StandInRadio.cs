@@ -55,7 +55,8 @@ namespace RadioStandIn
         public AmpHttpService Amp { get; private set; }
 
         /// <summary>
-        /// The HTTP side of a PCR unit (job-based programming and provisioning), when `httpPort` is set.
+        /// The HTTP side of a PCR unit (job-based programming and provisioning), when `httpPort` is set;
+        /// its provisioning service also on HTTPS when `provPort` is set.
         /// </summary>
         public HttpService Http { get; private set; }
 
@@ -88,6 +89,10 @@ namespace RadioStandIn
             {
                 Http = new HttpService(Settings);
                 services.Add(Http);
+                if (Settings.Get("provPort", null) != null)
+                {
+                    services.Add(new CmssTlsService(Settings));
+                }
             }
             if (Settings.Get("tetra", "off") == "on" || Settings.Get("tetraPort", null) != null)
             {

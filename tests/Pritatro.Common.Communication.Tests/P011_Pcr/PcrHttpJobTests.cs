@@ -13,8 +13,8 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
 {
     /// <summary>
     /// The HTTP units: job-based reads and writes from the start (zero-config device, HTTP pipe,
-    /// HTTP sequence manager, the stand-in's HTTP side), and provisioning through the provisioning
-    /// sequence manager over the library's HTTP pipe.
+    /// HTTP sequence manager, the stand-in's HTTP side), and staging a unit named by its address
+    /// (device, HTTPS pipe, provisioning sequence manager, the stand-in's provisioning service).
     /// </summary>
     public class PcrHttpJobTests
     {
@@ -56,35 +56,52 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
         }
 
         [Fact]
-        public void ProvisioningSendsTheIpSetLastAndSwitchesTheUnitToSecureModeWithTheConfiguredKey()
+        public void StagingAUnitByItsAddressSendsTheIpSetLastAndSwitchesItToSecureModeWithTheConfiguredKey()
         {
-            using (var pcr = new PcrStart(WorkMode.PermanentMode, "cmssKeyId=OLD", "cmssKey=old-key"))
+            using (var pcr = new PcrStart(WorkMode.PermanentMode, "provPort=35000", "cmssKeyId=OLD", "cmssKey=old-key"))
             {
-                var pipe = pcr.Pipe(ConnectionType.ZeroConfigUSBRestricted, pcr.Radio.Settings.Get("httpPort", null), false);
-                var manager = new PcrProvisioningSequenceManager(new HttpPcrMessageExecutor(pipe));
-                Assert.Equal("867TSA0001", manager.ReadDeviceInfo().SerialNumber);
-
+                // The unit as the application names it, with the key it holds for the alias NEW (one the unit will not take).
+                ITorlalioDevice device = pcr.Manager.GetDevice(new DeviceInfo
+                {
+                    RadioID = "CMSS-1",
+                    Family = ProductFamily.PCR,
+                    ConnectionInfo = new ConnectionInfo { ConnectionType = ConnectionType.Ip, UniqueAddress = "127.0.0.1", AuthInfoList = new List<AuthenticationInfo> {
+                        new AuthenticationInfo { PreSharedKeys = new Dictionary<string, string> { { "NEW", "old-key" } } } } }
+                });
                 var psk = "<PSK_CONFIG><DMR3PSKDATA_PSKID>NEW</DMR3PSKDATA_PSKID><DMR3PSKDATA_PSKDATA>new-key</DMR3PSKDATA_PSKDATA>"
                     + "<DMR3PSKDATA_TLSPSK_FLAG>1</DMR3PSKDATA_TLSPSK_FLAG></PSK_CONFIG>";
                 var pba = new PbaObject();
                 pba.FileSetList.Add(new FileSet { Name = "PCRPSKProvFileSet", FileItemsList = new List<FileItem> { new FileItem { Name = "psk.xml", FileContent = Encoding.UTF8.GetBytes(psk) } } });
                 pba.FileSetList.Add(new FileSet { Name = "PCRIPProvFileSet", FileItemsList = new List<FileItem> { new FileItem { Name = "ip.xml", FileContent = new byte[] { 1, 2 } } } });
                 pba.FileSetList.Add(new FileSet { Name = "PCRTCProvFileSet", FileItemsList = new List<FileItem> { new FileItem { Name = "tc.xml", FileContent = new byte[] { 3 } } } });
-                manager.WriteDevice(pba, 1, null, false);
 
+                device.OpenSession(RadioOperation.StageOperation, null);
+                try
+                {
+                    Assert.Equal("867TSA0001", device.ReadDeviceInfo().SerialNumber);
+                    Assert.Equal("CFS-0001", device.ReadDevice(new PbaObject()).CSAReadData.CFSHardwareId);
+                    device.WriteDevice(pba, null);
+                }
+                finally
+                {
+                    device.CloseSession(false);
+                }
                 Assert.True(pcr.Radio.Http.Secure);
                 Assert.Equal("NEW", pcr.Radio.Http.KeyId);
                 Assert.Equal(new[] { "ip.xml", "tc.xml" }, pcr.Radio.Http.ConfigFiles.Keys.OrderBy(k => k));
 
-                // Signed with a key the unit no longer holds, the write is refused.
-                var stale = new PcrProvisioningSequenceManager(new HttpPcrMessageExecutor(pipe))
+                // Now secure, the unit refuses what is signed with a key it no longer holds.
+                device.OpenSession(RadioOperation.StageOperation, null);
+                try
                 {
-                    ExtendedDeviceInfo = new PCRDeviceInfo { ConnectionInfo = new ConnectionInfo { AuthInfoList = new List<AuthenticationInfo> {
-                        new AuthenticationInfo { PreSharedKeys = new Dictionary<string, string> { { "NEW", "old-key" } } } } } }
-                };
-                stale.ReadDeviceInfo();
-                var refused = Assert.Throws<CommonCommunicationException>(() => stale.WriteDevice(pba, 2, null, false));
-                Assert.Equal((int)CommonCommunicationErrorCode.SecurityFileOutdated, refused.ErrorCode);
+                    device.ReadDeviceInfo();
+                    var refused = Assert.Throws<CommonCommunicationException>(() => device.WriteDevice(pba, null));
+                    Assert.Equal((int)CommonCommunicationErrorCode.SecurityFileOutdated, refused.ErrorCode);
+                }
+                finally
+                {
+                    device.CloseSession(false);
+                }
             }
         }
     }

@@ -6,7 +6,7 @@ namespace Pritatro.Common.Communication
 {
     /// <summary>
     /// Registers the PCR sequence manager creators under ISequenceManagerCreator: wired CPS, remote
-    /// programming (boot and update-file radios), Wi-Fi and HTTP.
+    /// programming (boot and update-file radios), Wi-Fi, HTTP and provisioning.
     /// </summary>
     public class PcrSequenceManagerModule : Module
     {
@@ -17,6 +17,7 @@ namespace Pritatro.Common.Communication
             builder.RegisterType<PCRRPFileSequenceManagerCreator>().As<ISequenceManagerCreator>().SingleInstance();
             builder.RegisterType<PcrWiFiSequenceManagerCreator>().As<ISequenceManagerCreator>().SingleInstance();
             builder.RegisterType<PcrHttpSequenceManagerCreator>().As<ISequenceManagerCreator>().SingleInstance();
+            builder.RegisterType<PcrProvisioningSequenceManagerCreator>().As<ISequenceManagerCreator>().SingleInstance();
         }
     }
 }
