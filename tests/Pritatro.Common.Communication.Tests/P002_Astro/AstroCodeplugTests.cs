@@ -5,7 +5,7 @@ using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.Pba;
-using Pritatro.Common.Communication.Tests.P010_IshHandler;
+using Pritatro.Common.Communication.Rcmp;
 using Pritatro.Common.Parameters;
 using Xunit;
 
@@ -22,22 +22,6 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
             pba.SetCodeplug(items);
             pba.CodeplugData.CPVersion = version;
             return pba;
-        }
-
-        private static PbaObject Write(AstroFileSeqManager manager, PbaObject pba)
-        {
-            manager.OpenSession(5, RadioOperation.Write);
-            PbaObject archive = manager.WriteDevice(pba, 5, null, false);
-            manager.CloseSession(5, RadioOperation.Write, false);
-            return archive;
-        }
-
-        private static PbaObject Read(AstroFileSeqManager manager)
-        {
-            manager.OpenSession(6, RadioOperation.Read);
-            PbaObject read = manager.ReadDevice(null, 6);
-            manager.CloseSession(6, RadioOperation.Read, false);
-            return read;
         }
 
         private static byte[] FirstItem(PbaObject pba)
@@ -84,48 +68,72 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
             }
         }
 
-        private static string Pin(PbaObject pba)
+        /// <summary>
+        /// The hex of a field of an ISH item of the codeplug.
+        /// </summary>
+        private static string Field(PbaObject pba, int ishType, int offset, int length)
         {
-            byte[] item = pba.GetCodeplugInIshItemCollection().Single(i => i.Key.IshType == 1150).Value.Data;
-            return AESCryptography.HEXString(item.Skip(1).Take(48).ToArray());
+            return AESCryptography.HEXString(pba.GetCodeplugInIshItemCollection().Single(i => i.Key.IshType == ishType).Value.Data.Skip(offset).Take(length).ToArray());
         }
 
         [Fact]
-        public void ThePinGoesToTheRadioUnderItsEsnKeyAndComesBackUnderTheDefaultKey()
+        public void PasswordsGoToTheRadioUnderItsEsnKeyAndComeBackUnderTheDefaultKey()
         {
-            using (var link = new RadioLink(1400, "codeplugVersion=R02.00.00", "esn=1122334455667788"))
+            using (var astro = new AstroStart("codeplugVersion=R02.00.00", "esn=1122334455667788"))
             {
-                var manager = new AstroFileSeqManager(link.Executor, new SessionParameter(0, false));
+                astro.Device.DeviceInfo.RadioStorage = RadioStorage.File;
+                byte[] esnKey = AESCryptography.HexString2Bytes("1122334455667788");
                 PbaObject pba = Codeplug("R02.00.00", 1);
                 var items = pba.GetCodeplugInIshItemCollection();
+                // The encrypt-password flag, the PIN (48 bytes from byte 1) and one Wi-Fi network
+                // (a 64-byte password from byte 19; entry size in bytes 1-2, count in bytes 11-12).
                 items.AddItem(0xD0, 903, 0, 4, new byte[] { 0, 1, 0, 0 });
-                byte[] pin = new byte[51];
+                byte[] pin = new byte[51], wifi = new byte[85];
                 Array.Copy(AESCryptography.HexString2Bytes(AESCryptography.AESEncryptWithDefKey("1234")), 0, pin, 1, 48);
+                Array.Copy(AESCryptography.HexString2Bytes(AESCryptography.AESEncrypt_Ex("wpa-secret", AESCryptography.CIPHER_DEF_KEY, 0, 4)), 0, wifi, 19, 64);
+                wifi[2] = 99;
+                wifi[12] = 1;
                 items.AddItem(0xD0, 1150, 0, pin.Length, pin);
+                items.AddItem(0xD0, 1160, 0, wifi.Length, wifi);
                 pba.SetCodeplug(items);
 
-                Write(manager, pba);
-                PbaObject onRadio = new Pritatro.Common.Communication.CommonFile.PartitionCommonFile(true).Deserialize(link.IO.FileRead(0, "/1_2_1.cmp").ToArray());
-                Assert.Equal("1234", AESCryptography.AESDecrypt(Pin(onRadio), AESCryptography.HexString2Bytes("1122334455667788")));
-                Assert.Equal("1234", AESCryptography.AESDecryptWithDefKey(Pin(Read(manager))));
+                Write(astro.Device, pba);
+                PbaObject onRadio = new Pritatro.Common.Communication.CommonFile.PartitionCommonFile(true).Deserialize(astro.Radio.Xcmp.File("/1_2_1.cmp"));
+                Assert.Equal("1234", AESCryptography.AESDecrypt(Field(onRadio, 1150, 1, 48), esnKey));
+                Assert.Equal("wpa-secret", AESCryptography.AESDecrypt_Ex(Field(onRadio, 1160, 19, 64), esnKey, 0, 4));
+
+                PbaObject read = Read(astro.Device);
+                Assert.Equal("1234", AESCryptography.AESDecryptWithDefKey(Field(read, 1150, 1, 48)));
+                Assert.Equal("wpa-secret", AESCryptography.AESDecrypt_Ex(Field(read, 1160, 19, 64), AESCryptography.CIPHER_DEF_KEY, 0, 4));
             }
         }
 
         [Fact]
-        public void ACodeplugNewerThanTheRadioIsRefusedAndAnArchiveSessionFallsBackOnARadioWithoutOne()
+        public void ABusyRadioRefusesTheSessionANewerCodeplugIsRefusedAndArchiveSessionsFallBackOnARadioWithoutThem()
         {
-            using (var link = new RadioLink(1400, "codeplugVersion=R02.00.00", "archiveSessions=false"))
+            using (var astro = new AstroStart("codeplugVersion=R02.00.00", "archiveSessions=false"))
             {
-                var manager = new AstroFileSeqManager(link.Executor, new SessionParameter(0, true));
+                astro.Device.DeviceInfo.RadioStorage = RadioStorage.File;
+                astro.Radio.Xcmp.Busy = true;
+                var busy = Assert.Throws<CommonCommunicationException>(() => astro.Device.OpenSession(RadioOperation.Write, new SessionParameter(0, true)));
+                Assert.Equal((int)CommonCommunicationErrorCode.EnterProgramModeRespondError, busy.ErrorCode);
+                astro.Radio.Xcmp.Busy = false;
 
-                var newer = Assert.Throws<CommonCommunicationException>(() => manager.WriteDevice(Codeplug("R02.10.00", 1), 5, null, false));
+                astro.Device.OpenSession(RadioOperation.Write, new SessionParameter(0, true));
+                var newer = Assert.Throws<CommonCommunicationException>(() => astro.Device.WriteDevice(Codeplug("R02.10.00", 1), null));
                 Assert.Equal((int)CommonCommunicationErrorCode.CODEPLUG_VERSION_MISMATCH, newer.ErrorCode);
-
-                Write(manager, Codeplug("R02.00.00", 7));
+                astro.Device.WriteDevice(Codeplug("R02.00.00", 7), null);
+                astro.Device.CloseSession(false);
                 // The radio refused the archive open and commit; the plain ones took their place.
                 Assert.Equal(new ushort[] { (ushort)XcmpSessionOperationType.XccpFuncSessionOpenDownload, (ushort)XcmpSessionOperationType.XccpFuncSessionCloseDownload },
-                    link.Radio.Xcmp.SessionActions);
-                Assert.Equal(7, FirstItem(Read(manager))[0]);
+                    astro.Radio.Xcmp.SessionActions);
+                Assert.Equal(7, FirstItem(Read(astro.Device))[0]);
+
+                // So did the firmware update's archive session and its deploy.
+                astro.Radio.Xcmp.SessionActions.Clear();
+                astro.Device.OpenSession(RadioOperation.UpdateDevice, new SessionParameter(0, true));
+                astro.Device.CloseSession(false);
+                Assert.Equal(new[] { XcmpComponentSession.GENERIC_SCOPE_BUILDING_FROM_ORIGINAL, XcmpComponentSession.LOAD_PENDING_SESSION }, astro.Radio.Xcmp.SessionActions);
             }
         }
     }
