@@ -79,7 +79,14 @@ namespace RadioStandIn
             }
             Amp = new AmpHttpService(Settings);
             services.Add(Amp);
-            services.Add(new UdpAnnouncement(Settings));
+            if (Settings.Get("announce", "udp") == "dns-sd")
+            {
+                services.Add(new DnsSdResponder(Settings));
+            }
+            else
+            {
+                services.Add(new UdpAnnouncement(Settings));
+            }
             if (Settings.Get("xcmpPort", null) != null)
             {
                 services.Add(new XcmpTcpService(Settings, Xcmp.Answer));
