@@ -11,7 +11,7 @@ namespace Pritatro.Common.Communication.AmpConfigPackage
     public class PackageGenerator
     {
         private const string ManifestFileName = "Manifest.xml";
-        private const string CodeplugFileName = "codeplug.cmp";
+        public const string CodeplugFileName = "codeplug.cmp";
 
         public byte[] GeneratePackage(PbaObject pba)
         {

@@ -1,47 +1,77 @@
-using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
 using System.Xml.Linq;
-using Pritatro.Common.Communication.AmpConfigPackage;
-using Pritatro.Common.Communication.AmpRequest;
-using Pritatro.Common.Communication.CommonFile;
-using Pritatro.Common.Communication.CommunicationPipe;
+using Newtonsoft.Json;
+using Pritatro.Common.Communication.AmpRequest.Models;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.CommunicationManager;
+using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.Utils;
-using RadioStandIn;
+using Pritatro.Common.Parameters;
 using Xunit;
 
 namespace Pritatro.Common.Communication.Tests.P002_Astro
 {
     public class AmpConfigPackageTests
     {
-        [Fact]
-        public void AConfigurationPackageIsBuiltAndPostedAgainWhenTheRadioIsBusy()
+        private static HttpJobDescriptor Job(AstroStart amp)
         {
-            using (var radio = new StandInRadio(StandInSettings.Parse(new[] { "ampBusy=1" })))
+            return JsonConvert.DeserializeObject<HttpJobDescriptor>(amp.Radio.Amp.Job);
+        }
+
+        [Fact]
+        public void AConfigurationPackageIsBuiltPostedWithItsJobAndReadBackThroughTheStart()
+        {
+            // The radio answers the first request 503 with Retry-After, and the job is posted again.
+            using (var amp = new AstroStart(ProductFamily.Amp, "ampBusy=1", "codeplugVersion=R02.01.00"))
             {
-                radio.Start();
-                var pipe = new AmpHttpCommPipe(IPAddress.Loopback, radio.Amp.Port);
-                pipe.OpenPort(5000);
-                var executor = new AmpHttpMessageExecutor(pipe, radio.Amp.Port.ToString(), "127.0.0.1");
-                byte[] package = new PackageGenerator().GeneratePackage(AstroCodeplugTests.Codeplug("R02.00.00", 9));
+                TorlalioDevice ap = amp.AttachAp();
+                ap.DeviceInfo.RadioStorage = RadioStorage.NvmOnly;
+                ap.OpenSession(RadioOperation.Write, new SessionParameter(0, false));
+                Assert.IsType<AmpApSequenceManager>(ap.SequenceManager);
+                ap.WriteDevice(AstroCodeplugTests.Codeplug("R02.01.00", 9), null);
+                ap.CloseSession(false);
 
-                // The radio answers 503 with Retry-After first, then takes the package.
-                var posted = new AmpRequestRepeater(executor, TimeSpan.FromSeconds(1)).RepeatRequest(new HttpAmpPostConfigPackageRequest(package));
-                Assert.Equal(HttpStatusCode.OK, posted.ResponseMessage.StatusCode);
-                Assert.Contains("\"size\":" + package.Length, posted.ResponseMessage.Content.ReadAsStringAsync().Result);
-
-                byte[] held = radio.Amp.File(JobDescriptorFactory.ConfigPackageFileName);
-                using (var zip = new ZipArchive(new MemoryStream(held)))
+                Assert.Equal(JobType.WriteCodeplug, Job(amp).JobType);
+                Assert.Equal(JobDescriptorFactory.ConfigPackageFileName, Job(amp).JobContent.Files.Single().FileName);
+                using (var zip = new ZipArchive(new MemoryStream(amp.Radio.Amp.File(JobDescriptorFactory.ConfigPackageFileName))))
                 {
                     Assert.Equal(new[] { "Manifest.xml", "codeplug.cmp" }, zip.Entries.Select(e => e.FullName));
                     Assert.Equal("codeplug.cmp", XDocument.Load(zip.Entries[0].Open()).Descendants("sourceFilename").Single().Value);
-                    var codeplug = new MemoryStream();
-                    zip.Entries[1].Open().CopyTo(codeplug);
-                    Assert.Equal(9, new PartitionCommonFile(true).Deserialize(codeplug.ToArray()).GetCodeplugInIshItemCollection().First().Value.Data[0]);
                 }
-                pipe.ClosePort();
+
+                ap.OpenSession(RadioOperation.Read, new SessionParameter(0, false));
+                PbaObject read = ap.ReadDevice(null);
+                ap.CloseSession(false);
+                Assert.Equal(JobType.ReadCodeplug, Job(amp).JobType);
+                Assert.Equal("R02.01.00", read.CodeplugData.CPVersion);
+                Assert.Equal(new byte[] { 9, 2, 3, 4 }, read.GetCodeplugInIshItemCollection().First().Value.Data);
+            }
+        }
+
+        [Fact]
+        public void AFirmwareUpdatePostsAFirmwareJobWithTheDspImageAndTheConfigurationPackage()
+        {
+            using (var amp = new AstroStart(ProductFamily.Amp))
+            {
+                string firmware = Path.GetTempFileName();
+                File.WriteAllBytes(firmware, new byte[] { 0x50, 0x4B, 7 });
+                PbaObject pba = AstroCodeplugTests.Codeplug("R02.00.00", 5);
+                pba.UpdateData = new UpdateDeviceData();
+                pba.UpdateData.MemoryImages.Add(new RadioImage { FilePath = firmware, FileType = RadioImage.UpdateFileType.DSP });
+
+                TorlalioDevice ap = amp.AttachAp();
+                ap.DeviceInfo.RadioStorage = RadioStorage.NvmOnly;
+                ap.OpenSession(RadioOperation.UpdateDevice, new SessionParameter(0, false));
+                ap.UpdateDevice(pba, false);
+                ap.CloseSession(false);
+                File.Delete(firmware);
+
+                Assert.Equal(new[] { JobDescriptorFactory.FirmwarePackageFileName, JobDescriptorFactory.ConfigPackageFileName },
+                    Job(amp).JobContent.Files.Select(f => f.FileName));
+                Assert.Equal(new byte[] { 0x50, 0x4B, 7 }, amp.Radio.Amp.File(JobDescriptorFactory.FirmwarePackageFileName));
+                Assert.NotNull(amp.Radio.Amp.File(JobDescriptorFactory.ConfigPackageFileName));
             }
         }
     }

@@ -49,6 +49,23 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
 
         public StandInRadio Radio { get; private set; }
 
+        /// <summary>
+        /// Attaches the AMP radio's application processor by its USB product ID, on the port of the
+        /// stand-in's HTTP side, and hands its device.
+        /// </summary>
+        public TorlalioDevice AttachAp()
+        {
+            var profile = new RNDISRadioProfile
+            {
+                PID = AmpApRadioFactory.ApPIDs[0],
+                IPAddress = "127.0.0.1",
+                PortName = Radio.Amp.Port.ToString(),
+                DeviceInstanceID = "USB_AMP_AP_1"
+            };
+            Manager.AttachDevice(profile);
+            return (TorlalioDevice)Manager.GetDevice(profile.RadioIdString);
+        }
+
         public ICommunicationManager Manager { get; private set; }
 
         public TorlalioDevice Device { get; private set; }
