@@ -59,6 +59,11 @@ namespace RadioStandIn
         /// </summary>
         public HttpService Http { get; private set; }
 
+        /// <summary>
+        /// The radio's feature-enable side, answering on the FxP port when `fxpPort` is set.
+        /// </summary>
+        public FxpFeatures Fxp { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -83,6 +88,11 @@ namespace RadioStandIn
             if (Settings.Get("xcmpPort", null) != null)
             {
                 services.Add(new XcmpTcpService(Settings, Xcmp.Answer));
+            }
+            if (Settings.Get("fxpPort", null) != null)
+            {
+                Fxp = new FxpFeatures(Settings);
+                services.Add(new XcmpUdpService(Settings, Xcmp.Answer, Fxp));
             }
             if (Settings.Get("httpPort", null) != null)
             {

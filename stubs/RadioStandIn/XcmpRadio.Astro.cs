@@ -175,7 +175,8 @@ namespace RadioStandIn
 
         /// <summary>
         /// Takes the session actions; a radio without archive sessions refuses those that create
-        /// an archive or take a snapshot (the archive open) with UnrecognizedValue.
+        /// an archive or take a snapshot (the archive open) with UnrecognizedValue. A deploy
+        /// applies the delta codeplug written for the session.
         /// </summary>
         private byte[] Session(Frame request)
         {
@@ -184,13 +185,18 @@ namespace RadioStandIn
             {
                 return Reply(request.Opcode, UnrecognizedValue, Fields(actions, sessionId));
             }
+            if ((actions & DeployAction) != 0 && !DeployDelta())
+            {
+                return Reply(request.Opcode, ParameterError, Fields(actions, sessionId));
+            }
             SessionActions.Add(actions);
             return Reply(request.Opcode, Success, Fields(actions, sessionId));
         }
 
         /// <summary>
         /// The codeplug component (type 1) of an instance is the file 1_instance_1.cmp: one file
-        /// and its path when it is held, none otherwise.
+        /// and its path when it is held, none otherwise; a read that names items is answered by
+        /// the over-the-air side.
         /// </summary>
         private byte[] ReadComponent(Frame request)
         {
@@ -198,6 +204,11 @@ namespace RadioStandIn
             if (type != 1)
             {
                 return Reply(request.Opcode, UnrecognizedValue);
+            }
+            byte[] listed = ReadCodeplugComponent(request, instance);
+            if (listed != null)
+            {
+                return listed;
             }
             string path = "/1_" + instance.ToString(CultureInfo.InvariantCulture) + "_1.cmp";
             bool held = files.ContainsKey("0:" + path);

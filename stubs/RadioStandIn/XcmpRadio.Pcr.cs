@@ -81,9 +81,10 @@ namespace RadioStandIn
             Busy = settings.GetInt("busy", 0) == 1;
 
             // The codeplug a radio is shipped with: an item in each of its application (0x80),
-            // security (0x81) and configuration file set (0x87) partitions.
+            // security (0x81), tuning (0x82) and configuration file set (0x87) partitions.
             items[Tuple.Create((byte)0x80, (ushort)0x0001, (ushort)0)] = new byte[] { 0, 0, 0, 1 };
             items[Tuple.Create((byte)0x81, (ushort)0x1010, (ushort)0)] = new byte[0x50];
+            items[Tuple.Create((byte)0x82, (ushort)0x2001, (ushort)0)] = new byte[] { 0x12, 0x34 };
             items[Tuple.Create((byte)0x87, (ushort)0x1130, (ushort)0)] = new byte[] { 1 };
         }
 
