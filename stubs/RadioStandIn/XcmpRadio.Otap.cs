@@ -27,6 +27,11 @@ namespace RadioStandIn
         private MemoryStream componentList = new MemoryStream();
 
         /// <summary>
+        /// The items of the delta codeplug last deployed, as partition:type:ID in hex.
+        /// </summary>
+        public List<string> LastDelta { get; private set; } = new List<string>();
+
+        /// <summary>
         /// Answers a component read of the codeplug that carries a list; null for one without,
         /// which asks for the component file itself.
         /// </summary>
@@ -107,6 +112,7 @@ namespace RadioStandIn
                 return false;
             }
             written.ForEach(item => items[item.Key] = item.Value);
+            LastDelta = written.Select(item => string.Format("{0:X2}:{1:X4}:{2:X4}", item.Key.Item1, item.Key.Item2, item.Key.Item3)).ToList();
             return true;
         }
     }

@@ -1,8 +1,12 @@
+using System.Collections.Generic;
 using System.Linq;
+using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.CommunicationPipe;
 using Pritatro.Common.Communication.DeviceDiscovery;
+using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Communication.Pba;
+using Pritatro.Common.Communication.SequenceManager;
 using Xunit;
 
 namespace Pritatro.Common.Communication.Tests.P011_Pcr
@@ -54,15 +58,97 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
             }
         }
 
+        private static PbaObject Pba(IshItemCollection codeplug)
+        {
+            // A Wi-Fi write also sends the update data's images, here none.
+            var pba = new PbaObject { UpdateData = new UpdateDeviceData() };
+            pba.SetCodeplug(codeplug);
+            return pba;
+        }
+
         [Fact]
-        public void TheCodeplugIsReadOverWiFi()
+        public void TheCodeplugIsReadOverWiFiFromTheRadiosComponentFiles()
         {
             using (var pcr = WiFi())
             {
                 ITorlalioDevice device = Attach(pcr);
-                PbaObject read = InSession(device, RadioOperation.Read, () => device.ReadDevice(new PbaObject()));
+                PbaObject read = InSession(device, RadioOperation.Read, () =>
+                {
+                    Assert.IsType<PCRWiFiSequenceManager>(((TorlalioDevice)device).SequenceManager);
+                    return device.ReadDevice(new PbaObject());
+                });
+
                 IshItemCollection codeplug = read.GetCodeplugInIshItemCollection();
-                Assert.NotEmpty(codeplug.Headers);
+                Assert.Equal(new byte[] { 0, 0, 0, 1 }, codeplug[new IshHeader(0x80, 0x0001, 0)].Data);
+                Assert.Equal(0x50, codeplug[new IshHeader(0x81, 0x1010, 0)].Data.Length);
+                Assert.Equal(new byte[] { 0x12, 0x34 }, codeplug[new IshHeader(0x82, 0x2001, 0)].Data);
+                Assert.Contains(new IshHeader(0x87, 0x1130, 0), codeplug.Headers);
+                Assert.Equal("R02.00.00", read.CodeplugData.CPVersion);
+                Assert.Equal(3, read.CodeplugData.TypeCounters.Count);
+            }
+        }
+        [Fact]
+        public void ACodeplugWrittenOverWiFiIsReadBackChanged()
+        {
+            using (var pcr = WiFi())
+            {
+                ITorlalioDevice device = Attach(pcr);
+                var codeplug = new IshItemCollection();
+                codeplug.AddItem(0x80, 0x0001, 0, 4, new byte[] { 0, 0, 0, 2 });
+                codeplug.AddItem(0x80, 0x0010, 1, 300, Enumerable.Range(0, 300).Select(i => (byte)i).ToArray());
+                InSession(device, RadioOperation.Write, () => device.WriteDevice(Pba(codeplug), null));
+
+                IshItemCollection read = InSession(device, RadioOperation.Read, () => device.ReadDevice(new PbaObject())).GetCodeplugInIshItemCollection();
+                Assert.Equal(new byte[] { 0, 0, 0, 2 }, read[new IshHeader(0x80, 0x0001, 0)].Data);
+                Assert.Equal(codeplug[new IshHeader(0x80, 0x0010, 1)].Data, read[new IshHeader(0x80, 0x0010, 1)].Data);
+                Assert.Contains(new IshHeader(0x81, 0x1010, 0), read.Headers);
+            }
+        }
+
+        [Fact]
+        public void AnOtapWriteSendsOnlyTheChangedItemsAndAReadAfterItRereadsOnlyTheirTypes()
+        {
+            using (var pcr = WiFi())
+            {
+                ITorlalioDevice device = Attach(pcr);
+                PbaObject reference = InSession(device, RadioOperation.Read, () => device.ReadDevice(new PbaObject()));
+
+                IshItemCollection changed = reference.GetCodeplugInIshItemCollection();
+                changed.AddItem(0x80, 0x0010, 1, 2, new byte[] { 5, 6 });
+                InSession(device, RadioOperation.Write, () => device.WriteDevice(Pba(changed), null));
+                Assert.Equal(new[] { "80:0010:0001" }, pcr.Radio.Xcmp.LastDelta);
+
+                // A type the radio did not change is taken from the reference read, not read again.
+                reference.GetCodeplugInIshItemCollection()[new IshHeader(0x81, 0x1010, 0)].Data[0] = 0xAA;
+                IshItemCollection read = InSession(device, RadioOperation.Read, () => device.ReadDevice(reference)).GetCodeplugInIshItemCollection();
+                Assert.Equal(new byte[] { 5, 6 }, read[new IshHeader(0x80, 0x0010, 1)].Data);
+                Assert.Equal(0xAA, read[new IshHeader(0x81, 0x1010, 0)].Data[0]);
+            }
+        }
+
+        [Fact]
+        public void AFeatureIsUnlockedThroughTheFeatureExchange()
+        {
+            using (var pcr = WiFi("featureHashInput=<features>radio</features>"))
+            {
+                ITorlalioDevice device = Attach(pcr);
+                InSession(device, RadioOperation.Write, () =>
+                {
+                    device.EnableFeature("R02.01.00", "867TSA0001", "<features>radio</features>", new List<byte[]> { new byte[] { 0x01, 0x2C } });
+                    return 0;
+                });
+                Assert.Equal(new[] { "012C" }, pcr.Radio.Fxp.Enabled);
+            }
+        }
+
+        [Fact]
+        public void AWriteSessionIsRefusedOnLowBattery()
+        {
+            using (var pcr = WiFi("lowBattery=1"))
+            {
+                ITorlalioDevice device = Attach(pcr);
+                var refused = Assert.Throws<CommonCommunicationException>(() => device.OpenSession(RadioOperation.Write, null));
+                Assert.Equal((int)CommonCommunicationErrorCode.LowBatteryError, refused.ErrorCode);
             }
         }
     }
