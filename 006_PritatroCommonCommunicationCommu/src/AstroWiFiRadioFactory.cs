@@ -27,16 +27,22 @@ namespace Pritatro.Common.Communication.CommunicationManager
 
         /// <summary>
         /// Forces the profile's radio type to IP before building the device, since a Wi-Fi radio is
-        /// always addressed over the network.
+        /// always addressed over the network. A radio whose profile marks its link TLS-PSK gets the
+        /// TLS device, which is not prefetched through a session.
         /// </summary>
         protected override ITorlalioDevice CreateRadio(Pritatro.Common.Communication.DeviceDiscovery.LDTRadioProfile profile, ConnectionInfo connectionInfo)
         {
             profile.RadioType = RadioType.IP;
-            return new AstroWiFiDevice(new AstroDeviceInfo
+            var deviceInfo = new AstroDeviceInfo
             {
                 Family = ProductFamily.Astro,
                 ConnectionInfo = connectionInfo
-            }, profile, this.SequenceManagerFactory, this.CommunicationManager, this.CommunicationPipeFactory);
+            };
+            if (profile.TlsPsk == true)
+            {
+                return new AstroWifiTlsDevice(deviceInfo, profile, this.SequenceManagerFactory, this.CommunicationManager, this.CommunicationPipeFactory);
+            }
+            return new AstroWiFiDevice(deviceInfo, profile, this.SequenceManagerFactory, this.CommunicationManager, this.CommunicationPipeFactory);
         }
 
         /// <summary>
