@@ -3,7 +3,7 @@ using Pritatro.Common.Communication.CommunicationPipe;
 
 namespace Pritatro.Common.Communication.CommunicationManager
 {
-    [Initializer(ConnectionType.RNDIS | ConnectionType.Ip, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL & ~RadioOperation.StageOperation)]
+    [Initializer(ConnectionType.RNDIS, ProductFamily.PMR, RadioStorage.NvmOnly | RadioStorage.NvmAndFile | RadioStorage.File | RadioStorage.Single_Instance, RadioOperation.RADIO_OPERATION_ALL & ~RadioOperation.StageOperation)]
     class TcpCommPipeCreator : ICommunicationPipeCreator
     {
         public CommunicationPipe.ICommunicationPipe Create(DeviceInfo deviceInfo)

@@ -85,8 +85,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             None=0,
             XNL_TRANSPORT,          // Next Layer = XNL
             RNL_TRANSPORT,          // Next Layer = RNL
-            RPProxyBroadcastTunnel,     // remote programming, normal operations through the proxy
-            RemoteProgrammingSubTunnel, // remote programming, update operations
+            RPProxyBroadcastTunnel = XNL_TRANSPORT,     // remote programming, normal operations through the proxy (XNL over the framed P2P pipe)
+            RemoteProgrammingSubTunnel = RNL_TRANSPORT, // remote programming, update operations (RNL over the validated P2P pipe)
             NLOpt_RemoteProgrammingOpen = RPProxyBroadcastTunnel,
             NLOpt_ClientWriteMessage = RemoteProgrammingSubTunnel,
         }

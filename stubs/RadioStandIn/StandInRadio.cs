@@ -59,6 +59,11 @@ namespace RadioStandIn
         /// </summary>
         public HttpService Http { get; private set; }
 
+        /// <summary>
+        /// The link-establishment peer of the radio as a remote repeater, when `rpPeerPort` is set.
+        /// </summary>
+        public RemoteProgrammingPeer RemoteProgramming { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -88,6 +93,11 @@ namespace RadioStandIn
             {
                 Http = new HttpService(Settings);
                 services.Add(Http);
+            }
+            if (Settings.Get("rpPeerPort", null) != null)
+            {
+                RemoteProgramming = new RemoteProgrammingPeer(Settings, Xcmp);
+                services.Add(RemoteProgramming);
             }
             if (Settings.Get("tetra", "off") == "on" || Settings.Get("tetraPort", null) != null)
             {

@@ -115,8 +115,7 @@ namespace RadioStandIn
                     {
                         clients.Add(client);
                     }
-                    int number = Interlocked.Increment(ref connectionCount);
-                    new Thread(() => Serve(client, number)) { IsBackground = true, Name = "XNL radio connection" }.Start();
+                    new Thread(() => Serve(client)) { IsBackground = true, Name = "XNL radio connection" }.Start();
                 }
             }
             catch (SocketException)
@@ -128,9 +127,13 @@ namespace RadioStandIn
             }
         }
 
-        private void Serve(TcpClient client, int number)
+        /// <summary>
+        /// Serves one device over a link another service has opened (framed the same way) until the
+        /// device closes it or the link fails.
+        /// </summary>
+        public void Serve(Stream stream)
         {
-            var connection = new Connection(client.GetStream(), number);
+            var connection = new Connection(stream, Interlocked.Increment(ref connectionCount));
             try
             {
                 connection.Send(MasterStatusBroadcast, XnlControl, 0, 0, new byte[0]);
@@ -149,6 +152,14 @@ namespace RadioStandIn
             }
             catch (ObjectDisposedException)
             {
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            try
+            {
+                Serve(client.GetStream());
             }
             finally
             {

@@ -17,7 +17,7 @@ namespace Pritatro.Common.Communication.Tests.P007_Pipes
             {
                 radio.DataMessageHandler = request => new byte[] { (byte)(request[0] | 0x80), request[1], 0x00, 0x2A };
                 radio.Start();
-                using (var pipe = new NLCommPipe(LibraryPipes.Create(ConnectionType.Ip), Constants.NLOptions.XNL_TRANSPORT))
+                using (var pipe = new NLCommPipe(LibraryPipes.Create(ConnectionType.RNDIS), Constants.NLOptions.XNL_TRANSPORT))
                 {
                     pipe.OpenPort(5000);
                     Assert.True(pipe.IsOpen);
@@ -28,7 +28,7 @@ namespace Pritatro.Common.Communication.Tests.P007_Pipes
                 }
             }
 
-            using (var pipe = new NLCommPipe(LibraryPipes.Create(ConnectionType.Ip), Constants.NLOptions.XNL_TRANSPORT))
+            using (var pipe = new NLCommPipe(LibraryPipes.Create(ConnectionType.RNDIS), Constants.NLOptions.XNL_TRANSPORT))
             {
                 var noRadio = Assert.Throws<CommonCommunicationException>(() => pipe.OpenPort(1000));
                 Assert.Equal((int)CommonCommunicationErrorCode.NL_PIPE_OPEN_ERROR, noRadio.ErrorCode);

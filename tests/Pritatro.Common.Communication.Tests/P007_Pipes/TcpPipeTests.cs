@@ -25,7 +25,7 @@ namespace Pritatro.Common.Communication.Tests.P007_Pipes
         {
             var peer = new TcpListener(IPAddress.Loopback, Constants.RadioTCPPort);
             peer.Start();
-            var pipe = (TcpClientCommPipe)LibraryPipes.Create(ConnectionType.Ip);
+            var pipe = (TcpClientCommPipe)LibraryPipes.Create(ConnectionType.RNDIS);
             try
             {
                 pipe.OpenPort(3000);
@@ -56,14 +56,14 @@ namespace Pritatro.Common.Communication.Tests.P007_Pipes
         [Fact]
         public void UnreachableSilentAndClosedPeersGiveTheirErrors()
         {
-            var unreachable = LibraryPipes.Create(ConnectionType.Ip);
+            var unreachable = LibraryPipes.Create(ConnectionType.RNDIS);
             var refused = Assert.Throws<CommonCommunicationException>(() => unreachable.OpenPort(3000));
             Assert.Equal((int)CommonCommunicationErrorCode.TcpConnectionFailedUnknownHostError, refused.ErrorCode);
             unreachable.ClosePort();
 
             var peer = new TcpListener(IPAddress.Loopback, Constants.RadioTCPPort);
             peer.Start();
-            var pipe = LibraryPipes.Create(ConnectionType.Ip);
+            var pipe = LibraryPipes.Create(ConnectionType.RNDIS);
             try
             {
                 pipe.OpenPort(3000);

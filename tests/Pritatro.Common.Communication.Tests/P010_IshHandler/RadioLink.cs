@@ -19,7 +19,7 @@ namespace Pritatro.Common.Communication.Tests.P010_IshHandler
         {
             Radio = new StandInRadio(StandInSettings.Parse(settings.Concat(new[] { "xnlPort=" + Constants.RadioTCPPort }).ToArray()));
             Radio.Start();
-            Pipe = new NLCommPipe(LibraryPipes.Create(ConnectionType.Ip), Constants.NLOptions.XNL_TRANSPORT);
+            Pipe = new NLCommPipe(LibraryPipes.Create(ConnectionType.RNDIS), Constants.NLOptions.XNL_TRANSPORT);
             Pipe.OpenPort(5000);
             Executor = new RcmpMessageExecutor(Pipe);
             IO = new IOController(Executor, maxPacketSize, false) { MaxDataTransferSize = maxPacketSize };

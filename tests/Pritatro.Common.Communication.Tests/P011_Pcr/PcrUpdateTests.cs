@@ -61,7 +61,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
             using (var pcr = PcrStart.Wired(WorkMode.PermanentMode))
             {
                 StandInRadio radio = pcr.Radio;
-                ICommunicationPipe pipe = pcr.Pipe(ConnectionType.Ip);
+                ICommunicationPipe pipe = pcr.Pipe(ConnectionType.RNDIS);
                 pipe.OpenPort(3000);
                 try
                 {

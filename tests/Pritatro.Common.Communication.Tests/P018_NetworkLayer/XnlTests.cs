@@ -17,7 +17,7 @@ namespace Pritatro.Common.Communication.Tests.P018_NetworkLayer
             {
                 radio.Start();
                 var xnl = new Xnl();
-                xnl.Connect(LibraryPipes.Create(ConnectionType.Ip));
+                xnl.Connect(LibraryPipes.Create(ConnectionType.RNDIS));
 
                 // A version request (software version); the radio's XCMP side answers it.
                 byte[] request = { 0x00, 0x0F, 0x0B };
@@ -39,7 +39,7 @@ namespace Pritatro.Common.Communication.Tests.P018_NetworkLayer
                 peer.DataMessageHandler = request => null;
                 peer.Start();
                 var xnl = new Xnl();
-                xnl.Connect(LibraryPipes.Create(ConnectionType.Ip));
+                xnl.Connect(LibraryPipes.Create(ConnectionType.RNDIS));
 
                 // The radio acks the message, so the send succeeds, but no reply comes.
                 ushort id = xnl.SendDataMessage(new byte[] { 0x00, 0x0E }, 2);

@@ -92,7 +92,8 @@ namespace Pritatro.Common.Communication.PCRRemoteProgramming
         /// <summary>
         /// The device info of a repeater reached for remote programming through its LE peer: the
         /// peer's address and ID (as Location), its image storage and the pre-shared key the
-        /// detected devices' passwords hold for it, if any.
+        /// detected devices' passwords hold for it, if any: the P2P pipe's TLS takes it (by its ID)
+        /// and the remote login its material.
         /// </summary>
         public static DeviceInfo ConstructRPDeviceInfo(PCRRemoteDeviceProfile profile)
         {
@@ -100,7 +101,8 @@ namespace Pritatro.Common.Communication.PCRRemoteProgramming
             {
                 AuthType = AuthenticationType.PreSharedKey,
                 PreSharedKey_ID = profile.PasswordId,
-                PreSharedKey_Material = profile.Password
+                PreSharedKey_Material = profile.Password,
+                PreSharedKeys = string.IsNullOrEmpty(profile.PasswordId) ? null : new Dictionary<string, string> { { profile.PasswordId, profile.Password } }
             };
             return new PCRDeviceInfo
             {

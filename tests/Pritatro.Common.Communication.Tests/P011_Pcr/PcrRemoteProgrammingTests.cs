@@ -1,0 +1,129 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using CommonCommunicationError;
+using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.PCRRemoteProgramming;
+using Pritatro.Common.Communication.Pba;
+using Pritatro.Common.Parameters;
+using Xunit;
+
+namespace Pritatro.Common.Communication.Tests.P011_Pcr
+{
+    /// <summary>
+    /// Remote programming of a repeater from the start: the remote device the manager builds, the
+    /// P2P pipe through the repeater's link-establishment peer (TLS-PSK), the remote login, the RP
+    /// sequence managers over XNL (normal operations) and RNL (RP mode), and the radio stand-in.
+    /// </summary>
+    public class PcrRemoteProgrammingTests
+    {
+        private const string Psk = "0123456789ABCDEF";
+
+        private static ITorlalioDevice AttachRemote(PcrStart pcr, string password = Psk)
+        {
+            var peer = pcr.Radio.RemoteProgramming;
+            LEDeviceManager.Instance.RegisterPeer(peer.PeerId, new IPEndPoint(IPAddress.Loopback, peer.Port));
+            var profile = new PCRRemoteDeviceProfile
+            {
+                PID = PCRRemoteDeviceDetector.PCR_REMOTE_REPEATER_PID,
+                IPAddress = "127.0.0.1",
+                PeerId = peer.PeerId,
+                Storage = RadioStorage.NvmOnly,
+                RadioSerialNumber = "867TSA0077",
+                PasswordId = "STANDIN-RP",
+                Password = password
+            };
+            pcr.Manager.AttachDevice(profile);
+            return pcr.Manager.GetDevice(profile.RadioIdString);
+        }
+
+        private static PcrStart Start()
+        {
+            return new PcrStart(WorkMode.PermanentMode, "rpPeerPort=0", "rpPsk=" + Psk);
+        }
+
+        private static void InSession(ITorlalioDevice device, RadioOperation operation, System.Action job)
+        {
+            device.OpenSession(operation, new SessionParameter(0, false));
+            try
+            {
+                job();
+            }
+            finally
+            {
+                device.CloseSession(false);
+            }
+        }
+
+        [Fact]
+        public void ACodeplugWrittenOverTheRemoteLinkIsReadBack()
+        {
+            using (var pcr = Start())
+            {
+                ITorlalioDevice device = AttachRemote(pcr);
+                var items = new IshItemCollection();
+                items.AddItem(0x80, 0x10, 1, 4, new byte[] { 1, 2, 3, 4 });
+                var pba = new PbaObject();
+                pba.SetCodeplug(items);
+                InSession(device, RadioOperation.Write, () => device.WriteDevice(pba, null));
+
+                PbaObject read = null;
+                InSession(device, RadioOperation.Read, () => read = device.ReadDevice(new PbaObject()));
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, read.GetCodeplugInIshItemCollection()[new IshHeader(0x80, 0x10, 1)].Data);
+            }
+        }
+
+        [Fact]
+        public void AFirmwareImageIsWrittenAndCommittedInRpModeAndAWrongPasswordIsRefused()
+        {
+            byte[] image = Enumerable.Range(0, 600).Select(i => (byte)(i * 7)).ToArray();
+            string srec = Path.GetTempFileName();
+            File.WriteAllText(srec, SRecords(0x08000000, image));
+            try
+            {
+                using (var pcr = Start())
+                {
+                    ITorlalioDevice device = AttachRemote(pcr);
+                    var update = new PbaObject { UpdateData = new UpdateDeviceData(), PreUpdateData = new UpdateDeviceData() };
+                    update.UpdateData.MemoryImages.Add(new PcrMemoryImage { FileType = RadioImage.UpdateFileType.CPG_IMAGE, FilePath = srec });
+                    device.Init(null, RadioOperation.UpdateDevice, new IteratedProgressIndicator(null, 1));
+                    InSession(device, RadioOperation.UpdateDevice, () => device.UpdateDevice(update, false));
+
+                    Assert.True(pcr.Radio.RemoteProgramming.InRpMode);
+                    Assert.Equal(image, pcr.Radio.Xcmp.Images["rp:CPG1"]);
+
+                    ITorlalioDevice refused = AttachRemote(pcr, "ABCD");
+                    var error = Assert.Throws<CommonCommunicationException>(() => refused.OpenSession(RadioOperation.Read, new SessionParameter(0, false)));
+                    Assert.Equal((int)CommonCommunicationErrorCode.REMOTE_DEVICE_AUTH_FAILED, error.ErrorCode);
+                }
+            }
+            finally
+            {
+                File.Delete(srec);
+            }
+        }
+
+        /// <summary>
+        /// S3 records of 32 bytes each from the address on.
+        /// </summary>
+        private static string SRecords(uint address, byte[] data)
+        {
+            var text = new StringBuilder();
+            for (int offset = 0; offset < data.Length; offset += 32)
+            {
+                byte[] record = new byte[4 + 1 + System.Math.Min(32, data.Length - offset)];
+                uint at = address + (uint)offset;
+                record[0] = (byte)(record.Length);
+                record[1] = (byte)(at >> 24);
+                record[2] = (byte)(at >> 16);
+                record[3] = (byte)(at >> 8);
+                record[4] = (byte)at;
+                System.Buffer.BlockCopy(data, offset, record, 5, record.Length - 5);
+                byte sum = (byte)~record.Aggregate(0, (total, b) => total + b);
+                text.Append("S3").Append(System.BitConverter.ToString(record).Replace("-", string.Empty)).Append(sum.ToString("X2")).Append('\n');
+            }
+            return text.ToString();
+        }
+    }
+}
