@@ -128,7 +128,7 @@ namespace RadioStandIn
             TlsClientProtocol tls = null;
             try
             {
-                client.Connect(target);
+                Connect(client, target, rpMode);
                 client.NoDelay = true;
                 lock (links)
                 {
@@ -162,7 +162,33 @@ namespace RadioStandIn
             if (rpModeRequested && !rpMode)
             {
                 rpModeRequested = false;
+                // The radio restarts its link in RP mode; by then the PC listens again.
+                Thread.Sleep(1000);
                 Link(target, true);
+            }
+        }
+
+        /// <summary>
+        /// Connects at once, or, coming back in RP mode, within some seconds: the PC opens its
+        /// listener again after it has closed the link.
+        /// </summary>
+        private static void Connect(TcpClient client, IPEndPoint target, bool rpMode)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    client.Connect(target);
+                    return;
+                }
+                catch (SocketException)
+                {
+                    if (!rpMode || attempt == 40)
+                    {
+                        throw;
+                    }
+                    Thread.Sleep(250);
+                }
             }
         }
 

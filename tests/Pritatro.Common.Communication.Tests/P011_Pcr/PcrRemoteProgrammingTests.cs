@@ -20,7 +20,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
     {
         private const string Psk = "0123456789ABCDEF";
 
-        private static ITorlalioDevice AttachRemote(PcrStart pcr, string password = Psk)
+        private static ITorlalioDevice AttachRemote(PcrStart pcr)
         {
             var peer = pcr.Radio.RemoteProgramming;
             LEDeviceManager.Instance.RegisterPeer(peer.PeerId, new IPEndPoint(IPAddress.Loopback, peer.Port));
@@ -32,7 +32,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
                 Storage = RadioStorage.NvmOnly,
                 RadioSerialNumber = "867TSA0077",
                 PasswordId = "STANDIN-RP",
-                Password = password
+                Password = Psk
             };
             pcr.Manager.AttachDevice(profile);
             return pcr.Manager.GetDevice(profile.RadioIdString);
@@ -93,8 +93,9 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
                     Assert.True(pcr.Radio.RemoteProgramming.InRpMode);
                     Assert.Equal(image, pcr.Radio.Xcmp.Images["rp:CPG1"]);
 
-                    ITorlalioDevice refused = AttachRemote(pcr, "ABCD");
-                    var error = Assert.Throws<CommonCommunicationException>(() => refused.OpenSession(RadioOperation.Read, new SessionParameter(0, false)));
+                    // The login takes the password the application sets; the link's TLS keeps the pre-shared key.
+                    device.DeviceInfo.ConnectionInfo.AuthInfo.PreSharedKey_Material = "ABCD";
+                    var error = Assert.Throws<CommonCommunicationException>(() => device.OpenSession(RadioOperation.Read, new SessionParameter(0, false)));
                     Assert.Equal((int)CommonCommunicationErrorCode.REMOTE_DEVICE_AUTH_FAILED, error.ErrorCode);
                 }
             }
