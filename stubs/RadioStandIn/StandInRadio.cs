@@ -55,7 +55,8 @@ namespace RadioStandIn
         public AmpHttpService Amp { get; private set; }
 
         /// <summary>
-        /// The HTTP side of a PCR unit (job-based programming and provisioning), when `httpPort` is set.
+        /// The HTTP side of a PCR unit (job-based programming and provisioning), when `httpPort` is set;
+        /// its provisioning service also on HTTPS when `provPort` is set.
         /// </summary>
         public HttpService Http { get; private set; }
 
@@ -84,7 +85,14 @@ namespace RadioStandIn
             }
             Amp = new AmpHttpService(Settings);
             services.Add(Amp);
-            services.Add(new UdpAnnouncement(Settings));
+            if (Settings.Get("announce", "udp") == "dns-sd")
+            {
+                services.Add(new DnsSdResponder(Settings));
+            }
+            else
+            {
+                services.Add(new UdpAnnouncement(Settings));
+            }
             if (Settings.Get("xcmpPort", null) != null)
             {
                 services.Add(new XcmpTcpService(Settings, Xcmp.Answer));
@@ -93,6 +101,10 @@ namespace RadioStandIn
             {
                 Http = new HttpService(Settings);
                 services.Add(Http);
+                if (Settings.Get("provPort", null) != null)
+                {
+                    services.Add(new CmssTlsService(Settings));
+                }
             }
             if (Settings.Get("rpPeerPort", null) != null)
             {
