@@ -65,6 +65,11 @@ namespace RadioStandIn
         /// </summary>
         public FxpFeatures Fxp { get; private set; }
 
+        /// <summary>
+        /// The link-establishment peer of the radio as a remote repeater, when `rpPeerPort` is set.
+        /// </summary>
+        public RemoteProgrammingPeer RemoteProgramming { get; private set; }
+
         public void Start()
         {
             Xcmp = new XcmpRadio(Settings);
@@ -110,6 +115,11 @@ namespace RadioStandIn
                 {
                     services.Add(new CmssTlsService(Settings));
                 }
+            }
+            if (Settings.Get("rpPeerPort", null) != null)
+            {
+                RemoteProgramming = new RemoteProgrammingPeer(Settings, Xcmp);
+                services.Add(RemoteProgramming);
             }
             if (Settings.Get("tetra", "off") == "on" || Settings.Get("tetraPort", null) != null)
             {
