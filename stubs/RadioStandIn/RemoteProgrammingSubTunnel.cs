@@ -7,8 +7,8 @@ namespace RadioStandIn
     /// <summary>
     /// The RP link after the login in RP mode: RNL packets (opcode byte, big-endian four-byte
     /// payload length, payload) in both directions. A data message (0x00) is answered by the radio
-    /// with a data message reply (0x01); broadcasts (0x10) go to <see cref="XcmpRadio.Broadcast"/>,
-    /// whose answers go back as broadcasts.
+    /// with a data message reply (0x01), followed by the broadcasts the answer left; broadcasts
+    /// (0x10) go to <see cref="XcmpRadio.Broadcast"/>, whose answers go back as broadcasts.
     /// </summary>
     internal sealed class RemoteProgrammingSubTunnel
     {
@@ -44,6 +44,10 @@ namespace RadioStandIn
                 if (header[0] == DataMessage)
                 {
                     Send(DataMessageReply, radio.AnswerOverRp(payload));
+                    foreach (byte[] broadcast in radio.TakeBroadcasts())
+                    {
+                        Send(BroadcastMessage, broadcast);
+                    }
                 }
                 else if (header[0] == BroadcastMessage)
                 {

@@ -6,6 +6,8 @@ using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonUtil;
 using Pritatro.Common.Communication.PCRRemoteProgramming;
 using Pritatro.Common.Communication.Pba;
+using Pritatro.Common.Communication.SequenceManager;
+using Pritatro.Common.Communication.CommunicationManager;
 using Pritatro.Common.Parameters;
 using Xunit;
 
@@ -20,7 +22,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
     {
         private const string Psk = "0123456789ABCDEF";
 
-        private static ITorlalioDevice AttachRemote(PcrStart pcr)
+        private static ITorlalioDevice AttachRemote(PcrStart pcr, RadioStorage storage = RadioStorage.NvmOnly)
         {
             var peer = pcr.Radio.RemoteProgramming;
             LEDeviceManager.Instance.RegisterPeer(peer.PeerId, new IPEndPoint(IPAddress.Loopback, peer.Port));
@@ -29,7 +31,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
                 PID = PCRRemoteDeviceDetector.PCR_REMOTE_REPEATER_PID,
                 IPAddress = "127.0.0.1",
                 PeerId = peer.PeerId,
-                Storage = RadioStorage.NvmOnly,
+                Storage = storage,
                 RadioSerialNumber = "867TSA0077",
                 PasswordId = "STANDIN-RP",
                 Password = Psk
@@ -43,9 +45,9 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
             return new PcrStart(WorkMode.PermanentMode, "rpPeerPort=0", "rpPsk=" + Psk);
         }
 
-        private static void InSession(ITorlalioDevice device, RadioOperation operation, System.Action job)
+        private static void InSession(ITorlalioDevice device, RadioOperation operation, System.Action job, bool archive = false)
         {
-            device.OpenSession(operation, new SessionParameter(0, false));
+            device.OpenSession(operation, new SessionParameter(0, archive));
             try
             {
                 job();
@@ -71,6 +73,92 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
                 PbaObject read = null;
                 InSession(device, RadioOperation.Read, () => read = device.ReadDevice(new PbaObject()));
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, read.GetCodeplugInIshItemCollection()[new IshHeader(0x80, 0x10, 1)].Data);
+            }
+        }
+
+        [Fact]
+        public void ACodeplugWrittenToAFileStorageRepeaterIsReadBackAndAnArchiveWriteGivesTheMergedCodeplug()
+        {
+            using (var pcr = Start())
+            {
+                ITorlalioDevice device = AttachRemote(pcr, RadioStorage.File);
+                var items = new IshItemCollection();
+                items.AddItem(0x80, 0x10, 1, 4, new byte[] { 5, 6, 7, 8 });
+                var pba = new PbaObject();
+                pba.SetCodeplug(items);
+                InSession(device, RadioOperation.Write, () =>
+                {
+                    Assert.IsType<PCRRPFileSequenceManager>(((TorlalioDevice)device).SequenceManager);
+                    device.WriteDevice(pba, null);
+                });
+
+                PbaObject read = null;
+                InSession(device, RadioOperation.Read, () => read = device.ReadDevice(new PbaObject()));
+                Assert.Equal(new byte[] { 5, 6, 7, 8 }, read.GetCodeplugInIshItemCollection()[new IshHeader(0x80, 0x10, 1)].Data);
+
+                // The archive session gives back the radio's codeplug with the written partition replaced.
+                items = new IshItemCollection();
+                items.AddItem(0x80, 0x11, 1, 2, new byte[] { 9, 9 });
+                pba = new PbaObject();
+                pba.SetCodeplug(items);
+                PbaObject written = null;
+                InSession(device, RadioOperation.Write, () =>
+                {
+                    Assert.IsType<PCRRMRPFileSequenceManager>(((TorlalioDevice)device).SequenceManager);
+                    written = device.WriteDevice(pba, null);
+                }, true);
+                IshItemCollection merged = written.GetCodeplugInIshItemCollection();
+                Assert.Equal(new byte[] { 9, 9 }, merged[new IshHeader(0x80, 0x11, 1)].Data);
+                Assert.False(merged.ContainsHeader(new IshHeader(0x80, 0x10, 1)));
+                Assert.Equal(new byte[] { 1 }, merged[new IshHeader(0x87, 0x1130, 0)].Data);
+            }
+        }
+
+        [Fact]
+        public void AnUpdateFileIsWrittenToAFileStorageRepeaterInHugeBlocks()
+        {
+            byte[] nand = Enumerable.Range(0, 70000).Select(i => (byte)(i * 3)).ToArray();
+            byte[] ftl = { 1, 2, 3, 4 }, file = { 9, 8, 7 };
+            string updateFile = PcrUpdateTests.UpdateFile(nand, ftl, file);
+            try
+            {
+                using (var pcr = Start())
+                {
+                    ITorlalioDevice device = AttachRemote(pcr, RadioStorage.NvmAndFile);
+                    device.Init(null, RadioOperation.UpdateDevice, new IteratedProgressIndicator(null, 1));
+                    InSession(device, RadioOperation.UpdateDevice, () => device.UpdateDevice(PcrUpdateTests.Update(updateFile), false));
+
+                    Assert.Equal(nand, pcr.Radio.Xcmp.Images["nand:5:10-1F"]);
+                    Assert.Equal(ftl, pcr.Radio.Xcmp.Images["ftl:6:0-3"]);
+                    Assert.False(pcr.Radio.Xcmp.InProgramMode);
+                }
+            }
+            finally
+            {
+                File.Delete(updateFile);
+            }
+        }
+
+        [Fact]
+        public void AnArchiveReadAlsoReadsThePartitionImagesInRpMode()
+        {
+            using (var pcr = Start())
+            {
+                ITorlalioDevice device = AttachRemote(pcr);
+                PbaObject read = null;
+                InSession(device, RadioOperation.Read, () =>
+                {
+                    Assert.IsType<PCRRPFullCPSequenceManager>(((TorlalioDevice)device).SequenceManager);
+                    read = device.ReadDevice(new PbaObject());
+                }, true);
+
+                Assert.Equal(new byte[] { 0, 0, 0, 1 }, read.GetCodeplugInIshItemCollection()[new IshHeader(0x80, 0x0001, 0)].Data);
+                // The partitions of both boards, as S-records; the tuning partition holds the radio's tuning item.
+                var images = read.UpdateData.MemoryImages.Cast<PcrMemoryImage>().ToList();
+                var types = new[] { RadioImage.UpdateFileType.PSDT, RadioImage.UpdateFileType.SEC, RadioImage.UpdateFileType.TUN };
+                Assert.Equal(types.Concat(types), images.Select(image => image.FileType));
+                Assert.Equal(new[] { false, false, false, true, true, true }, images.Select(image => image.RemoteImage));
+                Assert.Contains("2001000000021234FFFF", Encoding.ASCII.GetString(images[2].fileData));
             }
         }
 

@@ -34,7 +34,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
             }
         }
 
-        private static string UpdateFile(byte[] nand, byte[] ftl, byte[] file, string nandChecksum = null)
+        internal static string UpdateFile(byte[] nand, byte[] ftl, byte[] file, string nandChecksum = null)
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "<root>"
@@ -45,7 +45,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
             return path;
         }
 
-        private static PbaObject Update(string updateFile)
+        internal static PbaObject Update(string updateFile)
         {
             var pba = new PbaObject { UpdateData = new UpdateDeviceData(), PreUpdateData = new UpdateDeviceData() };
             pba.UpdateData.MemoryImages.Add(new PcrFileSystemMemoryImage { FilePath = updateFile, FileType = RadioImage.UpdateFileType.FsFile });
