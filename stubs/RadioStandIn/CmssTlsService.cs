@@ -1,10 +1,8 @@
 // Part of the radio stand-in (a plain stand-in for the radio device, which cannot be had here).
 using System;
-using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 
 namespace RadioStandIn
@@ -15,53 +13,17 @@ namespace RadioStandIn
     /// connection is carried on to the unit's HTTP side (<see cref="HttpService"/>), which answers
     /// the requests under cmss/ from what it holds.
     /// </summary>
-    public class CmssTlsService : IDisposable
+    public class CmssTlsService : TlsService
     {
-        private readonly StandInSettings settings;
-        private readonly TcpListener listener;
-        private readonly Thread acceptThread;
-        private readonly X509Certificate2 certificate;
-
         public CmssTlsService(StandInSettings settings)
+            : base(settings, settings.GetInt("provPort", 35000), "stand-in CMSS")
         {
-            this.settings = settings;
-            certificate = StandInCertificate.For(settings.Address);
-            StandInCertificate.Trust(certificate);
-            listener = new TcpListener(IPAddress.Parse(settings.Address), settings.GetInt("provPort", 35000));
-            listener.Start();
-            acceptThread = new Thread(Accept) { IsBackground = true, Name = "stand-in CMSS" };
-            acceptThread.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
-            acceptThread.Join(2000);
-        }
-
-        private void Accept()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true, Name = "stand-in CMSS connection" }.Start();
-                }
-            }
-            catch (SocketException)
-            {
-                // Stopped.
-            }
-            catch (ObjectDisposedException)
-            {
-            }
         }
 
         /// <summary>
         /// Carries the decrypted bytes to the HTTP side and its answers back until either end closes.
         /// </summary>
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             try
             {

@@ -24,15 +24,11 @@ namespace RadioStandIn
     /// manufacturer, productIdentifier, model, softwareVersion, inactivityTimer, staged, mcifProfile,
     /// mcifVersion.
     /// </summary>
-    public class PbbService : IDisposable
+    public class PbbService : TlsService
     {
         private const string Root = "/pbbrm/v2/";
         private const string Cookie = "pbbrm-session";
 
-        private readonly StandInSettings settings;
-        private readonly TcpListener listener;
-        private readonly Thread acceptThread;
-        private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 certificate;
         private readonly HashSet<string> sessions = new HashSet<string>();
         private int resultCode;
 
@@ -70,19 +66,8 @@ namespace RadioStandIn
         }
 
         public PbbService(StandInSettings settings)
+            : base(settings, settings.GetInt("pbbPort", 8443), "stand-in PBB")
         {
-            this.settings = settings;
-            certificate = StandInCertificate.For(settings.Address);
-            StandInCertificate.Trust(certificate);
-            listener = new TcpListener(IPAddress.Parse(settings.Address), settings.GetInt("pbbPort", 8443));
-            listener.Start();
-            acceptThread = new Thread(Accept) { IsBackground = true, Name = "stand-in PBB" };
-            acceptThread.Start();
-        }
-
-        public int Port
-        {
-            get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
         }
 
         /// <summary>
@@ -93,35 +78,10 @@ namespace RadioStandIn
             get { lock (sessions) { return resultCode; } }
         }
 
-        public void Dispose()
-        {
-            listener.Stop();
-            acceptThread.Join(2000);
-        }
-
-        private void Accept()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true, Name = "stand-in PBB request" }.Start();
-                }
-            }
-            catch (SocketException)
-            {
-                // Stopped.
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-        }
-
         /// <summary>
         /// One request on each connection, which the answer closes.
         /// </summary>
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             try
             {
