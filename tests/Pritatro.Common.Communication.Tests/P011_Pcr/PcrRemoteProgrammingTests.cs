@@ -16,7 +16,8 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
     /// <summary>
     /// Remote programming of a repeater from the start: the remote device the manager builds, the
     /// P2P pipe through the repeater's link-establishment peer (TLS-PSK), the remote login, the RP
-    /// sequence managers over XNL (normal operations) and RNL (RP mode), and the radio stand-in.
+    /// sequence managers (NVM, file storage, archive sessions) over XNL (normal operations) and RNL
+    /// (RP mode), and the radio stand-in.
     /// </summary>
     public class PcrRemoteProgrammingTests
     {
@@ -140,7 +141,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
         }
 
         [Fact]
-        public void AnArchiveReadAlsoReadsThePartitionImagesInRpMode()
+        public void AnArchiveReadAndWriteAlsoReadThePartitionImagesInRpMode()
         {
             using (var pcr = Start())
             {
@@ -159,6 +160,16 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
                 Assert.Equal(types.Concat(types), images.Select(image => image.FileType));
                 Assert.Equal(new[] { false, false, false, true, true, true }, images.Select(image => image.RemoteImage));
                 Assert.Contains("2001000000021234FFFF", Encoding.ASCII.GetString(images[2].fileData));
+
+                // An archive write signs in again in RP mode with the password it is given, and reads the images after the write.
+                var items = new IshItemCollection();
+                items.AddItem(0x80, 0x10, 1, 2, new byte[] { 7, 7 });
+                var pba = new PbaObject();
+                pba.SetCodeplug(items);
+                PbaObject written = null;
+                InSession(device, RadioOperation.Write, () => written = device.WriteDevice(pba, Psk), true);
+                Assert.Equal(new byte[] { 7, 7 }, written.GetCodeplugInIshItemCollection()[new IshHeader(0x80, 0x10, 1)].Data);
+                Assert.Equal(6, written.UpdateData.MemoryImages.Count);
             }
         }
 
