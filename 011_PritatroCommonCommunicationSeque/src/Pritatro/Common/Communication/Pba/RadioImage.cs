@@ -27,11 +27,6 @@ namespace Pritatro.Common.Communication.Pba
             CP_Partition_Backup_TUNA,
             CP_Partition_CPGA,
             User_Configurable_Data_Partition_UCLA,
-            MainPSDataFile = PSDT,
-            SecDataFile = SEC,
-            TunerXPCode = TUN,
-            CodePlugDataFile = CPG,
-            ClearListPartition = UCL,
             FTL,
             RawNAND,
             FsFile,
@@ -77,6 +72,13 @@ namespace Pritatro.Common.Communication.Pba
             Sw = SW,
             EXT,
             UPDATE_FILE_TYPE_CPS_FILE,
+
+            // The PCR partitions under their long names
+            MainPSDataFile = PSDT,
+            SecDataFile = SEC,
+            TunerXPCode = TUN,
+            CodePlugDataFile = CPG,
+            ClearListPartition = UCL,
         }
 
         /// <summary>
