@@ -130,5 +130,42 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
                 manager.Stop();
             }
         }
+
+        [Fact]
+        public void LteUnitAttachedByItsProfileIsPreparedInADeploySessionOverHttps()
+        {
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
+            using (var radio = new StandInRadio(StandInSettings.Parse(new[] { "pbbPort=8443", "announcePort=9999" })))
+            {
+                radio.Start();
+                var manager = start.GetInstance<ICommunicationManager>();
+                manager.Start(ProductFamily.PBB, WorkMode.PermanentMode);
+                var profile = new LDTRadioProfile
+                {
+                    PID = LDTDetectorBase.LTE_REPEATER_PID,
+                    IMEI = "356938035643809",
+                    IPAddress = "127.0.0.1",
+                    PasswordId = StandInKey.PreSharedKey_ID,
+                    Password = StandInKey.PreSharedKey_Material,
+                    ConnectMode = LDTConnectMode.USB
+                };
+                Assert.True(manager.AttachDevice(profile));
+                ITorlalioDevice unit = manager.GetDevice("356938035643809");
+
+                // Its preparation signs in with the profile's key in a deploy session, reads the
+                // unit's info and leaves the deploy pending ("Session Abort").
+                for (int i = 0; i < 100 && unit.DeviceInfo.RadioState != RadioState.Detached; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(RadioState.Detached, unit.DeviceInfo.RadioState);
+                var read = Assert.IsType<PBBDeviceInfo>(unit.DeviceInfo);
+                Assert.Equal(ProductFamily.PBB, read.Family);
+                Assert.Equal("867TSA0001", read.SerialNumber);
+                Assert.Equal("PBB-LTE", read.ProductIdentifier);
+                Assert.Equal(11, radio.Pbb.ResultCode);
+                manager.Stop();
+            }
+        }
     }
 }
