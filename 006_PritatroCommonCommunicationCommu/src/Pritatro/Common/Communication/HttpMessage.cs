@@ -33,7 +33,7 @@ namespace Pritatro.Common.Communication
 
         public bool hasReply { get; set; }
 
-        public HttpStatusCode StatusCode { get; private set; }
+        public HttpStatusCode StatusCode { get; protected set; }
 
         /// <summary>
         /// The text of the answer's body.
@@ -53,7 +53,7 @@ namespace Pritatro.Common.Communication
             throw new NotSupportedException();
         }
 
-        public void DecodeResponse(HttpResponseMessage response)
+        public virtual void DecodeResponse(HttpResponseMessage response)
         {
             StatusCode = response.StatusCode;
             ResponseContent = response.Content == null ? string.Empty : response.Content.ReadAsStringAsync().Result;

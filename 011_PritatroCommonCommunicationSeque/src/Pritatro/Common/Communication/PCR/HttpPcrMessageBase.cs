@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Net.Http;
 using CommonCommunicationError;
 
@@ -10,45 +9,20 @@ namespace Pritatro.Common.Communication.PCR
     /// relative to the pipe's root; a response outside 2xx becomes an error unless the message
     /// takes it as an answer.
     /// </summary>
-    public abstract class HttpPcrMessageBase : IMessage
+    public abstract class HttpPcrMessageBase : HttpMessage
     {
         /// <summary>
         /// Default time to wait for the response, in milliseconds.
         /// </summary>
-        public const int DefaultTimeout = 60000;
+        public new const int DefaultTimeout = 60000;
 
         protected HttpPcrMessageBase(HttpMethod method, string relativeUrl)
+            : base(method, relativeUrl)
         {
-            RequestMessage = new HttpRequestMessage(method, new Uri(relativeUrl, UriKind.Relative));
             ReadTimeout = DefaultTimeout;
-            hasReply = true;
         }
 
-        public HttpRequestMessage RequestMessage { get; private set; }
-
-        public int ReadTimeout { get; set; }
-
-        public bool hasReply { get; set; }
-
-        /// <summary>
-        /// Status of the response decoded last.
-        /// </summary>
-        public HttpStatusCode StatusCode { get; private set; }
-
-        /// <summary>
-        /// HTTP messages are sent as HttpRequestMessage, not as bytes.
-        /// </summary>
-        public int BuildCommandMessage(byte[] sendBuffer)
-        {
-            throw new NotSupportedException();
-        }
-
-        public void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
-        {
-            throw new NotSupportedException();
-        }
-
-        public void DecodeResponse(HttpResponseMessage response)
+        public override void DecodeResponse(HttpResponseMessage response)
         {
             StatusCode = response.StatusCode;
             if (!response.IsSuccessStatusCode && !AcceptsStatus(response))
