@@ -110,7 +110,8 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
         }
 
         /// <summary>
-        /// Hands an attach or detach to the derived detector; returns false for any other action.
+        /// Hands an attach or detach to the derived detector; returns false for any other action,
+        /// and for a simulated detach of a profile this detector does not hold.
         /// </summary>
         public virtual bool DeviceChanged(OriginalPnPMsg pnpMsg)
         {
@@ -119,7 +120,7 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
                 HandleDeviceAttached(pnpMsg);
                 return true;
             }
-            if (pnpMsg.m_DeviceAction == DevPnPAction.DeviceDetached)
+            if (pnpMsg.m_DeviceAction == DevPnPAction.DeviceDetached && (!pnpMsg.isSimulated || _currentExistDevice.Contains(pnpMsg.radioProfile)))
             {
                 HandleDeviceDetached(pnpMsg);
                 return true;

@@ -132,6 +132,38 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         }
 
         [Fact]
+        public void UnitDetachedThroughTheDiscoveryServiceIsLost()
+        {
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
+            {
+                var manager = start.GetInstance<ICommunicationManager>();
+                var service = start.GetInstance<DeviceServiceManager>();
+                service.UpdatePassword(new List<AuthenticationInfo> { StandInKey });
+                var connected = new BlockingCollection<DeviceInfo>();
+                var lost = new BlockingCollection<DeviceInfo>();
+                manager.DeviceConnectedEventHandler += (sender, e) => connected.Add(e.DeviceInfo);
+                manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo);
+                manager.Start(ProductFamily.PBB | ProductFamily.PCR, WorkMode.Dynamic);
+
+                using (StartStandIn())
+                {
+                    Assert.True(connected.TryTake(out DeviceInfo info, 15000));
+                    ITorlalioDevice unit = manager.GetDevice(info.RadioID);
+                    unit.OpenSession(RadioOperation.StageOperation, null);
+                    unit.InitDeviceParams();
+                    unit.CloseSession(true);
+
+                    // The detach reaches the UDP detector that heard the unit, not the USB one.
+                    service.DetachDevice("867TSA0001");
+                    Assert.True(lost.TryTake(out DeviceInfo gone, 5000));
+                    Assert.Equal("867TSA0001", gone.SerialNumber);
+                    Assert.Empty(service.ListConnectedDevices(0));
+                }
+                manager.Stop();
+            }
+        }
+
+        [Fact]
         public void LteUnitAttachedByItsProfileIsPreparedInADeploySessionOverHttps()
         {
             using (var start = CommunicationStart.Build(new ApplicationModule()))
