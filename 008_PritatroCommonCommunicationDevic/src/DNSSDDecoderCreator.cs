@@ -1,7 +1,7 @@
 namespace DeviceDiscovery.DNSSDDecoder
 {
     /// <summary>
-    /// Reads a DNS-SD service instance name, for example "APX 8000_123ABC._otap._tcp.local".
+    /// Reads a DNS-SD service instance name, for example "APX Sample_123ABC._otap._tcp.local".
     /// </summary>
     public static class DNSSDDecoderCreator
     {

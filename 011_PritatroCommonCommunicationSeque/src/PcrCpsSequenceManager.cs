@@ -714,7 +714,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         }
 
         /// <summary>
-        /// Paradise and the prime families (Mackenzie, MOTOTRBO Ion).
+        /// Paradise and the prime families (ProductFamily.MACKENZIE, ProductFamily.MOTOTRBO_ION).
         /// </summary>
         protected static bool IsParadiseOrPrimeFamilies(CommonUtil.ProductFamily family)
         {

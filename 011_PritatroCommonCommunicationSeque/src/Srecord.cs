@@ -10,7 +10,7 @@ using Pritatro.Common.EncryptDecryptStreamHelper;
 namespace Pritatro.Common.Communication.SequenceManager
 {
     /// <summary>
-    /// Reads and writes Motorola S-record files. Contiguous data lines are joined into records of at
+    /// Reads and writes S-record files. Contiguous data lines are joined into records of at
     /// most the block size given to LoadSrecordData; S7/S8/S9 start-address lines become records
     /// without data; S0 header and S5/S6 count lines are skipped.
     /// </summary>

@@ -42,7 +42,7 @@ namespace RadioStandIn
             group = new IPEndPoint(IPAddress.Parse(settings.Get("dnsGroup", "224.0.0.251")), settings.GetInt("dnsPort", 5353));
             service = settings.Get("dnsService", "_otap._tcp.local");
             serial = settings.Get("serial", "867TSA0001");
-            instance = settings.Get("dnsName", "APX 8000_" + serial) + "." + service;
+            instance = settings.Get("dnsName", "APX Standin_" + serial) + "." + service;
             host = "radio-standin.local";
             port = (ushort)settings.GetInt("xcmpPort", 8002);
             address = IPAddress.Parse(settings.Address);

@@ -13,7 +13,7 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
 {
     /// <summary>
     /// The Astro codeplug jobs over Wi-Fi and over the air from the start: the radio attached by
-    /// the profile DNS-SD discovery reports for an APX radio, or pushed by its info, its device and
+    /// the profile DNS-SD discovery reports for an Astro radio, or pushed by its info, its device and
     /// sessions, the Wi-Fi or OTAP file sequence manager, XCMP over TCP on the radio's port, and
     /// the radio stand-in.
     /// </summary>
@@ -81,7 +81,7 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
             {
                 var info = new AstroDeviceInfo
                 {
-                    RadioID = "APX-OTAP-1",
+                    RadioID = "ASTRO-OTAP-1",
                     Family = ProductFamily.ASTRO_T7_SERIES,
                     ConnectionInfo = new ConnectionInfo { ConnectionType = ConnectionType.OTAP, UniqueAddress = "127.0.0.1", Location = Constants.RadioTCPPort.ToString() }
                 };

@@ -22,7 +22,7 @@ namespace Pritatro.Common.Communication.Tests.P008_Discovery
 
         private static OriginalPnPMsg Decode(DNSSDDetector detector, byte ttl)
         {
-            string[] radio = { "APX 8000_123ABC", "_otap", "_tcp", "local" };
+            string[] radio = { "APX Sample_123ABC", "_otap", "_tcp", "local" };
             byte[] reply = new byte[] { 0, 0, 0x84, 0, 0, 0, 0, 4, 0, 0, 0, 0 }
                 .Concat(Record(Name("_otap", "_tcp", "local"), 12, ttl, Name(radio).ToArray()))
                 .Concat(Record(Name(radio), 16, ttl, new byte[] { 9 }.Concat(Encoding.ASCII.GetBytes("sn=123ABC")).ToArray()))
@@ -51,7 +51,7 @@ namespace Pritatro.Common.Communication.Tests.P008_Discovery
 
             OriginalPnPMsg goodbye = Decode(detector, 0);
             Assert.Equal(DevPnPAction.DeviceDetached, goodbye.m_DeviceAction);
-            Assert.Equal("APX 8000_123ABC._otap._tcp.local", goodbye.sDeviceName);
+            Assert.Equal("APX Sample_123ABC._otap._tcp.local", goodbye.sDeviceName);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
         }
 
         /// <summary>
-        /// The radio as DNS-SD discovery reports a MOTOTRBO radio on Wi-Fi.
+        /// The radio as DNS-SD discovery reports a PCR radio on Wi-Fi (PCR_WIFI_PID).
         /// </summary>
         private static ITorlalioDevice Attach(PcrStart pcr)
         {

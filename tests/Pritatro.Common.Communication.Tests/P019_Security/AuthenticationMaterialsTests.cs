@@ -8,12 +8,12 @@ namespace Pritatro.Common.Communication.Tests.P019_Security
         [Fact]
         public void ClientPskIsParsedFromHexAndServerPskTakenAsText()
         {
-            var client = new AuthenticationMaterials(SecurityEndpointMode.CLIENT, "APX_ID", "0A1B");
-            var server = new AuthenticationMaterials(SecurityEndpointMode.SERVER, "APX_ID", "0A1B");
+            var client = new AuthenticationMaterials(SecurityEndpointMode.CLIENT, "KEY_ID", "0A1B");
+            var server = new AuthenticationMaterials(SecurityEndpointMode.SERVER, "KEY_ID", "0A1B");
 
             Assert.Equal(new byte[] { 0x0A, 0x1B }, client.PSK_VALUE);
             Assert.Equal(2, client.KEY_LEN);
-            Assert.Equal(System.Text.Encoding.ASCII.GetBytes("APX_ID"), client.PSK_ID);
+            Assert.Equal(System.Text.Encoding.ASCII.GetBytes("KEY_ID"), client.PSK_ID);
             Assert.Equal(6, client.KEY_ID_LEN);
             Assert.Equal(System.Text.Encoding.ASCII.GetBytes("0A1B"), server.PSK_VALUE);
             Assert.Equal(4, server.KEY_LEN);
@@ -22,11 +22,11 @@ namespace Pritatro.Common.Communication.Tests.P019_Security
         [Fact]
         public void AValidPskHasAnIdentityAndAKeyOfWholeHexBytes()
         {
-            Assert.True(AuthenticationMaterials.IsPskValid("APX_ID", "0a1B"));
+            Assert.True(AuthenticationMaterials.IsPskValid("KEY_ID", "0a1B"));
             Assert.False(AuthenticationMaterials.IsPskValid("", "0A1B"));
-            Assert.False(AuthenticationMaterials.IsPskValid("APX_ID", null));
-            Assert.False(AuthenticationMaterials.IsPskValid("APX_ID", "0A1"));
-            Assert.False(AuthenticationMaterials.IsPskValid("APX_ID", "0G"));
+            Assert.False(AuthenticationMaterials.IsPskValid("KEY_ID", null));
+            Assert.False(AuthenticationMaterials.IsPskValid("KEY_ID", "0A1"));
+            Assert.False(AuthenticationMaterials.IsPskValid("KEY_ID", "0G"));
         }
 
         [Fact]

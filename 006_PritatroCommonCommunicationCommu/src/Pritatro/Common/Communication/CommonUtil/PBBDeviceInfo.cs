@@ -12,7 +12,7 @@ namespace Pritatro.Common.Communication.CommonUtil
         public string ManufacturerName { get; set; }
 
         /// <summary>
-        /// Tells the unit's product apart (for example a Fusion unit).
+        /// Tells the unit's product apart (IsFusionByProductIdentifier reads it).
         /// </summary>
         [DataMember]
         public string ProductIdentifier { get; set; }

@@ -8,7 +8,7 @@ namespace Pritatro.Common.Communication.CommonUtil
     public static class PbbDeviceInfoConverters
     {
         /// <summary>
-        /// True when the product identifier names a Fusion unit (it contains "Fusion", in any case);
+        /// True when the product identifier contains the name this method is called by, in any case;
         /// an unknown identifier is not one.
         /// </summary>
         public static bool IsFusionByProductIdentifier(this string productIdentifier)

@@ -50,19 +50,21 @@ namespace Pritatro.Common.Communication.PCRRemoteProgramming
         public const string REMOTE_DEFAULT_PASSWORD = "placeholder";
 
         /// <summary>
-        /// Server certificate file (under Metadata/PCR) and its password for the P2P TLS server,
-        /// kept encoded; the FTX pair is for the PCR family. Placeholders.
+        /// Server certificate file (under Metadata/PCR) and its password for the P2P TLS server;
+        /// the FTX pair is for the PCR family. The code keeps these values hidden and they are not
+        /// here, so they are empty: no certificate ships, and the certificate branch fails on the
+        /// missing file.
         /// </summary>
-        public static readonly byte[] SSLCERT = Encoding.ASCII.GetBytes("rp_server.pfx");
+        public static readonly byte[] SSLCERT = new byte[0];
 
-        public static readonly byte[] SSLPSWD = Encoding.ASCII.GetBytes("placeholder");
+        public static readonly byte[] SSLPSWD = new byte[0];
 
-        public static readonly byte[] SSLCERTFTX = Encoding.ASCII.GetBytes("rp_server_ftx.pfx");
+        public static readonly byte[] SSLCERTFTX = new byte[0];
 
-        public static readonly byte[] SSLPSWDFTX = Encoding.ASCII.GetBytes("placeholder");
+        public static readonly byte[] SSLPSWDFTX = new byte[0];
 
         /// <summary>
-        /// Decodes one of the encoded strings above.
+        /// The text of one of the byte values above.
         /// </summary>
         public static string RetrieveASCIIString(byte[] encoded)
         {
