@@ -111,10 +111,15 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
 
         /// <summary>
         /// Hands an attach or detach to the derived detector; returns false for any other action,
-        /// and for a simulated detach of a profile this detector does not hold.
+        /// for a simulated message of a UDP unit (the UDP detectors hold those) and for a simulated
+        /// detach of a profile this detector does not hold.
         /// </summary>
         public virtual bool DeviceChanged(OriginalPnPMsg pnpMsg)
         {
+            if (pnpMsg.isSimulated && pnpMsg.radioProfile is UDPRadioProfile)
+            {
+                return false;
+            }
             if (pnpMsg.m_DeviceAction == DevPnPAction.DeviceAttached)
             {
                 HandleDeviceAttached(pnpMsg);

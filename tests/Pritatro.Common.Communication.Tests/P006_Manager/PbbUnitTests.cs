@@ -164,6 +164,29 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         }
 
         [Fact]
+        public void UnitAttachedByItsProfileBesideAWiredRadioIsTheOneDetached()
+        {
+            using (var start = CommunicationStart.Build(new ApplicationModule()))
+            {
+                var manager = start.GetInstance<ICommunicationManager>();
+                var lost = new List<string>();
+                manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo.RadioID);
+                manager.Start(ProductFamily.PBB | ProductFamily.PCR, WorkMode.PermanentMode);
+                var wired = new RNDISRadioProfile { PID = PCRRadioFactory.PCR_RNDIS_PID, IPAddress = "127.0.0.5", DeviceInstanceID = "USB_PCR_1" };
+                var unit = new UDPRadioProfile { PID = PBBDetector.PBB_PID, IPAddress = "127.0.0.9" };
+                Assert.True(manager.AttachDevice(wired));
+                Assert.True(manager.AttachDevice(unit));
+
+                // The unit is held by the UDP detectors, so its detach loses it and not the radio
+                // the USB detector holds.
+                Assert.True(manager.DetachDevice(unit));
+                Assert.Equal(new[] { "_PBB_Device_127.0.0.9" }, lost);
+                Assert.Single(manager.DeviceInfoList);
+                manager.Stop();
+            }
+        }
+
+        [Fact]
         public void LteUnitAttachedByItsProfileIsPreparedInADeploySessionOverHttps()
         {
             using (var start = CommunicationStart.Build(new ApplicationModule()))

@@ -4,6 +4,7 @@ using System.Net;
 using System.Text;
 using CommonCommunicationError;
 using Pritatro.Common.Communication.CommonUtil;
+using Pritatro.Common.Communication.DeviceDiscovery;
 using Pritatro.Common.Communication.PCRRemoteProgramming;
 using Pritatro.Common.Communication.Pba;
 using Pritatro.Common.Communication.SequenceManager;
@@ -17,8 +18,10 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
     /// Remote programming of a repeater from the start: the remote device the manager builds, the
     /// P2P pipe through the repeater's link-establishment peer (TLS-PSK), the remote login, the RP
     /// sequence managers (NVM, file storage, archive sessions) over XNL (normal operations) and RNL
-    /// (RP mode), and the radio stand-in.
+    /// (RP mode), and the radio stand-in. The repeater is held by the UDP device manager, which
+    /// outlives a start, so each test lets it forget the address first.
     /// </summary>
+    [Collection("UDP announcement port")]
     public class PcrRemoteProgrammingTests
     {
         private const string Psk = "0123456789ABCDEF";
@@ -37,6 +40,7 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
                 PasswordId = "STANDIN-RP",
                 Password = Psk
             };
+            UDPDeviceManager.Instance.Remove(profile);
             pcr.Manager.AttachDevice(profile);
             return pcr.Manager.GetDevice(profile.RadioIdString);
         }

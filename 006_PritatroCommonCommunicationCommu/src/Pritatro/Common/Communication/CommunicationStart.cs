@@ -24,7 +24,8 @@ namespace Pritatro.Common.Communication
         /// plug-ins) and the application's own registrations: the MNIS configuration and service
         /// factory (IInternalMnisConfiguration, IMnisServiceFactory) that the PCR MNIS pipe creators
         /// take. An attached profile goes to the first detector that takes it, and the USB detectors
-        /// take every one, so the virtual-device detector, which takes only its own, comes first.
+        /// take every one but a UDP unit's, so the virtual-device detector, which takes only its
+        /// own, comes first.
         /// </summary>
         public static StructureMap.IContainer Build(IModule application)
         {
