@@ -38,18 +38,29 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
             return radio;
         }
 
+        /// <summary>
+        /// Starts the manager on the families in Dynamic mode with the stand-in's key, its connected
+        /// and lost devices gathered.
+        /// </summary>
+        private static ICommunicationManager Watch(StructureMap.IContainer start, ProductFamily families,
+            BlockingCollection<DeviceInfo> connected, BlockingCollection<DeviceInfo> lost)
+        {
+            var manager = start.GetInstance<ICommunicationManager>();
+            start.GetInstance<DeviceServiceManager>().UpdatePassword(new List<AuthenticationInfo> { StandInKey });
+            manager.DeviceConnectedEventHandler += (sender, e) => connected.Add(e.DeviceInfo);
+            manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo);
+            manager.Start(families, WorkMode.Dynamic);
+            return manager;
+        }
+
         [Fact]
         public void StandInAnnouncementConnectsTheUnitAndASessionFailedAfterItsEndLosesIt()
         {
             using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
-                var manager = start.GetInstance<ICommunicationManager>();
-                start.GetInstance<DeviceServiceManager>().UpdatePassword(new List<AuthenticationInfo> { StandInKey });
                 var connected = new BlockingCollection<DeviceInfo>();
                 var lost = new BlockingCollection<DeviceInfo>();
-                manager.DeviceConnectedEventHandler += (sender, e) => connected.Add(e.DeviceInfo);
-                manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo);
-                manager.Start(ProductFamily.PBB, WorkMode.Dynamic);
+                ICommunicationManager manager = Watch(start, ProductFamily.PBB, connected, lost);
 
                 ITorlalioDevice unit;
                 using (StartStandIn())
@@ -80,14 +91,10 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         {
             using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
-                var manager = start.GetInstance<ICommunicationManager>();
-                var service = start.GetInstance<DeviceServiceManager>();
-                service.UpdatePassword(new List<AuthenticationInfo> { StandInKey });
                 var connected = new BlockingCollection<DeviceInfo>();
                 var lost = new BlockingCollection<DeviceInfo>();
-                manager.DeviceConnectedEventHandler += (sender, e) => connected.Add(e.DeviceInfo);
-                manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo);
-                manager.Start(ProductFamily.PBB, WorkMode.Dynamic);
+                ICommunicationManager manager = Watch(start, ProductFamily.PBB, connected, lost);
+                var service = start.GetInstance<DeviceServiceManager>();
 
                 using (StandInRadio radio = StartStandIn())
                 {
@@ -136,14 +143,10 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
         {
             using (var start = CommunicationStart.Build(new ApplicationModule()))
             {
-                var manager = start.GetInstance<ICommunicationManager>();
-                var service = start.GetInstance<DeviceServiceManager>();
-                service.UpdatePassword(new List<AuthenticationInfo> { StandInKey });
                 var connected = new BlockingCollection<DeviceInfo>();
                 var lost = new BlockingCollection<DeviceInfo>();
-                manager.DeviceConnectedEventHandler += (sender, e) => connected.Add(e.DeviceInfo);
-                manager.DeviceLostEventHandler += (sender, e) => lost.Add(e.DeviceInfo);
-                manager.Start(ProductFamily.PBB | ProductFamily.PCR, WorkMode.Dynamic);
+                ICommunicationManager manager = Watch(start, ProductFamily.PBB | ProductFamily.PCR, connected, lost);
+                var service = start.GetInstance<DeviceServiceManager>();
 
                 using (StartStandIn())
                 {
