@@ -127,6 +127,12 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
             }
             if (pnpMsg.m_DeviceAction == DevPnPAction.DeviceDetached && (!pnpMsg.isSimulated || _currentExistDevice.Contains(pnpMsg.radioProfile)))
             {
+                if (pnpMsg.isSimulated && string.IsNullOrEmpty(pnpMsg.sDeviceName))
+                {
+                    // The derived detector finds a removed device by its name; a held profile is named
+                    // by its device instance ID, so no other device matches.
+                    pnpMsg.sDeviceName = (pnpMsg.radioProfile as RNDISRadioProfile)?.DeviceInstanceID ?? string.Empty;
+                }
                 HandleDeviceDetached(pnpMsg);
                 return true;
             }

@@ -47,13 +47,14 @@ namespace Pritatro.Common.Communication.Tests.P014_Service
                 Assert.Empty(service.ListConnectedDevices((int)ConnectionType.OTAP));
                 Assert.Equal("356938035643802", Assert.Single(service.CheckForDevice(0, "SN-2")).RadioID);
 
-                // Detached by its detector, as on unplugging, or removed by radio id: either way lost.
-                service.DetachDevice("SN-1");
-                service.RemoveDevice("356938035643802");
-                Assert.Equal(new[] { "356938035643801", "356938035643802" }, lost);
+                // Detached by its detector, as on unplugging, or removed by radio id: either way
+                // lost; a detach loses the radio named, not the first one the detector holds.
+                service.DetachDevice("SN-2");
+                service.RemoveDevice("356938035643801");
+                Assert.Equal(new[] { "356938035643802", "356938035643801" }, lost);
                 Assert.Empty(service.ListConnectedDevices(0));
-                Assert.Equal(CommonErrorCode.RadioNotFoundInCache, Assert.Throws<CommonException>(() => service.DetachDevice("SN-1")).ErrorCode);
-                Assert.Equal(CommonErrorCode.RadioNotFoundInCache, Assert.Throws<CommonException>(() => service.RemoveDevice("356938035643802")).ErrorCode);
+                Assert.Equal(CommonErrorCode.RadioNotFoundInCache, Assert.Throws<CommonException>(() => service.DetachDevice("SN-2")).ErrorCode);
+                Assert.Equal(CommonErrorCode.RadioNotFoundInCache, Assert.Throws<CommonException>(() => service.RemoveDevice("356938035643801")).ErrorCode);
                 manager.Stop();
             }
         }
