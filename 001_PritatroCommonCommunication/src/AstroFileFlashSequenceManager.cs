@@ -213,9 +213,12 @@ namespace Pritatro.Common.Communication
 
             if (pbaObject.LanguagePackData != null && pbaObject.LanguagePackData.LanguagePacks.Count > 0)
             {
-                // Unlike the earlier scopes, ProgressIndicator is used here without a null check.
-                ProgressIndicator.SetCurrentScope(65, 100);
-                ProgressIndicator.UpdateProgress(0, ProgressStatus.LanguagePackLoadFile);
+                // As with the earlier scopes, ProgressIndicator is checked for null before use.
+                if (ProgressIndicator != null)
+                {
+                    ProgressIndicator.SetCurrentScope(65, 100);
+                    ProgressIndicator.UpdateProgress(0, ProgressStatus.LanguagePackLoadFile);
+                }
                 (pbaObject.LanguagePackData.LanguagePacks[0] as AstroFilePackInfo).isFlashPortUpgradeLP = true;
                 base.WriteLanguagePacks(pbaObject.LanguagePackData);
             }
