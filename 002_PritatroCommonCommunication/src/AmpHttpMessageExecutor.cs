@@ -53,9 +53,12 @@ namespace Pritatro.Common.Communication
             httpMessage.RequestMessage.RequestUri = ConstructUri(httpMessage.RequestMessage.RequestUri);
             preSendMessage(httpMessage);
 
-            int sendLength = httpMessage.BuildCommandMessage(sendBuffer);
-            validateSendBuffer(sendBuffer, sendLength);
-            Execute(sendLength, httpMessage);
+            lock (sendBuffer.SyncRoot)
+            {
+                int sendLength = httpMessage.BuildCommandMessage(sendBuffer);
+                validateSendBuffer(sendBuffer, sendLength);
+                Execute(sendLength, httpMessage);
+            }
         }
 
         /// <summary>
@@ -101,11 +104,10 @@ namespace Pritatro.Common.Communication
 
                 string rcv = Encoding.UTF8.GetString(receiveBuffer, 0, receiveBuffer.Length);
 
-                // Zip replies are cut to 150 characters for the log. Responses shorter than that
-                // make Substring throw.
+                // Zip replies are cut to at most 150 characters for the log.
                 if (rcv.Contains(@"application/zip"))
                 {
-                    rcv = rcv.Substring(0, 150) + "... (data truncated).";
+                    rcv = rcv.Substring(0, Math.Min(150, rcv.Length)) + "... (data truncated).";
                 }
                 // Doubled braces keep the text literal if the logger treats its input as a format
                 // string. Line breaks and tabs are flattened so the entry stays on one line.
@@ -118,8 +120,9 @@ namespace Pritatro.Common.Communication
 
                 TraceLogger.Instance.WriteVerbose($"Received HTTP message, Len: {receiveBuffer.Length}. Data: {rcv}.");
 
-                // A reply with no chunked header is treated as complete and decoded as it is.
-                bool isLastChunk = !CheckIsTransferEncodingChunked(receiveBuffer);
+                // A reply with no chunked header, or one already holding the last chunk, is treated
+                // as complete and decoded as it is.
+                bool isLastChunk = !CheckIsTransferEncodingChunked(receiveBuffer) || CheckForLastChunk(receiveBuffer);
                 if (isLastChunk)
                 {
                     message.DecodeReplyMessage(receiveBuffer, 0, receiveBuffer.Length);
@@ -131,11 +134,12 @@ namespace Pritatro.Common.Communication
                 {
                     byte[] receivedData = pipe.ReceiveData();
                     // A null read ends the loop with NoResponse instead of waiting forever. Each
-                    // chunk that arrives is appended, even the final one.
-                    isLastChunk = receivedData != null && CheckForLastChunk(receivedData);
+                    // chunk that arrives is appended, even the final one, and the last chunk is
+                    // looked for in all bytes so far, as its leading CRLF may have come before.
                     if (receivedData != null)
                     {
                         receivedBytes.AddRange(receivedData);
+                        isLastChunk = CheckForLastChunk(receivedBytes.ToArray());
 
                         TraceLogger.Instance.WriteVerbose($"Received HTTP message cont, Len: {receivedData.Length}. " +
                             $"Data: {UtilityMethods.ToHexString(receivedData, 0, receivedData.Length, true)}");
@@ -183,9 +187,13 @@ namespace Pritatro.Common.Communication
         /// <returns>If the last chunk's bytes exists in the message or not.</returns>
         private static bool CheckForLastChunk(byte[] message)
         {
+            int offset = Math.Max(0, message.Length - 7);
+            if (offset + HttpTlsPskConstants.TailChunk.Length > message.Length)
+            {
+                return false;
+            }
             var lastChunk =
-                    new ArraySegment<byte>(message, message.Length
-                                                - 7
+                    new ArraySegment<byte>(message, offset
                                                 , HttpTlsPskConstants.TailChunk.Length)
                     .ToArray();
             return lastChunk.SequenceEqual(HttpTlsPskConstants.TailChunk);
