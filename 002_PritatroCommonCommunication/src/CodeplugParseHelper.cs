@@ -714,11 +714,13 @@ namespace Pritatro.Common.Communication
                     }
 
                     // copy new pwd head
+                    Array.Clear(kvPair.Value.Data, clearPasswordHeadOffset, CWR_MAX_PASSWORD_SIZE);
                     Array.Copy(targetPwdHeadBytes, 0,
                         kvPair.Value.Data, clearPasswordHeadOffset,
                         targetPwdHeadBytes.Length);
 
                     // copy new pwd tail
+                    Array.Clear(kvPair.Value.Data, clearPasswordTailOffset, CLEAR_PASSWORD_LEN);
                     Array.Copy(targetPwdTailBytes, 0,
                         kvPair.Value.Data, clearPasswordTailOffset,
                         targetPwdTailBytes.Length);
