@@ -169,7 +169,7 @@ namespace Pritatro.Common.Communication
                 ModelNumber = rcmpModelMsg.ModelNumber,
                 Uuid = new Guid(rcmpUUIDMsg.UUID),
                 CodeplugVersion = codeplugVersion.VersionInformation.TrimEnd(trimChars),
-                HostVersion = hostMsg.VersionInformation.TrimEnd(trimChars),
+                HostVersion = hostMsg.VersionInformation?.TrimEnd(trimChars),
                 TuneVersion = tuneRequest.VersionInformation.TrimEnd(trimChars),
                 BootAppVersion = bootBuildRequest.VersionInformation.TrimEnd(trimChars),
                 DspVersion = dspAppRequest.VersionInformation.TrimEnd(trimChars),
