@@ -61,7 +61,12 @@ namespace Pritatro.Common.Communication
             ver1 = ver1.Replace(".", "");
             ver2 = ver2.Replace(".", "");
 
-            if (ver1 != ver2)
+            if ((ver1 != ver2) && char.IsDigit(ver1[0]) && char.IsDigit(ver2[0]))
+            {
+                // both versions start with digits, so the whole string is compared from the left
+                comp = Math.Sign(string.Compare(ver1, ver2, StringComparison.Ordinal));
+            }
+            else if (ver1 != ver2)
             {
                 // get the first character of both versions
                 // that is the alphabet at the begining of version

@@ -68,6 +68,17 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
             }
         }
 
+        [Fact]
+        public void ACodeplugOfAnOlderMajorVersionGoesToARadioOfANewerOne()
+        {
+            using (var astro = new AstroStart("codeplugVersion=10.00.00"))
+            {
+                astro.Device.DeviceInfo.RadioStorage = RadioStorage.File;
+                Write(astro.Device, Codeplug("09.00.00", 3));
+                Assert.Equal(3, FirstItem(Read(astro.Device))[0]);
+            }
+        }
+
         /// <summary>
         /// The hex of a field of an ISH item of the codeplug.
         /// </summary>
