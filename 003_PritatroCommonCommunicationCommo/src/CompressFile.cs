@@ -148,7 +148,7 @@ namespace Pritatro.Common.Communication.CommonFile
                     }
                     if (level == (byte)2)
                     {
-                        propsProperties = new byte[] { 0x5D, 0x00, 0x00, 0x04, 0x00 };
+                        propsProperties = new byte[] { 0x5D, 0x00, 0x00, 0x80, 0x00 };
                     }
 
                     decoder.SetDecoderProperties(propsProperties);
@@ -170,6 +170,14 @@ namespace Pritatro.Common.Communication.CommonFile
 
                         }
                     }
+                }
+                else if (alo == (byte)CompressAlogorithem.NoCompression)
+                {
+                    output = cmpFg.compressData;
+                }
+                else
+                {
+                    throw new GeneralException(GeneralErrorCode.DataError, CommonFileErrorReasons.CommonFileInvalidFileLength.ToString());
                 }
                 input = output;
                 decompressedbytes.AddRange(input);

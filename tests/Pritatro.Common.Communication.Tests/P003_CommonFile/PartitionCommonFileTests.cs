@@ -45,6 +45,36 @@ namespace Pritatro.Common.Communication.Tests.P003_CommonFile
         }
 
         [Fact]
+        public void ACodeplugRepeatingDataFurtherBackThan256KiBUnpacks()
+        {
+            Func<PbaObject> build = () =>
+            {
+                var random = new Random(1);
+                var items = new IshItemCollection();
+                byte[] first = new byte[60000];
+                random.NextBytes(first);
+                items.AddItem(0, 0x0010, 1, first.Length, first);
+                for (ushort id = 2; id <= 5; id++)
+                {
+                    byte[] data = new byte[60000];
+                    random.NextBytes(data);
+                    items.AddItem(0, 0x0010, id, data.Length, data);
+                }
+                items.AddItem(0, 0x0010, 6, first.Length, (byte[])first.Clone());
+                var pba = new PbaObject();
+                pba.SetCodeplug(items);
+                return pba;
+            };
+
+            var unpacked = new PartitionCommonFile(false).Deserialize(Pack(build(), InfoLevel.CodeplugData)).GetCodeplugInIshItemCollection();
+
+            foreach (var pair in build().GetCodeplugInIshItemCollection())
+            {
+                Assert.Equal(pair.Value.Data, unpacked[pair.Key].Data);
+            }
+        }
+
+        [Fact]
         public void TypeCountersRoundTripWithTheirPartition()
         {
             var pba = new PbaObject();
