@@ -259,7 +259,15 @@ namespace Pritatro.Common.Communication.CommonFile
 
             //The length of  (FFFF+PartitionNumber) included in each partition is 4
             //which included in the CODEPLUG_START_DATA in C++ code
-            totalBytes += 4 * DataPartitionList.Count;
+            ushort countedPartition = 0;
+            foreach (KeyValuePair<IshHeader, IshItem> singleItem in sortedList)
+            {
+                if (countedPartition != singleItem.Key.PartitionNumber)
+                {
+                    countedPartition = singleItem.Key.PartitionNumber;
+                    totalBytes += 4;
+                }
+            }
 
             //Pack the codeplug data in order
             byte[] fileBytes = new byte[totalBytes];
