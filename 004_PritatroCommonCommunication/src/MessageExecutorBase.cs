@@ -77,11 +77,14 @@ namespace Pritatro.Common.Communication
         public virtual void SendAndReceiveMessage(IMessage msg)
         {
             preSendMessage(msg);
-            // The message is built outside the lock, so concurrent callers can overwrite each
+            // The message is built inside the lock, so concurrent callers cannot overwrite each
             // other's bytes before the send.
-            int length = msg.BuildCommandMessage(sendBuffer);
-            validateSendBuffer(sendBuffer, length);
-            Execute(length, msg);
+            lock (sendBuffer.SyncRoot)
+            {
+                int length = msg.BuildCommandMessage(sendBuffer);
+                validateSendBuffer(sendBuffer, length);
+                Execute(length, msg);
+            }
         }
 
         protected virtual void Execute(int sendLength, IMessage msg)
