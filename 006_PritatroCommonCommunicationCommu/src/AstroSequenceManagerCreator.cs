@@ -24,9 +24,9 @@ namespace Pritatro.Common.Communication.CommunicationManager
         public ISequenceManager Create(ICommunicationPipe communicationPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter,
             RadioOperation operation)
         {
-            // The executor is disposed when this using block exits, so the returned sequence
-            // manager holds an executor that has already had Dispose called on it.
-            using (PCRRPRcmpMessageExecutor messageExecutor = new PCRRPRcmpMessageExecutor(communicationPipe, 10000))
+            // The executor is not disposed here; the returned sequence
+            // manager keeps it alive for the session.
+            PCRRPRcmpMessageExecutor messageExecutor = new PCRRPRcmpMessageExecutor(communicationPipe, 10000);
             {
                 // Create an encrypted IOController and/or CommonHandler objects to be used by the SequenceManager.
                 int defaultPacketSize = 1000;
@@ -60,7 +60,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         public ISequenceManager Create(ICommunicationPipe communicationPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter,
             RadioOperation operation)
         {
-            // Unlike the file creator, this executor is not disposed here; the returned sequence
+            // As in the file creator, this executor is not disposed here; the returned sequence
             // manager keeps it alive for the session.
             PCRRPRcmpMessageExecutor messageExecutor = new PCRRPRcmpMessageExecutor(communicationPipe, 10000);
 
