@@ -79,9 +79,9 @@ namespace Pritatro.Common.Communication.CommunicationManager
             // which is over 1,000, so the timer restarts instead of detaching.
             if ((duration * waitOneTimer) - (int)spendTime > 1000)
             {
-                // The interval is shortened by the whole time spent since startedTime, so each
+                // The interval is set to the lifetime left since startedTime, so each
                 // re-arm counts from startedTime, not from the last firing.
-                deviceTimer.Interval -= spendTime;
+                deviceTimer.Interval = (duration * waitOneTimer) - spendTime;
                 deviceTimer.Start();
             }
             else
