@@ -54,7 +54,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         /// <summary>
         /// A timer that fires more than a second early is restarted for the remainder; otherwise
         /// the device is detached. For example, 180,000 ms expected with 170,000 ms elapsed gives a
-        /// 10,000 ms difference, so the interval is reduced and the timer restarted.
+        /// 10,000 ms difference, so the timer is restarted for those 10,000 ms.
         /// </summary>
         private void deviceTimer_Elapsed(object sender, int duration)
         {
@@ -62,7 +62,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
             double timeElasped = DateTime.Now.Subtract(startedTime).TotalMilliseconds;
             if (((waitOneTimer * duration) - (int)timeElasped > 1000))
             {
-                deviceTimer.Interval -= timeElasped;
+                deviceTimer.Interval = (waitOneTimer * duration) - timeElasped;
                 deviceTimer.Start();
             }
             else
@@ -87,7 +87,14 @@ namespace Pritatro.Common.Communication.CommunicationManager
                 DeviceInfo.ConnectionInfo.AuthInfoList.Add(authInfo);
             }
             ushort sessionId = base.OpenSession(operationType, sessionParameter);
-            (this.SequenceManager as PBBSequenceManager).ReadExtendedDeviceInfo((RadioProfile as LDTRadioProfile).Password);
+            if (RadioProfile is LDTRadioProfile)
+            {
+                (this.SequenceManager as PBBSequenceManager).ReadExtendedDeviceInfo((RadioProfile as LDTRadioProfile).Password);
+            }
+            else
+            {
+                (this.SequenceManager as PBBSequenceManager).ReadExtendedDeviceInfo();
+            }
             // An open session must not be cut off by the idle timer, so it is stopped once the
             // session is open.
             deviceTimer.Stop();
