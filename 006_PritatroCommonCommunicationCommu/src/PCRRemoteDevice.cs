@@ -52,6 +52,7 @@ public class PCRRemoteDevice : TorlalioDevice
             {
                 if (!AuthenticationIsPass)
                 {
+                    CloseSession(false);
                     throw new CommonCommunicationException(CommonCommunicationErrorCode.REMOTE_DEVICE_AUTH_FAILED);
                 }
             }

@@ -200,6 +200,10 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
                     device.DeviceInfo.ConnectionInfo.AuthInfo.PreSharedKey_Material = "ABCD";
                     var error = Assert.Throws<CommonCommunicationException>(() => device.OpenSession(RadioOperation.Read, new SessionParameter(0, false)));
                     Assert.Equal((int)CommonCommunicationErrorCode.REMOTE_DEVICE_AUTH_FAILED, error.ErrorCode);
+
+                    // The refused login left no session open: the next one, with the right password, opens.
+                    device.DeviceInfo.ConnectionInfo.AuthInfo.PreSharedKey_Material = Psk;
+                    InSession(device, RadioOperation.Read, () => { });
                 }
             }
             finally
