@@ -1490,15 +1490,15 @@ namespace Pritatro.Common.Communication.CommunicationManager
                             {
                                 // Close the key....
                                 apiWrapper.WrapperRegCloseKey(hTmpDevRegKey);
-                                // This is a substring match, so a devName of "COM1" also matches
+                                // The whole name must match, so a devName of "COM1" does not match
                                 // "COM10". The first device in enumeration order wins.
-                                if (tmpString.Contains(devName))
+                                if (string.Equals(tmpString.TrimEnd('\0'), devName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     // We found the one were looking for....now get the 
                                     // device instance ID and exit....
                                     rv = apiWrapper.WrapperSetupDiGetDeviceInstanceId(hDevInfo, devInfoData, ref devInstanceID, 1024);
                                     break;
-                                }// end if tmpString.Contains(devName)
+                                }// end if the name matches devName
                             }// end if we got the name of this device
                         }// end if we got the key for this device...
                     }// end if we got the device details
