@@ -458,8 +458,8 @@ namespace Pritatro.Common.Communication.CommunicationManager
                     InitDeviceParams();//device info and mem layout info created
                     CloseSession(true);
                     bSeesionOpen = false;
-                    // Any exception skips this line, leaving the radio in PREPARING so a later
-                    // Prefetch will not retry.
+                    // Any exception skips this line; the completion handler then returns the radio
+                    // to UNINIT so a later Prefetch can retry.
                     ChangeRadioState(RadioState.CLIENT_PRESENT);
                 }
                 finally
@@ -481,6 +481,10 @@ namespace Pritatro.Common.Communication.CommunicationManager
         {
             // The cancellation result is read but not acted on.
             var isCancledPreparing = e.Cancelled;
+            if (e.Error != null)
+            {
+                ChangeRadioState(RadioState.UNINIT);
+            }
         }
 
         private void PrepareKernelModeDevice()
