@@ -250,6 +250,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
         public void ClosePort()
         {
+            this._isOpen = false;
+
             // On an already closed port this returns early, so the registry removal and the event
             // unsubscribe below do not run.
             if (this._mySerialPort.IsOpen == false)
@@ -413,9 +415,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
                 return -1;
             }
 
-            // The whole buffer length is passed as the expected length, so the length check in
-            // MyReceiveData rejects any start above 0. This call returns -1 unless start is 0.
-            return this.MyReceiveData(buffer, start, buffer.Length, true);
+            // The space from start to the end of the buffer is passed as the expected length.
+            return this.MyReceiveData(buffer, start, buffer.Length - start, true);
         }
 
         public int ReceiveData(byte[] buffer, int start, int expectedLength)
@@ -753,11 +754,10 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 				}
 				else
 				{
-					// Convert.ToBoolean accepts only "True" or "False", ignoring case and
-					// surrounding spaces. Any other text throws FormatException. OpenPort reads
-					// this after the try, so the exception leaves OpenPort with the port already
-					// open.
-					return Convert.ToBoolean(strTriggerUSBAnalyzer);
+					// bool.TryParse accepts only "True" or "False", ignoring case and
+					// surrounding spaces. Any other text means the analyzer is not triggered.
+					bool isTrigger;
+					return bool.TryParse(strTriggerUSBAnalyzer, out isTrigger) && isTrigger;
 				}
 			}
 		}
