@@ -73,9 +73,9 @@ namespace Pritatro.Common.Communication.CommunicationPipe.Astro
 
         public byte[] RequestData(byte[] buffer, int start, int length, int timeout)
         {
-            // The timeout is ignored here; the send is followed by a receive that waits with no
-            // time limit.
-            return RequestData(buffer, start, length);
+            // The send is followed by a receive that waits at most the given timeout.
+            SendData(buffer, start, length);
+            return ReceiveData(timeout);
         }
 
         public byte[] RequestData(byte[] buffer, int start, int length)
@@ -223,7 +223,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe.Astro
             catch (Exception ex)
             {
                 TraceLogger.Instance.WriteError("SecureHttpsCommPipe - error during estabilishing secure connection. Exception: {0}. Message {1}", "ex", ex.Message);
-                return false;
+                throw;
             }
             finally
             {
