@@ -145,7 +145,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         public virtual int ReceiveData(byte[] buffer, int start, int timeout, int expectedlength)
         {
             if (_lowerTransport != null)
-                return _lowerTransport.ReceiveData(buffer, start, timeout);
+                return _lowerTransport.ReceiveData(buffer, start, timeout, expectedlength);
             return 0;
         }
 
