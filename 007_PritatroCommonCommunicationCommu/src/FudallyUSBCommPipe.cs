@@ -111,6 +111,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
                 if (!port.Open(path))
                 {
                     LogManager.GetLogger(LoggerName).Debug("Port open failure");
+                    port = null;
                     throw new CommonCommunicationException(CommonCommunicationErrorCode.OpenFailed);
                 }
             }
@@ -122,6 +123,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             }
             catch (Exception)
             {
+                port = null;
                 throw new CommonCommunicationException(CommonCommunicationErrorCode.OpenFailed);
             }
             IsOpen = true;
