@@ -87,7 +87,10 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
         public void ClearCookies()
         {
-            clientHandler.CookieContainer = new CookieContainer();
+            foreach (Cookie cookie in clientHandler.CookieContainer.GetCookies(client.BaseAddress))
+            {
+                cookie.Expired = true;
+            }
         }
 
         /// <summary>
