@@ -88,7 +88,9 @@ namespace Pritatro.Common.Communication.CommunicationPipe
                 }
 
                 // parse message body
-                byte[] content = ParseBody(responseData, offset, headers);
+                byte[] content = (statusCode == (int)HttpStatusCode.NoContent || statusCode == (int)HttpStatusCode.NotModified)
+                    ? new byte[0]
+                    : ParseBody(responseData, offset, headers);
                 if (content == null)
                 {
                     return false;

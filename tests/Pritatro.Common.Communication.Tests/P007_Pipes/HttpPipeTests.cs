@@ -57,5 +57,14 @@ namespace Pritatro.Common.Communication.Tests.P007_Pipes
                 listener.Close();
             }
         }
+
+        [Fact]
+        public void AReplyWithNoContentGivesAnEmptyBody()
+        {
+            HttpResponseMessage reply;
+            Assert.True(HttpMessageService.TryGetResponseMessage(Encoding.ASCII.GetBytes("HTTP/1.1 204 No Content\r\n\r\n"), out reply));
+            Assert.Equal(HttpStatusCode.NoContent, reply.StatusCode);
+            Assert.Empty(reply.Content.ReadAsByteArrayAsync().Result);
+        }
     }
 }
