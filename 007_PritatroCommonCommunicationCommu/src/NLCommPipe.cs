@@ -24,6 +24,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
 		private readonly ICommunicationPipe m_CommPipe;
 		private byte[] receiveBuffer = new byte[65535];
+		private readonly object receiveLock = new object();
 		private readonly Constants.NLOptions nlOption = Constants.NLOptions.XNL_TRANSPORT;
 
 	    // timeout of BroadcastReceiveDataMessage, used internal
@@ -269,6 +270,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
 			XNLTransactionID = 0;
 			
+			ushort transactionId = 0;
+
 			// r runs from 0 to 3, so up to four send attempts are made before NL_PIPE_WRITE_ERROR.
 			while (r <= 3 && !s)
 			{
@@ -276,7 +279,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 				{
 					lock (buffer.SyncRoot)
 					{
-						this.XNLTransactionID = this.m_NL.SendDataMessage(buffer, length);
+						transactionId = this.m_NL.SendDataMessage(Slice(buffer, start, length), length);
+						this.XNLTransactionID = transactionId;
 						s = true;
 					}
 				}
@@ -292,7 +296,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 				throw new CommonCommunicationError.CommonCommunicationException(CommonCommunicationError.CommonCommunicationErrorCode.NL_PIPE_WRITE_ERROR);
 			}
 
-            lock (receiveBuffer.SyncRoot)
+            byte[] reply;
+            lock (this.receiveLock)
             {
                 
                 try
@@ -300,7 +305,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 					// The transaction ID returned by SendDataMessage selects the reply that
 					// ReceiveDataMessage waits for. The receive is not retried; its exception is
 					// logged and rethrown.
-					this.receiveBuffer = this.m_NL.ReceiveDataMessage(timeout, this.XNLTransactionID);
+					reply = this.m_NL.ReceiveDataMessage(timeout, transactionId);
+					this.receiveBuffer = reply;
                 }
                 catch (Exception v)
                 {
@@ -311,7 +317,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             }
 			// The returned array is the one produced by ReceiveDataMessage, and it is also kept in
 			// receiveBuffer.
-			return this.receiveBuffer;
+			return reply;
 		}
 
 
@@ -358,7 +364,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 				{
 				    lock (buffer.SyncRoot)
 				    {
-				        XNLTransactionID = this.m_NL.SendBroadcastDataMessage(buffer, length);
+				        XNLTransactionID = this.m_NL.SendBroadcastDataMessage(Slice(buffer, start, length), length);
 				        s = true;
 				    }
 				}
@@ -374,6 +380,15 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 			}
 		}
         
+	    private static byte[] Slice(byte[] buffer, int start, int length)
+	    {
+	        if (start == 0)
+	            return buffer;
+	        byte[] data = new byte[length];
+	        Array.Copy(buffer, start, data, 0, length);
+	        return data;
+	    }
+
 	    public void SetBroadcastPollPeriod(int brdcastPollTimer)
 	    {
 	        this.BrdcastPollTimer = brdcastPollTimer;
