@@ -28,6 +28,10 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
         private bool m_IsDisposed;
 
+        private readonly IRawSocketWrapper m_RawSocketWrapper;
+
+        private readonly ILog m_Logger;
+
         static RUDPCommPipe()
         {
             AssemblyValidator.IsCallerAuthorized();
@@ -57,6 +61,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             m_PortNumber = portNumber;
             ReceiveTimeout = receiveTimeout;
             m_RudpSocket = new RUDPSocket(rawSocketWrapper, logger);
+            m_RawSocketWrapper = rawSocketWrapper;
+            m_Logger = logger;
             m_configFilePath = configFilePath;
         }
 
@@ -66,6 +72,10 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
         public void OpenPort(int timeout)
         {
+            if (m_RudpSocket == null)
+            {
+                m_RudpSocket = new RUDPSocket(m_RawSocketWrapper, m_Logger);
+            }
             if (m_RudpSocket.State == RUDPSockState.SOCKSTATE_CONNECTED)
             {
                 throw new CommonCommunicationError.CommonCommunicationException(CommonCommunicationError.CommonCommunicationErrorCode.PortAlreadyOpen);
