@@ -100,21 +100,27 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
         public override void ClosePort()
         {
-            if (securityLayer != null)
+            try
             {
-                try
-                {
-                    base.ClosePort();
-                }
-                catch (Exception ex)
-                {
-                    TraceLogger.Instance.WriteError("Closed with exception: {0} ", ex.ToString());
-                }
-                finally
-                {
-                    securityLayer = null; // force "uninitialize" of TLS
-                }
-            }           
+                securityLayer?.Uninitialize();
+            }
+            catch (Exception ex)
+            {
+                TraceLogger.Instance.WriteError("Closed with exception: {0} ", ex.ToString());
+            }
+
+            try
+            {
+                base.ClosePort();
+            }
+            catch (Exception ex)
+            {
+                TraceLogger.Instance.WriteError("Closed with exception: {0} ", ex.ToString());
+            }
+            finally
+            {
+                securityLayer = null; // force "uninitialize" of TLS
+            }
         }
 
         private static List<AuthenticationMaterials> ConvertAuthInfo(List<AuthenticationInfo> authInfoList)
