@@ -225,7 +225,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 				// multiple communication pipe receive request.
 				Thread.Sleep(ReceiveDelay);
 
-				timeToWait = GetRemainingTime(timeToWait, startTime);
+				timeToWait = GetRemainingTime(timeout, startTime);
 				clientHttpResponse.AddRange(this.ReceiveData(timeToWait));
 				responseMessageReceived = HttpMessageService.TryGetResponseMessage(clientHttpResponse.ToArray(), out responseMessage);
 			} while (!responseMessageReceived);
@@ -255,6 +255,11 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 					}
 
 					readLen = readTask.Result;
+
+					if (readLen == 0 && !dataRead)
+					{
+						throw new CommonCommunicationException(CommonCommunicationErrorCode.ReceivingFailed);
+					}
 
 					if (readLen != 0)
 					{
