@@ -143,11 +143,12 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         {
             lock (WriteBuffer.SyncRoot)
             {
-                WriteBuffer[0] = (byte)((length >> 8) & 0xFF);
-                WriteBuffer[1] = (byte)(length & 0x00FF);
-                System.Buffer.BlockCopy(buffer, start, WriteBuffer, 2, length);
+                var sendBuffer = (length + 2 > WriteBuffer.Length) ? new byte[length + 2] : WriteBuffer;
+                sendBuffer[0] = (byte)((length >> 8) & 0xFF);
+                sendBuffer[1] = (byte)(length & 0x00FF);
+                System.Buffer.BlockCopy(buffer, start, sendBuffer, 2, length);
                 //Implemented Thread Safe Sending
-                SendDataToBaseStream(WriteBuffer, 0, length + 2);
+                SendDataToBaseStream(sendBuffer, 0, length + 2);
             }
         }
 
@@ -227,7 +228,10 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             if (expectDataLength > 0)
             {
                 msgBuffer = new byte[expectDataLength];
-                ReceiveDataFromBaseStream(msgBuffer, 0, (int)expectDataLength);
+                if (ReceiveDataFromBaseStream(msgBuffer, 0, (int)expectDataLength) < (int)expectDataLength)
+                {
+                    msgBuffer = null;
+                }
             }
 
             if (orgTimeout > 0)
@@ -253,7 +257,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         {
             this.SendData(buffer, start, length);
 
-            return ReceiveData();
+            return ReceiveData(timeout);
         }
 
         /// <summary>
