@@ -236,11 +236,14 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
 			// With openClosePort the port is opened and closed around the exchange. Otherwise the
 			// caller must have opened it.
+			m_SerialPort.ReadTimeout = timeout;
 			if (openClosePort)
 			{
 				OpenPort(timeout);
 			}
 
+			try
+			{
 			switch (command)
 			{
 				case ATCommand.AT_COMMAND_SET_FC_HW:
@@ -287,9 +290,13 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 				}
 			}
 
-			if (openClosePort)
+			}
+			finally
 			{
-				ClosePort();
+				if (openClosePort)
+				{
+					ClosePort();
+				}
 			}
 
 			return buffer;
@@ -378,7 +385,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 										return;
 									}
 								}
-								catch (TimeoutException)
+								catch (CommonCommunicationError.CommonCommunicationException)
 								{
 									//Left blank on purpose
 								}
@@ -556,7 +563,11 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 			// Rebuilds the big-endian length, so 0x01 and 0x2C give 300. A zero length yields an
 			// empty array.
 			byte[] buffer = new byte[length[0] * 256 + length[1]];
-			m_SerialPort.Read(buffer, 0, buffer.Length);
+			int offset = 0;
+			while (offset < buffer.Length)
+			{
+				offset += m_SerialPort.Read(buffer, offset, buffer.Length - offset);
+			}
 			return buffer;
 		}
 
@@ -619,8 +630,13 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 			int bufferLength = length[0] * 256 + length[1];
 
 			// The caller's buffer needs room for start plus the announced length, or Read throws.
-			// The count returned is the number of bytes actually read.
-			return m_SerialPort.Read(buffer, start, bufferLength);
+			// Reads are repeated until the announced length has arrived.
+			int offset = 0;
+			while (offset < bufferLength)
+			{
+				offset += m_SerialPort.Read(buffer, start + offset, bufferLength - offset);
+			}
+			return offset;
 		}
 
         public int ReceiveData(byte[] buffer, int start, int timeout, int expectedlength)
