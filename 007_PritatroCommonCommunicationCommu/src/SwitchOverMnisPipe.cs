@@ -21,6 +21,8 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
         private bool _isDisposed;
 
+        private Task<byte[]> _pendingReceive;
+
         /// <summary>
         /// Creates the service but does not connect. Connecting happens in OpenPort.
         /// </summary>
@@ -87,8 +89,9 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             try
             {
                 // Receive is run on the thread pool so the wait can be bounded. On timeout, that
-                // call keeps running and its result is not collected.
-                var task = Task.Run(() => _mnisService.Receive(_radioIpEndpoint));
+                // call keeps running and its result is returned by the next receive.
+                var task = _pendingReceive ?? Task.Run(() => _mnisService.Receive(_radioIpEndpoint));
+                _pendingReceive = null;
 
                 // A timeout of 0 or less waits without limit. ReceiveTimeout defaults to 0, so
                 // ReceiveData() blocks until data arrives unless it is set.
@@ -98,6 +101,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
                     var anyTask = Task.WhenAny(task, delay);
                     if (anyTask.GetAwaiter().GetResult() == delay)
                     {
+                        _pendingReceive = task;
                         throw new CommonCommunicationException(CommonCommunicationErrorCode.ReceiveTimeOut);
                     }
                 }

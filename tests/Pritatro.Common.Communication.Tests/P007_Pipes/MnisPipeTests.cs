@@ -41,6 +41,9 @@ namespace Pritatro.Common.Communication.Tests.P007_Pipes
 
                     var silence = Assert.Throws<CommonCommunicationException>(() => pipe.ReceiveData(200));
                     Assert.Equal((int)CommonCommunicationErrorCode.ReceiveTimeOut, silence.ErrorCode);
+                    // An answer arriving after a receive timed out is the next receive's.
+                    stream.Write(frame, 0, frame.Length);
+                    Assert.Equal(new byte[] { 0x55, 8 }, pipe.ReceiveData(2000));
                     pipe.ClosePort();
                 }
             }
