@@ -323,6 +323,11 @@ namespace Pritatro.Common.Communication.CommunicationPipe
                 Length = this.AvailableReadBytesCount;
             }
 
+            if (Length == 0)
+            {
+                return 0;
+            }
+
             // The packet is read straight into the caller's buffer; its capacity is not compared
             // with the header value here.
             return this.ReceiveDataFromBaseStream(buffer, start, Length);
@@ -471,13 +476,13 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             HandleErrors.ValidateArrayStartLength(buffer, start, length);
 
             // NetworkStream.Read may return fewer bytes than asked for, so the loop keeps reading.
-            // receivedLength starts at start and the loop ends when it reaches length.
-            int receivedLength = start;
+            // receivedLength counts bytes placed after start and the loop ends when it reaches length.
+            int receivedLength = 0;
             try
             {
                 do
                 {
-                    int recCount = this.Stream.Read(buffer, receivedLength, length - receivedLength);
+                    int recCount = this.Stream.Read(buffer, start + receivedLength, length - receivedLength);
 
                     if (recCount > 0)
                     {
