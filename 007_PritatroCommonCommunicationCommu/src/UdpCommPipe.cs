@@ -258,7 +258,19 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             }
             finally
             {
-                this.m_UdpClient.Client.ReceiveTimeout = oldTimeout;
+                UdpClient client = this.m_UdpClient;
+                Socket socket = client != null ? client.Client : null;
+                if (socket != null)
+                {
+                    try
+                    {
+                        socket.ReceiveTimeout = oldTimeout;
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The socket was closed during the receive; there is nothing to restore.
+                    }
+                }
             }
 
             return returnBytes;
