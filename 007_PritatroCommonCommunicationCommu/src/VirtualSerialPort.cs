@@ -60,6 +60,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         {
             _portName = "";
             _baudRate = 9600;
+            _dataBit = 8;
             _stopBits = StopBits.One;
             _parity = Parity.None;
             _rtsEnable = false;
@@ -388,7 +389,9 @@ namespace Pritatro.Common.Communication.CommunicationPipe
             // 5.Set timeouts
             if (stepPass)
             {                
-                // Applies the cached _commTimeouts, not ReadTimeout or WriteTimeout.
+                // Applies the cached _commTimeouts, with ReadTimeout and WriteTimeout copied in.
+                _commTimeouts.ReadTotalTimeoutConstant = (uint)_readTimeout;
+                _commTimeouts.WriteTotalTimeoutConstant = (uint)_writeTimeout;
                 stepPass = this._nativeAPISet.WrapperSetCommTimeouts(_fileHandle, ref _commTimeouts);
             }
 
