@@ -155,6 +155,7 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
         {
             if (disposing)
             {
+                _isStopping = true;
                 if (_client != null)
                     _client.Close();
             }
