@@ -83,7 +83,7 @@ namespace Pritatro.Common.Communication.Dns
 
                 foreach (Question q in Questions)
                 {
-                    string[] parts = q.QNAME.Split('.');
+                    string[] parts = q.QNAME.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string s in parts)
                     {
                         byte[] sb = Encoding.ASCII.GetBytes(s);
