@@ -112,10 +112,10 @@ namespace Pritatro.Common.Communication
                 {
 
                     // variable length array of labels
-                    string[] fieldStr = q.QNAME.Split('.');
+                    string[] fieldStr = q.QNAME.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
 
-                    // Example: "a.bc" becomes 01 'a' 02 'b' 'c' 00. A trailing dot or "" yields an
-                    // empty label, which writes an early zero byte.
+                    // Example: "a.bc" becomes 01 'a' 02 'b' 'c' 00. Empty labels from a trailing dot
+                    // or "" are dropped, so only the terminator ends the name.
                     for (int j = 0; j < fieldStr.Length; j++)
                     {
                         string element = fieldStr[j];
