@@ -112,13 +112,43 @@ namespace Pritatro.Common.Communication
         public string DomainName { get; set; }
 
         /// <summary>
-        /// Writes only the ASCII bytes of NAME, with no length prefixes, terminator, type, class,
-        /// TTL or DomainName; a null NAME throws.
+        /// Writes NAME as length-prefixed labels with a terminator, then type, class, TTL,
+        /// the data length and DomainName in the same label form; a null name is written as the root.
         /// </summary>
         public override void Serialize(Stream stream)
         {
-            Byte[] bytes = System.Text.Encoding.ASCII.GetBytes(this.NAME);
-            stream.Write(bytes, 0, bytes.Length);
+            WriteName(stream, this.NAME);
+            WriteUInt16(stream, this.TYPE);
+            WriteUInt16(stream, this.CLASS);
+            WriteUInt16(stream, (ushort)(this.TTL >> 16));
+            WriteUInt16(stream, (ushort)this.TTL);
+            using (MemoryStream rdata = new MemoryStream())
+            {
+                WriteName(rdata, this.DomainName);
+                WriteUInt16(stream, (ushort)rdata.Length);
+                rdata.WriteTo(stream);
+            }
+        }
+
+        private static void WriteName(Stream stream, string name)
+        {
+            if (name != null)
+            {
+                foreach (string label in name.Split('.'))
+                {
+                    if (label.Length == 0) continue;
+                    Byte[] bytes = System.Text.Encoding.ASCII.GetBytes(label);
+                    stream.WriteByte((byte)bytes.Length);
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            }
+            stream.WriteByte(0);
+        }
+
+        private static void WriteUInt16(Stream stream, ushort value)
+        {
+            stream.WriteByte((byte)(value >> 8));
+            stream.WriteByte((byte)value);
         }
     }
 
