@@ -47,18 +47,19 @@ namespace Pritatro.Common.Communication.IshHandler
             ishHeaderList.Sort();
             List<RcmpBaseMessage> deleteIshMessages = new List<RcmpBaseMessage>();
             RcmpDeleteIshIDs lastDeleteIshIDs = null;
+            byte lastPartition = 0;
             foreach (CommonUtil.IshHeader ishHeader in ishHeaderList)
             {
                 // A run only extends when the type matches and the ID is exactly one past the
-                // current end. The partition is not compared, so this relies on the sort keeping
-                // same-type items of different partitions apart.
-                if (lastDeleteIshIDs != null && lastDeleteIshIDs.IshType == ishHeader.IshType && lastDeleteIshIDs.EndID + 1 == ishHeader.IshID)
+                // current end, within the same partition.
+                if (lastDeleteIshIDs != null && lastPartition == ishHeader.PartitionNumber && lastDeleteIshIDs.IshType == ishHeader.IshType && lastDeleteIshIDs.EndID + 1 == ishHeader.IshID)
                 {
                     lastDeleteIshIDs.EndID = ishHeader.IshID;
                 }
                 else
                 {
                     lastDeleteIshIDs = new RcmpDeleteIshIDs(ishHeader.PartitionNumber, ishHeader.IshType, ishHeader.IshID, ishHeader.IshID);
+                    lastPartition = ishHeader.PartitionNumber;
                     deleteIshMessages.Add(lastDeleteIshIDs);
                 }
             }
@@ -131,12 +132,11 @@ namespace Pritatro.Common.Communication.IshHandler
         public void TryReadIshItems(CommonUtil.IshItemCollection ishItems, List<CommonUtil.IshHeader> ishHeadersToQuest, IProgressIndicator progressIndicator)
         {
             List<CommonUtil.IshHeader> ishHeaders = new List<CommonUtil.IshHeader>(ishHeadersToQuest.Count);
-            // Type sets are cached per partition and ID sets per type, so each set is read from
-            // the radio at most once.
+            // Type sets are cached per partition and ID sets per partition and type, so each set
+            // is read from the radio at most once.
             Dictionary<ushort, List<ushort>> existTypeSet = new Dictionary<ushort, List<ushort>>();
-            // This cache is keyed by type only, so the same type in a second partition reuses the
-            // first partition's ID list.
-            Dictionary<ushort, List<ushort>> existIdSet = new Dictionary<ushort, List<ushort>>();
+            // This cache is keyed by partition and type, so each partition has its own ID list.
+            Dictionary<Tuple<byte, ushort>, List<ushort>> existIdSet = new Dictionary<Tuple<byte, ushort>, List<ushort>>();
             foreach (CommonUtil.IshHeader ishHeader in ishHeadersToQuest)
             {
                 if (!existTypeSet.ContainsKey(ishHeader.PartitionNumber))
@@ -145,11 +145,12 @@ namespace Pritatro.Common.Communication.IshHandler
                 }
                 if (existTypeSet[ishHeader.PartitionNumber].Contains(ishHeader.IshType))
                 {
-                    if (!existIdSet.ContainsKey(ishHeader.IshType))
+                    Tuple<byte, ushort> idSetKey = Tuple.Create(ishHeader.PartitionNumber, ishHeader.IshType);
+                    if (!existIdSet.ContainsKey(idSetKey))
                     {
-                        existIdSet.Add(ishHeader.IshType, ReadIshIdSet(ishHeader.PartitionNumber, ishHeader.IshType));
+                        existIdSet.Add(idSetKey, ReadIshIdSet(ishHeader.PartitionNumber, ishHeader.IshType));
                     }
-                    if (existIdSet[ishHeader.IshType].Contains(ishHeader.IshID))
+                    if (existIdSet[idSetKey].Contains(ishHeader.IshID))
                     {
                         ishHeaders.Add(ishHeader);
                     }

@@ -42,6 +42,27 @@ namespace Pritatro.Common.Communication.Tests.P010_IshHandler
         }
 
         [Fact]
+        public void OneTypeInTwoPartitionsIsQueriedAndDeletedPerPartition()
+        {
+            using (var link = new RadioLink(128))
+            {
+                var written = new IshItemCollection();
+                written.AddItem(1, 0x20, 1, 4, Content(4, 1));
+                written.AddItem(2, 0x20, 1, 4, Content(4, 2));
+                written.AddItem(2, 0x20, 2, 4, Content(4, 3));
+                written.AddItem(2, 0x20, 5, 4, Content(4, 4));
+                link.Ish.WriteIshItems(written, null);
+
+                var found = new IshItemCollection();
+                link.Ish.TryReadIshItems(found, new List<IshHeader> { new IshHeader(1, 0x20, 1), new IshHeader(2, 0x20, 5) }, null);
+                Assert.Equal(2, found.Count);
+
+                link.Ish.DeleteIshItem(new List<IshHeader> { new IshHeader(1, 0x20, 1), new IshHeader(2, 0x20, 2) }, null);
+                Assert.Equal(new[] { new IshHeader(2, 0x20, 1), new IshHeader(2, 0x20, 5) }, link.Ish.ReadIshPartion(2, null).Headers);
+            }
+        }
+
+        [Fact]
         public void APartitionIsReadInPagesLargerThanOnePacket()
         {
             using (var link = new RadioLink(128))
