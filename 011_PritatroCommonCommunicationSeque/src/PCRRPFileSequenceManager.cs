@@ -159,8 +159,8 @@ namespace Pritatro.Common.Communication.SequenceManager
                                 100, 100, 400, 50);
             try
             {
-                // If opening fails, the error is only logged and the disposed pipe is still
-                // installed, so the failure shows up on the next send.
+                // If opening fails, the error is logged, the pipe is disposed and the exception
+                // is passed on to the caller.
                 rpCommPipe.OpenPort(PCRRPConstants.RPOpenPortTimeout);
             }
             catch (Exception e)
@@ -171,6 +171,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                 }
 
                 TraceLogger.Instance.WriteError("RP: AssembleRPCommPipeForNormalOps() Failed..{0} ", e.Message);
+                throw;
             }
             
             MessageExecutor.CommPipe = rpCommPipe;
