@@ -134,11 +134,12 @@ namespace Pritatro.Common.Communication.SequenceManager
                     return _msReadBroadcast.DataBlock;
                 }
 
+                _messageExecutor.BroadcastDataMessageReceived -= ReadMemory_BroadcastDataMessageReceived;
                 throw new CommonCommunicationException(CommonCommunicationErrorCode.RP_READFILE_FAILED);
             }
 
-            // A rejected request leaves the read handler subscribed. The next reset does not
-            // remove it.
+            // A rejected request detaches the read handler before failing.
+            _messageExecutor.BroadcastDataMessageReceived -= ReadMemory_BroadcastDataMessageReceived;
             throw new CommonCommunicationException(CommonCommunicationErrorCode.RP_READFILE_FAILED);
         }
 
@@ -156,7 +157,11 @@ namespace Pritatro.Common.Communication.SequenceManager
             ResetBroadcastReceiveEnvironment();
 
             _messageExecutor.BroadcastDataMessageReceived += ImageReorgBrodcastDataMessageRecived;
-            WaitOnBackgroundOperation(progressIndicator);
+            if (!WaitOnBackgroundOperation(progressIndicator))
+            {
+                _messageExecutor.BroadcastDataMessageReceived -= ImageReorgBrodcastDataMessageRecived;
+                throw new CommonCommunicationException(CommonCommunicationErrorCode.RP_APC_UPGRADE_FAILURE);
+            }
         }
 
         private void ImageReorgBrodcastDataMessageRecived(object sender, EventArgs e)
@@ -421,9 +426,12 @@ namespace Pritatro.Common.Communication.SequenceManager
                     if (WaitOnBackgroundOperation(ProgressIndicator))
                     {
                         TraceLogger.Instance.WriteVerbose("RP-Write File Done. ");
+                        return;
                     }
                 }
             }
+            _messageExecutor.BroadcastDataMessageReceived -= WriteMemory_BroadcastStatusMessageReceived;
+            throw new CommonCommunicationException(CommonCommunicationErrorCode.RP_APC_UPGRADE_FAILURE);
         }
 
         /// <summary>
