@@ -463,9 +463,10 @@ namespace Pritatro.Common.Communication.SequenceManager
                     this.SendReorgCommand(progressData);
                 }
 
-                // The primary and remote writes run only when both lists have entries. The primary
-                // write has to finish before RemoteConnect redirects traffic.
-                if (remoteFileInfos.Count != 0 && primaryBootFileInfos.Count != 0)
+                // The remote write runs whenever the remote list has entries, and the primary write
+                // only when its list has entries. The primary write has to finish before
+                // RemoteConnect redirects traffic.
+                if (remoteFileInfos.Count != 0)
                 {
                     List<RamDataObjectInfo> remoteRamData = new List<RamDataObjectInfo>();
                     List<RamDataObjectInfo> primaryRamData = new List<RamDataObjectInfo>();
@@ -481,7 +482,10 @@ namespace Pritatro.Common.Communication.SequenceManager
                         progressData.startScope = progressData.endScope;
                         progressData.endScope += (progressData.percentPerOperation) * primaryBootFileInfos.Count;
                     }
-                    this.BootOperations.WriteFiles(primaryBootFileInfos, ref primaryContainerInfo, ref primaryNumContainers, ref primaryNumImagesInContainer, ref primaryRamData, isSubsequentUpdate, 0, progressData, this.ProgressIndicator);
+                    if (primaryBootFileInfos.Count != 0)
+                    {
+                        this.BootOperations.WriteFiles(primaryBootFileInfos, ref primaryContainerInfo, ref primaryNumContainers, ref primaryNumImagesInContainer, ref primaryRamData, isSubsequentUpdate, 0, progressData, this.ProgressIndicator);
+                    }
                     BootOperations.RemoteConnect(rxBrickAddr);
 
                     if (containsPSDTUpdateData)

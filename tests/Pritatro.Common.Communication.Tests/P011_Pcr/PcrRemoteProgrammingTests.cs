@@ -181,34 +181,53 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
         public void AFirmwareImageIsWrittenAndCommittedInRpModeAndAWrongPasswordIsRefused()
         {
             byte[] image = Enumerable.Range(0, 600).Select(i => (byte)(i * 7)).ToArray();
-            string srec = Path.GetTempFileName();
-            File.WriteAllText(srec, SRecords(0x08000000, image));
+            using (var pcr = Start())
+            {
+                ITorlalioDevice device = AttachRemote(pcr);
+                Update(device, new PcrMemoryImage { FileType = RadioImage.UpdateFileType.CPG_IMAGE }, image);
+
+                Assert.True(pcr.Radio.RemoteProgramming.InRpMode);
+                Assert.Equal(image, pcr.Radio.Xcmp.Images["rp:CPG1"]);
+
+                // The login takes the password the application sets; the link's TLS keeps the pre-shared key.
+                device.DeviceInfo.ConnectionInfo.AuthInfo.PreSharedKey_Material = "ABCD";
+                var error = Assert.Throws<CommonCommunicationException>(() => device.OpenSession(RadioOperation.Read, new SessionParameter(0, false)));
+                Assert.Equal((int)CommonCommunicationErrorCode.REMOTE_DEVICE_AUTH_FAILED, error.ErrorCode);
+
+                // The refused login left no session open: the next one, with the right password, opens.
+                device.DeviceInfo.ConnectionInfo.AuthInfo.PreSharedKey_Material = Psk;
+                InSession(device, RadioOperation.Read, () => { });
+            }
+        }
+
+        [Fact]
+        public void ARemoteOnlyTuningImageIsWrittenToADualBoardRepeater()
+        {
+            byte[] image = Enumerable.Range(0, 64).Select(i => (byte)i).ToArray();
+            using (var pcr = Start())
+            {
+                Update(AttachRemote(pcr), new PcrMemoryImage { FileType = RadioImage.UpdateFileType.TUN, RemoteImage = true }, image);
+                Assert.Equal(image, pcr.Radio.Xcmp.Images["rp:FILE"]);
+            }
+        }
+
+        /// <summary>
+        /// An update session writing the image's data from an S-record file.
+        /// </summary>
+        private static void Update(ITorlalioDevice device, PcrMemoryImage memoryImage, byte[] data)
+        {
+            memoryImage.FilePath = Path.GetTempFileName();
+            File.WriteAllText(memoryImage.FilePath, SRecords(0x08000000, data));
             try
             {
-                using (var pcr = Start())
-                {
-                    ITorlalioDevice device = AttachRemote(pcr);
-                    var update = new PbaObject { UpdateData = new UpdateDeviceData(), PreUpdateData = new UpdateDeviceData() };
-                    update.UpdateData.MemoryImages.Add(new PcrMemoryImage { FileType = RadioImage.UpdateFileType.CPG_IMAGE, FilePath = srec });
-                    device.Init(null, RadioOperation.UpdateDevice, new IteratedProgressIndicator(null, 1));
-                    InSession(device, RadioOperation.UpdateDevice, () => device.UpdateDevice(update, false));
-
-                    Assert.True(pcr.Radio.RemoteProgramming.InRpMode);
-                    Assert.Equal(image, pcr.Radio.Xcmp.Images["rp:CPG1"]);
-
-                    // The login takes the password the application sets; the link's TLS keeps the pre-shared key.
-                    device.DeviceInfo.ConnectionInfo.AuthInfo.PreSharedKey_Material = "ABCD";
-                    var error = Assert.Throws<CommonCommunicationException>(() => device.OpenSession(RadioOperation.Read, new SessionParameter(0, false)));
-                    Assert.Equal((int)CommonCommunicationErrorCode.REMOTE_DEVICE_AUTH_FAILED, error.ErrorCode);
-
-                    // The refused login left no session open: the next one, with the right password, opens.
-                    device.DeviceInfo.ConnectionInfo.AuthInfo.PreSharedKey_Material = Psk;
-                    InSession(device, RadioOperation.Read, () => { });
-                }
+                var update = new PbaObject { UpdateData = new UpdateDeviceData(), PreUpdateData = new UpdateDeviceData() };
+                update.UpdateData.MemoryImages.Add(memoryImage);
+                device.Init(null, RadioOperation.UpdateDevice, new IteratedProgressIndicator(null, 1));
+                InSession(device, RadioOperation.UpdateDevice, () => device.UpdateDevice(update, false));
             }
             finally
             {
-                File.Delete(srec);
+                File.Delete(memoryImage.FilePath);
             }
         }
 
