@@ -87,9 +87,10 @@ namespace Pritatro.Common.Communication.SequenceManager.PbaFileProcessing
 
         public void RemoveManifestObject(ManifestObject obj)
         {
-            if (objectList.Find(s => s.ObjectID == obj.ObjectID) != null)
+            ManifestObject mo = objectList.Find(s => s.ObjectID == obj.ObjectID);
+            if (mo != null)
             {
-                objectList.Remove(obj);
+                objectList.Remove(mo);
             }
             fileHeader.ObjectNum = (uint)this.objectList.Count;
         }
