@@ -27,7 +27,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                 base.IOController.EnterProgramMode(0, null);
             }
 
-            PbaObject pba = base.ReadDevice(referencePba, sessionID);
+            PbaObject pba = base.ReadDevice(referencePba, sessionID, skippedIshTypes);
 
             if (NeedCreateArchiveForDiff())
             {
