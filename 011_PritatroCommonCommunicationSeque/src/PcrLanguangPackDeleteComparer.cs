@@ -27,9 +27,10 @@ namespace Pritatro.Common.Communication.SequenceManager
             }
 
             // The match is one-sided and the order matters: x matches y when the name and ID are
-            // equal and neither of x's versions is higher than y's. For example, x 1.5 and y 2.3
+            // equal and x's version (major first, then minor) is not higher than y's. For example, x 1.5 and y 2.3
             // match, but not the other way round.
-            return x.Name == y.Name && x.PackID == y.PackID && x.MajorVersion <= y.MajorVersion && x.MinorVersion <= y.MinorVersion;
+            return x.Name == y.Name && x.PackID == y.PackID
+                && (x.MajorVersion < y.MajorVersion || (x.MajorVersion == y.MajorVersion && x.MinorVersion <= y.MinorVersion));
         }
 
         /// <summary>
