@@ -109,7 +109,7 @@ namespace Pritatro.Common.Communication.SequenceManager
 
             // The normal-mode read runs first, while the radio is still reachable over its usual
             // pipe.
-            PbaObject returnPba = base.ReadDevice(referencePba, sessionId);
+            PbaObject returnPba = base.ReadDevice(referencePba, sessionId, skippedIshTypes);
 
             // 4.2) Read Codeplug Data from device - Boot Mode operations
             if (isInBootModeRequired)
