@@ -441,8 +441,8 @@ namespace Pritatro.Common.Communication
         }
 
         /// <summary>
-        /// Only the first file item is read. A missing file set, an empty list or an unparsable
-        /// document leaves all three fields as they were before the call.
+        /// Only the first file item is read. A missing file set or item list leaves all three
+        /// fields as they were before the call; an empty list or an unparsable document throws.
         /// </summary>
         private void GetAuthenticationPropertiesFromConfiguration(FileSet fileSet)
         {
@@ -465,9 +465,10 @@ namespace Pritatro.Common.Communication
                 // or any other value gives false.
                 secureModeConfiguration = document.SelectSingleNode("PSK_CONFIG/DMR3PSKDATA_TLSPSK_FLAG")?.InnerText?.Equals("1") ?? false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Do nothing
+                TraceLogger.Instance.WriteError("Unexpected error while reading security configuration: {0}", ex.Message);
+                throw new CommonCommunicationException(CommonCommunicationErrorCode.XmlReadError, ex);
             }
         }
 
