@@ -61,9 +61,9 @@ namespace Pritatro.Common.Communication.Rcmp
             if ((byte)ReplyResult == (byte)0)
             {
                 object[] paramList = new object[1];
-                // The array is sized from the whole buffer, not from length, so its size depends
-                // on the buffer the caller supplies.
-                paramList[0] = new byte[(replyBuffer.Length - RcmpBasicReplyHeaderSize)];
+                // The array is sized from length, so its size matches the reply itself
+                // and not the buffer the caller supplies.
+                paramList[0] = new byte[(length - RcmpBasicReplyHeaderSize)];
 
                 DecodeBytes(replyBuffer, offset + RcmpBasicReplyHeaderSize,
                     length - RcmpBasicReplyHeaderSize, paramList);
