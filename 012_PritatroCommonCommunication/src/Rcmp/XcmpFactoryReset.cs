@@ -17,8 +17,8 @@ namespace Pritatro.Common.Communication.Rcmp
         /// <param name="operationType">Type of the operation we want to perform on this RCMP message.</param>
         public XcmpFactoryReset(FactoryResetOperationType operationType)
         {
-            // The operation type is not sent; it is used only to check the function byte echoed in
-            // the reply.
+            // The operation type is sent as the action byte and is used to check the function byte
+            // echoed in the reply.
             Opcode = 0x3f;
             _operationType = operationType;
         }
@@ -54,15 +54,15 @@ namespace Pritatro.Common.Communication.Rcmp
 
 
         /// <summary>
-        /// Builds Command Message (Based on our No payload, Opcode + Action (always 0x00), we are starting with message Length.
+        /// Builds Command Message (Based on our No payload, Opcode + Action (the operation type), we are starting with message Length.
         /// </summary>
         /// <param name="buffer">Buffer to fill with command message data.</param>
         /// <param name="offset">Zero based offset in the buffer.</param>
         /// <returns>Message length</returns>
         public override int BuildCommandMessage(byte[] buffer, int offset)
         {
-            // The request is the opcode plus a single zero action byte.
-            return ConstructBytes(buffer, offset, Opcode, (byte)0x00);
+            // The request is the opcode plus a single action byte holding the operation type.
+            return ConstructBytes(buffer, offset, Opcode, (byte)_operationType);
         }
     }
 }
