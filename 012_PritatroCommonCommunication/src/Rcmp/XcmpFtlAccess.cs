@@ -85,7 +85,7 @@ namespace Pritatro.Common.Communication.Rcmp
             // Fields are read at fixed big-endian offsets 3 to 17 from the reply start; a shorter
             // or failed reply leaves the request values.
             if (((byte)ReplyResult == (byte)0) &&
-                (length >= (RcmpBasicReplyHeaderSize + 17)))
+                (length >= (RcmpBasicReplyHeaderSize + 15)))
             {
                 m_xferType = replyBuffer[offset + 3];
                 m_partID = (ushort)((replyBuffer[offset + 4] << 8) |
