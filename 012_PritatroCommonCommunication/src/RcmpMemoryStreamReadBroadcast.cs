@@ -75,9 +75,8 @@ namespace Pritatro.Common.Communication
                 object[] replyArgs = new object[] { new byte[MaxFileIDLength],
                                                     RcmpCommon.uintObj,
                                                     RcmpCommon.byteArrayObj };
-                // Skips only the 2 opcode bytes, so the field at offset 2 is read as part of the
-                // file ID.
-                RcmpCommon.DecodeBytes(replyBuffer, offset + 2, length - 2, replyArgs);
+                // Skips the 2 opcode bytes and the result byte, so decoding starts at the file ID.
+                RcmpCommon.DecodeBytes(replyBuffer, offset + RcmpCommon.RcmpBasicReplyHeaderSize, length - RcmpCommon.RcmpBasicReplyHeaderSize, replyArgs);
 
                 _mSizeOfDataBlock = ((uint)replyArgs[1]);
                 _mDataBlock = ((byte[])replyArgs[2]);

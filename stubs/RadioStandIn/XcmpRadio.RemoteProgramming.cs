@@ -156,6 +156,7 @@ namespace RadioStandIn
             var broadcast = new MemoryStream();
             broadcast.WriteByte((byte)(MemoryStreamReadBroadcast >> 8));
             broadcast.WriteByte((byte)(MemoryStreamReadBroadcast & 0xFF));
+            broadcast.WriteByte(Success);
             broadcast.Write(fileId, 0, 4);
             broadcast.Write(Fields((uint)packed.Length), 0, 4);
             broadcast.Write(packed, 0, packed.Length);
