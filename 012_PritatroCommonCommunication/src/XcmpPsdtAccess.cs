@@ -100,13 +100,13 @@ namespace Pritatro.Common.Communication
                 // The reply echoes the action followed by the four-byte source id and four-byte
                 // target id, one byte per field.
                 m_Action = (PsdtAccessAction)(byte)paramList[0];
-                for (int i = 0; i < MaxPSDTIDLength; i++)
+                for (int i = 0; m_psdtSrcSectionId != null && i < m_psdtSrcSectionId.Length && i < MaxPSDTIDLength; i++)
                 {
-                    // Writes into the arrays built from the constructor strings, so they must be
-                    // at least four bytes long; the action-only constructor leaves them null.
+                    // Writes into the arrays built from the constructor strings, only as far as
+                    // they reach; the action-only constructor leaves them null.
                     m_psdtSrcSectionId[i] = (byte)paramList[1 + i];
                 }
-                for (int i = 0; i < MaxPSDTIDLength; i++)
+                for (int i = 0; m_psdtTgtSectionId != null && i < m_psdtTgtSectionId.Length && i < MaxPSDTIDLength; i++)
                 {
                     m_psdtTgtSectionId[i] = (byte)paramList[1 + MaxPSDTIDLength + i];
                 }
