@@ -33,6 +33,9 @@ namespace Pritatro.Common.Communication.RUDP {
         private readonly ReaderWriterLockSlim _unacknowledgeIncomingPacketsLock = new ReaderWriterLockSlim();
         private readonly List<RUDPPacket> _unacknowledgeIncomingPacketList = new List<RUDPPacket>();
 
+        /* Serialises the window check and transmission in Send. */
+        private readonly object _sendLock = new object();
+
 
         /* Timers. */
         private readonly RUDPTimerPool _rudpTimerPool;
@@ -223,10 +226,10 @@ namespace Pritatro.Common.Communication.RUDP {
         /// partly emptied.
         /// </summary>
         public void Clean() {
-            _outgoingPacketsLock.EnterWriteLock();
             _incomingPacketsLock.EnterWriteLock();
             _unacknowledgeIncomingPacketsLock.EnterWriteLock();
             _unacknowledgeOutgoingPacketsLock.EnterWriteLock();
+            _outgoingPacketsLock.EnterWriteLock();
 
             try {
                 _outgoingPacketList.Clear();
@@ -244,8 +247,8 @@ namespace Pritatro.Common.Communication.RUDP {
 
         private void SortIncomingPacket() {
             _incomingPacketsLock.EnterWriteLock();
-            // Orders by raw 16-bit value. A wrap from 65535 to 0 puts the later packets first.
-            _incomingPacketList.Sort((RUDPPacket p1, RUDPPacket p2) => p1.Header.SequenceNumber.CompareTo(p2.Header.SequenceNumber));
+            // Orders by 16-bit serial distance, so packets after a wrap from 65535 to 0 sort after those before it.
+            _incomingPacketList.Sort((RUDPPacket p1, RUDPPacket p2) => (short)(p1.Header.SequenceNumber - p2.Header.SequenceNumber));
             _incomingPacketsLock.ExitWriteLock();
         }
 
@@ -257,51 +260,56 @@ namespace Pritatro.Common.Communication.RUDP {
                 AddOutgoingPacketRange(packetList);
             }
 
-            // Free window slots. This goes negative when more packets are outstanding than the
-            // window allows, and then nothing is sent.
-            int slideWinSize = slidingWindowSize - UnacknowledgePacketNumber;
+            lock (_sendLock) {
+                // Free window slots. This goes negative when more packets are outstanding than the
+                // window allows, and then nothing is sent.
+                int slideWinSize = slidingWindowSize - UnacknowledgePacketNumber;
 
-            _outgoingPacketsLock.EnterReadLock();
-            int totalOutgoingPacketNumber = _outgoingPacketList.Count;
-            int currPKSendNum = (totalOutgoingPacketNumber >= slideWinSize) ? slideWinSize : totalOutgoingPacketNumber;
+                _outgoingPacketsLock.EnterReadLock();
+                int totalOutgoingPacketNumber = _outgoingPacketList.Count;
+                int currPKSendNum = (totalOutgoingPacketNumber >= slideWinSize) ? slideWinSize : totalOutgoingPacketNumber;
 
-            if (currPKSendNum > 0) {
-                // Copies the head of the queue so sending can happen without holding the outgoing
-                // read lock.
-                List<RUDPPacket> tmpOutPacketList = new List<RUDPPacket>(_outgoingPacketList.GetRange(0, currPKSendNum));
-                _outgoingPacketsLock.ExitReadLock();
+                if (currPKSendNum > 0) {
+                    // Copies the head of the queue so sending can happen without holding the outgoing
+                    // read lock.
+                    List<RUDPPacket> tmpOutPacketList = new List<RUDPPacket>(_outgoingPacketList.GetRange(0, currPKSendNum));
+                    _outgoingPacketsLock.ExitReadLock();
 
-                foreach (RUDPPacket rp in tmpOutPacketList) {
-                    // The read lock covers the piggy-backed ACK lookup. The write lock covers
-                    // adding to the unacknowledged list.
-                    _unacknowledgeIncomingPacketsLock.EnterReadLock();
-                    _unacknowledgeOutgoingPacketsLock.EnterWriteLock();
-                    try {
-                        CheckForSendWithDelayACK(rp);
+                    foreach (RUDPPacket rp in tmpOutPacketList) {
+                        // The read lock covers the piggy-backed ACK lookup. The write lock covers
+                        // adding to the unacknowledged list.
+                        _unacknowledgeIncomingPacketsLock.EnterReadLock();
+                        _unacknowledgeOutgoingPacketsLock.EnterWriteLock();
+                        try {
+                            CheckForSendWithDelayACK(rp);
 
-                        _connection.Send(rp);
-                        InstallSendTimers(rp);
+                            _connection.Send(rp);
+                            InstallSendTimers(rp);
 
-                        // Pure ACKs are never kept for retransmission.
-                        if (rp.PacketType != RUDPACKFlags.ACK) {
-                            MoveFromOutgoing2Unknowledge(rp);
+                            // Pure ACKs are never kept for retransmission.
+                            if (rp.PacketType != RUDPACKFlags.ACK) {
+                                MoveFromOutgoing2Unknowledge(rp);
+                            }
+                            else {
+                                RemoveOutgoingPacket(rp);
+                            }
+                        }
+                        catch (Exception e) {
+                            TraceLogger.Instance.WriteError("Send Exception: " + e.Message);
+                            throw;
+                        }
+                        finally {
+                            _unacknowledgeOutgoingPacketsLock.ExitWriteLock();
+                            _unacknowledgeIncomingPacketsLock.ExitReadLock();
                         }
                     }
-                    catch (Exception e) {
-                        TraceLogger.Instance.WriteError("Send Exception: " + e.Message);
-                        throw;
-                    }
-                    finally {
-                        _unacknowledgeOutgoingPacketsLock.ExitWriteLock();
-                        _unacknowledgeIncomingPacketsLock.ExitReadLock();
-                    }
                 }
-            }
-            else {
-                _outgoingPacketsLock.ExitReadLock();
-            }
+                else {
+                    _outgoingPacketsLock.ExitReadLock();
+                }
 
-            return currPKSendNum;
+                return currPKSendNum;
+            }
         }
 
         /*
@@ -410,7 +418,7 @@ namespace Pritatro.Common.Communication.RUDP {
                     if (baseSQN == RUDPConstants.DEFAULT_SEQ_ACK_NUM) {
                         baseSQN = rp.Header.SequenceNumber;
                     }
-                    else if (rp.Header.SequenceNumber != (baseSQN + 1)) {
+                    else if (rp.Header.SequenceNumber != (ushort)(baseSQN + 1)) {
                         // Not continuous, so finish the check for current fragments set...
 
                         break;
