@@ -72,12 +72,12 @@ namespace Pritatro.Common.Communication.RUDP
 
         private void OnTick(long currentTicks)
         {
+            // The next deadline becomes the tick just handled plus the interval.
+            // A Reset inside the callback replaces this deadline.
+            nextTriggerTick = currentTicks + intervalMs;
+
             if (null != callback)
                 callback.Invoke(this);
-
-            // The next deadline becomes the tick just handled rather than tick plus interval.
-            // Without another Reset, a running timer fires again on every controller pass.
-            nextTriggerTick = currentTicks;
             triggerCounter++;
         }
     }
