@@ -115,10 +115,11 @@ namespace Pritatro.Common.Communication.RUDP {
         public static RUDPPacket MakeRSTPacket(RUDPConnection connection) {
             RUDPPacket packet = null;
 
-            // Here a new packet is not stored in LAST_SENT_PACKET, so the lock below throws when
-            // LAST_SENT_PACKET is null.
+            // Here a new packet is stored in LAST_SENT_PACKET, so the lock below has an object
+            // to lock on.
             if (connection.LAST_SENT_PACKET == null) {
                 packet = newRUDPPacket(true);
+                connection.LAST_SENT_PACKET = packet;
             }
             else {
                 packet = connection.LAST_SENT_PACKET;
