@@ -70,8 +70,13 @@ namespace Pritatro.Common.Communication.RUDP
         /// <param name="list"></param>
         public override void SetObjectList(Object[] list)
         {
-            // Assumes list[0] is always a SYN section, even though SESSION_PARAMS content
-            // serializes only the session section.
+            // list[0] is a SYN section, unless SESSION_PARAMS content serialized only the
+            // session section.
+            if (list[0] is RUDP_PL_SESSION_PARAMS_SECTION)
+            {
+                SESSION_PARAMS_SECTION = (RUDP_PL_SESSION_PARAMS_SECTION)list[0];
+                return;
+            }
             SYN_SECTION = (RUDP_PL_SYN_SECTION)list[0];
             if (list.Length == 2)
             {
