@@ -816,10 +816,27 @@ namespace Pritatro.Common.Communication.SequenceManager
                 ms.Position = 0;
 
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new GeneralOperationBinder();
 
                 response = bf.Deserialize(ms);
             }
             return response;
+        }
+
+        private sealed class GeneralOperationBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private static readonly Type[] _allowedTypes = new Type[] { typeof(string), typeof(bool), typeof(RPDeivceState), typeof(CommonUtil.DeviceMode), typeof(ATChangeDMSCodeInfo) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                string asmName = new System.Reflection.AssemblyName(assemblyName).Name;
+                foreach (Type t in _allowedTypes)
+                {
+                    if (t.FullName == typeName && t.Assembly.GetName().Name == asmName)
+                        return t;
+                }
+                throw new System.Runtime.Serialization.SerializationException("Unexpected type: " + typeName);
+            }
         }
         #region IDisposable Members
         private bool _disposed = false;
