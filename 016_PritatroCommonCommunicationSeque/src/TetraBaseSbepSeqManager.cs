@@ -1543,6 +1543,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             {
                 string logMessage = string.Format("Model Number = {0}, HomeMCC= {1:X4}", modelNumber, homeMCC);
                 CommLoggerManager.GetLogger(this, TetraCommConstants.COMM_LOGGER_NAME).Error(logMessage);
+                throw new CCustomException(CommRC.INVALID_PARAM.ToString(), logMessage);
             }
             return modelInfo.UniqueModelNumber;
         }
@@ -1910,7 +1911,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                     }
                     else if (sectionName == TetraCommConstants.MEM_REGION_SOFTWARE)
                     {
-                        rets = GetSWFlashRegionSet();
+                        rets.AddRange(GetSWFlashRegionSet());
                     }
                     else if (sectionName == TetraCommConstants.MEM_REGION_ENTIRE)
                     {
@@ -2134,6 +2135,15 @@ namespace Pritatro.Common.Communication.SequenceManager
                 SBEPCompressReadData cmptReadDate = new SBEPCompressReadData(_transport as CommunicationPipe.ICommunicationPipe, useCompress);
                 cmptReadDate.ExecuteMessage();
                 rc = SbepOpResultToCommRC.Covert(cmptReadDate.OperationResult);
+            }
+
+            if (rc != CommRC.NO_ERROR)
+            {
+                if (_transport != null)
+                {
+                    TransportLogger.WriteInfo(_transport.PortName, rc.ToString() + " in BeginReadImage()");
+                }
+                throw new CCustomException(rc.ToString());
             }
         }
 
@@ -2990,6 +3000,11 @@ namespace Pritatro.Common.Communication.SequenceManager
                 SBEPResetRadio reset = new SBEPResetRadio(_transport as CommunicationPipe.ICommunicationPipe, modeType);
                 reset.ExecuteMessage();
                 rc = SbepOpResultToCommRC.Covert(reset.OperationResult);
+                if (rc != CommRC.NO_ERROR)
+                {
+                    TransportLogger.WriteInfo(_transport.PortName, rc.ToString() + " in ResetProgramRadio()");
+                    throw new CCustomException(rc.ToString());
+                }
             }
         }
         /// <summary>

@@ -121,6 +121,24 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
         }
 
         [Fact]
+        public void ErasingTheCodeplugAndTheSoftwareErasesBoth()
+        {
+            using (var line = new TetraRadioOnSerialLine())
+            {
+                line.Device.OpenSession(RadioOperation.Write, null);
+                try
+                {
+                    line.Device.EraseRadio(new List<string> { TetraCommConstants.MEM_REGION_CODEPLUG, TetraCommConstants.MEM_REGION_SOFTWARE });
+                }
+                finally
+                {
+                    line.Device.CloseSession(false);
+                }
+                Assert.All(line.Radio.Radio.Read(line.Radio.Radio.CpAddress, 64), b => Assert.Equal(0xFF, b));
+            }
+        }
+
+        [Fact]
         public void CodeplugWriteIsRefusedWhenTheRadioRefusesTheEraseOrTheFdiDoesNotFit()
         {
             using (var line = new TetraRadioOnSerialLine())
