@@ -435,7 +435,7 @@ namespace Pritatro.Common.Communication.SequenceManager
 
         public override void EraseRadioFromTo(uint startAddress, uint size, bool bForceErase = false)
         {
-            uint endAddress = startAddress + size;
+            uint endAddress = startAddress + size - 1;
             List<uint> slotsAddrList = new List<uint>();
             // A forced erase covers the raw range. Otherwise only flash pack slots that hold data
             // inside the range are erased.
@@ -4260,7 +4260,6 @@ namespace Pritatro.Common.Communication.SequenceManager
             {
                 CreateReleaseID();
                 CreateFPSlot();
-                _devInfo.BMPRadioFPInfo = new RadioFPInfo();
                 ReadRadioFPInfo(_releaseID, _devInfo.BMPRadioFPSlots, out packsHeader, out emptySlots);
             }
         }
