@@ -1281,7 +1281,7 @@ namespace Pritatro.Common.Communication.SequenceManager
       }
 
       string radioPath = this.RadioProfile.Path;
-      string saveFolder = Path.Combine(radioPath, destFolder);
+      string saveFolder = Path.Combine(radioPath, destFolder.TrimStart(new char[] { '\\', '/' }));
 
       FileStream fileIn = null;
       //get source Jpg file size,if 0, just create save path
