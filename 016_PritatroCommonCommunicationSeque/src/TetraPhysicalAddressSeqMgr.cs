@@ -3349,6 +3349,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             }
 
             this.CheckPackExists(packs, packsList);
+            packs = new List<PackHeader>(packs);
 
             #region Language Pack
             FPLocalLanguage llp = null;
