@@ -26,7 +26,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         private AutoResetEvent _radioResetEvent;
         private TetraDeviceInfo _devInfo;
         /// <summary>
-        /// Written only by the PnP handler. Nothing in this class resets it between switches.
+        /// Written by the PnP handler, and set back to UNKNOWN at the start of each switch.
         /// </summary>
         private DeviceMode _switchedRadioMode = DeviceMode.RP_DEVICE_MODE_UNKNOWN;
         private TetraRadioType _switchedRadioType;
@@ -203,6 +203,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                 // Subscribe before the reset is sent, so a PnP attach raised while the radio
                 // re-enumerates cannot be missed. The handler only records the mode for a message
                 // whose physical location matches this radio.
+                _switchedRadioMode = DeviceMode.RP_DEVICE_MODE_UNKNOWN;
                 TetraPnPMonitor.Instance.DeviceAttached += new EventHandler<TetraPnPMsgEventArgs>(Instance_DeviceChanged);
                 // Clear any signal left from an earlier switch or stray attach event. Otherwise
                 // WaitOne below could return at once, before this reset has produced its own PnP
@@ -842,7 +843,7 @@ namespace Pritatro.Common.Communication.SequenceManager
 
         /// <summary>
         /// A timeout is logged but not thrown. SwitchRadioMode then decides from
-        /// _switchedRadioMode, which keeps its previous value if no matching event arrived.
+        /// _switchedRadioMode, which stays UNKNOWN if no matching event arrived.
         /// </summary>
         private void WaitForRadioReset()
         {
