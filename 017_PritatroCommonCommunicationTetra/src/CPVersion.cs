@@ -56,9 +56,8 @@ namespace Pritatro.Common.Communication.TetraUtility
             }
             else
             {
-                // The private build is printed in hex with two digits, but the string constructor
-                // parses it as decimal, so builds from 10 upward do not round-trip: private 10
-                // prints "-0A".
+                // The private build is printed in hex with two digits, and the string constructor
+                // parses it as hex, so the string round-trips: private 10 prints "-0A".
                 return string.Format("{0:X2}{1:X2}{2}{3:X2}", StructVerMajorPart, DefVerMajorPart, MinVerFlag, PrivateVer);
             }
         }
@@ -165,7 +164,11 @@ namespace Pritatro.Common.Communication.TetraUtility
         public static bool operator ==(CPVersion cpVersion1, CPVersion cpVersion2)
         {
             // Equals is reference equality here, so two distinct objects fall through to a field
-            // comparison. A null left operand throws.
+            // comparison. A null operand equals only another null.
+            if (ReferenceEquals(cpVersion1, null) || ReferenceEquals(cpVersion2, null))
+            {
+                return ReferenceEquals(cpVersion1, cpVersion2);
+            }
             if (cpVersion1.Equals(cpVersion2))
             {
                 return true;
@@ -175,7 +178,7 @@ namespace Pritatro.Common.Communication.TetraUtility
         }
         public static bool operator !=(CPVersion cpVersion1, CPVersion cpVersion2)
         {
-            return Compare(cpVersion1, cpVersion2) != 0;
+            return !(cpVersion1 == cpVersion2);
         }
 
         public override bool Equals(object obj)
@@ -231,9 +234,8 @@ namespace Pritatro.Common.Communication.TetraUtility
                 StructVerMajorPart = tempVersion[0];
                 DefVerMajorPart = tempVersion[1];
 
-                // The suffix is parsed as decimal in the range 0-255, unlike Compare, which reads
-                // it as hex.
-                PrivateVer = byte.Parse(verParts[1]);
+                // The suffix is parsed as hex in the range 0-FF, as Compare reads it.
+                PrivateVer = byte.Parse(verParts[1], style);
             }
             else
             {
