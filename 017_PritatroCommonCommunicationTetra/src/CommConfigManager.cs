@@ -194,9 +194,9 @@ namespace Pritatro.Common.Communication.TetraUtility
         {
             List<TetraProductGroupInfo> groupList = new List<TetraProductGroupInfo>();
 
-            // Enumerates the child nodes of the first Model_Group element. If that element is
+            // Enumerates the child elements of the first Model_Group element. If that element is
             // missing, the indexer returns null and the foreach throws.
-            foreach (XmlElement ele in xDoc.DocumentElement["Model_Group"])
+            foreach (XmlElement ele in xDoc.DocumentElement["Model_Group"].ChildNodes.OfType<XmlElement>())
             {
                 if (ele != null)
                 {
@@ -212,8 +212,8 @@ namespace Pritatro.Common.Communication.TetraUtility
         {
             List<TetraRadioModelInfo> modelList = new List<TetraRadioModelInfo>();
 
-            // Same layout as Model_Group: every child of Model_Table becomes one model entry.
-            foreach (XmlElement ele in xDoc.DocumentElement["Model_Table"])
+            // Same layout as Model_Group: every child element of Model_Table becomes one model entry.
+            foreach (XmlElement ele in xDoc.DocumentElement["Model_Table"].ChildNodes.OfType<XmlElement>())
             {
                 if (ele != null)
                 {
