@@ -84,10 +84,6 @@ namespace Pritatro.Common.Communication.TetraUtility
                     }
                     
                     pointerValue = TetraUtil.GetReleaseIDPointer(swFile.CPVer, model.UniqueModelNumber) + TetraCommConstants.GEMSTONE_KERNEL_HEADER;
-                    if(ByteOrder.BigEndian == byteOrder)
-                    {
-                        ByteOrderOp.ReverseBytesRaw(ref pointerValue);
-                    }
                     // A partial read is rejected, so a caller never receives a truncated release
                     // ID block.
                     if (swFile.FirmwareRecord.Image.GetData(pointerValue, releaseIDSize, out gemstoneReleaseIDData) &&
@@ -151,25 +147,26 @@ namespace Pritatro.Common.Communication.TetraUtility
 
                         // The block size depends on the release ID type: FP and extension types
                         // carry the larger layout, and every other type carries the smaller one.
-                        if (!swFile.FirmwareRecord.Image.GetData(pointerValue, releaseIDSize, out releaseIDData))
+                        byte[] candidateData = null;
+                        if (!swFile.FirmwareRecord.Image.GetData(pointerValue, releaseIDSize, out candidateData))
                         {
                             continue;
                         }
-                        if (releaseIDData.Length != releaseIDSize)
+                        if (candidateData == null || candidateData.Length != releaseIDSize)
                         {
                             continue;
                         }
                         // The block is complete here, so the remaining candidates are skipped and
                         // releaseIDData keeps this block.
+                        releaseIDData = candidateData;
                         break;
                     }
                     catch
                     {
                     }
                 }
-                // If every candidate failed, this returns whatever the last GetData call put out.
-                // Callers must treat a non-null result only as a block that has passed the length
-                // check when the loop reached its break.
+                // If every candidate failed, this returns null. A non-null result is always a
+                // block that has passed the length check when the loop reached its break.
                 return releaseIDData;
             }
             catch (CCustomException ex)
