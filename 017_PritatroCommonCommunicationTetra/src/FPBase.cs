@@ -396,7 +396,7 @@ namespace Pritatro.Common.Communication.TetraUtility
         /// <returns></returns>
         protected UInt32 ComputePackChecksum(byte[] rawData)
         {
-            // Sums the first _size bytes, so rawData must be at least _size long. Null or empty
+            // Sums the first _size bytes; bytes past the end of a shorter rawData count as zero. Null or empty
             // input returns 0.
             UInt32 realChecksum = 0;
             UInt32 headerChecksum = 0;
@@ -407,7 +407,7 @@ namespace Pritatro.Common.Communication.TetraUtility
                 //
                 //check if checksum is same as that computed from binary file
                 //
-                for (int i = 0; i < _size; i++)
+                for (int i = 0; i < _size && i < rawData.Length; i++)
                 {
                     realChecksum = realChecksum + rawData[i];
                 }
