@@ -212,7 +212,6 @@ namespace Pritatro.Common.Communication.TetraUtility
             foreach (string s in Directory.GetDirectories(sourceDirectory))
             {
                 string newDir = Path.Combine(destDirectory, Path.GetFileName(s));
-                Directory.CreateDirectory(newDir);
                 CopyDirectory(s, newDir, overwrite);
             }
         }
