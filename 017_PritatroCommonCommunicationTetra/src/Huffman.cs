@@ -125,7 +125,13 @@ namespace Pritatro.Common.Communication.TetraUtility
                         ushort* unhuffPromptTable = null;
                         // On return, unhuffPromptTable points to huffPromptDataTableSize UTF-16
                         // prompts. They lie back to back in one block, each ending in a 0 char.
-                        UnhuffTablesWrapper(structInputHuffedNative, huffPromptDataTableSize, &unhuffPromptTable);
+                        int unhuffResult = UnhuffTablesWrapper(structInputHuffedNative, huffPromptDataTableSize, &unhuffPromptTable);
+                        if (unhuffResult != 0)
+                        {
+                            TraceLogger.Instance.WriteError("UnhuffTables failed: {0}", unhuffResult);
+                            promptDataStringArray = null;
+                            return false;
+                        }
 
                         // copy the prompts out into a string array which will get passed up
                         promptDataStringArray = new String[huffPromptDataTableSize];
@@ -246,10 +252,16 @@ namespace Pritatro.Common.Communication.TetraUtility
                         destIndex += 2;
                     }
                     // marshalled byte buffer containing unicode prompts that huffman lib expects
+                    int huffResult;
                     fixed (byte* pBytePromptBuffer = &allPromptsUnicodeBytes[0])
                     {
-                        HuffTablesWrapper((ushort*)pBytePromptBuffer,
+                        huffResult = HuffTablesWrapper((ushort*)pBytePromptBuffer,
                             nUnhuffPromptTableSize, out huffedStruct);
+                    }
+                    if (huffResult != 0)
+                    {
+                        TraceLogger.Instance.WriteError("HuffTables failed: {0}", huffResult);
+                        return false;
                     }
                     return true;
                 }
