@@ -127,7 +127,13 @@ namespace Pritatro.Common.Communication.TetraUtility
         private void ResetEvent()
         {
             Thread.Sleep(SwitchInterval);
-            _timerEvent.Set();
+            try
+            {
+                _timerEvent.Set();
+            }
+            catch (System.ObjectDisposedException)
+            {
+            }
         }
 
         private AutoResetEvent _timerEvent =
