@@ -189,9 +189,10 @@ namespace Pritatro.Common.Communication.TetraUtility
 				}
 				else
 				{
+					_init = false;
 					rcCode = CommRC.PROGRESS_RELEASE_ID_INVALID;
 				}
-				// On a failed validation _init stays as it was, so rcCode is the reliable signal
+				// On a failed validation _init is cleared, so the result matches rcCode
 				// here.
 				return _init;
 			}
