@@ -224,7 +224,11 @@ namespace Pritatro.Common.Communication.TetraUtility
                 {
                     // Removed after dispatch, under the lock again. An entry that a concurrent
                     // Remove has already taken out is ignored.
-                    this.map[eventName].Remove(item);
+                    List<DelegateThrdCtxPair> list;
+                    if (this.map.TryGetValue(eventName, out list))
+                    {
+                        list.Remove(item);
+                    }
                 }
             }
         }
