@@ -42,6 +42,10 @@ namespace Pritatro.Common.Communication
 
         public override void Disconnect()
         {
+            if (nlCore == null)
+            {
+                return;
+            }
             // Read outside the lock. It is true when Disconnect runs before Connect has set the
             // state to Connected.
             bool isDisconnectWhenConnecting = (connctionState == ConnectionState.NotConnected);
