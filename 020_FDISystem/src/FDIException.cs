@@ -118,7 +118,7 @@ namespace FDISystem
       {
         // Flag names from ToString("G") are separated by ", ", so every part after the first keeps
         // a leading space until it is trimmed.
-        string errorId = strOldErrorCodes[i];
+        string errorId = strOldErrorCodes[i].Trim();
         // Every part name is expected to exist in CustomExceptionCode. In release builds an
         // unmatched part is skipped, and if none match the code stays InvalidErrorCode.
         Debug.Assert(Enum.IsDefined(typeof(CustomExceptionCode), errorId));
