@@ -1054,6 +1054,7 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
         {
             if (disposing)
             {
+                _isStopping = true;
                 deviceDetachTimer.Close();
                 _newMDNSArrived.Close();
                 _newUDPMsgArrived.Close();

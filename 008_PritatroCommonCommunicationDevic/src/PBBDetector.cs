@@ -146,6 +146,7 @@ namespace Pritatro.Common.Communication.DeviceDiscovery
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            _isStopping = true;
             if (_client != null)
             {
                 _client.Close();
