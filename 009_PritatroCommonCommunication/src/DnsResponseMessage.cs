@@ -178,7 +178,7 @@ namespace Pritatro.Common.Communication
             foreach (Question question in Questions)
             {
                 // Write QNAME as a sequence of length-prefixed labels
-                string[] splitDomainName = question.QNAME.Split('.');
+                string[] splitDomainName = question.QNAME.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
 
                 for (int i = 0; i < splitDomainName.Length; i++)
                 {
