@@ -26,9 +26,10 @@ namespace Pritatro.Common.Communication.SequenceManager
                 return false;
             }
 
-            // The opposite of the delete comparer: x matches y when neither of x's versions is
-            // lower than y's. Each part is checked on its own, so x 2.0 and y 1.5 do not match.
-            return x.Name == y.Name && x.PackID == y.PackID && x.MajorVersion >= y.MajorVersion && x.MinorVersion >= y.MinorVersion;
+            // The opposite of the delete comparer: x matches y when x's version (major first, then
+            // minor) is not lower than y's. For example, x 2.3 and y 1.9 match.
+            return x.Name == y.Name && x.PackID == y.PackID
+                && (x.MajorVersion > y.MajorVersion || (x.MajorVersion == y.MajorVersion && x.MinorVersion >= y.MinorVersion));
         }
 
         /// <summary>

@@ -28,8 +28,8 @@ namespace Pritatro.Common.Communication.SequenceManager
         #region IContentHelper<TTSLanguagePackInfo> Members
 
         /// <summary>
-        /// A pack matches when name, pack ID and speaker agree and both its major and minor
-        /// versions are no newer than the other pack's.
+        /// A pack matches when name, pack ID and speaker agree and its version (major first, then
+        /// minor) is no newer than the other pack's.
         /// </summary>
         public IEqualityComparer<TTSLanguagePackInfo> DeleteComparer
         {
@@ -37,7 +37,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         }
 
         /// <summary>
-        /// This is the mirror of the delete rule: both versions must be no older.
+        /// This is the mirror of the delete rule: the version must be no older.
         /// </summary>
         public IEqualityComparer<TTSLanguagePackInfo> WriteComparer
         {
@@ -108,7 +108,8 @@ namespace Pritatro.Common.Communication.SequenceManager
             }
 
             return x.Name == y.Name && x.PackID == y.PackID &&
-                   x.SpeakerName == y.SpeakerName && x.MajorVersion <= y.MajorVersion && x.MinorVersion <= y.MinorVersion;
+                   x.SpeakerName == y.SpeakerName
+                   && (x.MajorVersion < y.MajorVersion || (x.MajorVersion == y.MajorVersion && x.MinorVersion <= y.MinorVersion));
         }
 
         public int GetHashCode(TTSLanguagePackInfo obj)
@@ -138,7 +139,8 @@ namespace Pritatro.Common.Communication.SequenceManager
             }
 
             return x.Name == y.Name && x.PackID == y.PackID &&
-                   x.SpeakerName == y.SpeakerName && x.MajorVersion >= y.MajorVersion && x.MinorVersion >= y.MinorVersion;
+                   x.SpeakerName == y.SpeakerName
+                   && (x.MajorVersion > y.MajorVersion || (x.MajorVersion == y.MajorVersion && x.MinorVersion >= y.MinorVersion));
         }
 
         public int GetHashCode(TTSLanguagePackInfo obj)
