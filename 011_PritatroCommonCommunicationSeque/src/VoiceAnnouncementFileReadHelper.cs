@@ -151,7 +151,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             }
             // A zero-size entry never equals another instance, only itself by reference, so a
             // listed file without a size is always read.
-            return x.PartionID == y.PartionID && Path.GetFileName(x.FilePath) == Path.GetFileName(y.FilePath) && x.FileSize != 0;
+            return x.PartionID == y.PartionID && Path.GetFileName(x.FilePath) == Path.GetFileName(y.FilePath) && x.FileSize != 0 && y.FileSize != 0;
         }
 
         public int GetHashCode(FileItem obj)
