@@ -86,10 +86,10 @@ namespace Pritatro.Common.Communication.Rcmp
             ReplyResult = CheckReplyHeader(replyBuffer, offset,
                 (ushort)(Opcode | RcmpReplyOpcodeFlag));
 
-            // Fixed big-endian offsets 3 to 17 need at least 17 payload bytes; otherwise the
+            // Fixed big-endian offsets 3 to 17 need at least 15 payload bytes; otherwise the
             // request values remain.
             if (((byte)ReplyResult == (byte)0) &&
-                (length >= (RcmpBasicReplyHeaderSize + 17)))
+                (length >= (RcmpBasicReplyHeaderSize + 15)))
             {
                 m_xferType = replyBuffer[offset + 3];
                 m_partID = (ushort)((replyBuffer[offset + 4] << 8) |
