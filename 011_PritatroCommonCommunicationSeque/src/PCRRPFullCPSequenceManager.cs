@@ -32,7 +32,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             PbaObject fullCodeplugPba = new PbaObject();
             // create PBA for reading
 
-            PbaObject readPBAForModeDetection = base.ReadDevice(referencePba, sessionID);
+            PbaObject readPBAForModeDetection = base.ReadDevice(referencePba, sessionID, skippedIshTypes);
 
             // The partition images are read after the base read and attached to its result.
             UpdateDeviceData updataData = GetCPPartitionsImage();
