@@ -90,7 +90,7 @@ namespace Pritatro.Common.Communication.RUDP
                     {
                         // A gap in sequence numbers means a fragment is still missing; the list is
                         // assumed sorted ascending before this is read.
-                        if (packet.Header.SequenceNumber != last + 1)
+                        if (packet.Header.SequenceNumber != (ushort)(last + 1))
                         {
                             return false;
                         }

@@ -47,6 +47,30 @@ namespace Pritatro.Common.Communication.Tests.P013_RUDP
         }
 
         [Fact]
+        public void AMessageFragmentedAcrossTheSequenceWrapIsWhole()
+        {
+            using (var timers = new RUDPTimerController())
+            {
+                var flow = new RUDPFlowControl(new RUDPConnection(new RUDPSocket()), new RUDPConfigParams(), timers);
+                var packets = new[] { new RUDPPacket(false), new RUDPPacket(false) };
+                packets[0].Header.SequenceNumber = 0;
+                packets[0].PayloadData.Data = new byte[] { 2 };
+                packets[1].Header.SequenceNumber = 65535;
+                packets[1].Header.FRG = true;
+                packets[1].PayloadData.Data = new byte[] { 1 };
+                flow.AddIncomingPacket(packets[0]);
+                flow.AddIncomingPacket(packets[1]);
+
+                // The fragment before the wrap and the end after it make one message.
+                RUDPUserDataPacket message = flow.CheckForIntegratedIncomingPacket();
+                Assert.True(message.IsIntegratedPacket);
+                byte[] data = new byte[8];
+                Assert.Equal(2, message.Serialze(data, 0, data.Length));
+                Assert.Equal(new byte[] { 1, 2 }, data.Take(2));
+            }
+        }
+
+        [Fact]
         public void ConnectToAPeerThatNeverAnswersFailsAtTheOpenTimeout()
         {
             using (var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
