@@ -410,9 +410,9 @@ namespace Pritatro.Common.Communication.TetraUtility
                     return false;
                 }
 
-                // Any value other than "true" or "false" (case-insensitive) throws a
-                // FormatException here.
-                return Convert.ToBoolean(enable);
+                // Any value other than "true" or "false" (case-insensitive) means disabled.
+                bool isEnabled;
+                return bool.TryParse(enable, out isEnabled) && isEnabled;
             }
         }
 
@@ -426,7 +426,8 @@ namespace Pritatro.Common.Communication.TetraUtility
                     return false;
                 }
 
-                return Convert.ToBoolean(enable);
+                bool isTruncated;
+                return bool.TryParse(enable, out isTruncated) && isTruncated;
             }
         }
 
