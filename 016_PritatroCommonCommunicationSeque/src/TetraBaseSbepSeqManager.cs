@@ -1220,10 +1220,41 @@ namespace Pritatro.Common.Communication.SequenceManager
                 ms.Position = 0;
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter serializer = new
                                                  System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                serializer.Binder = new AllowedTypesBinder();
 
                 R = serializer.Deserialize(ms);
             }
             return R;
+        }
+
+        /// <summary>
+        /// Restricts deserialization to the command parameter types of this assembly, simple
+        /// values, and arrays and lists of them.
+        /// </summary>
+        private sealed class AllowedTypesBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type != null && IsAllowed(type))
+                {
+                    return type;
+                }
+                throw new System.Runtime.Serialization.SerializationException("Type not allowed: " + typeName);
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    return IsAllowed(type.GetGenericArguments()[0]);
+                }
+                return type.Assembly == typeof(TetraBaseSbepSeqManager).Assembly || type.IsPrimitive || type == typeof(string);
+            }
         }
         /// <summary>
         /// open the pipe to make sure the sequence manager can communicate with the radio.
