@@ -2835,7 +2835,6 @@ namespace Pritatro.Common.Communication.SequenceManager
                 throw new CCustomException(rc.ToString());
             }
 
-            // Fix bug for issue 26 #061-V1.2F-2010-5-14
             // Add Progress finishing status in order to execute the specified continue action 
             if (status == ProgressStatus.PROG_AUTHENTICATION)
             {

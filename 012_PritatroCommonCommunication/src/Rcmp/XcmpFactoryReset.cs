@@ -4,7 +4,7 @@ namespace Pritatro.Common.Communication.Rcmp
     using Pritatro.Common.Communication.Utility;
 
     /// <summary>
-    /// Implementation of RCMP message For Task #4843: Factory Reset from PC
+    /// Implementation of RCMP message for Factory Reset from PC
     /// </summary>
     public class XcmpFactoryReset : RcmpBaseMessage
     {
