@@ -99,7 +99,7 @@ namespace Pritatro.Common.Communication
             CommonCommunicationErrorHelper.CheckIfParameterIsNull(communicationPipe, CommonCommunicationErrorCode.CommunicationInternalError);
 
             if (!this.communicationPipe.IsOpen)
-                this.communicationPipe.OpenPort(2000);
+                this.communicationPipe.OpenPort(NLConstants.XnlOpenPortTimeout);
 
             try
             {
@@ -291,7 +291,7 @@ namespace Pritatro.Common.Communication
 
                 while (!stopped)
                 {
-                    if (communicationPipe.AvailableReadBytesCount >= 12)
+                    if (communicationPipe.AvailableReadBytesCount >= NLConstants.XnlHeaderSize)
                     {
                         try
                         {
@@ -532,9 +532,7 @@ namespace Pritatro.Common.Communication
                     if (tempInitializationState == DeviceInitType.DeviceNotInit)
                     {
                         UpdateXnlFlag();
-                        ushort transactionIDValue = packet.transactionID;
-
-                        XnlPacket responsePacket = XnlPacket.GetDeviceInitStatusBroadcastPacket(xnlMasterAddress, xnlDeviceAddress, transactionIDValue);
+                        XnlPacket responsePacket = XnlPacket.GetDeviceInitStatusBroadcastPacket(xnlMasterAddress, xnlDeviceAddress, packet.transactionID);
 
                         SendToDevice(responsePacket);
                     }
@@ -630,7 +628,7 @@ namespace Pritatro.Common.Communication
         {
             int i = 0;
 
-            while (i < 3)
+            while (i < NLConstants.XnlRetries)
             {
                 try
                 {
@@ -640,7 +638,7 @@ namespace Pritatro.Common.Communication
                 {
                     i += 1;
 
-                    if (i == 3)
+                    if (i == NLConstants.XnlRetries)
                         throw;
 
                     continue;
@@ -654,7 +652,7 @@ namespace Pritatro.Common.Communication
         {
             int i = 0;
 
-            while (i < 3)
+            while (i < NLConstants.XnlRetries)
             {
                 try
                 {
@@ -665,7 +663,7 @@ namespace Pritatro.Common.Communication
                 {
                     i += 1;
 
-                    if (i == 3)
+                    if (i == NLConstants.XnlRetries)
                         throw;
 
                     continue;

@@ -32,7 +32,7 @@ namespace Pritatro.Common.Communication
             CommonCommunicationErrorHelper.CheckIfParameterIsNull(communicationPipe, CommonCommunicationErrorCode.CommunicationInternalError);
 
             if (!this.communicationPipe.IsOpen)
-                this.communicationPipe.OpenPort(2000);
+                this.communicationPipe.OpenPort(NLConstants.XnlOpenPortTimeout);
 
             XnlTrace.WriteLine("NL Connected!");
 
@@ -51,7 +51,7 @@ namespace Pritatro.Common.Communication
             packet.opcode = (ushort)RnlOpcodes.DataMessage;
             packet.payload = new byte[bufferLength];
             Buffer.BlockCopy(buffer, 0, packet.payload, 0, bufferLength);
-            packet.transactionID = 65535;
+            packet.transactionID = NLConstants.RnlTransactionID;
 
             // Add the request packet to the pool before sending so that we can always
             // receive the ack packet in the worker thread.
@@ -93,7 +93,7 @@ namespace Pritatro.Common.Communication
             packet.opcode = (ushort)RnlOpcodes.BroadcastMessage;
             packet.payload = new byte[bufferLength];
             Buffer.BlockCopy(buffer, 0, packet.payload, 0, bufferLength);
-            packet.transactionID = 65534;
+            packet.transactionID = NLConstants.RnlBcstTransactionID;
            
             int i = 0;
 
@@ -231,8 +231,8 @@ namespace Pritatro.Common.Communication
 
             XnlPacket packet = null;
 
-            byte[] header = new byte[5];
-            if (communicationPipe.ReceiveData(header, 0, timeOut, 5) != 5)
+            byte[] header = new byte[NLConstants.RnlHeaderSize];
+            if (communicationPipe.ReceiveData(header, 0, timeOut, NLConstants.RnlHeaderSize) != NLConstants.RnlHeaderSize)
             {
                 return null;
             }

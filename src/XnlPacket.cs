@@ -141,7 +141,7 @@ namespace Pritatro.Common.Communication
             {
                 // Buffers shorter than the header, or null, are silently ignored and leave the
                 // packet unchanged.
-                if (bytes != null && bytes.Length >= 12)
+                if (bytes != null && bytes.Length >= NLConstants.XnlHeaderSize)
                 {
                     opcode = (ushort)ReadWordFromBytes(bytes, 0);
                     xnlOpcode = (XnlOpcodes)opcode;
@@ -153,32 +153,32 @@ namespace Pritatro.Common.Communication
                     payloadLength = ReadWordFromBytes(bytes, 10);
                     // Payload length must fit in what follows the 12-byte header; trailing bytes
                     // beyond payloadLength are ignored rather than rejected.
-                    if (payloadLength > bytes.Length - 12)
+                    if (payloadLength > bytes.Length - NLConstants.XnlHeaderSize)
                     {
                         throw new CommonCommunicationException(CommonCommunicationErrorCode.PayloadLengthMismatch);
                     }
                     payload = new byte[payloadLength];
-                    Array.Copy(bytes, 12, payload, 0, (int)payloadLength);
+                    Array.Copy(bytes, NLConstants.XnlHeaderSize, payload, 0, (int)payloadLength);
                 }
             }
             else
             {   //RNL
 
-                if (bytes != null && bytes.Length >= 5)
+                if (bytes != null && bytes.Length >= NLConstants.RnlHeaderSize)
                 {
                     opcode = ReadByteFromBytes(bytes, 0);                    
                     payloadLength = ReadDwordFromBytes(bytes, 1);
                     // payloadLength is a 32-bit value here, so the check must come before
                     // allocating; a large length in a short buffer would otherwise allocate a huge
                     // array.
-                    if (payloadLength > bytes.Length - 5)
+                    if (payloadLength > bytes.Length - NLConstants.RnlHeaderSize)
                     {
                         throw new CommonCommunicationException(CommonCommunicationErrorCode.PayloadLengthMismatch);
                     }
                     payload = new byte[payloadLength];
-                    Array.Copy(bytes, 5, payload, 0, (int)payloadLength);
+                    Array.Copy(bytes, NLConstants.RnlHeaderSize, payload, 0, (int)payloadLength);
                     if (opcode == (byte)RnlOpcodes.DataMessageReply)
-                        transactionID = 65535;//overloading source address field for MDC messages
+                        transactionID = NLConstants.RnlTransactionID;//overloading source address field for MDC messages
                 }
             }            
         }
@@ -192,7 +192,7 @@ namespace Pritatro.Common.Communication
             //XNL
             if(NLType == NLProtocolType.Xnl)
             {
-                if (bytes != null && bytes.Length >= 12)
+                if (bytes != null && bytes.Length >= NLConstants.XnlHeaderSize)
                 {
                     opcode = ReadWordFromBytes(bytes, 0);
                     xnlOpcode = (XnlOpcodes)opcode;
@@ -206,14 +206,14 @@ namespace Pritatro.Common.Communication
             }
             else
             {   //RNL
-                if (bytes != null && bytes.Length >= 5)
+                if (bytes != null && bytes.Length >= NLConstants.RnlHeaderSize)
                 {
                     opcode = ReadByteFromBytes(bytes, 0);
                     payloadLength = ReadDwordFromBytes(bytes, 1);
                     if (opcode == (byte)RnlOpcodes.DataMessageReply)
-                        transactionID = 65535;//overloading source address field for MDC messages
+                        transactionID = NLConstants.RnlTransactionID;//overloading source address field for MDC messages
                     else if(opcode == (byte)RnlOpcodes.BroadcastMessage)
-                        transactionID = 65534; //dummy value for Transaction ID - for Broadcast messages
+                        transactionID = NLConstants.RnlBcstTransactionID; //dummy value for Transaction ID - for Broadcast messages
                 }
             }
 
@@ -413,14 +413,14 @@ namespace Pritatro.Common.Communication
             // Byte 6, the initialization type, is the least a valid payload holds; the device type
             // at byte 7 is optional.
             CommonCommunicationErrorHelper.CheckIfParameterIsTrue(
-                packet == null || packet.payloadLength < 7,
+                packet == null || packet.payloadLength < NLConstants.XnlDeviceInitStatusBroadcastPayloadSize,
                 CommonCommunicationErrorCode.BadPayload);
 
             deviceType = DeviceType.UnknownDevice;
             deviceInitType = (DeviceInitType)packet.payload[6];
 
             // Without byte 7 the device type stays UnknownDevice.
-            if (packet.payloadLength > 7)
+            if (packet.payloadLength > NLConstants.XnlDeviceInitStatusBroadcastPayloadSize)
                 deviceType = (DeviceType)packet.payload[7];
         }
         #endregion Factory methods
