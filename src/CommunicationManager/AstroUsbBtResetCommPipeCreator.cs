@@ -10,7 +10,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         {
             // Resets always go to this fixed port; deviceInfo.ConnectionInfo.Location is not read
             // here.
-            const int otapPort = 8002;
+            const int otapPort = Constants.AstroRadioOtapPort;
             var radioIp = Utilities.GetIPAddress(deviceInfo);
 
             // Opens a TCP pipe to the radio's IP address on that port.

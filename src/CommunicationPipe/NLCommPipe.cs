@@ -51,7 +51,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 		/// Throws when commPipe is null or when Options is neither XNL_TRANSPORT nor RNL_TRANSPORT.
 		/// The timeouts are kept for OpenPort, which hands them to Xnl.SetTimer.
 		/// </summary>
-		public NLCommPipe(ICommunicationPipe commPipe, Constants.NLOptions Options, int brdcastTimeout = 100, int defaultTimeout = 100, int additionalAckTimeout = 400, int brdcastPollTimer = 50)
+		public NLCommPipe(ICommunicationPipe commPipe, Constants.NLOptions Options, int brdcastTimeout = Constants.BRDCAST_TIMEOUT, int defaultTimeout = Constants.DEFAULT_TIMEOUT, int additionalAckTimeout = Constants.ADDITIONAL_ACK_TIMEOUT, int brdcastPollTimer = Constants.BRDCAST_POLL_TIMER)
 		{
 			if (commPipe == null)
 			{

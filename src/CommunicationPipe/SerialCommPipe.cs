@@ -42,7 +42,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 			m_SerialPort = new SerialPort();
 		}
 
-		public SerialCommPipe(string portName, int baudRate) : this(portName, baudRate, 2000)
+		public SerialCommPipe(string portName, int baudRate) : this(portName, baudRate, Constants.DefaultReceiveTimeout)
 		{
 		}
 		#endregion Constructor

@@ -8,7 +8,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
     public class SwitchOverUdpPipe : UdpCommPipe, ISwitchOverPipe
     {
         public SwitchOverUdpPipe(int remotePortNumber, IPAddress remoteIPAddress)
-            : base(0, remotePortNumber, remoteIPAddress, receiveTimeout: 2000)
+            : base(0, remotePortNumber, remoteIPAddress, receiveTimeout: Constants.DefaultReceiveTimeout)
         {
         }
 

@@ -43,7 +43,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         /// <summary>
         /// Uses a 2000 receive timeout.
         /// </summary>
-        public TcpClientCommPipe(IPAddress ipAddress, int portNumber, bool noDelay = false) : this(ipAddress, portNumber, 2000, noDelay)
+        public TcpClientCommPipe(IPAddress ipAddress, int portNumber, bool noDelay = false) : this(ipAddress, portNumber, Constants.DefaultReceiveTimeout, noDelay)
         {
         }
 

@@ -38,7 +38,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         /// <param name="ipAddress">The ip address.</param>
         /// <param name="portNumber">The port number.</param>
         public TcpListenerCommPipe(IPAddress ipAddress, int portNumber)
-            : this(ipAddress, portNumber, 2000)
+            : this(ipAddress, portNumber, Constants.DefaultReceiveTimeout)
         {
         }
 

@@ -71,7 +71,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         /// <param name="remotePortNumber">The remote port number.</param>
         /// <param name="remoteIPAddress">The remote IP address.</param>
         public UdpCommPipe(int localPortNumber, int remotePortNumber, IPAddress remoteIPAddress)
-            : this(localPortNumber, remotePortNumber, remoteIPAddress, 2000)
+            : this(localPortNumber, remotePortNumber, remoteIPAddress, Constants.DefaultReceiveTimeout)
         {
         }
 
@@ -81,7 +81,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
         /// <param name="remotePortNumber">The remote port number.</param>
         /// <param name="remoteIPAddress">The remote IP address.</param>
         public UdpCommPipe(int remotePortNumber, IPAddress remoteIPAddress)
-            : this(0, remotePortNumber, remoteIPAddress, 2000)
+            : this(0, remotePortNumber, remoteIPAddress, Constants.DefaultReceiveTimeout)
         {
         }
 

@@ -156,7 +156,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         public void AssembleRPCommPipeForNormalOps()
         {
             ICommunicationPipe rpCommPipe = new NLCommPipe(MessageExecutor.CommPipe, Constants.NLOptions.NLOpt_RemoteProgrammingOpen,
-                                100, 100, 400, 50);
+                                Constants.BRDCAST_TIMEOUT, Constants.DEFAULT_TIMEOUT, Constants.ADDITIONAL_ACK_TIMEOUT, Constants.BRDCAST_POLL_TIMER);
             try
             {
                 // If opening fails, the error is logged, the pipe is disposed and the exception
@@ -180,7 +180,7 @@ namespace Pritatro.Common.Communication.SequenceManager
         private void AssembleRPCommPipeForUpdateOps()
         {
             ICommunicationPipe rpCommPipe = new NLCommPipe(MessageExecutor.CommPipe, Constants.NLOptions.NLOpt_ClientWriteMessage,
-                                100, 100, 400, 50);
+                                Constants.BRDCAST_TIMEOUT, Constants.DEFAULT_TIMEOUT, Constants.ADDITIONAL_ACK_TIMEOUT, Constants.BRDCAST_POLL_TIMER);
 
             try
             {

@@ -128,9 +128,9 @@ namespace Pritatro.Common.Communication.SequenceManager
             {
 
                 newNLCommPipe = new NLCommPipe(MessageExecutor.CommPipe, Pritatro.Common.Communication.CommunicationPipe.Constants.NLOptions.RPProxyBroadcastTunnel,
-                   100, 100,
-                   400,
-                   50);
+                   Constants.BRDCAST_TIMEOUT, Constants.DEFAULT_TIMEOUT,
+                   Constants.ADDITIONAL_ACK_TIMEOUT,
+                   Constants.BRDCAST_POLL_TIMER);
 
                 try
                 {
@@ -163,9 +163,9 @@ namespace Pritatro.Common.Communication.SequenceManager
                 {
 
                     newNLCommPipe = new NLCommPipe(MessageExecutor.CommPipe, Pritatro.Common.Communication.CommunicationPipe.Constants.NLOptions.RemoteProgrammingSubTunnel,
-                       100, 100,
-                       400,
-                       50);
+                       Constants.BRDCAST_TIMEOUT, Constants.DEFAULT_TIMEOUT,
+                       Constants.ADDITIONAL_ACK_TIMEOUT,
+                       Constants.BRDCAST_POLL_TIMER);
 
                     try
                     {
