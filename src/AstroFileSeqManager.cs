@@ -826,7 +826,7 @@ namespace Pritatro.Common.Communication
             Pritatro.Common.Communication.CommonFile.CodeplugCommFileHeader header =
                 new Pritatro.Common.Communication.CommonFile.CodeplugCommFileHeader();
 
-            header.HeaderVer = (byte)16;
+            header.HeaderVer = CommFileConstants.CommonFileVersion;
 
             // The header is marked as a delta whenever the radio is differential-capable, even
             // when the full codeplug is being sent.
@@ -882,7 +882,7 @@ namespace Pritatro.Common.Communication
             Pritatro.Common.Communication.CommonFile.CodeplugCommFileHeader header =
                 new Pritatro.Common.Communication.CommonFile.CodeplugCommFileHeader();
 
-            header.HeaderVer = (byte)16;
+            header.HeaderVer = CommFileConstants.CommonFileVersion;
 
             // The header is always marked as a delta here, whatever the radio's capability.
             header.FullDelta = Pritatro.Common.Communication.CommonFile.FullDeltaCodeplug.DELTA_CODEPLUG;

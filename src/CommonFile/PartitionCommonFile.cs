@@ -178,13 +178,13 @@ namespace Pritatro.Common.Communication.CommonFile
                         {
                             Array.Reverse(lastWrittenBytes);
                         }
-                        fileByteStream.Write(lastWrittenBytes, 0, 2);
+                        fileByteStream.Write(lastWrittenBytes, 0, CommFileConstants.IshTypeLength);
                         lastWrittenBytes = BitConverter.GetBytes(singleDiscovery.Counter);
                         if (!BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(lastWrittenBytes);
                         }
-                        fileByteStream.Write(lastWrittenBytes, 0, 4);
+                        fileByteStream.Write(lastWrittenBytes, 0, CommFileConstants.CounterLength);
                     }
 
                 }
@@ -212,19 +212,19 @@ namespace Pritatro.Common.Communication.CommonFile
                         {
                             Array.Reverse(lastWrittenBytes);
                         }
-                        fileByteStream.Write(lastWrittenBytes, 0, 2);
+                        fileByteStream.Write(lastWrittenBytes, 0, CommFileConstants.IshTypeLength);
                         lastWrittenBytes = BitConverter.GetBytes(singleDiscovery.IshID);
                         if (!BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(lastWrittenBytes);
                         }
-                        fileByteStream.Write(lastWrittenBytes, 0, 2);
+                        fileByteStream.Write(lastWrittenBytes, 0, CommFileConstants.IshIDLength);
                         lastWrittenBytes = BitConverter.GetBytes(singleDiscovery.Counter);
                         if (!BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(lastWrittenBytes);
                         }
-                        fileByteStream.Write(lastWrittenBytes, 0, 4);
+                        fileByteStream.Write(lastWrittenBytes, 0, CommFileConstants.CounterLength);
                     }
                 }
             }
@@ -440,25 +440,25 @@ namespace Pritatro.Common.Communication.CommonFile
             byte currentPartitionNumber = 0;
             while (lastPointIndex < lenthOfDataWithoutCrc32)
             {
-                if (lastPointIndex + 2 > lenthOfDataWithoutCrc32)
+                if (lastPointIndex + CommFileConstants.IshTypeLength > lenthOfDataWithoutCrc32)
                 {
                     throw new GeneralException(GeneralErrorCode.DataError, CommonFileErrorReasons.CommonFileInvalidCodeplugDataLength.ToString());
                 }
                 ushort IshType = Utilities.ToUInt16(fileData, lastPointIndex);
-                lastPointIndex += 2;
+                lastPointIndex += CommFileConstants.IshTypeLength;
 
-                if (IshType == 0xFFFF)
+                if (IshType == CommFileConstants.PartIdMarker)
                 {
-                    if (lastPointIndex + 2 > lenthOfDataWithoutCrc32)
+                    if (lastPointIndex + CommFileConstants.PartIdLength > lenthOfDataWithoutCrc32)
                     {
                         throw new GeneralException(GeneralErrorCode.DataError, CommonFileErrorReasons.CommonFileInvalidCodeplugDataLength.ToString());
                     }
                     currentPartitionNumber = fileData[lastPointIndex];
-                    lastPointIndex += 2;
+                    lastPointIndex += CommFileConstants.PartIdLength;
                 }
                 else
                 {
-                    if (lastPointIndex + 4 > lenthOfDataWithoutCrc32)
+                    if (lastPointIndex + CommFileConstants.CounterLength > lenthOfDataWithoutCrc32)
                     {
                         throw new GeneralException(GeneralErrorCode.DataError, CommonFileErrorReasons.CommonFileInvalidCodeplugDataLength.ToString());
                     }
@@ -468,7 +468,7 @@ namespace Pritatro.Common.Communication.CommonFile
                     typdiscovery.IshType = IshType;
 
                     typdiscovery.Counter = Utilities.ToUInt32(fileData, lastPointIndex);
-                    lastPointIndex += 4;
+                    lastPointIndex += CommFileConstants.CounterLength;
 
                     typeLevelList.Add(typdiscovery);
                 }
@@ -492,27 +492,27 @@ namespace Pritatro.Common.Communication.CommonFile
             byte currentPartitionNumber = 0;
             while (lastPointIndex < lenthOfDataWithoutCrc32)
             {
-                if (lastPointIndex + 2 > lenthOfDataWithoutCrc32)
+                if (lastPointIndex + CommFileConstants.IshTypeLength > lenthOfDataWithoutCrc32)
                 {
                     throw new GeneralException(GeneralErrorCode.DataError, CommonFileErrorReasons.CommonFileInvalidCodeplugDataLength.ToString());
                 }
                 ushort IshType = Utilities.ToUInt16(fileData, lastPointIndex);
-                lastPointIndex += 2;
+                lastPointIndex += CommFileConstants.IshTypeLength;
 
-                if (IshType == 0xFFFF)
+                if (IshType == CommFileConstants.PartIdMarker)
                 {
-                    if (lastPointIndex + 2 > lenthOfDataWithoutCrc32)
+                    if (lastPointIndex + CommFileConstants.PartIdLength > lenthOfDataWithoutCrc32)
                     {
                         throw new GeneralException(GeneralErrorCode.DataError, CommonFileErrorReasons.CommonFileInvalidCodeplugDataLength.ToString());
                     }
                     currentPartitionNumber = fileData[lastPointIndex];
-                    lastPointIndex += 2;
+                    lastPointIndex += CommFileConstants.PartIdLength;
                 }
                 else
                 {
                     ItemLevelChangeDiscovery itemDiscovery = new ItemLevelChangeDiscovery();
 
-                    if (lastPointIndex + 2 + 4 > lenthOfDataWithoutCrc32)
+                    if (lastPointIndex + CommFileConstants.IshIDLength + CommFileConstants.CounterLength > lenthOfDataWithoutCrc32)
                     {
                         throw new GeneralException(GeneralErrorCode.DataError, CommonFileErrorReasons.CommonFileInvalidCodeplugDataLength.ToString());
                     }
@@ -520,10 +520,10 @@ namespace Pritatro.Common.Communication.CommonFile
                     itemDiscovery.IshPartition = currentPartitionNumber;
                     itemDiscovery.IshType = IshType;
                     itemDiscovery.IshID = Utilities.ToUInt16(fileData, lastPointIndex);
-                    lastPointIndex += 2; //index bytes
+                    lastPointIndex += CommFileConstants.IshIDLength; //index bytes
 
                     itemDiscovery.Counter = Utilities.ToUInt32(fileData, lastPointIndex);
-                    lastPointIndex += 4;//bytes value.
+                    lastPointIndex += CommFileConstants.CounterLength;//bytes value.
 
                     itemLevelList.Add(itemDiscovery);
                 }

@@ -19,7 +19,7 @@ namespace Pritatro.Common.Communication.Extensions
             // always a full codeplug, never a delta.
             var commonFileHeader = new CodeplugCommFileHeader
             {
-                HeaderVer = 0x10,
+                HeaderVer = CommFileConstants.CommonFileVersion,
                 FullDelta = FullDeltaCodeplug.Full,
                 Level = InfoLevel.Partitions,
             };

@@ -162,8 +162,7 @@ namespace Pritatro.Common.Communication.Rcmp
         /// <param name="length">Length of reply message.</param>
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
-            // This reply is matched against 0x8000 rather than the shared reply flag constant.
-            ReplyResult = CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | 0x8000));
+            ReplyResult = CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpReplyOpcodeFlag));
 
             offset += RcmpBasicReplyHeaderSize;
 

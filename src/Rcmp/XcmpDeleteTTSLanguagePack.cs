@@ -53,7 +53,7 @@ namespace Pritatro.Common.Communication.Rcmp
         /// <param name="length">Length of reply message.</param>
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
-            ReplyResult = CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | 0x8000));
+            ReplyResult = CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpReplyOpcodeFlag));
         }
     }
 }

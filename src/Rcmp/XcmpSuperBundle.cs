@@ -209,7 +209,7 @@ namespace Pritatro.Common.Communication.Rcmp
             // A 3-byte reply is only opcode plus result, with no bundle body. When that result is
             // OpcodeNotSupported it is raised as InvalidOpcode instead of being parsed. Other
             // results go on to child parsing.
-            if ( this.mReplyResult == RcmpReplyResult.OpcodeNotSupported && length == 3 )
+            if ( this.mReplyResult == RcmpReplyResult.OpcodeNotSupported && length == RcmpBasicReplyHeaderSize )
             {
                 // opcode not supported
                 throw new CommonCommunicationError.CommonCommunicationException(

@@ -159,7 +159,7 @@ namespace Pritatro.Common.Communication.Rcmp
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
             // 0x8000 marks the reply, so 0x802B is expected. Only the result is read.
-            this.ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(this.Opcode | 0x8000));
+            this.ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(this.Opcode | RcmpCommon.RcmpReplyOpcodeFlag));
         }
     }
 }

@@ -156,7 +156,7 @@ namespace Pritatro.Common.Communication.Rcmp
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
             // 0x8000 marks the reply. Only the result is read.
-            this.ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(this.Opcode | 0x8000));
+            this.ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(this.Opcode | RcmpCommon.RcmpReplyOpcodeFlag));
         }
     }
 }
