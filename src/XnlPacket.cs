@@ -143,7 +143,7 @@ namespace Pritatro.Common.Communication
                 // packet unchanged.
                 if (bytes != null && bytes.Length >= NLConstants.XnlHeaderSize)
                 {
-                    opcode = (ushort)ReadWordFromBytes(bytes, 0);
+                    opcode = ReadWordFromBytes(bytes, 0);
                     xnlOpcode = (XnlOpcodes)opcode;
                     protocolID = (XnlProtocol)ReadByteFromBytes(bytes, 2);
                     xnlFlags = ReadByteFromBytes(bytes, 3);
@@ -309,7 +309,7 @@ namespace Pritatro.Common.Communication
             xnlPacket.payload[1] = (byte)(preferredXnlAddress % 256);
             xnlPacket.payload[2] = deviceType;
             xnlPacket.payload[3] = authenticationLevel;
-            Buffer.BlockCopy((Array)encryptedAuthenticationValue, 0, xnlPacket.payload, 4, encryptedAuthenticationValue.Length);
+            Buffer.BlockCopy(encryptedAuthenticationValue, 0, xnlPacket.payload, 4, encryptedAuthenticationValue.Length);
             
             return xnlPacket;
 
@@ -342,7 +342,7 @@ namespace Pritatro.Common.Communication
             logicalAddress = (UInt16)(packet.payload[4] * 256 + packet.payload[5]);
 
             encryptedAuthenticationValue = new byte[8];
-            Buffer.BlockCopy((Array)packet.payload, 6, encryptedAuthenticationValue, 0, encryptedAuthenticationValue.Length);
+            Buffer.BlockCopy(packet.payload, 6, encryptedAuthenticationValue, 0, encryptedAuthenticationValue.Length);
         }
 
         /// <summary>
@@ -431,19 +431,19 @@ namespace Pritatro.Common.Communication
             UInt16 msw = ReadWordFromBytes(bytes, startIndex);
             UInt16 lsw = ReadWordFromBytes(bytes, startIndex + 2);
             // Two big-endian words joined, e.g. 00 00 01 02 gives 258.
-            return (UInt32)((UInt32)msw << 16) + (UInt32)lsw;
+            return ((UInt32)msw << 16) + (UInt32)lsw;
         }
 
         public static UInt16 ReadWordFromBytes(byte[] bytes, int startIndex)
         {
             // Big-endian: the first byte is the high byte, e.g. 0x01, 0x02 gives 258. Caller must
             // ensure startIndex + 1 is in range.
-            return (UInt16)(bytes[startIndex] * ((int)0x100) + bytes[startIndex + 1]);
+            return (UInt16)(bytes[startIndex] * 0x100 + bytes[startIndex + 1]);
         }
 
         private static byte ReadByteFromBytes(byte[] bytes, int startIndex)
         {
-            return (byte)(bytes[startIndex]);
+            return bytes[startIndex];
         }
 
         /// <summary>

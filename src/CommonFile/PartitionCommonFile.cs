@@ -588,7 +588,7 @@ namespace Pritatro.Common.Communication.CommonFile
                 lastPointIndex++;
                 uppper = fileData[lastPointIndex];
                 lastPointIndex++;
-                ishItem.ItemSize = (int)((uppper << 8) | lower);
+                ishItem.ItemSize = (uppper << 8) | lower;
 
                 if (lastPointIndex + ishItem.ItemSize > fileLength - CommFileConstants.Crc32Length)
                 {

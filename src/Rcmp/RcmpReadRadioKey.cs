@@ -67,7 +67,7 @@ namespace Pritatro.Common.Communication.Rcmp
         public override void DecodeReplyMessage(byte[] replyBuffer, int offset, int length)
         {
             // fatal error
-            ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | (ushort)RcmpCommon.RcmpFatalReplyOpcodeFlag));
+            ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpCommon.RcmpFatalReplyOpcodeFlag));
             // The key is decoded only on success. On failure RadioKey keeps its previous value,
             // which is null on a fresh instance.
             if (ReplyResult == RcmpReplyResult.Success)

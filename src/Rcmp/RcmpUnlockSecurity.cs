@@ -55,7 +55,7 @@ namespace Pritatro.Common.Communication.Rcmp
         {
             // This reply is checked against the fatal reply flag, the same as for
             // RcmpReadRadioKey.
-            this.ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | (ushort)RcmpCommon.RcmpFatalReplyOpcodeFlag));
+            this.ReplyResult = RcmpCommon.CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpCommon.RcmpFatalReplyOpcodeFlag));
         }
     }
 }

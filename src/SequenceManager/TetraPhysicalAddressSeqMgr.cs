@@ -1086,7 +1086,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                     throw new CCustomException(CommRC.PDV2_MULTIPLE_KEY_IMAGES.ToString());
                 }
 
-                memoryImage = DoReadImage(((uint)keyMapUnitList[0].Address).ToString(), (uint)keyMapUnitList[0].Size, _devInfo.UseCompress, false, ProgressStatus.STATUS_EARSE_KEYS);
+                memoryImage = DoReadImage(keyMapUnitList[0].Address.ToString(), keyMapUnitList[0].Size, _devInfo.UseCompress, false, ProgressStatus.STATUS_EARSE_KEYS);
                 memoryImage.CompactUnits();
                 if (memoryImage.Count != 1)
                 {
@@ -1167,7 +1167,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                 {
                     MemoryImage eraseImage = new MemoryImage();
                     FlashMemoryUnit radioImage = new FlashMemoryUnit();
-                    radioImage.ChargeUnit(((uint)keyMapUnitList[0].Address).ToString(), image[0].Data);
+                    radioImage.ChargeUnit(keyMapUnitList[0].Address.ToString(), image[0].Data);
                     eraseImage.AddItem(radioImage);
 
                     this.DoEraseImage(eraseImage, ProgressStatus.STATUS_ERASE_SWFILE);
@@ -1230,7 +1230,7 @@ namespace Pritatro.Common.Communication.SequenceManager
 
                 base.RetryMethod(() =>
                 {
-                    EraseFromTo(((uint)keyMapUnitList[0].Address).ToString(), (keyMapUnitList[0].Address + keyMapUnitList[0].Size).ToString());
+                    EraseFromTo(keyMapUnitList[0].Address.ToString(), (keyMapUnitList[0].Address + keyMapUnitList[0].Size).ToString());
                 });
                 return;
             }
@@ -2066,8 +2066,8 @@ namespace Pritatro.Common.Communication.SequenceManager
             string modelNumber = CommonModelNumber;
             fdiVersion = TetraUtil.GetFDIVersionMapRecordByCPVer(cpVer, modelNumber).FDIVersion;
             List<MemMapUnit> cpSectionList = MemoryMap.MapDefinition[TetraCommConstants.MEM_MAP_CP_SECTION];
-            address = (uint)cpSectionList[0].Address;
-            size = (uint)cpSectionList[0].Size;
+            address = cpSectionList[0].Address;
+            size = cpSectionList[0].Size;
         }
 
         private string GetCPVerFromFDIBlock(List<KeyValuePair<ushort, byte[]>> fdiBlockList)
