@@ -105,16 +105,14 @@ namespace Pritatro.Common.Communication
                     {
                         // C# evaluates operands left to right, so the first byte read is the high
                         // byte.
-                        ushort temp = (ushort)((ReadByte(memStream) * 256) + ReadByte(memStream));
-                        list[i] = temp;
+                        list[i] = (ushort)((ReadByte(memStream) * 256) + ReadByte(memStream));
                     }
                     else if (list[i] is uint)
                     {
-                        uint temp = (uint)((ReadByte(memStream) * 16777216)
+                        list[i] = (uint)((ReadByte(memStream) * 16777216)
                                         + (ReadByte(memStream) * 65536)
                                         + (ReadByte(memStream) * 256)
                                         + ReadByte(memStream));
-                        list[i] = temp;
                     }
                     else if (list[i] is string)
                     {

@@ -110,9 +110,7 @@ namespace Pritatro.Common.Communication.CommonFile
 
             CodeplugCommFileHeader fileHeader = UnPackHeaderBuffer(decompressData);
 
-            PbaObject pbaObject = UnPackBodyBuffer(fileHeader, decompressData);
-
-            return pbaObject;
+            return UnPackBodyBuffer(fileHeader, decompressData);
         }
         #endregion
 

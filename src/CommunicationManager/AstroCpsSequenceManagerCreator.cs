@@ -18,8 +18,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         public ISequenceManager Create(ICommunicationPipe iCommPipe, DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)
         {            
             IMessageExecutor messageExecutor = newRcmpMessageExecutor.newRMessageExecutor(iCommPipe);
-            ICpsSequenceManager iCpsSequenceManager = new AstroCpsSequenceManager(messageExecutor, sessionParameter);
-            return iCpsSequenceManager;            
+            return new AstroCpsSequenceManager(messageExecutor, sessionParameter);
         }
 
         public System.Type ExpectedType

@@ -21,8 +21,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
             // Zero or negative timeouts fall back to 60; for example 0 gives 60 and 30 stays 30.
             int inActivityTimeout = deviceInfo.ConnectionInfo.InactivityTimeout > 0?deviceInfo.ConnectionInfo.InactivityTimeout:60;
             AstroWiFiRcmpMessageExecutor messageExecutor = newRcmpMessageExecutor.newAstroWiFiRMessageExecutor(iCommPipe, inActivityTimeout);
-            ICpsSequenceManager iCpsSequenceManager = new AstroWifiFileSeqManager(messageExecutor, inActivityTimeout, sessionParameter);
-            return iCpsSequenceManager;   
+            return new AstroWifiFileSeqManager(messageExecutor, inActivityTimeout, sessionParameter);
         }
         
         public System.Type ExpectedType

@@ -21,8 +21,7 @@ namespace Pritatro.Common.Communication.CommunicationManager
         /// <returns></returns>
         public ISequenceManager Create(ICommunicationPipe communicationPipe,DeviceInfo deviceInfo, SessionParameter sessionParameter, RadioOperation operation)
         {
-            ISequenceManager sequenceManager = new TetraPhysicalAddressSeqMgr(communicationPipe, deviceInfo);
-            return sequenceManager;
+            return new TetraPhysicalAddressSeqMgr(communicationPipe, deviceInfo);
         }
     }
 }

@@ -26,9 +26,7 @@ namespace Pritatro.Common.Communication.Extensions
 
             PartitionCommonFile cmpCommFile = new PartitionCommonFile(true);
 
-            var cp = cmpCommFile.Serialize(commonFileHeader, pba);
-
-            return cp;
+            return cmpCommFile.Serialize(commonFileHeader, pba);
         }
     }
 }

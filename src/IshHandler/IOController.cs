@@ -472,8 +472,7 @@ namespace Pritatro.Common.Communication.IshHandler
                     throw new CommonCommunicationError.CommonCommunicationException(CommonCommunicationError.CommonCommunicationErrorCode.ReadFileDataError);
                 }
 
-                List<FileListItemStruct> listFile = FileListItemStruct.ParseTransferData(dataStream.ToArray());
-                return listFile;
+                return FileListItemStruct.ParseTransferData(dataStream.ToArray());
             }
         }
 

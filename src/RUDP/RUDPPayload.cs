@@ -172,8 +172,7 @@ namespace Pritatro.Common.Communication.RUDP
         public override Object[] GetObjectList()
         {
             // Wire order: two ushorts, then two bytes, which makes up the 6-byte section length.
-            Object[] objList = new Object[] { MUACK, MSS, Reserve1, Reserve2};
-            return objList;
+            return new Object[] { MUACK, MSS, Reserve1, Reserve2};
         }
 
         /// <summary>

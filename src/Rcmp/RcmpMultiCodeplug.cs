@@ -535,9 +535,7 @@ namespace Pritatro.Common.Communication.Rcmp
                 ushort length = ReadMessageLength(reader);
                 byte[] stringData = reader.ReadBytes(length);
                 // Trailing NUL padding from the fixed-size field is removed.
-                string result = Encoding.ASCII.GetString(stringData).Trim('\0');
-
-                return result;
+                return Encoding.ASCII.GetString(stringData).Trim('\0');
             }
         }
 
@@ -551,9 +549,7 @@ namespace Pritatro.Common.Communication.Rcmp
                 reader.ReadByte();
                 ushort length = ReadMessageLength(reader);
                 byte[] stringData = reader.ReadBytes(length);
-                string result = Encoding.BigEndianUnicode.GetString(stringData).Trim('\0');
-
-                return result;
+                return Encoding.BigEndianUnicode.GetString(stringData).Trim('\0');
             }
         }
 
@@ -566,9 +562,7 @@ namespace Pritatro.Common.Communication.Rcmp
             {
                 reader.ReadByte();
                 ushort length = ReadMessageLength(reader);
-                byte[] data = reader.ReadBytes(length);
-
-                return data;
+                return reader.ReadBytes(length);
             }
         }
 

@@ -523,8 +523,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             sbepWriteFDT.FDTTableData = (byte[])fdtRaw.Clone();
             sbepWriteFDT.ExecuteMessage();
 
-            CommRC comRc = SbepOpResultToCommRC.Covert(sbepWriteFDT.OperationResult);
-            return comRc;
+            return SbepOpResultToCommRC.Covert(sbepWriteFDT.OperationResult);
         }
 
         /// <summary>
