@@ -143,7 +143,6 @@ namespace Pritatro.Common.Communication.SequenceManager
                         stream.SetLength(0);
                         stream.Write(fileContent, 0, fileContent.Length);
                     }
-                    //bug id 723,grant everyone permission to visit the file
                     FileSecurity fileSecurity = File.GetAccessControl(currFile.FilePath);
                     // Everyone is granted read, attribute, permission-read and delete access so
                     // other accounts can use the saved image.

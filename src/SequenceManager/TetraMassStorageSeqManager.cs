@@ -382,8 +382,6 @@ namespace Pritatro.Common.Communication.SequenceManager
         // switch cannot end this wait early.
         TetraPnPMonitor.Instance.DeviceAttached += new EventHandler<TetraPnPMsgEventArgs>(Instance_DeviceChanged);
         _radioResetEvent.Reset();
-
-        string shout = string.Empty;
         // Only a radio currently in MassStorage mode can be switched. Any other current mode
         // throws before anything is ejected.
         switch (Profile.DeviceMode)

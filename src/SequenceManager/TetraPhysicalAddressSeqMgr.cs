@@ -448,9 +448,9 @@ namespace Pritatro.Common.Communication.SequenceManager
             try
             {
                 CreateReleaseID();
-                List<PackHeader> visitLogoPacks = null;
-                ReadInfo(_releaseID, out visitLogoPacks);
-                foreach (PackHeader pack in visitLogoPacks)
+                List<PackHeader> radioPacks = null;
+                ReadInfo(_releaseID, out radioPacks);
+                foreach (PackHeader pack in radioPacks)
                 {
                     if (pack.type == fp_pack_type_t.PACK_LOCAL_LANG)
                     {

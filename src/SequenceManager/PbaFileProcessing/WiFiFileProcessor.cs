@@ -305,19 +305,19 @@ namespace Pritatro.Common.Communication.SequenceManager.PbaFileProcessing
             // eight hex digits, so 0x110001 gives "00110001.dat".
             if (pcrImage.FileType == RadioImage.UpdateFileType.SYSTEM)
             {
-                var AddDb = new ManifestObject
+                var systemImage = new ManifestObject
                 {
                     LocalPaths = new List<string>() { pcrImage.FilePath },
                     FileType = FileType.FW,
                     CompressionMethod = CompressionMethod.ZIP,
                     OptionFlag = pcrImage.OptionFlag
                 };
-                AddDb.ObjectType = FileObjectType.FileSystem;
-                AddDb.ObjectID = 0x110001;
-                AddDb.ObjectPath = "00110001.dat";
-                AddDb.ObjectType = FileObjectType.RawNAND;
-                AddDb.AllowEmpty = true;
-                objList.Add(AddDb);
+                systemImage.ObjectType = FileObjectType.FileSystem;
+                systemImage.ObjectID = 0x110001;
+                systemImage.ObjectPath = "00110001.dat";
+                systemImage.ObjectType = FileObjectType.RawNAND;
+                systemImage.AllowEmpty = true;
+                objList.Add(systemImage);
 
                 obj.FileType = FileType.FW;
                 obj.ObjectID = 0x100001;
@@ -409,18 +409,18 @@ namespace Pritatro.Common.Communication.SequenceManager.PbaFileProcessing
                 lib.AllowEmpty = true;
                 objList.Add(lib);
 
-                var Pidva = new ManifestObject
+                var addDb = new ManifestObject
                 {
                     LocalPaths = new List<string>() { pcrImage.FilePath },
                     FileType = FileType.ACCY_ADD,
                     OptionFlag = pcrImage.OptionFlag,
                 };
-                Pidva.ObjectType = FileObjectType.FileSystem;
-                Pidva.ObjectID = 0x34000f;
-                Pidva.ObjectPath = "/opt/pcr/rel/data/add_db/";
-                Pidva.CompressionMethod = CompressionMethod.ZIP;
-                Pidva.AllowEmpty = true;
-                objList.Add(Pidva);
+                addDb.ObjectType = FileObjectType.FileSystem;
+                addDb.ObjectID = 0x34000f;
+                addDb.ObjectPath = "/opt/pcr/rel/data/add_db/";
+                addDb.CompressionMethod = CompressionMethod.ZIP;
+                addDb.AllowEmpty = true;
+                objList.Add(addDb);
 
                 var fluride = new ManifestObject
                 {
