@@ -68,8 +68,8 @@ namespace Pritatro.Common.Communication.TetraUtility
             MemoryDataSource memShortInfo = null;
             try
             {
-                // OpenOrCreate does not truncate, so if the target file already exists and is
-                // longer than the new archive, its old bytes remain past the new end.
+                // OpenOrCreate does not truncate, but committing the update sets the stream's
+                // length to the archive's end, so no old bytes of a longer target remain.
                 zipStream = new FileStream(targetZ19File, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 zipFile = ZipFile.Create(zipStream);
                 zipFile.Password = PASSWORD;
