@@ -519,15 +519,18 @@ namespace Pritatro.Common.Communication.FDT
             rc = _seqMgr.DoWriteFDT(dataRequest);
 
             // The cache is patched only if it was already loaded. Every record with the same
-            // section id is updated, in case there are duplicates.
+            // section id is updated, in case there are duplicates; a section the cache lacks is
+            // added first, as the radio adds it.
             if (CommRC.NO_ERROR == rc && _hasRead)
             {
-                bool found = false;
+                if (!_FDTRecordList.Exists(record => record.sectionId == fdtRec.sectionId))
+                {
+                    _FDTRecordList.Add(new FDTRecord { sectionId = fdtRec.sectionId });
+                }
                 for (int i = 0; i < _FDTRecordList.Count; i++)
                 {
                     if (fdtRec.sectionId == _FDTRecordList[i].sectionId)
                     {
-                        found = true;
                         _FDTRecordList[i].startAddress = fdtRec.startAddress;
                         _FDTRecordList[i].size = fdtRec.size;
                         _FDTRecordList[i].flags = fdtRec.flags;
@@ -536,19 +539,6 @@ namespace Pritatro.Common.Communication.FDT
                         Array.Copy(fdtRec.versionName, 0, _FDTRecordList[i].versionName, 0, fdtRec.versionName.Length);
                         Array.Copy(fdtRec.reserved, 0, _FDTRecordList[i].reserved, 0, fdtRec.reserved.Length);
                     }
-                }
-                if (!found)
-                {
-                    FDTRecord newRec = new FDTRecord();
-                    newRec.sectionId = fdtRec.sectionId;
-                    newRec.startAddress = fdtRec.startAddress;
-                    newRec.size = fdtRec.size;
-                    newRec.flags = fdtRec.flags;
-                    newRec.fdtState = fdtRec.fdtState;
-                    newRec.state = fdtRec.state;
-                    Array.Copy(fdtRec.versionName, 0, newRec.versionName, 0, Math.Min(newRec.versionName.Length, fdtRec.versionName.Length));
-                    Array.Copy(fdtRec.reserved, 0, newRec.reserved, 0, Math.Min(newRec.reserved.Length, fdtRec.reserved.Length));
-                    _FDTRecordList.Add(newRec);
                 }
             }
             return (CommRC.NO_ERROR == rc);
