@@ -563,11 +563,7 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 			// Rebuilds the big-endian length, so 0x01 and 0x2C give 300. A zero length yields an
 			// empty array.
 			byte[] buffer = new byte[length[0] * 256 + length[1]];
-			int offset = 0;
-			while (offset < buffer.Length)
-			{
-				offset += m_SerialPort.Read(buffer, offset, buffer.Length - offset);
-			}
+			ReadFully(buffer, 0, buffer.Length);
 			return buffer;
 		}
 
@@ -631,10 +627,18 @@ namespace Pritatro.Common.Communication.CommunicationPipe
 
 			// The caller's buffer needs room for start plus the announced length, or Read throws.
 			// Reads are repeated until the announced length has arrived.
+			return ReadFully(buffer, start, bufferLength);
+		}
+
+		/// <summary>
+		/// Reads until count bytes are in the buffer from start; a single Read may return fewer.
+		/// </summary>
+		private int ReadFully(byte[] buffer, int start, int count)
+		{
 			int offset = 0;
-			while (offset < bufferLength)
+			while (offset < count)
 			{
-				offset += m_SerialPort.Read(buffer, start + offset, bufferLength - offset);
+				offset += m_SerialPort.Read(buffer, start + offset, count - offset);
 			}
 			return offset;
 		}
