@@ -204,11 +204,11 @@ namespace Pritatro.Common.Communication
             }
 
             // The flash host version is gated on the flash image type reply, not on its own reply;
-            // it is the version of the flash image.
+            // it is the version of the flash image, and stays null when its own query failed.
             if (optBoardFlashImageTypeRequest.ReplyResult == RcmpReplyResult.OK)
             {
                 extendedParams.OptBrdFlashImageType = optBoardFlashImageTypeRequest.VersionInformation.TrimEnd(trimChars);
-                extendedParams.OptBrdFlashImageVersion = optBoardFlashHostVersionRequest.VersionInformation.TrimEnd(trimChars);
+                extendedParams.OptBrdFlashImageVersion = optBoardFlashHostVersionRequest.VersionInformation?.TrimEnd(trimChars);
             }
 
             if (conBoardHardwareTypeRequest.ReplyResult == RcmpReplyResult.OK)

@@ -78,7 +78,8 @@ namespace RadioStandIn
         /// radio, whose default is a Tahiti's), `networkAttachment`,
         /// `archiveSessions` (false: a radio without differential write, which refuses the archive
         /// session actions), `activePartition` (0 for PDTA), `codeplugs` (names, comma separated;
-        /// aliases are the names in capitals), `language` and `featureBlock` (hex).
+        /// aliases are the names in capitals), `language`, `featureBlock` (hex) and
+        /// `optionBoardFlashImageType` (none unless set).
         /// </summary>
         private void InitAstro(StandInSettings settings)
         {
@@ -89,6 +90,10 @@ namespace RadioStandIn
             versions[0x06] = versions[0x50] = settings.Get("psdtVersion", "R06.71.00");
             versions[0x31] = settings.Get("bootBuild", "B01.00.00");
             versions[0x42] = versions[0x43];
+            if (settings.Get("optionBoardFlashImageType", null) != null)
+            {
+                versions[0x24] = settings.Get("optionBoardFlashImageType", null);
+            }
             serials[0x02] = Hex(settings.Get("esn", "0123456789ABCDEF"));
             uuid = pcr ? Hex(settings.Get("uuid", "C4FC39D8DEF24B779D1CB719AF26A269"))
                 : new Guid(settings.Get("uuid", "6f9619ff-8b86-d011-b42d-00c04fc964ff")).ToByteArray();

@@ -8,7 +8,7 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
         [Fact]
         public void TheBasebandIdentityIsReadItsDspPasswordResetAndUsbRoutedToTheApplicationProcessor()
         {
-            using (var astro = new AstroStart(ProductFamily.Amp, "serial=867TSA0001", "model=H98QDH9PW7AN", "hostVersion=R21.00.00", "psdtVersion=R06.69.00"))
+            using (var astro = new AstroStart(ProductFamily.Amp, "serial=867TSA0001", "model=H98QDH9PW7AN", "hostVersion=R21.00.00", "psdtVersion=R06.69.00", "optionBoardFlashImageType=OBF1"))
             {
                 var manager = astro.Open<AmpBpSequenceManager>(RadioStorage.NvmOnly, RadioOperation.Prefetch);
 
@@ -24,6 +24,9 @@ namespace Pritatro.Common.Communication.Tests.P002_Astro
                 var extended = (AstroDeviceInfo)manager.ReadExtendedDeviceInfo();
                 Assert.Equal("6f9619ff-8b86-d011-b42d-00c04fc964ff", extended.UUID);
                 Assert.Equal(OTAPConnectionType.Wired, extended.ConnectionInfo.OtapConnectionType);
+                // An option board flash image whose host version the radio does not answer.
+                Assert.Equal("OBF1", extended.OptionBoardFlashImageType);
+                Assert.Null(extended.OptionBoardFlashImageVersion);
 
                 Assert.True(manager.ResetPassword(new byte[] { 1, 2, 3 }));
                 Assert.Equal(new byte[] { 1, 2, 3 }, astro.Radio.Xcmp.DspPasswordReset);
