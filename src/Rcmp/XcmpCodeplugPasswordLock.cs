@@ -164,6 +164,12 @@ namespace Pritatro.Common.Communication.Rcmp
         {
             ReplyResult = CheckReplyHeader(replyBuffer, offset, (ushort)(Opcode | RcmpReplyOpcodeFlag));
 
+            // A refused request may carry nothing past the header; then there is nothing to read.
+            if (ReplyResult != RcmpReplyResult.Success && length <= RcmpBasicReplyHeaderSize)
+            {
+                return;
+            }
+
             offset += RcmpBasicReplyHeaderSize;
 
             // The function byte is read before the result is checked, so the reply's function
