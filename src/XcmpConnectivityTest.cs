@@ -58,7 +58,7 @@ namespace Pritatro.Common.Communication
         /// <summary>
         /// Content of message
         /// </summary>
-        private byte[] FunctionData
+        public byte[] FunctionData
         {
             get { return m_functionData; }
         }
