@@ -657,9 +657,9 @@ namespace Pritatro.Common.Communication.RUDP
                 // paths, so callers must check the type.
                 if (packet == null) { return nBytes; } 
 
-                result = nBytes;
-
                 nBytes = packet.Serialze(buffer, offset, size);
+
+                result = nBytes;
 
                 Log("RUDP: Received User Data..Len={0}", nBytes);
 
