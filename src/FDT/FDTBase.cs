@@ -350,8 +350,8 @@ namespace Pritatro.Common.Communication.FDT
 
             string strName = CodepageUtil.GetEncoding(1252).GetString(fdtRec.versionName);
 
-            // Every record except the table's own was written by UnittoRec as "MMMM.version", with
-            // MMMM being the model type in four hex digits.
+            // Every record was written by UnittoRec as "MMMM.version", with MMMM being the model
+            // type in four hex digits; the table's own model type is not read back.
             if (fdtRec.sectionId != FDT_ID_FDT)
             {
                 ushort modelType = 0;
@@ -366,9 +366,7 @@ namespace Pritatro.Common.Communication.FDT
             }
             else
             {
-                // The table's own record carries no model prefix, so only the two characters at
-                // offsets 4 and 5 are read as its version.
-                fdtUnit.Version = strName.Substring(4, 2).Trim();
+                fdtUnit.Version = strName.Substring(0 + 4 + 1, (int)CPVersion.GetStringMaxLength()).Trim().Trim(new char[] { '\0' });
             }
 
             // The CP version is not stored in the record, so it always reads back as "0000".

@@ -108,11 +108,14 @@ namespace Pritatro.Common.Communication.Tests.P016_Tetra
                 Assert.Equal(channels, ReadCodeplug(line).Single(b => b.Key == Channels).Value);
                 Assert.Equal(channels, line.Radio.Radio.CodeplugBlocks()[Channels]);
 
-                // The write set up the radio's empty flash descriptor table, and its codeplug unit
-                // ends ready, with the codeplug's version and model.
+                // The write set up the radio's empty flash descriptor table, whose own record reads
+                // back its version, and its codeplug unit ends ready, with the codeplug's version
+                // and model.
                 line.Device.OpenSession(RadioOperation.Read, null);
                 FDTInfo codeplugUnit = ((CommunicationManager.TorlalioDevice)line.Device).GetFdtInfo(FDTType.Radio_CP);
+                FDTInfo table = ((CommunicationManager.TorlalioDevice)line.Device).GetFdtInfo(FDTType.Radio_FDT);
                 line.Device.CloseSession(false);
+                Assert.Equal("0001", table.Version);
                 Assert.True(codeplugUnit.HealthState);
                 Assert.Equal("0106", codeplugUnit.Version);
                 Assert.Equal(25, codeplugUnit.ModelType);
