@@ -231,8 +231,9 @@ namespace Pritatro.Common.Communication.CommunicationManager
                 }
 
             }
-            // On failure the state stays Initializing; only success moves the device to Detached.
-            if (!success) { return; };
+            // A failed preparation goes back to Detected, so a later Prefetch tries it again; only
+            // success moves the device to Detached.
+            if (!success) { ChangeRadioState(RadioState.Detected); return; };
 
             ChangeRadioState(RadioState.Detached);
         }

@@ -195,7 +195,6 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
             using (var start = CommunicationStart.Build(new ApplicationModule()))
             using (var radio = new StandInRadio(StandInSettings.Parse(new[] { "pbbPort=8443", "announcePort=9999" })))
             {
-                radio.Start();
                 var manager = start.GetInstance<ICommunicationManager>();
                 manager.Start(ProductFamily.PBB, WorkMode.PermanentMode);
                 var profile = new LDTRadioProfile
@@ -209,6 +208,16 @@ namespace Pritatro.Common.Communication.Tests.P006_Manager
                 };
                 Assert.True(manager.AttachDevice(profile));
                 ITorlalioDevice unit = manager.GetDevice("356938035643809");
+
+                // With the unit not yet answering, its preparation fails and it can be prepared
+                // again once it answers.
+                for (int i = 0; i < 100 && unit.DeviceInfo.RadioState != RadioState.Detected; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(RadioState.Detected, unit.DeviceInfo.RadioState);
+                radio.Start();
+                manager.ReDetectDevice("356938035643809");
 
                 // Its preparation signs in with the profile's key in a deploy session, reads the
                 // unit's info and leaves the deploy pending ("Session Abort").
