@@ -19,7 +19,7 @@ namespace Pritatro.Common.Communication.RUDP
 
         private readonly long clockFrequency;
         private readonly ReaderWriterLockSlim _rudpTimerLock;
-        private readonly Thread _timerThread;
+        private Thread _timerThread;
         private Timer _timer;
 
         public RUDPTimerController()
@@ -27,8 +27,8 @@ namespace Pritatro.Common.Communication.RUDP
             _rudpTimerList = new List<RUDPHighAccurateTimer>();
             _rudpTimerLock = new ReaderWriterLockSlim();
 
-            // If the frequency query succeeds, _timer stays null. Start and Pause branch on that
-            // null to tell the two modes apart.
+            // If the frequency query succeeds, _timer stays null, and otherwise _timerThread does.
+            // Start and Pause branch on these nulls to tell the two modes apart.
             if (NativeMethods.QueryPerformanceFrequency(out clockFrequency))
             {
                 _timerThread = new Thread(ThreadProc);
@@ -85,14 +85,24 @@ namespace Pritatro.Common.Communication.RUDP
         {
             running = true;
 
+            // Pause disposes the fallback timer, so a Start after it makes a new one.
+            if (_timerThread == null && _timer == null)
+            {
+                _timer = new Timer(TimerProc, this, 0, RUDP_TIMER_BASE_UNIT_IN_MS);
+            }
+
             if (_timer != null)
             {
                 _timer.Change(0, RUDP_TIMER_BASE_UNIT_IN_MS);
             }
-            else
+            else if (!_timerThread.IsAlive)
             {
-                // A Thread can be started only once, so calling Start a second time in thread mode
-                // throws.
+                // A Thread can be started only once, so one that has ended is replaced. One still
+                // in its last pass goes on, as running is set again.
+                if (_timerThread.ThreadState != ThreadState.Unstarted)
+                {
+                    _timerThread = new Thread(ThreadProc) { Name = _timerThread.Name, Priority = ThreadPriority.Highest };
+                }
                 _timerThread.Start();
             }
         }
@@ -106,8 +116,7 @@ namespace Pritatro.Common.Communication.RUDP
             running = false;
             if (_timer != null)
             {
-                // The fallback timer is disposed and set to null. After that, Start in fallback
-                // mode would reach _timerThread, which is null in this mode.
+                // The fallback timer is disposed and set to null; Start makes a new one.
                 _timer.Change(-1, RUDP_TIMER_BASE_UNIT_IN_MS);
                 _timer.Dispose();
                 _timer = null;
@@ -196,6 +205,12 @@ namespace Pritatro.Common.Communication.RUDP
             {
                 if (disposing)
                 {
+                    // The timer thread ends before the lock it takes is disposed.
+                    Pause();
+                    if (_timerThread != null && _timerThread.IsAlive)
+                    {
+                        _timerThread.Join();
+                    }
                     _timer?.Dispose();
                     _rudpTimerLock.Dispose();
                 }

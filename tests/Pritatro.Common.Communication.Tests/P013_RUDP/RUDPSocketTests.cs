@@ -71,6 +71,24 @@ namespace Pritatro.Common.Communication.Tests.P013_RUDP
         }
 
         [Fact]
+        public void TheTimersTickAgainWhenStartedAfterAStop()
+        {
+            using (var ticked = new System.Threading.ManualResetEventSlim())
+            using (var timers = new RUDPTimerController())
+            {
+                var timer = new RUDPHighAccurateTimer("retransmission", 0, state => ticked.Set());
+                timers.RegisterTimer(timer);
+                timers.Start();
+                timers.Stop();
+                System.Threading.Thread.Sleep(300);
+
+                timer.Start();
+                timers.Start();
+                Assert.True(ticked.Wait(2000));
+            }
+        }
+
+        [Fact]
         public void ConnectToAPeerThatNeverAnswersFailsAtTheOpenTimeout()
         {
             using (var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
