@@ -104,7 +104,7 @@ namespace RadioStandIn
                     {
                         PeerInitialSequence = seq,
                         LastReceived = seq,
-                        // The client compares sequence numbers without wrap-around, so start low.
+                        // Started low, so an exchange in a test stays clear of the 16-bit wrap.
                         InitialSequence = (ushort)random.Next(1, 0x8000)
                     };
                     session.NextSequence = (ushort)(session.InitialSequence + 1);

@@ -80,15 +80,20 @@ namespace Pritatro.Common.Communication.RUDP.States
                     }
                     else if (packetType == RUDPACKFlags.DATA)
                     {
-                        // The ushort comparison has no wraparound handling. After the counter
-                        // wraps, new segments compare as not greater and go through the duplicate
-                        // path.
-                        if (packet.Header.SequenceNumber > connection.LAST_RCVD_SEQN)
+                        // Only the next segment in sequence is taken, counting across the 16-bit
+                        // wrap. A later one is left unacknowledged for the peer to send again in
+                        // order, so a lost first fragment is never skipped; an earlier one is a
+                        // duplicate.
+                        if (packet.Header.SequenceNumber == (ushort)(connection.LAST_RCVD_SEQN + 1))
                         {
                             connection.LAST_RCVD_SEQN = packet.Header.SequenceNumber;
                             connection.AddIncomingPacket(packet);
 
                             RUDPConnection.InstallDelayACKTimers(packet);
+                        }
+                        else if ((short)(packet.Header.SequenceNumber - connection.LAST_RCVD_SEQN) > 0)
+                        {
+                            return;
                         }
                         else
                         {

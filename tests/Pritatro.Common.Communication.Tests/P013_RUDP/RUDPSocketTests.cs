@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Pritatro.Common.Communication.RUDP;
+using Pritatro.Common.Communication.RUDP.States;
 using RadioStandIn;
 using Xunit;
 
@@ -68,6 +69,31 @@ namespace Pritatro.Common.Communication.Tests.P013_RUDP
                 Assert.Equal(2, message.Serialze(data, 0, data.Length));
                 Assert.Equal(new byte[] { 1, 2 }, data.Take(2));
             }
+        }
+
+        [Fact]
+        public void AMessageWhoseFirstFragmentIsLostIsWholeOnceItIsSentAgain()
+        {
+            var connection = new RUDPConnection(new RUDPSocket()) { LAST_RCVD_SEQN = 65533, ReceiveTimeout = 1000 };
+            IRUDPState open = RUDPOpenState.Instance();
+            System.Func<ushort, bool, byte, RUDPPacket> fragment = (sequence, more, data) =>
+            {
+                var packet = new RUDPPacket(false);
+                packet.Header.ACK = true;
+                packet.Header.FRG = more;
+                packet.Header.SequenceNumber = sequence;
+                packet.PayloadData.Data = new[] { data };
+                return packet;
+            };
+
+            // 65534 is lost; 65535 and the end after the wrap come first, then all three again.
+            open.Receive(connection, fragment(65535, true, 2));
+            open.Receive(connection, fragment(0, false, 3));
+            open.Receive(connection, fragment(65534, true, 1));
+            open.Receive(connection, fragment(65535, true, 2));
+            open.Receive(connection, fragment(0, false, 3));
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, connection.EndReceive(connection.BeginReceive(null, null)));
         }
 
         [Fact]
