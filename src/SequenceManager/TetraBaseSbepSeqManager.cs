@@ -1166,7 +1166,7 @@ namespace Pritatro.Common.Communication.SequenceManager
             _releaseID = null;
             // A new ReleaseID is created even when no image data comes back; in that case Init is
             // never called on it.
-            _releaseID = new ReleaseID();
+            _releaseID = new ReleaseID(TetraUtil.GetGemstoneRadioType(HwID) == GemstoneRadioType.FRODO);
             byte[] releaseIDImage = GetReleaseIDImageData();
             if (releaseIDImage != null)
             {

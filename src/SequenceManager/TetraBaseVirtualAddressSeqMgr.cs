@@ -2801,7 +2801,7 @@ namespace Pritatro.Common.Communication.SequenceManager
                     // kept in the release ID area.
                     if (string.IsNullOrEmpty(_devInfo.SoftwareVersion))
                     {
-                        ReleaseID tempReleaseID = new ReleaseID();
+                        ReleaseID tempReleaseID = new ReleaseID(TetraUtil.GetGemstoneRadioType(HwID) == GemstoneRadioType.FRODO);
                         byte[] reIDBuf = GetReleaseIDImageData();
                         CommRC tempResultCode = CommRC.NoError;
                         if (!tempReleaseID.Init(this.ByteOrder, ModelType, CodeplugVersion,

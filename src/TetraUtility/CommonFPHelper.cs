@@ -235,7 +235,7 @@ namespace Pritatro.Common.Communication.TetraUtility
             byte[] releaseIDdata = GetReleaseIDImageDataFromSoftwareFile(byteOrder, modelType, swFile);
             if (releaseIDdata != null)
             {                
-                releaseID = new ReleaseID();
+                releaseID = new ReleaseID(hwIDRecord.ProductType == GemstoneRadioType.FRODO);
                 CommRC cRes = CommRC.SUCCESS;
                 // A release ID image was found but could not be decoded. This is treated as a hard
                 // error and thrown, unlike the "not found" case, which returns null.

@@ -10,6 +10,14 @@ namespace Pritatro.Common.Communication.TetraUtility
 	[Serializable()]
 	public class ReleaseID
 	{
+		/// <summary>
+		/// A Frodo radio's release ID without flash pack info holds its platform and version in hex.
+		/// </summary>
+		public ReleaseID(bool isFrodoRadio = false)
+		{
+			_isFrodoRadio = isFrodoRadio;
+		}
+
 		#region *public members*
 		public bool HasFP
 		{
