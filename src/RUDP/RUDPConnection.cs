@@ -930,7 +930,7 @@ namespace Pritatro.Common.Communication.RUDP
 
             if (_receiveAsyncResult != null && !_receiveAsyncResult.IsCompleted)
             {
-                _receiveAsyncResult.SetAsFailed(null);
+                _receiveAsyncResult.SetAsFailed(0);
             }
 
             if (_closeAsyncResult != null)

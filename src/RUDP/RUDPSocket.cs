@@ -115,7 +115,8 @@ namespace Pritatro.Common.Communication.RUDP
         }
 
         /// <summary>
-        /// EndReceive returns an int when the receive timed out and a byte array when data arrived.
+        /// EndReceive returns an int when the receive timed out or its session ended, and a byte
+        /// array when data arrived.
         /// Any other object leaves the result as Success with a null buffer.
         /// </summary>
         public byte[] Receive(out RUDPReplyResult result)
@@ -131,7 +132,7 @@ namespace Pritatro.Common.Communication.RUDP
                     var asyncResult = _rudpConnection.BeginReceive(null, null);
                     var retObj = _rudpConnection.EndReceive(asyncResult);
 
-                    // An int result means timeout, and the buffer stays null.
+                    // An int result means a timeout or an ended session, and the buffer stays null.
                     if (retObj is int)
                     {
                         result = RUDPReplyResult.RUDPReply_ReceiveTimeout;

@@ -72,6 +72,32 @@ namespace Pritatro.Common.Communication.Tests.P013_RUDP
         }
 
         [Fact]
+        public void AReceiveWaitingWhenTheRadioResetsTheSessionFails()
+        {
+            var socket = new RUDPSocket();
+            socket.SetSocketOpt(new RUDPConfigParams());
+            socket.SetOpenTimeout(5000);
+            int port;
+            using (var radio = new StandInRadio(StandInSettings.Parse(new string[0])))
+            {
+                radio.Start();
+                port = radio.Rudp.Port;
+                Assert.Equal(RUDPReplyResult.RUDP_REPLY_OK, socket.Connect(IPAddress.Loopback, port));
+            }
+
+            // The radio came back without the session: it resets the next segment.
+            using (var radio = new StandInRadio(StandInSettings.Parse(new[] { "rudpPort=" + port })))
+            {
+                radio.Start();
+                RUDPReplyResult result;
+                socket.Send(new byte[] { 1 }, 0, 1, out result);
+                socket.SetReceiveTimeout(5000);
+                Assert.Null(socket.Receive(out result));
+                Assert.NotEqual(RUDPReplyResult.RUDP_REPLY_OK, result);
+            }
+        }
+
+        [Fact]
         public void AMessageWhoseFirstFragmentIsLostIsWholeOnceItIsSentAgain()
         {
             var connection = new RUDPConnection(new RUDPSocket()) { LAST_RCVD_SEQN = 65533, ReceiveTimeout = 1000 };
