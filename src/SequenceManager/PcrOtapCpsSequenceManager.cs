@@ -349,8 +349,9 @@ namespace Pritatro.Common.Communication.SequenceManager
             extended.BootloaderVersion = bootloader.VersionInformation.Trim(charsToTrim);
             var l3Bootloader = (RcmpVersionInformation)infoSet["L3BootloaderVersion"];
             extended.L3BootloaderVersion = l3Bootloader.VersionInformation.Trim(charsToTrim);
+            // Only repeaters answer the kernel version query.
             var kernelVersion = (RcmpVersionInformation)infoSet["KernelVersion"];
-            extended.KernelVersion = kernelVersion.VersionInformation.Trim(charsToTrim);
+            extended.KernelVersion = kernelVersion.VersionInformation?.Trim(charsToTrim);
             var configVersion = (RcmpVersionInformation)infoSet["ConfigurationVersion"];
             extended.ConfigurationVersion = configVersion.VersionInformation.Trim(charsToTrim);
 

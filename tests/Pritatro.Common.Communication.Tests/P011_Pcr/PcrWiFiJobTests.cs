@@ -19,9 +19,12 @@ namespace Pritatro.Common.Communication.Tests.P011_Pcr
     /// </summary>
     public class PcrWiFiJobTests
     {
+        /// <summary>
+        /// A portable radio, which does not answer the kernel version query.
+        /// </summary>
         private static PcrStart WiFi(params string[] settings)
         {
-            return new PcrStart(WorkMode.PermanentMode, new[] { "fxpPort=" + Constants.RadioFxpPort, "kernelVersion=K01.00.00" }.Concat(settings).ToArray());
+            return new PcrStart(WorkMode.PermanentMode, new[] { "fxpPort=" + Constants.RadioFxpPort }.Concat(settings).ToArray());
         }
 
         /// <summary>
