@@ -359,15 +359,11 @@ namespace Pritatro.Common.Communication.FDT
                 {
                     fdtUnit.ModelType = modelType;
                 }
-                // Bytes 0-3 of the version name are the hex model type and byte 4 is the '.', so
-                // the version text starts at offset 5. Example: model 0x01A2 with version "R01.02"
-                // is stored as "01A2.R01.02", padded with zeros up to 16 bytes.
-                fdtUnit.Version = strName.Substring(0 + 4 + 1, (int)CPVersion.GetStringMaxLength()).Trim().Trim(new char[] { '\0' });
             }
-            else
-            {
-                fdtUnit.Version = strName.Substring(0 + 4 + 1, (int)CPVersion.GetStringMaxLength()).Trim().Trim(new char[] { '\0' });
-            }
+            // Bytes 0-3 of the version name are the hex model type and byte 4 is the '.', so
+            // the version text starts at offset 5. Example: model 0x01A2 with version "R01.02"
+            // is stored as "01A2.R01.02", padded with zeros up to 16 bytes.
+            fdtUnit.Version = strName.Substring(0 + 4 + 1, (int)CPVersion.GetStringMaxLength()).Trim().Trim(new char[] { '\0' });
 
             // The CP version is not stored in the record, so it always reads back as "0000".
             fdtUnit.CPVersion = "0000";
